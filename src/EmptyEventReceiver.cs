@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// A Graphic with no content; useful to receive pointer events on an area without drawing anything.
+/// </summary>
+public class EmptyEventReceiver : Graphic {
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class RaceSelectionFriendInfo
+{
+    internal string friendName;
+    internal string profilePictureLink;
+}
