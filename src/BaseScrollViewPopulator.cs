@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using UnityEngine.Serialization;
 
 
 public abstract class BaseScrollViewPopulator : MonoBehaviour, IDragHandler, IEndDragHandler 

@@ -904,7 +904,7 @@ public class CardBattleController : MonoBehaviour {
 
 				shouldBeApplied = true;
 				// noncumulative skills have to be sorted
-				if(sk.Type == CardSkill.SkillType.AllStatBoost && !sk.IsCumulative) {
+				if(sk.Type == CardSkill.SkillType.Passive && !sk.IsCumulative) {
 					CardSkill alreadyExisting = null;
 					for(int i = 0; i < currentCardSkills.Count && alreadyExisting == null; ++i) {
 						CardSkill s = currentCardSkills[i];
@@ -935,7 +935,7 @@ public class CardBattleController : MonoBehaviour {
 				}
 				
 				// Skills with ID NONE are never queued, even when otherwise eligible.
-				if(shouldBeApplied && sk.ID != CardSkill.SkillIDs.NONE) {
+				if(shouldBeApplied && sk.ID != CardSkill.SkillId.None) {
 				    currentCardSkills.Add(sk);
 				}
 			}
@@ -2234,7 +2234,8 @@ public class CardBattleController : MonoBehaviour {
     public enum CardBattleResultType {
         WIN = 0,
         LOSE,
-        DRAW
+        DRAW,
+        NONE
     }
     
         

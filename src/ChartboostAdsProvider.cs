@@ -52,9 +52,9 @@ public class ChartboostAdsProvider : AbstractAdsProvider
     {
         switch (placement)
         {
-            case AdsManager.AdPlacements.EndGame:
+            case AdsManager.AdPlacements.EndOfGame:
                 return CBLocation.GameOver;
-            // Every placement other than EndGame uses the default location.
+            // Every placement other than EndOfGame uses the default location.
             default:
                 return CBLocation.Default;
         }

@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Alvirel.MatchMaking;
 using UnityEngine.UI;
-using alraro;
 
 public class CollectionDeckCard : BaseCollectionCard
 {

@@ -8,7 +8,7 @@ public static class CustomTools {
 	/// from 0 to n, so every order is equally likely. Empty or single-item lists are left as they
 	/// are.
 	/// </summary>
-	public static void Shuffle<T>(List<T> listToShuffle) {
+	public static void Shuffle<T>(this List<T> listToShuffle) {
 		// A new unseeded generator is made on each call, so two calls in quick succession can
 		// produce the same order.
 		System.Random rng = new System.Random();

@@ -53,7 +53,7 @@ public class DetailViewCardInfoBox : MonoBehaviour {
 
 		// Skill
 		//-------------
-		if(cardData.Skill != null && cardData.Skill.ID != CardData.CARD_SKILL.NONE)
+		if(cardData.Skill != null && cardData.Skill.ID != CardSkill.SkillId.None)
 		{
 			SkillNameLabel.text = cardData.Skill.Name;
 

@@ -134,7 +134,7 @@ public class FlurryAndroidAdsProvider : AbstractAdsProvider
         {
             
             // Every placement maps to the same ad space.
-            case AdsManager.AdPlacements.EndGame:
+            case AdsManager.AdPlacements.EndOfGame:
             default:
                 return "END_OF_GAME_ANDROID";
             

@@ -725,7 +725,7 @@ public class GachaPanel : MonoBehaviour
         {
             cardDrawed = cardData;
             // Advances the tutorial only if the player is exactly at the draw step.
-            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)TutorialStep.DrawCard)
+            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Gacha)
             {
                 Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression ++;
             }

@@ -340,7 +340,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 FriendUsedName.text = Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.playerName;
                 ShowShareButtons();
             }
-            else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.None)
+            else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.Anonymous)
             {
                 FriendUsedName.text = Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.playerName;
                 ShowAddFavoriteButtons();
@@ -359,7 +359,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 FriendUsedName.text = Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.playerName;
                 ShowShareButtons();
             }
-            else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.None)
+            else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.Anonymous)
             {
                 FriendUsedName.text = Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.playerName;
                 ShowAddFavoriteButtons();
@@ -746,7 +746,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 MenusPopupsManager.Instance.PopPopupWithType(PopupType.Loading);
             });
         }
-        else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.None)
+        else if (Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.FriendStatus == PlayerData.FriendRelation.Anonymous)
         {
             MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Loading);
             Singleton<BelviniaManager>.Instance.AddAnonymousAsFriend(Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend, delegate

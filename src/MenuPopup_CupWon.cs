@@ -41,7 +41,7 @@ public class MenuPopup_CupWon : MenuPopup
         {
 			// POST is shown only when the player has passed the first-cup tutorial step and race 1
 			// is unlocked now; DoPostMessage checks the same thing when the button is clicked.
-			if (GameDataManager.Instance.PlayerData.TutorialProgression >= TutorialProgression.TutorialRace3WinFirstCup &&
+			if (GameDataManager.Instance.PlayerData.TutorialProgression >= (int)PlayerData.TutorialState.Done &&
 			    GameDataManager.Instance.PlayerData.MaxRaceId >= 1 && GameDataManager.Instance.Races[1].TimeLeftToUnlock() == TimeSpan.Zero )
 			  {
 				ShareButtonText.text = Localization.Get("POST");
@@ -105,7 +105,7 @@ public class MenuPopup_CupWon : MenuPopup
     {
 		// Checked again at click time, so a click does nothing when sharing is not allowed even
 		// though the button reads OK.
-		if (GameDataManager.Instance.PlayerData.TutorialProgression >= TutorialProgression.TutorialRace3WinFirstCup &&
+		if (GameDataManager.Instance.PlayerData.TutorialProgression >= (int)PlayerData.TutorialState.Done &&
 		    GameDataManager.Instance.PlayerData.MaxRaceId >= 1 && GameDataManager.Instance.Races[1].TimeLeftToUnlock() == TimeSpan.Zero )
         {
             string linkName = string.Empty;
@@ -142,7 +142,7 @@ public class MenuPopup_CupWon : MenuPopup
             FacebookDelegate onPostFinished = (FBResult result) =>
             {
                 Debug.Log("post finished... " + result.ToString() );
-                Belvinia.AnalyticsEvent
+                AnalyticsEvent
                     .Create("fb_share")
                     .SetParam("where", "cup_won")
                     .Send();

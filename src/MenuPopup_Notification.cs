@@ -70,7 +70,7 @@ public class MenuPopup_Notification : MenuPopup {
 	/// With shouldStack false the call only redraws the widgets from existing data, which is how
 	/// the handlers re-show the next queued notification without pushing it twice.
 	/// </summary>
-	public void SetNotificationPopup(NotificationType type, string title, string message, System.Action retryCallback, System.Action cancelCallback, ImageToDisplayType imageToDisplay = ImageToDisplayType.None, bool shouldStack = true, string retryButtonName = "", string cancelButtonName = "", bool useExit = false, CardData cardToDisplay = null ) {
+	public void SetNotificationPopup(NotificationType type, string title, string message, System.Action retryCallback = null, System.Action cancelCallback = null, ImageToDisplayType imageToDisplay = ImageToDisplayType.None, bool shouldStack = true, string retryButtonName = "", string cancelButtonName = "", bool useExit = false, CardData cardToDisplay = null ) {
 		if(shouldStack) {
 			PopupNotificationData data = new PopupNotificationData();
 			data.type = type;

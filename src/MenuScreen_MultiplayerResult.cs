@@ -100,7 +100,7 @@ public class MenuScreen_MultiplayerResult : MenuScreen
             tmpDeckCard.SetCardTeamColor(false);
             // A won card keeps its face and loses the broken overlay; any other result darkens it
             // and hides the +1 icon.
-            if (tmpDeckCard.CardData.CardBattleResult == CardBattleResult.IWIN) // Player has win this card
+            if (tmpDeckCard.CardData.CardBattleResult == CardBattleController.CardBattleResultType.WIN) // Player has win this card
             {
                 ++numberOfWin;
 
@@ -149,9 +149,9 @@ public class MenuScreen_MultiplayerResult : MenuScreen
             tmpDeckCard = goNewCard.GetComponent<CollectionDeckCard>();
             tmpDeckCard.CardData = GameDataManager.Instance.OpponentData.Deck.Cards[iIter];  
             tmpDeckCard.SetCardTeamColor(true);
-            // The opponent's cards are tested against the same IWIN value as the player's, so each
+            // The opponent's cards are tested against the same WIN value as the player's, so each
             // deck's results are read from that card's own side.
-            if (tmpDeckCard.CardData.CardBattleResult == CardBattleResult.IWIN) // Opponent has win this card
+            if (tmpDeckCard.CardData.CardBattleResult == CardBattleController.CardBattleResultType.WIN) // Opponent has win this card
             {
                 ++numberOfOpponentWin;
 

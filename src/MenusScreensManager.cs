@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +107,7 @@ public class MenusScreensManager : MonoBehaviour
     protected void Start()
     {
         // If the OBB check fails, the error screen opens instead of the start screen.
-        if (AndroidSplitLoadManager.ObbErrorType != AndroidSplitLoadManager.ObbError.STATE_OK)
+        if (AndroidSplitLoadManager.ObbErrorType != AndroidSplitLoadManager.ErrorType.None)
         {
             MenusScreensManager.Instance.OpenScreenWithName(MenuScreenType.ErrorOBB);
         }

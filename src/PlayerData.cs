@@ -1488,7 +1488,7 @@ public class PlayerData
     /// Spend an amount of gems if enough
     /// </summary>
     /// <param name="amount"></param>
-    public bool SpendGems( int amount, Action callback, Action errorCallback, bool ifEnoughCallCallback = true )
+    public bool SpendGems( int amount, Action callback, Action errorCallback = null, bool ifEnoughCallCallback = true )
     {
         // By default, having enough gems only runs the callback and removes nothing from the
         // server inventory. The callback itself must charge the gems, as BuyItemPackage does in

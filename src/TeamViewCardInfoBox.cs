@@ -70,7 +70,7 @@ public class TeamViewCardInfoBox : MonoBehaviour {
             {
                 type = Localization.Get( "SKILL_ACTIVE" );
             }
-            else if (Card.Skill.Type == CardSkill.SkillType.Automatic)
+            else if (Card.Skill.Type == CardSkill.SkillType.Passive)
             {
                 type = Localization.Get( "SKILL_PASSIVE" );
             }

@@ -75,7 +75,7 @@ public class TrainingResultOverlay : MonoBehaviour
 	/// <summary>
 	/// Each label shows "(+n)" only for a positive gain; zero or negative gains hide it.
 	/// </summary>
-	public void SetTrainingResultOverlay (int sprintGained, int climbGained, int rideGained, int stuntGained, int lvlGained)
+	public void SetTrainingResultOverlay (int sprintGained, int climbGained, int rideGained, int stuntGained, int lvlGained = 0)
 	{
 		if(sprintGained > 0)
 		{

@@ -688,8 +688,8 @@ public class TrialController : MonoBehaviour
 	public void OnAutoModeButtonClick ()
 	{
 		// Disable Auto mode for tutorial.
-		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) TutorialManager.Step.Beginning ||
-			Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) TutorialManager.Step.TypeCard_Cpuplay2nd)
+		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) PlayerData.TutorialState.GamePlay_1 ||
+			Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) PlayerData.TutorialState.GamePlay_2)
 		{
 			return;
 		}
@@ -706,7 +706,7 @@ public class TrialController : MonoBehaviour
 	public void OnOptionButtonClick ()
 	{
 		// Disable the Option button if the player is in the tutorial and the tutorial has not been end.
-		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) TutorialManager.Step.Beginning)
+		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) PlayerData.TutorialState.GamePlay_1)
 		{
 			return;
 		}
@@ -1107,8 +1107,7 @@ public class TrialController : MonoBehaviour
 			yield return StartCoroutine(Singleton<SceneManager>.Instance.LoadSceneAdditiveASync(
 										geographicalViewSceneName,
 										onGeographicalViewCompletionChanged,
-										useLoadingScreen: true,
-										resetOrientation: false));
+										showProgress: true));
 
 			// One extra frame is waited so the objects in the loaded scene exist before
 			// FindObjectOfType searches for them.
@@ -1268,7 +1267,7 @@ public class TrialController : MonoBehaviour
 			rectTransform.pivot = new Vector2(0.5f, 0.5f);
 		
 			// Disable skip button activation if the player is still in tutorial.
-			if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) TutorialManager.Step.Beginning)
+			if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int) PlayerData.TutorialState.GamePlay_1)
 			{
 				SetSkipEnabled(false);
 			}
@@ -1601,7 +1600,7 @@ public class TrialController : MonoBehaviour
 		// For First Race.
 		if (!isArrivalStep && currentCardBattleConfigurationIndex == 0)
 		{
-			if ( Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)TutorialManager.Step.Beginning)
+			if ( Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
 			{
 				// Resume the pause tutorial
 				HelpManager.Instance.ResumeHelp();
@@ -1821,7 +1820,7 @@ public class TrialController : MonoBehaviour
 		Singleton<PerformanceManager>.Instance.IsLoading = true;
 
 		// Load battle scene.
-		yield return StartCoroutine(Singleton<SceneManager>.Instance.LoadSceneAdditiveASync(cardBattleConfiguration.sceneName, null, useLoadingScreen: true , resetOrientation: true));
+		yield return StartCoroutine(Singleton<SceneManager>.Instance.LoadSceneAdditiveASync(cardBattleConfiguration.sceneName, null, showProgress: true));
 
 		yield return null;
 		
