@@ -53,7 +53,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 		get { return Belvinia.Services.UtilsService.Instance; }
 	}
 
-	public Belvinia.Services.MessagesService MessageService {
+	public Belvinia.Services.IMessagesService MessageService {
 		get { return Belvinia.Services.MessagesService.Instance; }
 	}
 	

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Belvinia.Entities.Inventory;
+using ItemsCollection = Belvinia.Entities.Inventory.ItemsCollection;
 
 public class GameplayTrialEndScreen : MenuScreen
 {

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Text;
 using Belvinia;
 using Belvinia.Entities;
-using Belvinia.Entities.Inventory;
+using ItemsCollection = Belvinia.Entities.Inventory.ItemsCollection;
 
 /// <summary>
 /// Stores all data related to player state.

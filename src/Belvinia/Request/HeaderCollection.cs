@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Belvinia.Request
+{
+	/// <summary>
+	/// HTTP headers by name.
+	/// </summary>
+	public class HeaderCollection : Dictionary<string, string>
+	{
+	}
+}
