@@ -11,7 +11,7 @@ namespace Belvinia.Entities
 	{
 		public string leaderboard_id { get; set; }
 		public string profile_id { get; set; }
-		public int value { get; set; }
+		public int? value { get; set; }
 		public int? rank { get; set; }
 		public DateTime? created { get; set; }
 		public DateTime? updated { get; set; }
