@@ -8,6 +8,8 @@ namespace UnityEngine
 
 		public RenderTexture(int width, int height, int depth)
 		{
+			widthValue = width;
+			heightValue = height;
 		}
 	}
 }

@@ -1,22 +1,20 @@
 // Stand-in for Unity's UI Graphic, the base of Image and Text: holds the colour and hands on the
-// object's CanvasRenderer and RectTransform. Nothing is drawn: no mesh is built, so
-// SetVerticesDirty and SetNativeSize change nothing, and the cross-fades set the canvas
-// renderer's alpha or colour at once instead of over the given duration.
+// object's CanvasRenderer and RectTransform, which adding a Graphic adds. Nothing is drawn: no
+// mesh is built, so SetVerticesDirty and SetNativeSize change nothing, and the cross-fades set
+// the canvas renderer's alpha or colour at once instead of over the given duration.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
+	[RequireComponent(typeof(CanvasRenderer))]
 	public class Graphic : UIBehaviour
 	{
 		public Color color { get; set; } = Color.white;
 
 		public CanvasRenderer canvasRenderer
 		{
-			get
-			{
-				CanvasRenderer renderer = GetComponent<CanvasRenderer>();
-				return renderer != null ? renderer : gameObject.AddComponent<CanvasRenderer>();
-			}
+			get { return GetComponent<CanvasRenderer>(); }
 		}
 
 		public RectTransform rectTransform
