@@ -37,7 +37,7 @@ namespace UnityEngine
 		/// <summary>No pixels are kept; the call only checks the arguments.</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { }
 
-		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
 
 		static bool ImageSize(byte[] d, out int w, out int h)
 		{

@@ -12,7 +12,11 @@ namespace UnityEngine
 
 		public static void LogWarning(object message) { EngineLoop.WriteLog("Warning", Convert.ToString(message)); }
 
+		public static void Log(object message, Object context) { Log(message); }
+
 		public static void LogError(object message) { EngineLoop.WriteLog("Error", Convert.ToString(message)); }
+
+		public static void LogError(object message, Object context) { LogError(message); }
 
 		public static void LogException(Exception exception) { EngineLoop.WriteLog("Exception", exception.ToString()); }
 	}

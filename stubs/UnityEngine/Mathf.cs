@@ -29,6 +29,15 @@ namespace UnityEngine
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 
+		public static float Max(params float[] values)
+		{
+			float max = 0f;
+			for (int i = 0; i < values.Length; i++)
+				if (i == 0 || values[i] > max)
+					max = values[i];
+			return max;
+		}
+
 		public static float Clamp(float value, float min, float max)
 		{
 			if (value < min) return min;

@@ -66,7 +66,11 @@ namespace UnityEngine
 			get { return parentTransform != null ? Vector3.Scale(parentTransform.lossyScale, localScaleValue) : localScaleValue; }
 		}
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
+		public Vector3 forward
+		{
+			get { return rotation * Vector3.forward; }
+			set { rotation = Quaternion.LookRotation(value); }
+		}
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 
