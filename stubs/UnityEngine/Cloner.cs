@@ -125,7 +125,7 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f, bool standIn)
 		{
-			if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+			if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0)
 				return false;
 			return standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
@@ -142,7 +142,7 @@ namespace UnityEngine
 				return false;
 			if (t.Namespace != null && t.Namespace.StartsWith("System"))
 				return false;
-			return t.IsSerializable;
+			return (t.Attributes & TypeAttributes.Serializable) != 0;
 		}
 
 		// The value a serialized copy would hold; false when the field's type is not serialized.

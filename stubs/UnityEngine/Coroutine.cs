@@ -18,7 +18,7 @@ namespace UnityEngine
 		internal bool done;
 		// What the coroutine waits for before its next step.
 		internal object waitingFor;
-		internal float resumeTime;
+		internal double resumeTime;
 		internal int yieldFrame;
 
 		internal Coroutine() { }

@@ -33,7 +33,7 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> pendingAwake = new List<MonoBehaviour>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 		static readonly List<PendingOperation> pendingOperations = new List<PendingOperation>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -54,7 +54,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public MethodInfo method;
-			public float due;
+			public double due;
 			public float repeat;
 			public int frame;
 		}
@@ -137,7 +137,7 @@ namespace UnityEngine
 		{
 			WaitForExternal();
 			Time.frameCountValue++;
-			Time.timeValue += FixedStep * Time.timeScaleValue;
+			Time.timeValue += (double)FixedStep * Time.timeScaleValue;
 			Time.realtimeValue += FixedStep;
 
 			RunPosted();
@@ -433,15 +433,18 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- destruction
 
+		// Whether simulated time has reached t (float steps do not add up exactly).
+		static bool Reached(double t) { return Time.timeValue >= t - 1e-6; }
+
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
-			destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.timeValue + delay));
+			destroyQueue.Add(new KeyValuePair<Object, double>(obj, Time.timeValue + delay));
 		}
 
 		static void RunDestroyQueue()
 		{
-			var due = destroyQueue.Where(e => e.Value <= Time.timeValue).ToList();
-			destroyQueue.RemoveAll(e => e.Value <= Time.timeValue);
+			var due = destroyQueue.Where(e => Reached(e.Value)).ToList();
+			destroyQueue.RemoveAll(e => Reached(e.Value));
 			foreach (var e in due)
 				if (Object.IsAlive(e.Key))
 					DestroyNow(e.Key);
@@ -532,7 +535,7 @@ namespace UnityEngine
 					invokes.Remove(e);
 					continue;
 				}
-				if (e.due > Time.timeValue || e.frame >= Time.frameCountValue || !invokes.Contains(e))
+				if (!Reached(e.due) || e.frame >= Time.frameCountValue || !invokes.Contains(e))
 					continue;
 				if (e.repeat < 0f)
 					invokes.Remove(e);
@@ -658,7 +661,7 @@ namespace UnityEngine
 			if (co.yieldFrame >= Time.frameCountValue)
 				return false;
 			if (y is WaitForSeconds)
-				return Time.timeValue >= co.resumeTime;
+				return Reached(co.resumeTime);
 			return true;
 		}
 

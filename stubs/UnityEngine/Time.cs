@@ -4,15 +4,16 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static float timeValue;
-		internal static float realtimeValue;
+		// Kept in double so that many small steps add up without drift.
+		internal static double timeValue;
+		internal static double realtimeValue;
 		internal static int frameCountValue;
 		internal static float timeScaleValue = 1f;
 
 		public static float deltaTime { get { return EngineLoop.FixedStep * timeScaleValue; } }
-		public static float time { get { return timeValue; } }
+		public static float time { get { return (float)timeValue; } }
 		public static int frameCount { get { return frameCountValue; } }
-		public static float realtimeSinceStartup { get { return realtimeValue; } }
+		public static float realtimeSinceStartup { get { return (float)realtimeValue; } }
 
 		public static float timeScale
 		{
