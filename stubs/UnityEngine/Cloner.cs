@@ -9,6 +9,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
+// Unity's serializer follows [Serializable] and [NonSerialized]; the flags are read for that alone.
+#pragma warning disable SYSLIB0050
+
 namespace UnityEngine
 {
 	static class Cloner

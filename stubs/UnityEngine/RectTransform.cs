@@ -107,3 +107,20 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>
+	/// Stand-in for Unity's RectTransformUtility. No camera projection: the screen is taken to be the
+	/// world plane of the rectangle (a screen-space overlay canvas), whatever camera is given.
+	/// </summary>
+	public static class RectTransformUtility
+	{
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			Vector3 local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
+			localPoint = new Vector2(local.x, local.y);
+			return true;
+		}
+	}
+}
