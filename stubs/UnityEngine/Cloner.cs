@@ -9,6 +9,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
+// Unity's serializer follows [Serializable] and [NonSerialized]; the flags are read for that alone.
+#pragma warning disable SYSLIB0050
+
 namespace UnityEngine
 {
 	static class Cloner
@@ -125,7 +128,7 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f, bool standIn)
 		{
-			if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+			if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0)
 				return false;
 			return standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
@@ -142,7 +145,7 @@ namespace UnityEngine
 				return false;
 			if (t.Namespace != null && t.Namespace.StartsWith("System"))
 				return false;
-			return t.IsSerializable;
+			return (t.Attributes & TypeAttributes.Serializable) != 0;
 		}
 
 		// The value a serialized copy would hold; false when the field's type is not serialized.
