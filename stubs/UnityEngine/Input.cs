@@ -1,6 +1,7 @@
 // Stand-ins for Unity's Input, Touch, TouchPhase, KeyCode, DeviceOrientation, Screen, SleepTimeout,
 // SystemInfo and LayerMask. The stand-in has no device: no touches, no keys or buttons down, the mouse at
-// the origin, a portrait 1080x1920 screen. SystemInfo's device id is stable per data folder.
+// the origin, a portrait 1080x1920 screen. SystemInfo's device id is stable per data folder,
+// its memory size is this machine's.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,6 +80,12 @@ namespace UnityEngine
 				}
 				return File.ReadAllText(path).Trim();
 			}
+		}
+
+		/// <summary>This machine's memory in megabytes, as the runtime sees it.</summary>
+		public static int systemMemorySize
+		{
+			get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); }
 		}
 	}
 
