@@ -107,6 +107,7 @@ namespace UnityEngine
 			loadedLevelName = "";
 			loadedLevel = 0;
 			LoggedErrors = 0;
+			QuitRequested = false;
 			EngineLoop.dataFolder = Path.GetFullPath(dataFolder);
 			Directory.CreateDirectory(EngineLoop.dataFolder);
 			PlayerPrefs.Load();
@@ -202,6 +203,14 @@ namespace UnityEngine
 		/// <summary>Sends OnApplicationPause(paused) to every running script, as when the app goes to the background.</summary>
 		public static void SendApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
 
+		/// <summary>Sends OnApplicationQuit to every running script: the host calls it when it stops the game.</summary>
+		public static void SendApplicationQuit() { Broadcast("OnApplicationQuit", null); }
+
+		/// <summary>Set by Application.Quit (the game asked to quit); the host decides when to stop.</summary>
+		public static bool QuitRequested { get; private set; }
+
+		internal static void RequestQuit() { QuitRequested = true; }
+
 		/// <summary>Sends OnApplicationFocus(focused) to every running script.</summary>
 		public static void SendApplicationFocus(bool focused) { Broadcast("OnApplicationFocus", focused); }
 
@@ -279,7 +288,6 @@ namespace UnityEngine
 					Send(mb, message, arg);
 		}
 
-		internal static void SendApplicationQuit() { Broadcast("OnApplicationQuit", null); }
 
 		// ---------------------------------------------------------------- messages
 
