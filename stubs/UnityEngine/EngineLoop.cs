@@ -314,7 +314,8 @@ namespace UnityEngine
 		static void Send(MonoBehaviour mb, string message, object arg)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), message);
-			if (m != null)
+			// Messages without an argument go only to methods without parameters.
+			if (m != null && (arg != null || m.GetParameters().Length == 0))
 				Call(mb, m, arg);
 		}
 
