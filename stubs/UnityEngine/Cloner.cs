@@ -30,7 +30,7 @@ namespace UnityEngine
 			var pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject clone = CloneTree(source, null, map, pairs);
 			foreach (var pair in pairs)
-				CopyFields(pair.Key, pair.Value, map);
+				CopyFields(pair.Key, pair.Value, map, 0);
 			// The clone is a root at the original's world position and rotation.
 			clone.name = source.name + "(Clone)";
 			Transform t = clone.transformComponent;
@@ -104,7 +104,8 @@ namespace UnityEngine
 			}
 		}
 
-		static void CopyFields(object source, object target, Dictionary<Object, Object> map)
+		// The serialized fields of source, copied onto target (declared below the engine's own base classes).
+		static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth)
 		{
 			for (Type type = source.GetType(); type != null && !IsEngineBase(type); type = type.BaseType)
 			{
@@ -114,7 +115,7 @@ namespace UnityEngine
 					if (!IsSerialized(f, standIn))
 						continue;
 					object value;
-					if (TryCopy(f.GetValue(source), f.FieldType, map, 0, out value))
+					if (TryCopy(f.GetValue(source), f.FieldType, map, depth, out value))
 						f.SetValue(target, value);
 				}
 			}
@@ -123,7 +124,7 @@ namespace UnityEngine
 		static bool IsEngineBase(Type type)
 		{
 			return type == typeof(MonoBehaviour) || type == typeof(Behaviour) || type == typeof(Component) || type == typeof(Object) || type == typeof(object)
-				|| type == typeof(Transform);
+				|| type == typeof(Transform) || type == typeof(ValueType);
 		}
 
 		static bool IsSerialized(FieldInfo f, bool standIn)
@@ -201,25 +202,9 @@ namespace UnityEngine
 				: Activator.CreateInstance(t, true);
 			if (t.IsValueType)
 				instance = value;
-			CopyFieldsOfPlainObject(value, instance, map, depth);
+			CopyFields(value, instance, map, depth + 1);
 			result = instance;
 			return true;
-		}
-
-		static void CopyFieldsOfPlainObject(object source, object target, Dictionary<Object, Object> map, int depth)
-		{
-			for (Type type = source.GetType(); type != null && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
-			{
-				bool standIn = type.Assembly == typeof(Object).Assembly;
-				foreach (FieldInfo f in type.GetFields(InstanceFields))
-				{
-					if (!IsSerialized(f, standIn))
-						continue;
-					object value;
-					if (TryCopy(f.GetValue(source), f.FieldType, map, depth + 1, out value))
-						f.SetValue(target, value);
-				}
-			}
 		}
 	}
 }
