@@ -34,6 +34,9 @@ namespace UnityEngine
 
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
+		// What the serializer gives an unset curve field: no keys.
+		internal AnimationCurve() { }
+
 		/// <summary>A copy of the keys, sorted by time.</summary>
 		public Keyframe[] keys
 		{

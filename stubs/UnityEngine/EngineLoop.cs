@@ -45,9 +45,10 @@ namespace UnityEngine
 		static readonly Queue<Action> posted = new Queue<Action>();
 		static int externals;
 		static int externalEvents;
+		// externalEvents when a wait last ran out: frames do not wait again until something happens.
+		static int timedOutAt = -1;
 
 		internal static string dataFolder = Path.Combine(Path.GetTempPath(), "unity-standin");
-		internal static string loadedLevelName = "";
 		internal static int loadedLevel;
 
 		sealed class InvokeEntry
@@ -104,7 +105,6 @@ namespace UnityEngine
 			Time.realtimeValue = 0f;
 			Time.frameCountValue = 0;
 			Time.timeScaleValue = 1f;
-			loadedLevelName = "";
 			loadedLevel = 0;
 			LoggedErrors = 0;
 			QuitRequested = false;
@@ -217,12 +217,13 @@ namespace UnityEngine
 		// ---------------------------------------------------------------- frame parts
 
 		// While external operations are in flight, waits (up to 5 s of real time) for one to end or for a
-		// Post, so that simulated time does not run ahead of real I/O.
+		// Post, so that simulated time does not run ahead of real I/O. After a wait that ran out, frames
+		// run freely until the next Post or end.
 		static void WaitForExternal()
 		{
 			lock (gate)
 			{
-				if (externals == 0 || posted.Count > 0)
+				if (externals == 0 || posted.Count > 0 || externalEvents == timedOutAt)
 					return;
 				int seen = externalEvents;
 				DateTime deadline = DateTime.UtcNow.AddSeconds(5);
@@ -230,7 +231,10 @@ namespace UnityEngine
 				{
 					int left = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
 					if (left <= 0)
+					{
+						timedOutAt = seen;
 						break;
+					}
 					Monitor.Wait(gate, left);
 				}
 			}
@@ -733,7 +737,6 @@ namespace UnityEngine
 					if (!go.keepOnLoad && !go.isPrefabAsset && !go.destroyed)
 						DestroyNow(go);
 				}
-				loadedLevelName = name;
 				loadedLevel = sceneOrder.IndexOf(name);
 			}
 			Action build;
