@@ -69,14 +69,18 @@ namespace UnityEngine
 				EngineLoop.DestroyNow(obj);
 		}
 
-		/// <summary>Keeps the object's root GameObject (and all below it) through Application.LoadLevel.</summary>
+		/// <summary>Keeps a root GameObject (and all below it) through Application.LoadLevel; not a child.</summary>
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject;
 			if (go == null && target is Component)
 				go = ((Component)target).gameObject;
-			if (go != null)
-				go.transform.root.gameObject.keepOnLoad = true;
+			if (go == null)
+				return;
+			if (go.transformComponent.parentTransform != null)
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+			else
+				go.keepOnLoad = true;
 		}
 
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }

@@ -121,17 +121,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		internal Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.parentTransform != null)
-					t = t.parentTransform;
-				return t;
-			}
-		}
-
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
 		/// <summary>Moves under newParent; worldPositionStays keeps the world position, rotation and scale.</summary>
