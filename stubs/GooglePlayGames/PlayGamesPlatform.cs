@@ -1,35 +1,15 @@
 // Stand-in for the Google Play Games plugin's PlayGamesPlatform, as AchievementsManager calls it. There is
-// no game service here: Activate returns a platform whose local user is never signed in (Authenticate
-// answers false). It does not replace Social.Active, which is not signed in either.
-using System;
+// no game service here: Activate hands back the active Social platform, whose local user is never signed in.
+using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-	public class PlayGamesPlatform : ISocialPlatform, ILocalUser
+	public static class PlayGamesPlatform
 	{
-		PlayGamesPlatform()
+		public static ISocialPlatform Activate()
 		{
-		}
-
-		public static PlayGamesPlatform Activate()
-		{
-			return new PlayGamesPlatform();
-		}
-
-		public ILocalUser localUser
-		{
-			get { return this; }
-		}
-
-		public bool authenticated
-		{
-			get { return false; }
-		}
-
-		public void Authenticate(Action<bool> callback)
-		{
-			callback(false);
+			return Social.Active;
 		}
 	}
 }

@@ -65,7 +65,7 @@ namespace WyrmTale
 
 		public int ToInt(string fieldName)
 		{
-			return AsInt(this[fieldName]);
+			return (int)AsDouble(this[fieldName]);
 		}
 
 		public float ToFloat(string fieldName)
@@ -111,7 +111,7 @@ namespace WyrmTale
 			if (type == typeof(string))
 				return AsString(value);
 			if (type == typeof(int))
-				return AsInt(value);
+				return (int)AsDouble(value);
 			if (type == typeof(float))
 				return (float)AsDouble(value);
 			if (type == typeof(double))
@@ -134,19 +134,6 @@ namespace WyrmTale
 			if (value is JSON || value is object[])
 				return ToText(value);
 			return System.Convert.ToString(value, CultureInfo.InvariantCulture);
-		}
-
-		static int AsInt(object value)
-		{
-			if (value is int)
-				return (int)value;
-			if (value is string)
-			{
-				int parsed;
-				if (int.TryParse((string)value, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed))
-					return parsed;
-			}
-			return (int)AsDouble(value);
 		}
 
 		static double AsDouble(object value)
@@ -179,8 +166,6 @@ namespace WyrmTale
 		{
 			if (value == null || value is string || value is bool || value is JSON)
 				return value;
-			if (value is Enum)
-				return value.ToString();
 			if (value is IEnumerable)
 			{
 				List<object> items = new List<object>();
@@ -190,6 +175,7 @@ namespace WyrmTale
 				}
 				return items.ToArray();
 			}
+			// Numbers are kept; anything else (an enum, for one) is written as its ToString text.
 			if (value.GetType().IsPrimitive || value is decimal)
 				return value;
 			return value.ToString();
