@@ -2,8 +2,9 @@
 // A JSON object: fields set by key (int, float, string, bool, enum, JSON, arrays and lists of these),
 // read back as string, int, float, bool, nested object or typed array, and parsed from / written to text
 // with System.Text.Json. A missing key (or a JSON null) reads as "", 0, 0f, false, an empty JSON and an
-// empty array; text that does not parse as an object leaves no fields and logs a warning.
-// It does not keep number formatting or key order of the text it parsed, and writes enums by name.
+// empty array; a number stored as text reads as a number, and ToInt truncates. Text that does not parse
+// as an object leaves no fields and logs a warning. Enums are written by name. The text's number formats,
+// spacing and comments are not kept.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -114,12 +115,8 @@ namespace WyrmTale
 				return (int)AsDouble(value);
 			if (type == typeof(float))
 				return (float)AsDouble(value);
-			if (type == typeof(double))
-				return AsDouble(value);
 			if (type == typeof(bool))
 				return AsBool(value);
-			if (type == typeof(object))
-				return value;
 			return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 		}
 
@@ -176,7 +173,7 @@ namespace WyrmTale
 				return items.ToArray();
 			}
 			// Numbers are kept; anything else (an enum, for one) is written as its ToString text.
-			if (value.GetType().IsPrimitive || value is decimal)
+			if (value.GetType().IsPrimitive)
 				return value;
 			return value.ToString();
 		}
@@ -262,12 +259,6 @@ namespace WyrmTale
 				writer.WriteNumberValue((float)value);
 			else if (value is double)
 				writer.WriteNumberValue((double)value);
-			else if (value is decimal)
-				writer.WriteNumberValue((decimal)value);
-			else if (value is ulong)
-				writer.WriteNumberValue((ulong)value);
-			else if (value is char)
-				writer.WriteStringValue(value.ToString());
 			else
 				writer.WriteNumberValue(System.Convert.ToInt64(value, CultureInfo.InvariantCulture));
 		}
