@@ -60,6 +60,11 @@ public class MenuScreen_Login : MenuScreen {
 		Singleton<GameDataManager>.Instance.LoadAndSyncAllData();
 		// The asset bundle versions, CRCs and dependencies were just synchronised with the files.
 		AssetBundleLoader.Instance.LoadAndSyncFiles();
+		// A new player has no cards yet: his first deck is given on the server, then saved in his profile.
+		if(Singleton<GameDataManager>.Instance.PlayerData.CardCollection.Count == 0) {
+			Singleton<GameDataManager>.Instance.InitPlayerCardCollection(() => Singleton<BelviniaManager>.Instance.UpdatePlayerCardCollection(PreloadScenes, LoginError), LoginError);
+			return;
+		}
 		PreloadScenes();
 	}
 

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game started as the start (example/) starts it: the engine reset in a fresh folder, the server
+/// stand-in, the boot scene and "Main" of BootScene, and the real login chain of a new anonymous player
+/// whose name is typed when the game asks for it. StartAtHub returns when the hub is the current screen.
+/// </summary>
+public sealed class GameHarness : IDisposable
+{
+	public const string PlayerName = "Rider";
+
+	public GameServer Server { get; private set; }
+
+	public MenusScreensManager Screens { get { return BootScene.Screens; } }
+
+	public static GameHarness StartAtHub()
+	{
+		EngineLoop.LogToConsole = false;
+		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness game = new GameHarness();
+		game.Server = GameServer.Start(Path.Combine(AppContext.BaseDirectory, "Resources", "Data"));
+		try
+		{
+			BootScene.Load(game.Server.BaseUrl);
+			Assert.True(game.RunUntil(() => BootScene.LoginEnded(PlayerName)), "The login chain did not end");
+			Assert.True(BootScene.HubOpened, "The login chain stopped on an error popup: " + BootScene.Notification.Message.text);
+		}
+		catch
+		{
+			game.Dispose();
+			throw;
+		}
+		return game;
+	}
+
+	/// <summary>Runs frames until done() or maxFrames; returns done().</summary>
+	public bool RunUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		return EngineLoop.RunUntil(done, maxFrames);
+	}
+
+	public void Frames(int n)
+	{
+		EngineLoop.RunFrames(n);
+	}
+
+	/// <summary>Opens the screen by name, as the game's buttons do, and runs until it is the current screen.</summary>
+	public void OpenScreen(MenuScreenType screenName)
+	{
+		Screens.OpenScreenWithName(screenName);
+		Assert.True(RunUntil(() => Screens.ActualScreen == screenName && !Screens.IsInTransition()), screenName + " did not open");
+	}
+
+	public void Dispose()
+	{
+		Server.Stop();
+	}
+}
