@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SoloJobsTests
+{
+	// ---------------------------------------------------------------- the player and the screens
+
+	/// <summary>
+	/// A logged-in player at the hub who has gone through the tutorial (the game's own end of it: the
+	/// progress saved, the reward card and gems), with the solo screens' loaders in "Main".
+	/// </summary>
+	private static readonly List<string> exceptions = new List<string>();
+
+	private static GameHarness StartSolo()
+	{
+		GameHarness game = GameHarness.StartAtHub();
+		exceptions.Clear();
+		EngineLoop.LogHook = (type, message) =>
+		{
+			if (Environment.GetEnvironmentVariable("SOLO_LOG") != null && (type != "Log" || Environment.GetEnvironmentVariable("SOLO_LOG") == "all")) System.IO.File.AppendAllText("/tmp/solo.log", type + ": " + message + "\n");
+			if (type == "Exception")
+			{
+				exceptions.Add(message);
+			}
+		};
+		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
+		player.TutorialProgression = (int)PlayerData.TutorialState.Done;
+		Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+		SoloScenes.AddLoaders(game.Screens);
+		return game;
+	}
+
+	/// <summary>The lane that the race carousel shows for the race at that index.</summary>
+	private static RaceSelectionLane Lane(RaceSelectionController races, int index)
+	{
+		return races.carousel.carouselArray[index].GetComponent<RaceSelectionLane>();
+	}
+
+	/// <summary>The player's swipe on a carousel: a drag of that speed, then the release.</summary>
+	private static void Swipe(GameHarness game, Carousel carousel, float speed)
+	{
+		carousel.OnDragBeginEvent();
+		carousel.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0f, speed) });
+		game.Frames(1);
+		carousel.OnDragEndEvent();
+		game.Frames(30);
+	}
+
+	[Fact]
+	public void RaceSelectionShowsTheReachedRaceOpenAndGoesToTheStagesOfTheChosenOne()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+
+			// A new player has reached the first race only: it is open, the next one locked.
+			Text raceName = UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay;
+			Assert.True(Lane(races, 0).centerElement.activeSelf);
+			Assert.False(Lane(races, 0).locker.activeSelf);
+			Assert.Equal("0", Lane(races, 0).score.text);
+			Assert.Equal("/15", Lane(races, 0).maxScore.text);
+			Assert.True(Lane(races, 1).locker.activeSelf);
+			Assert.False(Lane(races, 1).centerElement.activeSelf);
+			Assert.Equal("Coast Classic", raceName.text);
+
+			// The locked race can be looked at, not chosen.
+			Swipe(game, races.carousel, -60f);
+			Assert.Equal("Valley Tour", raceName.text);
+			races.OnSelectButtonClick();
+			game.Frames(10);
+			Assert.Equal(MenuScreenType.SoloMode, game.Screens.ActualScreen);
+
+			Swipe(game, races.carousel, 60f);
+			Assert.Equal("Coast Classic", raceName.text);
+			races.OnSelectButtonClick();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloModeStageSelection && !game.Screens.IsInTransition()));
+			Assert.Same(data.Races[0], data.SelectedRace);
+			game.Frames(100);
+			Assert.Empty(exceptions);
+		}
+	}
+}
+
+/// <summary>
+/// What the solo screens' additive scenes hold for the code that runs on them (scenes are not written):
+/// the race selection, the stage selection and the results, each in its own scene with its loader in
+/// "Main"; the trial's screen and scenes are TrialScenes'.
+/// </summary>
+public static class SoloScenes
+{
+	public static void AddLoaders(MenusScreensManager screens)
+	{
+		BootScene.AddScreenLoader(screens, MenuScreenType.SoloMode, "SoloMode_Additive", BuildRaceSelection);
+		BootScene.AddScreenLoader(screens, MenuScreenType.SoloModeStageSelection, "SoloModeStageSelection_Additive", BuildStageSelection);
+		TrialScenes.AddTrialGameplay(screens);
+		BootScene.AddScreenLoader(screens, MenuScreenType.SoloResult, "SoloResult_Additive", BuildResults);
+	}
+
+	public static T Add<T>(string name, Transform parent) where T : Component
+	{
+		return BootScene.Add<T>(name, parent);
+	}
+
+	public static RectTransform Rect(string name, Transform parent)
+	{
+		return Add<RectTransform>(name, parent);
+	}
+
+	/// <summary>A UI object that its code animates with a TweenForUi.</summary>
+	public static TweenForUi Tween(string name, Transform parent)
+	{
+		return Rect(name, parent).gameObject.AddComponent<TweenForUi>();
+	}
+
+	/// <summary>A Text under its own parent (the code hides the parent).</summary>
+	public static Text Label(string name, Transform parent)
+	{
+		return Add<Text>(name, Rect(name + " box", parent));
+	}
+
+	/// <summary>The race selection: the globe, the carousel of races, its bars and buttons.</summary>
+	private static void BuildRaceSelection()
+	{
+		RectTransform root = Rect("Solo mode", null);
+		MenuScreen_SoloMode screen = root.gameObject.AddComponent<MenuScreen_SoloMode>();
+		RaceSelectionController controller = root.gameObject.AddComponent<RaceSelectionController>();
+		screen.screenName = MenuScreenType.SoloMode;
+		screen.worldGlobe = new GameObject("Globe");
+		screen.worldGlobe.transform.SetParent(root, false);
+		controller.earth = Add<CameraEarthViewRotation>("Globe camera", screen.worldGlobe.transform);
+		controller.earth.earthCamera = controller.earth.gameObject.AddComponent<Camera>();
+		screen.selectionTrail = new GameObject("Selection trail");
+		screen.raceNameDisplay = Label("Race name", root);
+		screen.lineStartingPoint = new GameObject("Line start").transform;
+		screen.lineEndingPoint = new GameObject("Line end").transform;
+
+		GameObject lane = EngineLoop.Prefab("Race lane");
+		lane.AddComponent<RectTransform>();
+		RaceSelectionLane raceLane = lane.AddComponent<RaceSelectionLane>();
+		raceLane.raceName = Add<Text>("Name", lane.transform);
+		raceLane.maxScore = Add<Text>("Max score", lane.transform);
+		raceLane.score = Add<Text>("Score", lane.transform);
+		raceLane.ClockTimer = Add<Text>("Clock", lane.transform);
+		raceLane.progressBar = Add<Image>("Progress", lane.transform);
+		raceLane.friendProfilePicture = Add<Image>("Friend", lane.transform);
+		raceLane.FriendProfilePictureDownloadable = raceLane.friendProfilePicture.gameObject.AddComponent<ImageDownloadable>();
+		raceLane.shiningEffect = Add<Image>("Shine", lane.transform);
+		raceLane.shiningEffect.gameObject.AddComponent<TweenForUi>();
+		raceLane.locker = Tween("Locker", lane.transform).gameObject;
+		raceLane.lockedItems = Tween("Locked items", lane.transform).gameObject;
+		raceLane.centerElement = new GameObject("Center");
+		raceLane.centerElement.transform.SetParent(lane.transform, false);
+
+		RectTransform carouselRoot = Rect("Carousel", root);
+		screen.carousel = controller.carousel = carouselRoot.gameObject.AddComponent<Carousel>();
+		screen.filler = controller.carouselFiller = carouselRoot.gameObject.AddComponent<RaceCarouselFiller>();
+		screen.carousel.carouselFiller = screen.filler;
+		screen.filler.carousel = screen.carousel;
+		screen.filler.LanePrefab = lane;
+
+		controller.trophies = Add<RaceSelectionTrophyBar>("Trophies", root);
+		controller.trophies.bronze = Add<Text>("Bronze", controller.trophies.transform);
+		controller.trophies.silver = Add<Text>("Silver", controller.trophies.transform);
+		controller.trophies.gold = Add<Text>("Gold", controller.trophies.transform);
+		controller.unlockBar = Add<RaceSelectionTopBarUnlock>("Unlock bar", root);
+		controller.unlockBar.waitTime = Add<Text>("Wait", controller.unlockBar.transform);
+		controller.unlockBar.friendToInvite = Add<Text>("Invite", controller.unlockBar.transform);
+		controller.topBar = Add<RaceSelectionTopBarController>("Top bar", root);
+		controller.topBar.TrophyBar = Tween("Trophy bar", controller.topBar.transform).gameObject;
+		controller.topBar.UnlockBar = Tween("Unlock bar", controller.topBar.transform).gameObject;
+		controller.topBar.LockedBar = Tween("Locked bar", controller.topBar.transform).gameObject;
+		RaceSelectionBotBarController bottom = controller.botBar = Add<RaceSelectionBotBarController>("Bottom bar", root);
+		bottom.LockedButtonTween = Tween("Locked buttons", bottom.transform);
+		bottom.lockedButtons = bottom.LockedButtonTween.gameObject;
+		bottom.SelectButtonTween = Tween("Select button", bottom.transform);
+		bottom.selectButton = bottom.SelectButtonTween.gameObject;
+		bottom.inviteButton = Rect("Invite button", bottom.lockedButtons.transform).gameObject;
+		bottom.payButton = Rect("Pay button", bottom.lockedButtons.transform).gameObject;
+		bottom.IapUnlockButtonText = Add<Text>("Unlock price", bottom.payButton.transform);
+		bottom.PointingHand = Rect("Hand", bottom.payButton.transform).gameObject;
+	}
+
+	/// <summary>The stage selection: the race's map, the carousel of stages, the trophies and Play.</summary>
+	private static void BuildStageSelection()
+	{
+		RectTransform root = Rect("Stage selection", null);
+		StageSelectionController screen = root.gameObject.AddComponent<StageSelectionController>();
+		screen.screenName = MenuScreenType.SoloModeStageSelection;
+		screen.bronze = Add<Text>("Bronze", root);
+		screen.silver = Add<Text>("Silver", root);
+		screen.gold = Add<Text>("Gold", root);
+		screen.stars = Add<Text>("Stars", root);
+		screen.PlayButton = Rect("Play", root).gameObject;
+		screen.StageNameToDisplay = Label("Stage name", root);
+		screen.MapObjects = new GameObject("Map objects");
+		screen.MapObjects.transform.SetParent(root, false);
+		screen.MapPlane = Add<Renderer>("Map", screen.MapObjects.transform).gameObject;
+		screen.MapCamera = new GameObject("Map camera");
+		screen.MapCamera.transform.SetParent(screen.MapObjects.transform, false);
+		Add<Camera>("Camera", screen.MapCamera.transform);
+		screen.lineStartingPoint = new GameObject("Line start").transform;
+		screen.lineEndingPoint = new GameObject("Line end").transform;
+
+		GameObject lane = EngineLoop.Prefab("Stage lane");
+		lane.AddComponent<RectTransform>();
+		StageSelectionLane stageLane = lane.AddComponent<StageSelectionLane>();
+		stageLane.stars = Rect("Stars", lane.transform).gameObject;
+		stageLane.Stars = stageLane.stars.AddComponent<MultipleImageFiller>();
+		for (int i = 0; i < 5; i++)
+		{
+			stageLane.Stars.images.Add(Add<Image>("Star " + (i + 1), stageLane.stars.transform));
+		}
+		stageLane.lockedItems = Rect("Locked items", lane.transform).gameObject;
+		stageLane.starsToUnlockText = Add<Text>("Stars to unlock", stageLane.lockedItems.transform);
+		stageLane.friendImage = Add<Image>("Friend", lane.transform);
+		stageLane.FriendImageDownloadable = stageLane.friendImage.gameObject.AddComponent<ImageDownloadable>();
+		stageLane.shiningEffect = Add<Image>("Shine", lane.transform);
+		stageLane.shiningEffect.gameObject.AddComponent<TweenForUi>();
+		stageLane.stageName = Add<Text>("Name", lane.transform);
+		stageLane.stageID = Add<Text>("Number", lane.transform);
+		stageLane.CupImage = Add<Image>("Cup", lane.transform);
+
+		RectTransform carouselRoot = Rect("Carousel", root);
+		screen.carousel = carouselRoot.gameObject.AddComponent<Carousel>();
+		screen.carouselFiller = carouselRoot.gameObject.AddComponent<StageSelectionCarouselFiller>();
+		screen.carousel.carouselFiller = screen.carouselFiller;
+		screen.carouselFiller.carousel = screen.carousel;
+		screen.carouselFiller.LanePrefab = lane;
+	}
+
+	private static void BuildResults()
+	{
+	}
+}
