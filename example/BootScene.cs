@@ -70,7 +70,7 @@ public static class BootScene
 	/// </summary>
 	public static MenusScreensManager BuildMain(MenuScreenType screenAtStart)
 	{
-		new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+		new GameObject("Main Camera").AddComponent<Camera>();
 		RectTransform canvas = Add<RectTransform>("Canvas", null);
 		MenusScreensManager screens = Add<MenusScreensManager>("Screens", canvas);
 		screens.screensLayer = Add<RectTransform>("Screens layer", canvas);

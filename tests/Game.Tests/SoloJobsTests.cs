@@ -85,6 +85,52 @@ public class SoloJobsTests
 			Assert.Empty(exceptions);
 		}
 	}
+
+	[Fact]
+	public void AWholeSoloTrialRunsFromTheStageSelectionToTheSavedResults()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+			StageSelectionController stages = UnityEngine.Object.FindObjectOfType<StageSelectionController>();
+			stages.PlayButtonClicked();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			FriendView friend = null;
+			Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
+			friend.ActionButtonClicked();
+			GameplayIntroScreen intro = null;
+			Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<GameplayIntroScreen>()) != null && intro.PlayButton.interactable));
+			intro.PlayButtonClicked();
+			TrialController trial = TrialController.Instance;
+			int battles = trial.GetCardBattleConfigurationsCount();
+			for (int i = 0; i < battles; i++)
+			{
+				CardBattleController battle = null;
+				Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && BattleState(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE), "battle " + i);
+				CardRepresentationForBattle card = new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend }.First(c => c.cardDataForTrial.IsUsable());
+				card.OnPointerClick(null);
+				Assert.True(game.RunUntil(() => BattleState(battle) == CardBattleController.BattleState.BATTLE_END || CriticalMoment() != null), "battle end " + i);
+				CriticalMomentController moment = CriticalMoment();
+				if (moment != null)
+				{
+					Assert.True(game.RunUntil(() => moment.IsSequenceDone(), 5000), "sprint " + i);
+				}
+			}
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloResult && !game.Screens.IsInTransition(), 5000));
+			Assert.Empty(exceptions);
+		}
+	}
+
+	private static CardBattleController.BattleState BattleState(CardBattleController battle)
+	{
+		return (CardBattleController.BattleState)typeof(CardBattleController).GetField("battleState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(battle);
+	}
+
+	private static CriticalMomentController CriticalMoment()
+	{
+		return UnityEngine.Object.FindObjectOfType<CriticalMomentController>();
+	}
 }
 
 /// <summary>
