@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -86,6 +88,118 @@ public class SoloJobsTests
 		}
 	}
 
+	/// <summary>
+	/// The player's race progression as the game saves it: the farthest race reached, and when its
+	/// unlocking started (daysAgo), or none.
+	/// </summary>
+	private static void SaveRaceProgression(GameHarness game, int maxRaceId, double? daysAgo)
+	{
+		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
+		player.MaxRaceId = maxRaceId;
+		player.StartUnlockDate = daysAgo.HasValue ? ServerTime.Now.AddDays(-daysAgo.Value) : DateTime.MinValue;
+		string saved = player.RaceProgressionToServerString();
+		Singleton<BelviniaManager>.Instance.UpdatePlayerRaceProgression();
+		Assert.True(game.RunUntil(() => player.GetCurrentServerRaceProgressionString() == saved));
+	}
+
+	/// <summary>The player's profile properties and inventory as the server keeps them.</summary>
+	private static JsonNode Saved(GameHarness game, string what)
+	{
+		using (HttpClient http = new HttpClient { BaseAddress = new Uri(game.Server.BaseUrl) })
+		{
+			string app = Belvinia.Settings.ApplicationID;
+			string id = Singleton<BelviniaManager>.Instance.CurrentProfile.id;
+			http.DefaultRequestHeaders.Add("X-Application-Id", app);
+			http.DefaultRequestHeaders.Add("X-Session-Token", Belvinia.Services.SessionsService.Instance.CurrentSession.token);
+			if (what == "inventory")
+			{
+				return JsonNode.Parse(http.GetStringAsync("profiles/" + app + "/" + id + "/inventory").Result);
+			}
+			string criteria = Uri.EscapeDataString("{\"filters\":{\"id\":{\"value\":[\"" + id + "\"]}}}");
+			return JsonNode.Parse(http.GetStringAsync("profiles/" + app + "?criteria=" + criteria).Result)[0]["properties"][what];
+		}
+	}
+
+	[Fact]
+	public void TheReachedRaceWaitsItsDaysAndItsFirstUnlockIsFree()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 1, 1.0);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+
+			// The race reached a day ago waits one day more (raceUnlockWaitDays 2): the carousel shows it.
+			Assert.Equal("Valley Tour", UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay.text);
+			Assert.True(data.Races[1].Locked);
+			Assert.True(Lane(races, 1).lockedItems.activeSelf);
+			Assert.Equal("1d", Lane(races, 1).ClockTimer.text);
+			Assert.Equal("Wait 1 days or invite friends", races.unlockBar.waitTime.text);
+			Assert.True(races.topBar.UnlockBar.activeSelf);
+			Assert.Equal("Unlock now: free", races.botBar.IapUnlockButtonText.text);
+			Assert.True(races.botBar.PointingHand.activeSelf);
+
+			// The first unlock is offered: the race opens at once and the server keeps it.
+			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
+			Assert.True(game.RunUntil(() => !data.Races[1].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			game.Frames(5);
+			Assert.True(Lane(races, 1).centerElement.activeSelf);
+			Assert.Equal("1_00010101000000", (string)Saved(game, "RacesProgression"));
+			Assert.Empty(exceptions);
+		}
+	}
+
+	[Fact]
+	public void AReachedRaceOpensWhenItsWaitIsOverOrWithAnUnlockToken()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 1, 2.1);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			Assert.True(game.RunUntil(() => (string)Saved(game, "RacesProgression") == "1_00010101000000", 50));
+			Assert.False(data.Races[1].Locked);
+
+			// The next race reached an hour ago, and a race unlock token bought earlier: showing the
+			// race selection uses the token up.
+			game.OpenScreen(MenuScreenType.HubMain);
+			SaveRaceProgression(game, 2, 1.0 / 24);
+			Belvinia.Entities.Inventory.ItemsCollection token = new Belvinia.Entities.Inventory.ItemsCollection();
+			token["C_RACE_UNLOCK_TOKEN"] = 1;
+			Singleton<BelviniaManager>.Instance.AddItemsToMyInventory(token);
+			Assert.True(game.RunUntil(() => Singleton<BelviniaManager>.Instance.CurrentInventory.ContainsKey("C_RACE_UNLOCK_TOKEN")));
+			Assert.True(data.Races[2].Locked);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			Assert.True(game.RunUntil(() => !data.Races[2].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.Equal(0u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_RACE_UNLOCK_TOKEN"]);
+			Assert.Equal("2_00010101000000", (string)Saved(game, "RacesProgression"));
+			Assert.Empty(exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnUnlockByPurchaseStaysUnpaid()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 2, 1.0);
+			string saved = data.PlayerData.RaceProgressionToServerString();
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+			Assert.False(races.botBar.PointingHand.activeSelf);
+
+			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
+			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
+			Assert.Equal(Localization.Get("IAP_FAILED_TITLE"), BootScene.Notification.Title.text);
+			Assert.True(data.Races[2].Locked);
+			Assert.Equal(saved, (string)Saved(game, "RacesProgression"));
+			Assert.Null(Saved(game, "inventory")["C_RACE_UNLOCK_TOKEN"]);
+			Assert.Empty(exceptions);
+		}
+	}
+
 	[Fact]
 	public void AWholeSoloTrialRunsFromTheStageSelectionToTheSavedResults()
 	{
@@ -118,6 +232,16 @@ public class SoloJobsTests
 				}
 			}
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloResult && !game.Screens.IsInTransition(), 5000));
+			GameplayTrialEndScreen results = UnityEngine.Object.FindObjectOfType<GameplayTrialEndScreen>();
+			System.IO.File.AppendAllText("/tmp/solo.log", string.Format("DBG battle {0} actions {1} rank {2} final {3} total {4} teamRank {5} initial {6} stars {7} progression {8} coins {9} gachas {10} {11}\n",
+				data.ScoreBattle, data.ScoreActions, data.ScoreRank, data.ScoreFinal, data.ScoreTotal, data.TeamRank, data.InitialTeamRank, data.PlayerData.StarsForStage(0), data.PlayerData.GetCurrentServerStageProgressionString(),
+				results.subScreen2_coinsRewardLabel.text, results.subScreen2_gatchaRewardLabel.text, string.Join(",", trial.LCriticalMomentResult)));
+			Assert.True(game.RunUntil(() => results.ContinueButtonTween.gameObject.activeSelf));
+			results.FirstContinueButtonClicked();
+			game.Frames(100);
+			results.ContinueButtonClicked();
+			Assert.True(game.RunUntil(() => !game.Screens.IsInTransition() && game.Screens.ActualScreen != MenuScreenType.SoloResult));
+			System.IO.File.AppendAllText("/tmp/solo.log", "DBG " + game.Screens.ActualScreen + " " + data.PlayerData.GetCoinsCount() + " " + data.PlayerData.GetGachaCount(GachaType.NORMAL_GACHA) + "\n");
 			Assert.Empty(exceptions);
 		}
 	}
@@ -230,6 +354,7 @@ public static class SoloScenes
 		bottom.payButton = Rect("Pay button", bottom.lockedButtons.transform).gameObject;
 		bottom.IapUnlockButtonText = Add<Text>("Unlock price", bottom.payButton.transform);
 		bottom.PointingHand = Rect("Hand", bottom.payButton.transform).gameObject;
+		bottom.PointingHand.SetActive(false);
 	}
 
 	/// <summary>The stage selection: the race's map, the carousel of stages, the trophies and Play.</summary>
@@ -280,7 +405,63 @@ public static class SoloScenes
 		screen.carouselFiller.LanePrefab = lane;
 	}
 
+	/// <summary>
+	/// The results: the stage's name and images, the scores, the stars, the rewards, the friends'
+	/// leaderboard rows, the share / add-as-favourite / continue buttons and the two sub-screens' tweens.
+	/// </summary>
 	private static void BuildResults()
 	{
+		RectTransform root = Rect("Results", null);
+		GameplayTrialEndScreen screen = root.gameObject.AddComponent<GameplayTrialEndScreen>();
+		screen.screenName = MenuScreenType.SoloResult;
+		screen.TopImage = Add<Image>("Top image", root);
+		screen.BottomImage = Add<Image>("Bottom image", root);
+		screen.TrialName = Add<Text>("Stage", root);
+		screen.ResultText = Add<Text>("Result", root);
+		screen.ScoreContinueButton = Add<Button>("Score continue", root);
+
+		RectTransform scores = Rect("Sub-screen 1", root);
+		screen.subScreen1_scoreBattleLabel = Add<Text>("Battles", scores);
+		screen.subScreen1_scoreActionsLabel = Add<Text>("Actions", scores);
+		screen.subScreen1_scoreRankLabel = Add<Text>("Rank", scores);
+		screen.subScreen1_scoreTotalLabel = Add<Text>("Total", scores);
+		screen.subScreen1_TweenAnimation = scores.gameObject.AddComponent<TweenParallel>();
+		screen.subScreen1_TweenAnimation.tweens.Add(Tween("Scores panel", scores));
+		screen.starsImageFiller = Add<MultipleImageFiller>("Stars", root);
+		for (int i = 0; i < 5; i++)
+		{
+			screen.starsImageFiller.images.Add(Add<Image>("Star " + (i + 1), screen.starsImageFiller.transform));
+		}
+		screen.ContinueButtonTween = Tween("Continue tween", root);
+
+		RectTransform rewards = Rect("Sub-screen 2", root);
+		screen.subScreen2_TweenAnimation = rewards.gameObject.AddComponent<TweenParallel>();
+		screen.subScreen2_TweenAnimation.tweens.Add(Tween("Rewards panel", rewards));
+		screen.subScreen2_scoreAtTopLabel = Add<Text>("Score", rewards);
+		screen.subScreen2_coinsRewardLabel = Add<Text>("Coins", rewards);
+		screen.subScreen2_gatchaRewardLabel = Add<Text>("Gacha", rewards);
+		screen.subScreen2_gachaIcon = Add<Image>("Gacha icon", rewards);
+		screen.subScreen2_shareRewardLabel = Add<Text>("Share reward", rewards);
+		screen.FriendUsedName = Add<Text>("Friend", rewards);
+		screen.FriendUsedProfilPicture = Add<Image>("Friend picture", rewards);
+		screen.FriendImageDonwloadable = screen.FriendUsedProfilPicture.gameObject.AddComponent<ImageDownloadable>();
+		screen.IgnoreButton = Rect("Ignore", rewards).gameObject;
+		screen.ConnectButton = Rect("Connect", rewards).gameObject;
+		screen.ShareButton = Rect("Share", rewards).gameObject;
+		screen.ShareButtonText = Add<Text>("Share text", screen.ShareButton.transform);
+		screen.AddAsFavoriteButtonText = Add<Text>("Favourite text", screen.ShareButton.transform);
+		screen.ShareCoinsIcon = Rect("Share coins", rewards).gameObject;
+		screen.ContinueButton = Rect("Continue", rewards).gameObject;
+		screen.friendLeaderboardContentList = new RectTransform[5];
+		for (int i = 0; i < 5; i++)
+		{
+			screen.friendLeaderboardContentList[i] = Rect("Row " + (i + 1), rewards);
+		}
+		GameObject line = TrialScenes.UiPrefab("Leaderboard line");
+		GameplayTrialEndLeaderboardLine row = line.AddComponent<GameplayTrialEndLeaderboardLine>();
+		row.rankLabel = Add<Text>("Rank", line.transform);
+		row.playerNameLabel = Add<Text>("Name", line.transform);
+		row.playerScoreLabel = Add<Text>("Score", line.transform);
+		screen.leaderboardEntryPrefab = line;
 	}
 }

@@ -40,7 +40,7 @@ public class StaticDataTests
 		Assert.Equal("SprintExpertise", card.SkillName);
 		Assert.Equal(8f, card.SkillStat);
 
-		Assert.Equal(2, data.Races.Count);
+		Assert.Equal(3, data.Races.Count);
 		Assert.True(data.Races[1].RaceStaticData.Locked);
 		Assert.Equal("Criterium", data.Races[0].RaceStaticData.RaceImage);
 		Assert.Equal(new Vector2(-2.5f, 46.5f), data.Races[0].RaceStaticData.TopLeftMap);
