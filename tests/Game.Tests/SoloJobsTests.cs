@@ -31,7 +31,7 @@ public class SoloJobsTests
 		};
 		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
 		player.TutorialProgression = (int)PlayerData.TutorialState.Done;
-		Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+		Assert.True(game.RunUntil(() => player.GetGemsCount() == 50 && MenusPopupsManager.Instance.CurrentMenuPopup() == null && !MenusPopupsManager.Instance.IsInTransition()));
 		SoloScenes.AddLoaders(game.Screens);
 		return game;
 	}
@@ -50,6 +50,16 @@ public class SoloJobsTests
 		game.Frames(1);
 		carousel.OnDragEndEvent();
 		game.Frames(30);
+	}
+
+	/// <summary>
+	/// The end of a test: the requests still in flight answered (so that none reaches the next test's
+	/// game), and no exception thrown by the game's code.
+	/// </summary>
+	private static void Settle(GameHarness game)
+	{
+		game.Frames(30);
+		Assert.Empty(exceptions);
 	}
 
 	[Fact]
@@ -72,19 +82,19 @@ public class SoloJobsTests
 			Assert.Equal("Coast Classic", raceName.text);
 
 			// The locked race can be looked at, not chosen.
-			Swipe(game, races.carousel, -60f);
+			Swipe(game, races.carousel, -30f);
 			Assert.Equal("Valley Tour", raceName.text);
 			races.OnSelectButtonClick();
 			game.Frames(10);
 			Assert.Equal(MenuScreenType.SoloMode, game.Screens.ActualScreen);
 
-			Swipe(game, races.carousel, 60f);
+			Swipe(game, races.carousel, 30f);
 			Assert.Equal("Coast Classic", raceName.text);
 			races.OnSelectButtonClick();
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloModeStageSelection && !game.Screens.IsInTransition()));
 			Assert.Same(data.Races[0], data.SelectedRace);
 			game.Frames(100);
-			Assert.Empty(exceptions);
+			Settle(game);
 		}
 	}
 
@@ -113,7 +123,7 @@ public class SoloJobsTests
 			http.DefaultRequestHeaders.Add("X-Session-Token", Belvinia.Services.SessionsService.Instance.CurrentSession.token);
 			if (what == "inventory")
 			{
-				return JsonNode.Parse(http.GetStringAsync("profiles/" + app + "/" + id + "/inventory").Result);
+				return JsonNode.Parse(http.GetStringAsync("profiles/" + app + "/" + id + "/inventory").Result)["items"];
 			}
 			string criteria = Uri.EscapeDataString("{\"filters\":{\"id\":{\"value\":[\"" + id + "\"]}}}");
 			return JsonNode.Parse(http.GetStringAsync("profiles/" + app + "?criteria=" + criteria).Result)[0]["properties"][what];
@@ -142,11 +152,11 @@ public class SoloJobsTests
 
 			// The first unlock is offered: the race opens at once and the server keeps it.
 			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
-			Assert.True(game.RunUntil(() => !data.Races[1].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
-			game.Frames(5);
+			Assert.True(game.RunUntil(() => data.PlayerData.GetCurrentServerRaceProgressionString() == "1_00010101000000" && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.False(data.Races[1].Locked);
 			Assert.True(Lane(races, 1).centerElement.activeSelf);
 			Assert.Equal("1_00010101000000", (string)Saved(game, "RacesProgression"));
-			Assert.Empty(exceptions);
+			Settle(game);
 		}
 	}
 
@@ -174,7 +184,7 @@ public class SoloJobsTests
 			Assert.True(game.RunUntil(() => !data.Races[2].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
 			Assert.Equal(0u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_RACE_UNLOCK_TOKEN"]);
 			Assert.Equal("2_00010101000000", (string)Saved(game, "RacesProgression"));
-			Assert.Empty(exceptions);
+			Settle(game);
 		}
 	}
 
@@ -196,7 +206,85 @@ public class SoloJobsTests
 			Assert.True(data.Races[2].Locked);
 			Assert.Equal(saved, (string)Saved(game, "RacesProgression"));
 			Assert.Null(Saved(game, "inventory")["C_RACE_UNLOCK_TOKEN"]);
-			Assert.Empty(exceptions);
+			Settle(game);
+		}
+	}
+
+	/// <summary>The player's scores on a stage as the game saves them (best and progression score).</summary>
+	private static void SaveStageScore(GameHarness game, int stageId, int score)
+	{
+		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
+		player.SetBestScoreForStage(score, stageId);
+		player.SetProgressionScoreForStage(score, stageId);
+		string saved = player.StageProgressionToServerString();
+		Singleton<BelviniaManager>.Instance.UpdatePlayerStageProgression();
+		Assert.True(game.RunUntil(() => player.GetCurrentServerStageProgressionString() == saved));
+	}
+
+	private static StageSelectionLane StageLane(StageSelectionController stages, int index)
+	{
+		return stages.carousel.carouselArray[index].GetComponent<StageSelectionLane>();
+	}
+
+	[Fact]
+	public void StageSelectionOpensTheStagesWhoseStarsAreReachedAndPlaySpendsTheEnergyForTheTrial()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveStageScore(game, 0, 50000);
+			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+			StageSelectionController stages = UnityEngine.Object.FindObjectOfType<StageSelectionController>();
+
+			// Two stars on the first stage open the second (1 star needed), not the third (3 needed).
+			Assert.Equal("x2", stages.stars.text);
+			Assert.Equal(new[] { 1f, 1f, 0f, 0f, 0f }, StageLane(stages, 0).Stars.images.Select(i => i.fillAmount));
+			Assert.False(StageLane(stages, 1).lockedItems.activeSelf);
+			Assert.True(StageLane(stages, 2).lockedItems.activeSelf);
+			Assert.Equal("x3", StageLane(stages, 2).starsToUnlockText.text);
+			// The carousel stands on the first stage not played yet.
+			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
+			Assert.True(stages.PlayButton.activeSelf);
+			Swipe(game, stages.carousel, -60f);
+			Assert.Equal("Dune Road", stages.StageNameToDisplay.text);
+			Assert.False(stages.PlayButton.activeSelf);
+			Swipe(game, stages.carousel, 30f);
+			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
+
+			Assert.Equal(30u, data.PlayerData.GetEnergyCount());
+			stages.PlayButtonClicked();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.Same(data.Races[0].Stages[1], data.SelectedStage);
+			Assert.Equal(25u, data.PlayerData.GetEnergyCount());
+			Assert.Equal(25, (int)Saved(game, "inventory")["C_ENERGY"]);
+			Settle(game);
+		}
+	}
+
+	[Fact]
+	public void PlayWithoutEnoughEnergyOffersEnergyForGemsThenOpensTheTrial()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			data.PlayerData.SpendEnergy(26, null, null);
+			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			uint gems = data.PlayerData.GetGemsCount();
+			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+			UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
+
+			// The offer fills the energy up in packs of five, a gem a pack: (30 - 4) / 5 = 5 packs.
+			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
+			Assert.Equal("Not enough energy", BootScene.Notification.Title.text);
+			Assert.Equal("Buy 25 energy for 5 gems?", BootScene.Notification.Message.text);
+			Assert.Equal(MenuScreenType.SoloModeStageSelection, game.Screens.ActualScreen);
+
+			BootScene.Notification.YesButtonClick();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.Equal(gems - 5, data.PlayerData.GetGemsCount());
+			Assert.Equal(24u, data.PlayerData.GetEnergyCount());
+			Assert.Equal(24, (int)Saved(game, "inventory")["C_ENERGY"]);
+			Settle(game);
 		}
 	}
 
@@ -242,7 +330,7 @@ public class SoloJobsTests
 			results.ContinueButtonClicked();
 			Assert.True(game.RunUntil(() => !game.Screens.IsInTransition() && game.Screens.ActualScreen != MenuScreenType.SoloResult));
 			System.IO.File.AppendAllText("/tmp/solo.log", "DBG " + game.Screens.ActualScreen + " " + data.PlayerData.GetCoinsCount() + " " + data.PlayerData.GetGachaCount(GachaType.NORMAL_GACHA) + "\n");
-			Assert.Empty(exceptions);
+			Settle(game);
 		}
 	}
 
