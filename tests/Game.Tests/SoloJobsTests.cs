@@ -288,60 +288,113 @@ public class SoloJobsTests
 		}
 	}
 
+	/// <summary>
+	/// The stage selection's Play on the stage where the carousel stands, then the race's start: the
+	/// first friend of the list picked (its button), and Play on the intro once the map is loaded.
+	/// </summary>
+	private static TrialController PlayStage(GameHarness game)
+	{
+		game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+		UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
+		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+		FriendView friend = null;
+		Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
+		friend.ActionButtonClicked();
+		GameplayIntroScreen intro = null;
+		Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<GameplayIntroScreen>()) != null && intro.PlayButton.interactable));
+		intro.PlayButtonClicked();
+		return TrialController.Instance;
+	}
+
+	private static CardRepresentationForBattle[] PlayerCards(TrialController trial)
+	{
+		return new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend };
+	}
+
+	/// <summary>The card battle once it waits for the player's card.</summary>
+	private static CardBattleController CardChoice(GameHarness game)
+	{
+		CardBattleController battle = null;
+		Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && TrialScenes.State(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE));
+		return battle;
+	}
+
+	/// <summary>
+	/// The player's card played (tapped), then the battle to its end; a sprint on the way is played
+	/// with the taps given (see TrialScenes.PlaySprint). Returns the sprint, or null.
+	/// </summary>
+	private static CriticalMomentController Play(GameHarness game, CardBattleController battle, CardRepresentationForBattle card, string taps)
+	{
+		card.OnPointerClick(null);
+		CriticalMomentController moment = null;
+		Assert.True(game.RunUntil(() => TrialScenes.State(battle) == CardBattleController.BattleState.BATTLE_END || (moment = UnityEngine.Object.FindObjectOfType<CriticalMomentController>()) != null));
+		if (moment != null)
+		{
+			TrialScenes.PlaySprint(game, moment, taps);
+			Assert.True(game.RunUntil(() => TrialScenes.State(battle) == CardBattleController.BattleState.BATTLE_END));
+		}
+		return moment;
+	}
+
 	[Fact]
 	public void AWholeSoloTrialRunsFromTheStageSelectionToTheSavedResults()
 	{
 		using (GameHarness game = StartSolo())
 		{
 			GameDataManager data = Singleton<GameDataManager>.Instance;
-			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
-			StageSelectionController stages = UnityEngine.Object.FindObjectOfType<StageSelectionController>();
-			stages.PlayButtonClicked();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
-			FriendView friend = null;
-			Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
-			friend.ActionButtonClicked();
-			GameplayIntroScreen intro = null;
-			Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<GameplayIntroScreen>()) != null && intro.PlayButton.interactable));
-			intro.PlayButtonClicked();
-			TrialController trial = TrialController.Instance;
-			int battles = trial.GetCardBattleConfigurationsCount();
-			for (int i = 0; i < battles; i++)
+			TrialController trial = PlayStage(game);
+
+			// The stage's file: 40 km, five battles, of which a player with no star plays three, the
+			// mandatory ones, in km order.
+			Assert.Equal(40f, trial.TrialKmLength);
+			Assert.Equal(5, trial.CardBattleConfigurations.Length);
+			Assert.Equal(new[] { 8f, 16f, 38f }, trial.ChallengeToBePlayer.Select(c => c.kmPosition));
+			// The player's four deck cards, the leader first, and the friend's leader card.
+			CardRepresentationForBattle[] cards = PlayerCards(trial);
+			Assert.Equal(data.PlayerData.Deck.Cards.Take(4), cards.Take(4).Select(c => c.cardDataForTrial.GetCardData()));
+			Assert.True(cards[0].cardDataForTrial.IsLeader());
+			Assert.Same(data.PlayerData.SelectedFriend.GetLeaderCard(), cards[4].cardDataForTrial.GetCardData());
+			Assert.Equal(PlayerData.FriendRelation.NPC, data.PlayerData.SelectedFriend.FriendStatus);
+
+			for (int i = 0; i < 3; i++)
 			{
-				CardBattleController battle = null;
-				Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && BattleState(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE), "battle " + i);
-				CardRepresentationForBattle card = new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend }.First(c => c.cardDataForTrial.IsUsable());
-				card.OnPointerClick(null);
-				Assert.True(game.RunUntil(() => BattleState(battle) == CardBattleController.BattleState.BATTLE_END || CriticalMoment() != null), "battle end " + i);
-				CriticalMomentController moment = CriticalMoment();
-				if (moment != null)
+				CardBattleController battle = CardChoice(game);
+				float rank = trial.teamRank;
+				CardRepresentationForBattle card = cards.Where(c => c.cardDataForTrial.IsUsable()).OrderByDescending(c => c.GetSingleStatBattleValue(battle.GetBattleStat())).First();
+				Play(game, battle, card, "GGG");
+				// The team's rank goes up on a win, down on a loss; a draw keeps it.
+				switch (card.cardDataForTrial.GetCardData().CardBattleResult)
 				{
-					Assert.True(game.RunUntil(() => moment.IsSequenceDone(), 5000), "sprint " + i);
+					case CardBattleController.CardBattleResultType.WIN: Assert.True(trial.teamRank < rank || rank == 1); break;
+					case CardBattleController.CardBattleResultType.LOSE: Assert.True(trial.teamRank > rank); break;
+					default: Assert.Equal(rank, trial.teamRank); break;
 				}
+				Assert.False(card.cardDataForTrial.IsUsable());
 			}
+
+			// The trial's end: its scores handed to the results, which add them up.
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloResult && !game.Screens.IsInTransition(), 5000));
+			int total = trial.GetTotalScoreForBattles() + trial.GetTotalScoreForCriticalMoment() + trial.GetScoreForRank(Mathf.RoundToInt(trial.teamRank));
+			Assert.Equal(trial.GetTotalScoreForBattles(), data.ScoreBattle);
+			Assert.Equal(trial.GetTotalScoreForCriticalMoment(), data.ScoreActions);
+			Assert.Equal(total, data.ScoreTotal);
 			GameplayTrialEndScreen results = UnityEngine.Object.FindObjectOfType<GameplayTrialEndScreen>();
-			System.IO.File.AppendAllText("/tmp/solo.log", string.Format("DBG battle {0} actions {1} rank {2} final {3} total {4} teamRank {5} initial {6} stars {7} progression {8} coins {9} gachas {10} {11}\n",
-				data.ScoreBattle, data.ScoreActions, data.ScoreRank, data.ScoreFinal, data.ScoreTotal, data.TeamRank, data.InitialTeamRank, data.PlayerData.StarsForStage(0), data.PlayerData.GetCurrentServerStageProgressionString(),
-				results.subScreen2_coinsRewardLabel.text, results.subScreen2_gatchaRewardLabel.text, string.Join(",", trial.LCriticalMomentResult)));
+			Assert.Equal(total.ToString("### ### ##0"), results.subScreen1_scoreTotalLabel.text);
+			Assert.Equal(data.GetStageStarsForScore(total), data.PlayerData.StarsForStage(0));
+
+			// Past the two sub-screens, back to the stage selection with the rewards and the
+			// stage's score saved on the server.
 			Assert.True(game.RunUntil(() => results.ContinueButtonTween.gameObject.activeSelf));
 			results.FirstContinueButtonClicked();
-			game.Frames(100);
+			Assert.True(game.RunUntil(() => results.ContinueButton.activeSelf));
 			results.ContinueButtonClicked();
-			Assert.True(game.RunUntil(() => !game.Screens.IsInTransition() && game.Screens.ActualScreen != MenuScreenType.SoloResult));
-			System.IO.File.AppendAllText("/tmp/solo.log", "DBG " + game.Screens.ActualScreen + " " + data.PlayerData.GetCoinsCount() + " " + data.PlayerData.GetGachaCount(GachaType.NORMAL_GACHA) + "\n");
+			MenuScreenType next = results.subScreen2_gatchaRewardLabel.text.Trim() == "0 x" ? MenuScreenType.SoloModeStageSelection : MenuScreenType.Gacha;
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == next && !game.Screens.IsInTransition()));
+			Assert.Equal("0_" + total + "_" + total, (string)Saved(game, "StagesProgression"));
+			Assert.Equal(total, data.PlayerData.BestScoreForStage(0));
+			Assert.Equal((int)data.PlayerData.GetCoinsCount(), (int)Saved(game, "inventory")["C_GOLD"]);
 			Settle(game);
 		}
-	}
-
-	private static CardBattleController.BattleState BattleState(CardBattleController battle)
-	{
-		return (CardBattleController.BattleState)typeof(CardBattleController).GetField("battleState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(battle);
-	}
-
-	private static CriticalMomentController CriticalMoment()
-	{
-		return UnityEngine.Object.FindObjectOfType<CriticalMomentController>();
 	}
 }
 
@@ -358,6 +411,7 @@ public static class SoloScenes
 		BootScene.AddScreenLoader(screens, MenuScreenType.SoloModeStageSelection, "SoloModeStageSelection_Additive", BuildStageSelection);
 		TrialScenes.AddTrialGameplay(screens);
 		BootScene.AddScreenLoader(screens, MenuScreenType.SoloResult, "SoloResult_Additive", BuildResults);
+		BootScene.AddScreenLoader(screens, MenuScreenType.Gacha, "Gacha_Additive");
 	}
 
 	public static T Add<T>(string name, Transform parent) where T : Component

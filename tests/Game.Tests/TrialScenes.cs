@@ -495,8 +495,8 @@ public static class TrialScenes
 	}
 
 	/// <summary>
-	/// The sprint minigame's tuning as the prefab holds it: three rounds of 1.5 s on a linear gauge,
-	/// and the foe's chances by the player's lead.
+	/// The sprint minigame's tuning as the prefab holds it: three rounds of 1.5 s on a linear gauge;
+	/// the foe, ahead or level, does not push, and fights back by 2 after each round it is behind.
 	/// </summary>
 	private static GameObject SprintMinigamePrefab()
 	{
@@ -507,8 +507,8 @@ public static class TrialScenes
 		sprint.easingCurves = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) };
 		sprint.enemyBonusProbabilities = new[]
 		{
-			new CriticalMomentSprintMinigame.EnemySprintChance { range = new CriticalMomentSprintMinigame.IntRange(-100, 0), score = new CriticalMomentSprintMinigame.IntRange(1, 3), probability = 0.5f },
-			new CriticalMomentSprintMinigame.EnemySprintChance { range = new CriticalMomentSprintMinigame.IntRange(1, 100), score = new CriticalMomentSprintMinigame.IntRange(2, 4), probability = 0.8f },
+			new CriticalMomentSprintMinigame.EnemySprintChance { range = new CriticalMomentSprintMinigame.IntRange(-100, 0), probability = 0f },
+			new CriticalMomentSprintMinigame.EnemySprintChance { range = new CriticalMomentSprintMinigame.IntRange(1, 100), score = new CriticalMomentSprintMinigame.IntRange(2, 2), probability = 1f },
 		};
 		return prefab;
 	}
@@ -542,6 +542,13 @@ public static class TrialScenes
 		return prefab;
 	}
 
+	// ---------------------------------------------------------------- the player's input
+
+	public static CardBattleController.BattleState State(CardBattleController battle)
+	{
+		return (CardBattleController.BattleState)typeof(CardBattleController).GetField("battleState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(battle);
+	}
+
 	/// <summary>
 	/// The player's tap on the screen during the sprint: what the tap recogniser hands to the minigame
 	/// that listens to it.
@@ -553,5 +560,36 @@ public static class TrialScenes
 		{
 			onTap.DynamicInvoke(new Vector2(Screen.width / 2f, Screen.height / 2f));
 		}
+	}
+
+	private static T Field<T>(object target, string name)
+	{
+		object value = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+		return value is Enum ? (T)(object)value.ToString() : (T)value;
+	}
+
+	/// <summary>
+	/// The sprint played round by round, a letter a round: G taps while the gauge's cursor is in the
+	/// green, O in the first orange part, M (a miss) in the white at its start, T lets the time run
+	/// out. Runs until the minigame is over.
+	/// </summary>
+	public static void PlaySprint(GameHarness game, CriticalMomentController moment, string taps)
+	{
+		CriticalMomentSprintMinigame sprint = null;
+		Xunit.Assert.True(game.RunUntil(() => (sprint = UnityEngine.Object.FindObjectOfType<CriticalMomentSprintMinigame>()) != null));
+		for (int round = 0; round < taps.Length; round++)
+		{
+			CriticalMomentSprintView.GaugePart part = taps[round] == 'G' ? CriticalMomentSprintView.GaugePart.Green
+				: taps[round] == 'O' ? CriticalMomentSprintView.GaugePart.Yellow1 : CriticalMomentSprintView.GaugePart.White1;
+			int done = round;
+			Xunit.Assert.True(game.RunUntil(() => Field<string>(sprint, "accelerateState") == "WaitForPress" && Field<int>(sprint, "currentAcceleration") == done
+				&& moment.view.GetGaugePart(sprint.easingCurves[0].Evaluate(Field<float>(sprint, "accelerateTimer") / sprint.accelerateMoments[0].time)) == part));
+			if (taps[round] != 'T')
+			{
+				Tap(moment);
+			}
+			Xunit.Assert.True(game.RunUntil(() => Field<int>(sprint, "currentAcceleration") > done));
+		}
+		Xunit.Assert.True(game.RunUntil(() => sprint.IsFinished()));
 	}
 }
