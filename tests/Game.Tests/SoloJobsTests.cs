@@ -362,13 +362,11 @@ public class SoloJobsTests
 				float rank = trial.teamRank;
 				CardRepresentationForBattle card = cards.Where(c => c.cardDataForTrial.IsUsable()).OrderByDescending(c => c.GetSingleStatBattleValue(battle.GetBattleStat())).First();
 				Play(game, battle, card, "GGG");
-				// The team's rank goes up on a win, down on a loss; a draw keeps it.
-				switch (card.cardDataForTrial.GetCardData().CardBattleResult)
-				{
-					case CardBattleController.CardBattleResultType.WIN: Assert.True(trial.teamRank < rank || rank == 1); break;
-					case CardBattleController.CardBattleResultType.LOSE: Assert.True(trial.teamRank > rank); break;
-					default: Assert.Equal(rank, trial.teamRank); break;
-				}
+				// The team's rank moves by the step the battle shows, except on a draw.
+				int step = int.Parse(TrialScenes.Field<RectTransform>(battle, "endTextNewRankTransform").Find("End Text - NewRank Value").GetComponent<Text>().text);
+				bool draw = card.cardDataForTrial.GetCardData().CardBattleResult == CardBattleController.CardBattleResultType.DRAW;
+				Assert.Equal(draw ? rank : Mathf.Max(1, Mathf.RoundToInt(rank) - step), trial.teamRank);
+				Assert.Equal(Mathf.RoundToInt(trial.teamRank).ToString(), trial.uiRankLabel.text);
 				Assert.False(card.cardDataForTrial.IsUsable());
 			}
 
@@ -393,6 +391,116 @@ public class SoloJobsTests
 			Assert.Equal("0_" + total + "_" + total, (string)Saved(game, "StagesProgression"));
 			Assert.Equal(total, data.PlayerData.BestScoreForStage(0));
 			Assert.Equal((int)data.PlayerData.GetCoinsCount(), (int)Saved(game, "inventory")["C_GOLD"]);
+			Settle(game);
+		}
+	}
+
+	/// <summary>The player puts that card of the album at that place of the deck.</summary>
+	private static void PutInDeck(int serial, int index)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		CardData card = new CardData(data.GetCardStaticDataFromSerialNumber(serial));
+		data.PlayerData.CardCollection.Add(card);
+		data.SetCardAtIndexInDeck(card, index);
+	}
+
+	/// <summary>The opponent's card that the last battles used (their result is set).</summary>
+	private static CardData FoePlayed(TrialController trial)
+	{
+		return trial.foeCardsDataParent.GetComponentsInChildren<CardDataForTrial>().Select(c => c.GetCardData()).Single(c => c.CardBattleResult != CardBattleController.CardBattleResultType.NONE);
+	}
+
+	[Fact]
+	public void ACardBattleAppliesTheLeadersSkillAndIsWonOnTheMarginOfItsStat()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			// The leader sprints 95 and lends the other riders 8 in the sprint (its leader skill).
+			PutInDeck(76, 0);
+			TrialController trial = PlayStage(game);
+			CardBattleController battle = CardChoice(game);
+			Assert.Equal(CardData.StatType.SPRINTER, battle.GetBattleStat());
+			CardRepresentationForBattle[] cards = PlayerCards(trial);
+			Assert.Equal(95, cards[0].GetSingleStatBattleValue(CardData.StatType.SPRINTER));
+			Assert.Equal(0f, cards[0].cardDataForTrial.SkillBonus_Sprint);
+			foreach (CardRepresentationForBattle card in cards.Skip(1))
+			{
+				CardDataForTrial rider = card.cardDataForTrial;
+				Assert.Equal(8f, rider.SkillBonus_Sprint);
+				Assert.Equal(rider.GetCardData().GetTrueStat(CardData.StatType.SPRINTER) + (int)rider.SkillBonus_AllStats + 8, card.GetSingleStatBattleValue(CardData.StatType.SPRINTER));
+			}
+
+			Play(game, battle, cards[0], "");
+			// No opponent card (46, 29, 29, 31, 32) can beat 95: the AI throws its best or its worst.
+			CardData foe = FoePlayed(trial);
+			int margin = 95 - foe.GetTrueStat(CardData.StatType.SPRINTER);
+			Assert.Contains(foe.StaticData.serialNumber, new[] { 1, 2 });
+			Assert.Equal(CardBattleController.CardBattleResultType.WIN, cards[0].cardDataForTrial.GetCardData().CardBattleResult);
+			Assert.Equal(CardBattleController.CardBattleResultType.LOSE, foe.CardBattleResult);
+			Assert.Empty(trial.LCriticalMomentResult);
+			// A victory's 10000 and the margin; the rank climbs by a full step: 50 / 3 battles, rounded up.
+			Assert.Equal(10000 + margin, trial.GetTotalScoreForBattles());
+			Assert.Equal(33f, trial.teamRank);
+			Assert.False(cards[0].cardDataForTrial.IsUsable());
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// A margin within 20 goes to the sprint. Each round, a tap in the green scores 3 and 1 more a
+	/// green in a row, in the orange 2, elsewhere nothing and the run of greens ends; a round let go
+	/// scores nothing but keeps the run. The foe (the scene's tuning) scores 2 after each round it is
+	/// behind. The points change the margin, the result and the battle's score.
+	/// </summary>
+	[Theory]
+	[InlineData("GGG", 12)]
+	[InlineData("GOG", 9)]
+	[InlineData("GMG", 6)]
+	[InlineData("GTG", 7)]
+	[InlineData("MTM", 0)]
+	public void AMarginWithinTwentyGoesToTheSprintWhosePointsChangeTheBattle(string taps, int points)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			// The deck's best sprinter (54) makes the AI throw its best (46) or its worst (29); the
+			// card played sprints 38, within 20 of both.
+			PutInDeck(1, 0);
+			PutInDeck(5, 1);
+			TrialController trial = PlayStage(game);
+			CardBattleController battle = CardChoice(game);
+			CardRepresentationForBattle card = PlayerCards(trial)[1];
+			int played = card.GetSingleStatBattleValue(CardData.StatType.SPRINTER);
+			CriticalMomentController moment = Play(game, battle, card, taps);
+			Assert.NotNull(moment);
+
+			int margin = played - FoePlayed(trial).GetTrueStat(CardData.StatType.SPRINTER);
+			Assert.Equal(margin, moment.skillDifference);
+			// The player's points after each round (greens in a row: 3, 4, 5...), and the foe's answer.
+			int foe = 0;
+			int sum = 0;
+			int run = 0;
+			foreach (char tap in taps)
+			{
+				sum += tap == 'G' ? 3 + run : tap == 'O' ? 2 : 0;
+				run = tap == 'G' ? run + 1 : tap == 'M' ? 0 : run;
+				foe += margin + sum - foe >= 1 ? 2 : 0;
+			}
+			Assert.Equal(points, sum);
+			Assert.Equal(points, moment.GetPlayerBonus());
+			Assert.Equal(foe, moment.GetEnemyBonus());
+			int final = margin + points - foe;
+			CardBattleController.CardBattleResultType result = final > 0 ? CardBattleController.CardBattleResultType.WIN : final < 0 ? CardBattleController.CardBattleResultType.LOSE : CardBattleController.CardBattleResultType.DRAW;
+			Assert.Equal(result, card.cardDataForTrial.GetCardData().CardBattleResult);
+			if (result == CardBattleController.CardBattleResultType.LOSE)
+			{
+				Assert.Empty(trial.LCriticalMomentResult);
+				Assert.Equal(0, trial.GetTotalScoreForBattles());
+			}
+			else
+			{
+				Assert.Equal(new[] { points }, trial.LCriticalMomentResult);
+				Assert.Equal(10000 + Math.Max(0, final) + 100 * points, trial.GetTotalScoreForBattles());
+			}
 			Settle(game);
 		}
 	}

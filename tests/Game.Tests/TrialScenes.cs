@@ -562,7 +562,8 @@ public static class TrialScenes
 		}
 	}
 
-	private static T Field<T>(object target, string name)
+	/// <summary>A private field of the game's object, read to know what the player sees or when to act.</summary>
+	public static T Field<T>(object target, string name)
 	{
 		object value = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		return value is Enum ? (T)(object)value.ToString() : (T)value;
