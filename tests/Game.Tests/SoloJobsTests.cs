@@ -268,7 +268,7 @@ public class SoloJobsTests
 		{
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 			data.PlayerData.SpendEnergy(26, null, null);
-			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null), "DBG " + data.PlayerData.GetEnergyCount() + " " + MenusPopupsManager.Instance.CurrentMenuPopup() + " " + BootScene.Notification.Title.text + " " + BootScene.Notification.Message.text);
 			uint gems = data.PlayerData.GetGemsCount();
 			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
 			UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
@@ -421,7 +421,9 @@ public class SoloJobsTests
 			CardBattleController battle = CardChoice(game);
 			Assert.Equal(CardData.StatType.SPRINTER, battle.GetBattleStat());
 			CardRepresentationForBattle[] cards = PlayerCards(trial);
-			Assert.Equal(95, cards[0].GetSingleStatBattleValue(CardData.StatType.SPRINTER));
+			// (A friend's passive skill may add to all the stats: SkillBonus_AllStats.)
+			int leader = 95 + (int)cards[0].cardDataForTrial.SkillBonus_AllStats;
+			Assert.Equal(leader, cards[0].GetSingleStatBattleValue(CardData.StatType.SPRINTER));
 			Assert.Equal(0f, cards[0].cardDataForTrial.SkillBonus_Sprint);
 			foreach (CardRepresentationForBattle card in cards.Skip(1))
 			{
@@ -433,7 +435,7 @@ public class SoloJobsTests
 			Play(game, battle, cards[0], "");
 			// No opponent card (46, 29, 29, 31, 32) can beat 95: the AI throws its best or its worst.
 			CardData foe = FoePlayed(trial);
-			int margin = 95 - foe.GetTrueStat(CardData.StatType.SPRINTER);
+			int margin = leader - foe.GetTrueStat(CardData.StatType.SPRINTER);
 			Assert.Contains(foe.StaticData.serialNumber, new[] { 1, 2 });
 			Assert.Equal(CardBattleController.CardBattleResultType.WIN, cards[0].cardDataForTrial.GetCardData().CardBattleResult);
 			Assert.Equal(CardBattleController.CardBattleResultType.LOSE, foe.CardBattleResult);
