@@ -384,7 +384,8 @@ public class SoloJobsTests
 			// stage's score saved on the server.
 			Assert.True(game.RunUntil(() => results.ContinueButtonTween.gameObject.activeSelf));
 			results.FirstContinueButtonClicked();
-			Assert.True(game.RunUntil(() => results.ContinueButton.activeSelf));
+			Assert.True(game.RunUntil(() => !results.ResultText.gameObject.activeSelf));
+			Assert.True(results.ContinueButton.activeSelf);
 			results.ContinueButtonClicked();
 			MenuScreenType next = results.subScreen2_gatchaRewardLabel.text.Trim() == "0 x" ? MenuScreenType.SoloModeStageSelection : MenuScreenType.Gacha;
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == next && !game.Screens.IsInTransition()));
@@ -503,6 +504,109 @@ public class SoloJobsTests
 				Assert.Equal(new[] { points }, trial.LCriticalMomentResult);
 				Assert.Equal(10000 + Math.Max(0, final) + 100 * points, trial.GetTotalScoreForBattles());
 			}
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// The trial's end as MenuScreen_TrialGameplay.OnTrialEnd hands it to the results (the scores, the
+	/// team's final and starting rank), on the stage and with the friend picked before; then the
+	/// results until their rewards are synchronised with the server.
+	/// </summary>
+	private static GameplayTrialEndScreen Results(GameHarness game, int race, int stage, int total, float rank)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		data.SelectedRace = data.Races[race];
+		data.SelectedStage = data.Races[race].Stages[stage];
+		data.PlayerData.SelectedFriend = data.PlayerData.GetAvailableFriends().Last();
+		data.ScoreBattle = total;
+		data.ScoreActions = data.ScoreRank = data.ScoreFinal = 0;
+		data.ScoreTotal = total;
+		data.TeamRank = rank;
+		data.InitialTeamRank = 50f;
+		game.OpenScreen(MenuScreenType.SoloResult);
+		GameplayTrialEndScreen results = UnityEngine.Object.FindObjectOfType<GameplayTrialEndScreen>();
+		Assert.True(game.RunUntil(() => !TrialScenes.Field<bool>(results, "synchronizingReward")));
+		return results;
+	}
+
+	private static int SavedCount(GameHarness game, string item)
+	{
+		JsonNode count = Saved(game, "inventory")[item];
+		return count == null ? 0 : (int)count;
+	}
+
+	/// <summary>
+	/// The results of a first race on a stage: its stars for the total score; coins and normal gachas
+	/// by the player's place among the three NPCs (120000, 80000, 40000): 300 and 1, 200 and 1, 150,
+	/// 100; nothing when the team ends behind its starting rank; a super gacha in place of the
+	/// normal ones the first time the stage reaches five stars. All of it saved on the server.
+	/// </summary>
+	[Theory]
+	[InlineData(130000, 40f, "Victory", 4, 300, "C_GACHA_NORMAL", 1)]
+	[InlineData(100000, 40f, "Victory", 3, 200, "C_GACHA_NORMAL", 1)]
+	[InlineData(60000, 40f, "Victory", 2, 150, "C_GACHA_NORMAL", 0)]
+	[InlineData(30000, 50f, "Victory", 1, 100, "C_GACHA_NORMAL", 0)]
+	[InlineData(60000, 51f, "Defeat", 2, 0, "C_GACHA_NORMAL", 0)]
+	[InlineData(150000, 10f, "Victory", 5, 300, "C_GACHA_SUPER", 1)]
+	public void TheResultsGiveTheStarsAndTheRewardsOfTheScoreAndSaveThem(int total, float rank, string result, int stars, int coins, string gacha, int gachas)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			int gold = SavedCount(game, "C_GOLD");
+			int boxes = SavedCount(game, gacha);
+			GameplayTrialEndScreen results = Results(game, 0, 0, total, rank);
+
+			Assert.Equal(result, results.ResultText.text);
+			Assert.Equal(total.ToString("### ### ##0"), results.subScreen1_scoreTotalLabel.text);
+			Assert.Equal(stars, data.PlayerData.StarsForStage(0));
+			Assert.Equal(coins.ToString("### ### ##0") + " x", results.subScreen2_coinsRewardLabel.text);
+			Assert.Equal(gachas.ToString("### ### ##0") + " x", results.subScreen2_gatchaRewardLabel.text);
+			Assert.Equal(gold + coins, SavedCount(game, "C_GOLD"));
+			Assert.Equal(boxes + gachas, SavedCount(game, gacha));
+			Assert.Equal("0_" + total + "_" + total, (string)Saved(game, "StagesProgression"));
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// The last stage of the race, played for the first time to five stars when the other stages
+	/// have theirs: the race is finished (two hyper gachas), the stage keeps its best score and adds
+	/// up its progression, and the next race starts unlocking (its wait saved). Past the results, the
+	/// gacha screen opens, to lead back to the race selection.
+	/// </summary>
+	[Fact]
+	public void FinishingTheLastStageOfARaceRewardsItAndStartsUnlockingTheNextRace()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveStageScore(game, 0, 140000);
+			SaveStageScore(game, 1, 140000);
+			SaveStageScore(game, 2, 80000);
+			Assert.False(data.Races[0].Stages[2].Locked);
+			int hyper = SavedCount(game, "C_GACHA_HYPER");
+			GameplayTrialEndScreen results = Results(game, 0, 2, 65000, 30f);
+
+			Assert.Equal(5, data.PlayerData.StarsForStage(2));
+			Assert.Equal("2 x", results.subScreen2_gatchaRewardLabel.text.Trim());
+			Assert.Equal(hyper + 2, SavedCount(game, "C_GACHA_HYPER"));
+			Assert.Equal(80000, data.PlayerData.BestScoreForStage(2));
+			Assert.Contains("2_80000_145000", (string)Saved(game, "StagesProgression"));
+			Assert.Equal(1, data.PlayerData.MaxRaceId);
+			Assert.True(data.Races[1].Locked);
+			Assert.Equal(data.PlayerData.RaceProgressionToServerString(), (string)Saved(game, "RacesProgression"));
+			Assert.InRange(data.Races[1].TimeLeftToUnlock().TotalDays, 1.99, 2.0);
+
+			Assert.True(game.RunUntil(() => results.ContinueButtonTween.gameObject.activeSelf));
+			results.FirstContinueButtonClicked();
+			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
+			Assert.Equal("Race finished", BootScene.Notification.Title.text);
+			BootScene.Notification.YesButtonClick();
+			results.ContinueButtonClicked();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Gacha && !game.Screens.IsInTransition()));
+			Assert.Equal(MenuScreenType.SoloMode, MenuScreen_Gacha.nextScreen);
 			Settle(game);
 		}
 	}
@@ -685,6 +789,7 @@ public static class SoloScenes
 			screen.starsImageFiller.images.Add(Add<Image>("Star " + (i + 1), screen.starsImageFiller.transform));
 		}
 		screen.ContinueButtonTween = Tween("Continue tween", root);
+		screen.ContinueButtonTween.gameObject.SetActive(false);
 
 		RectTransform rewards = Rect("Sub-screen 2", root);
 		screen.subScreen2_TweenAnimation = rewards.gameObject.AddComponent<TweenParallel>();
