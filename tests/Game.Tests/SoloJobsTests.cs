@@ -356,9 +356,14 @@ public class SoloJobsTests
 			Assert.Same(data.PlayerData.SelectedFriend.GetLeaderCard(), cards[4].cardDataForTrial.GetCardData());
 			Assert.Equal(PlayerData.FriendRelation.NPC, data.PlayerData.SelectedFriend.FriendStatus);
 
+			TrialGeographical3dView map = UnityEngine.Object.FindObjectOfType<TrialGeographical3dView>();
+			Assert.Equal(new[] { 8f, 16f, 24f, 32f, 38f, 40f }, map.LMarker.Select(m => m.CompletionToAppear * 40f).Select(km => (float)Math.Round(km, 3)));
 			for (int i = 0; i < 3; i++)
 			{
 				CardBattleController battle = CardChoice(game);
+				// The race has come to the battle's km, its marker reached on the map.
+				Assert.Equal(trial.ChallengeToBePlayer[i].kmPosition, trial.GetKmDone());
+				Assert.True(map.LMarker[Array.IndexOf(trial.CardBattleConfigurations, trial.ChallengeToBePlayer[i])].IsActivated);
 				float rank = trial.teamRank;
 				CardRepresentationForBattle card = cards.Where(c => c.cardDataForTrial.IsUsable()).OrderByDescending(c => c.GetSingleStatBattleValue(battle.GetBattleStat())).First();
 				Play(game, battle, card, "GGG");
@@ -370,8 +375,12 @@ public class SoloJobsTests
 				Assert.False(card.cardDataForTrial.IsUsable());
 			}
 
-			// The trial's end: its scores handed to the results, which add them up.
+			// The trial's end at the arrival, the avatar at the end of the map's road; its scores handed
+			// to the results, which add them up.
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloResult && !game.Screens.IsInTransition(), 5000));
+			Assert.Equal(40f, trial.GetKmDone());
+			Assert.True(map.LMarker.All(m => m.IsActivated));
+			Assert.Equal(map.GetPointFromCompletion(1f), map.PlayerAvatar.localPosition);
 			int total = trial.GetTotalScoreForBattles() + trial.GetTotalScoreForCriticalMoment() + trial.GetScoreForRank(Mathf.RoundToInt(trial.teamRank));
 			Assert.Equal(trial.GetTotalScoreForBattles(), data.ScoreBattle);
 			Assert.Equal(trial.GetTotalScoreForCriticalMoment(), data.ScoreActions);
@@ -433,6 +442,10 @@ public class SoloJobsTests
 				Assert.Equal(rider.GetCardData().GetTrueStat(CardData.StatType.SPRINTER) + (int)rider.SkillBonus_AllStats + 8, card.GetSingleStatBattleValue(CardData.StatType.SPRINTER));
 			}
 
+			// The riders on the road, the camera following the first along its spline.
+			TrialBattleRoadController road = battle.trialBattleRoadController;
+			Assert.True(road.GetFirstEntity().coords.x > 20f);
+			Assert.Equal(road.GetFirstEntity().coords.x / road.roadLength, road.GameplayCamera.GetComponent<MoveAndLookAtSpline>().Progress, 3);
 			Play(game, battle, cards[0], "");
 			// No opponent card (46, 29, 29, 31, 32) can beat 95: the AI throws its best or its worst.
 			CardData foe = FoePlayed(trial);
@@ -607,6 +620,146 @@ public class SoloJobsTests
 			results.ContinueButtonClicked();
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Gacha && !game.Screens.IsInTransition()));
 			Assert.Equal(MenuScreenType.SoloMode, MenuScreen_Gacha.nextScreen);
+			Settle(game);
+		}
+	}
+
+	// ---------------------------------------------------------------- the rules the trial rests on
+
+	/// <summary>
+	/// A trial's controller as the gameplay screen's UI holds it, with a stage of the first race loaded
+	/// as the screen loads it (its file read, its battles chosen).
+	/// </summary>
+	private static TrialController LoadedTrial(int stage)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		data.SelectedStage = data.Races[0].Stages[stage];
+		TrialController trial = UnityEngine.Object.Instantiate(TrialScenes.TrialUiPrefab()).GetComponentInChildren<TrialController>();
+		trial.LoadStage(data.SelectedStage);
+		return trial;
+	}
+
+	[Fact]
+	public void ABattleScoresTheVictoryTheMarginsSoFarTheSprintCappedAndTheRunOfWins()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			TrialController trial = LoadedTrial(0);
+			CardData player = new CardData();
+			CardData foe = new CardData();
+
+			trial.CardStatBattleResultNotification(30, CardBattleController.CardBattleResultType.WIN, player, foe);
+			Assert.Equal(10030, trial.GetBattleScore());
+			Assert.Equal(0, trial.GetChainBonusForCurrentBattle());
+			trial.AddCurrentBattleScoreToTotal();
+
+			// A second win in a row, after a sprint of 12 points (100 each): the margins add up, and
+			// the run of two wins is worth a fifth of a victory.
+			trial.LCriticalMomentResult.Add(12);
+			trial.CardStatBattleResultNotification(10, CardBattleController.CardBattleResultType.WIN, player, foe);
+			Assert.Equal(10000 + 40 + 1200, trial.GetBattleScore());
+			Assert.Equal(2000, trial.GetChainBonusForCurrentBattle());
+			trial.AddCurrentBattleScoreToTotal();
+			Assert.Equal(10030 + 13240, trial.GetTotalScoreForBattles());
+
+			// A loss ends the run and adds no margin; a sprint's points count at most 5000.
+			trial.CardStatBattleResultNotification(-5, CardBattleController.CardBattleResultType.LOSE, player, foe);
+			trial.LCriticalMomentResult.Add(80);
+			trial.CardStatBattleResultNotification(0, CardBattleController.CardBattleResultType.DRAW, player, foe);
+			Assert.Equal(10000 + 40 + 5000, trial.GetBattleScore());
+			Assert.Equal(0, trial.GetChainBonusForCurrentBattle());
+			Assert.Equal(1200 + 5000, trial.GetTotalScoreForCriticalMoment());
+			Assert.Equal(2, trial.GetNumberOfVictiories());
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// The rank step of a battle: the starting rank shared over the battles (50 / 3), scaled by the
+	/// strength gap over 0.6 of the opponent's strength, at most one share either way, never taking
+	/// the rank below 1; then the rank moves by the step shown, and stays at 1 or more.
+	/// </summary>
+	[Theory]
+	[InlineData(80, 50, 50f, 16.6667f, 17, 33f)]
+	[InlineData(55, 50, 50f, 2.7778f, 3, 47f)]
+	[InlineData(50, 50, 50f, 0f, 0, 50f)]
+	[InlineData(40, 50, 50f, -5.5556f, -6, 56f)]
+	[InlineData(20, 60, 50f, -16.6667f, -17, 67f)]
+	[InlineData(80, 50, 3f, 2f, 5, 1f)]
+	public void TheRankMovesByAStepOfTheStrengthGap(int player, int foe, float rank, float step, int shown, float newRank)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			TrialController trial = LoadedTrial(0);
+			Assert.Equal(3, trial.GetCardBattleConfigurationsCount());
+			trial.teamRank = rank;
+			trial.LastPlayerCardStrength = player;
+			trial.LastOpponentCardStrength = foe;
+			Assert.Equal(step, trial.ComputeRankStep(), 3);
+			trial.UpdateRank(shown);
+			Assert.Equal(newRank, trial.teamRank);
+			Settle(game);
+		}
+	}
+
+	/// <summary>The rank's score: tenths of 100000 for the first five, then down from 50000 at 6th to 0 at 100th.</summary>
+	[Theory]
+	[InlineData(1, 100000)]
+	[InlineData(5, 60000)]
+	[InlineData(6, 50000)]
+	[InlineData(53, 25000)]
+	[InlineData(100, 0)]
+	[InlineData(101, 0)]
+	[InlineData(0, 0)]
+	public void TheFinalRankScores(int rank, int score)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			Assert.Equal(score, LoadedTrial(0).GetScoreForRank(rank));
+			Settle(game);
+		}
+	}
+
+	/// <summary>Stars by the thresholds scoreStar1..5 (20000, 50000, 80000, 110000, 140000), in whole and in part.</summary>
+	[Theory]
+	[InlineData(0, 0, 0f)]
+	[InlineData(10000, 0, 0.5f)]
+	[InlineData(20000, 1, 1f)]
+	[InlineData(35000, 1, 1.5f)]
+	[InlineData(125000, 4, 4.5f)]
+	[InlineData(140000, 5, 5f)]
+	[InlineData(500000, 5, 5f)]
+	public void AScoreGivesItsStars(int score, int stars, float part)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			Assert.Equal(stars, data.GetStageStarsForScore(score));
+			Assert.Equal(part, data.GetStageStarsForScore_Float(score), 4);
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// The battles a stage plays by its stars: from numberOfTrial0star (3) to numberOfTrial5star (5),
+	/// the mandatory ones first, the others drawn, in km order; and the team starts 10 places higher
+	/// a star, not above 10th.
+	/// </summary>
+	[Theory]
+	[InlineData(0, 3, 50f)]
+	[InlineData(80000, 4, 20f)]
+	[InlineData(140000, 5, 10f)]
+	public void AStagePlaysMoreBattlesFromAHigherRankWithItsStars(int score, int battles, float startingRank)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			Singleton<GameDataManager>.Instance.PlayerData.SetProgressionScoreForStage(score, 0);
+			TrialController trial = LoadedTrial(0);
+			List<CardBattleConfiguration> played = trial.ChallengeToBePlayer;
+			Assert.Equal(battles, played.Count);
+			Assert.Subset(new HashSet<CardBattleConfiguration>(played), new HashSet<CardBattleConfiguration>(trial.CardBattleConfigurations.Where(c => c.isMandatory)));
+			Assert.Equal(played.Select(c => c.kmPosition).OrderBy(km => km), played.Select(c => c.kmPosition));
+			Assert.Equal(startingRank, trial.initialTeamRank);
 			Settle(game);
 		}
 	}

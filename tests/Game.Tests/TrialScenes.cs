@@ -223,7 +223,7 @@ public static class TrialScenes
 	/// placeholders of the player's five cards under "Cards Bottom Anchor", the skip button, the
 	/// battle's dark layer and the fade.
 	/// </summary>
-	private static GameObject TrialUiPrefab()
+	public static GameObject TrialUiPrefab()
 	{
 		GameObject prefab = UiPrefab("Trial UI");
 		Transform root = prefab.transform;
@@ -345,10 +345,13 @@ public static class TrialScenes
 		TrialGeographical3dView view = new GameObject("Geographical view").AddComponent<TrialGeographical3dView>();
 		view.spline = Road("Route", view.transform, 100f, 0f);
 		view.splineNormalizer = view.spline.GetComponent<BezierSplineNormalizedPath>();
+		// The camera rig: the pivot follows the avatar, the camera looks at it (the view sets both targets).
 		Transform pivot = Child("Trial Geographical Camera - Vertical Pivot", view.transform).transform;
+		pivot.gameObject.AddComponent<PermaLerpTo>();
 		GameObject camera = Child("Trial Geographical Camera", Child("Camera Angle", pivot).transform);
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
+		camera.AddComponent<LookAt>();
 		view.PlayerAvatarPrefab = EngineLoop.Prefab("Avatar");
 		Child("Board", view.PlayerAvatarPrefab.transform).AddComponent<TrailRenderer>();
 		view.PoIMarkerPrefab = EngineLoop.Prefab("Marker");
@@ -365,8 +368,9 @@ public static class TrialScenes
 
 	/// <summary>
 	/// A card battle's scene: the loader with the controller prefab (Unity's inspector field, so the
-	/// Resources fallback is not needed), and the road with its splines, gameplay camera and peloton
-	/// (a player's rider, a team-mate and two opponents).
+	/// Resources fallback is not needed), and the road with its splines (the riders' two sides, the
+	/// camera's path and aim), its cameras and its peloton (a player's rider, a team-mate and two
+	/// opponents).
 	/// </summary>
 	public static void CardBattle()
 	{
@@ -376,9 +380,17 @@ public static class TrialScenes
 		Transform splines = Child("Splines_01", road.transform).transform;
 		Road("Road Spline Left", splines, 300f, 3f);
 		Road("Road Spline Right", splines, 300f, -3f);
+		Road("Camera Spline Movement", splines, 300f, 10f);
+		Road("Camera Spline LookAt", splines, 300f, 0f);
+		// The camera follows its spline along the race (MOVE_AND_LOOK_SPLINES); the leg camera stays.
+		road.cameraMode = TrialBattleRoadController.CameraMode.MOVE_AND_LOOK_SPLINES;
 		road.GameplayCamera = Add<Camera>("Gameplay Camera", road.transform);
 		road.GameplayCamera.gameObject.tag = "MainCamera";
 		road.GameplayCamera.gameObject.AddComponent<AudioListener>();
+		road.GameplayCamera.gameObject.AddComponent<MoveAndLookAtSpline>();
+		road.CameraLeg = Child("Camera Leg", road.transform);
+		PermaLerpTo legFollow = road.CameraLeg.AddComponent<PermaLerpTo>();
+		LookAt legLook = road.CameraLeg.AddComponent<LookAt>();
 		road.Peloton = Add<TrialBattleRoadPelotonSettings>("Peloton", road.transform);
 		road.Peloton.Controller = road;
 		TrialBattleRoadCyclist.RiderTypeEnum[] riders = {
@@ -392,6 +404,7 @@ public static class TrialScenes
 			cyclist.StartPosition = new Vector2(20f - 2f * i, i % 2 == 0 ? 1f : -1f);
 			road.Peloton.LCyclist.Add(cyclist);
 		}
+		legFollow.target = legLook.target = road.Peloton.LCyclist[0].transform;
 	}
 
 	/// <summary>
