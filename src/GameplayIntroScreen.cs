@@ -1,10 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
-/// Intro of a race: the stage, its itinerary of card battles, the player's four deck cards and
-/// the friend's card, and a progress bar while the race map loads. The play button tells the
+/// Intro of a race: the stage, its itinerary of card battles, the player's four deck cards, the
+/// friend's card and the other friends' cards to pick from, and a progress bar while the race map
+/// loads. The play button tells the
 /// gameplay screen, which moves the cards and the itinerary into the race.
 /// </summary>
 public class GameplayIntroScreen : MonoBehaviour
@@ -32,6 +34,7 @@ public class GameplayIntroScreen : MonoBehaviour
 	public RectTransform playerCardPlaceholder3;
 	public RectTransform playerCardPlaceholder4;
 	public RectTransform friendCardPlaceholder;
+	public GameplayFriendCardPopulator friendCardPopulator;
 
 	[HideInInspector]
 	public CardRepresentationForBattle playerCardRepresentation1_leader;
@@ -50,7 +53,8 @@ public class GameplayIntroScreen : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Lays out the player's deck, the leader first, and the selected friend's leader card.
+	/// Lays out the player's deck, the leader first, the selected friend's leader card and the other
+	/// friends' cards.
 	/// </summary>
 	protected void StartBase()
 	{
@@ -59,6 +63,11 @@ public class GameplayIntroScreen : MonoBehaviour
 		playerCardRepresentation3 = PrepareDeckCard(2, playerCardPlaceholder3);
 		playerCardRepresentation4 = PrepareDeckCard(3, playerCardPlaceholder4);
 		SetFriend(Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend);
+		// The cards of the friends that may replace the selected one; a friend already used is not offered.
+		if (friendCardPopulator != null)
+		{
+			friendCardPopulator.PopulateWithList(new ArrayList(Singleton<GameDataManager>.Instance.PlayerData.GetAvailableFriends().FindAll(f => !f.alreadyUsedToday)));
+		}
 	}
 
 	private CardRepresentationForBattle PrepareDeckCard(int indexInDeck, RectTransform placeholder)

@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Belvinia;
+using Belvinia.Entities;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Friends, Facebook, achievements, ads, options and the debug popup, run from a logged-in player at
+/// the hub (GameHarness) through the game's own classes, on the stand-ins.
+/// </summary>
+public class SocialJobsTests : IDisposable
+{
+	public void Dispose()
+	{
+		EngineLoop.LogHook = null;
+	}
+
+	private static GameDataManager Data { get { return Singleton<GameDataManager>.Instance; } }
+
+	private static BelviniaManager Belvinia { get { return Singleton<BelviniaManager>.Instance; } }
+
+	private static T Add<T>(string name, Transform parent) where T : Component
+	{
+		return BootScene.Add<T>(name, parent);
+	}
+
+	/// <summary>Starts an SDK or game call with its two callbacks and runs the engine until one of them answers.</summary>
+	private static T Answer<T>(GameHarness game, Action<Action<T>, Action<Exception>> call)
+	{
+		bool done = false;
+		T result = default(T);
+		Exception error = null;
+		call(r => { result = r; done = true; }, e => { error = e; done = true; });
+		Assert.True(game.RunUntil(() => done), "No answer");
+		Assert.Null(error);
+		return result;
+	}
+
+	private static void Answer(GameHarness game, Action<Action, Action> call)
+	{
+		Answer<bool>(game, (ok, error) => call(() => ok(true), () => error(new Exception("error callback"))));
+	}
+
+	/// <summary>
+	/// Another player, made beside the harness's one through the SDK as the game makes its own: an
+	/// account and its session, a profile holding the player's deck and a DeckPower score. The player's
+	/// session is current again afterwards.
+	/// </summary>
+	private static string Rival(GameHarness game, string name, int deckPower)
+	{
+		Session player = Belvinia.SessionsService.CurrentSession;
+		LoginData login = new LoginData { email_address = name + Guid.NewGuid().ToString("N") + "@rivals.example", password = "rival-password" };
+		Answer<Account>(game, (ok, error) => Belvinia.AccountsService.Create(new Account { email_address = login.email_address, password = login.password }, ok, error));
+		Answer<Session>(game, (ok, error) => Belvinia.SessionsService.Login(login, ok, error));
+		CyclingStarsProfile profile = CyclingStarsProfile.CreateWithAllSubobjectsInitialized();
+		profile.name = name;
+		profile.properties.Add("CardsCollection", Data.PlayerData.CardCollectionToServerString());
+		profile = Answer<CyclingStarsProfile>(game, (ok, error) => Belvinia.ProfilesService.Create(profile, ok, error));
+		Leaderboard board = Answer<Leaderboard>(game, (ok, error) => Belvinia.LeaderboardService.GetSingleByName("DeckPower", ok, error));
+		Answer<Score>(game, (ok, error) => Belvinia.ScoresService.Submit(board.ID, profile.ID, deckPower, ok, error));
+		Belvinia.SessionsService.CurrentSession = player;
+		return profile.ID;
+	}
+
+	/// <summary>
+	/// FriendSelection as MenuScreen_TrialGameplay instantiates it (or FriendSelectionMulti): its list, a
+	/// FriendsViewPopulator over a vertical scroll view, whose cell is a FriendView with its texts,
+	/// images, action button and card.
+	/// </summary>
+	private static T ShowFriendSelection<T>(Action<T> setFields = null) where T : FriendSelection
+	{
+		GameObject card = EngineLoop.Prefab("Friend card");
+		card.AddComponent<RectTransform>();
+		CollectionDeckCard deckCard = card.AddComponent<CollectionDeckCard>();
+		deckCard.CardName = Add<Text>("Name", card.transform);
+		deckCard.SprinterStat = Add<Text>("Sprinter", card.transform);
+		deckCard.ClimberStat = Add<Text>("Climber", card.transform);
+		deckCard.RouleurStat = Add<Text>("Rouleur", card.transform);
+		deckCard.BaroudeurStat = Add<Text>("Baroudeur", card.transform);
+
+		GameObject cell = EngineLoop.Prefab("Friend cell");
+		cell.AddComponent<RectTransform>();
+		FriendView view = cell.AddComponent<FriendView>();
+		view.PlayerName = Add<Text>("Player", cell.transform);
+		view.LastConnectionDate = Add<Text>("Last connection", cell.transform);
+		view.CardName = Add<Text>("Card name", cell.transform);
+		view.InviteFriendText = Add<Text>("Invite", cell.transform);
+		view.FBImage = Add<Image>("Facebook picture", cell.transform);
+		view.FriendTypeImage = Add<Image>("Friend type", cell.transform);
+		view.ActionButton = Add<Button>("Action", cell.transform).gameObject;
+		view.ActionButtonText = Add<Text>("Action text", view.ActionButton.transform);
+		view.CardPlaceHolder = Add<RectTransform>("Card place", cell.transform);
+		view.CardPrefab = card;
+
+		RectTransform list = Add<RectTransform>("Friend selection", null);
+		T selection = list.gameObject.AddComponent<T>();
+		FriendsViewPopulator populator = Add<RectTransform>("Friends", list).gameObject.AddComponent<FriendsViewPopulator>();
+		populator.CellPrefab = cell;
+		populator.ContentPanel = Add<RectTransform>("Content", populator.transform).gameObject;
+		populator.ContentPanel.AddComponent<GridLayoutGroup>();
+		populator.scrollRect = populator.gameObject.AddComponent<ScrollRect>();
+		populator.scrollRect.horizontal = false;
+		((RectTransform)populator.transform).sizeDelta = new Vector2(100f, 500f);
+		selection.friendsViewPopulator = populator;
+		if (setFields != null)
+		{
+			setFields(selection);
+		}
+		EngineLoop.Frame();
+		return selection;
+	}
+
+	/// <summary>The battle card's prefab: its four stats and the player's and opponent's evolution slots.</summary>
+	private static GameObject BattleCardPrefab()
+	{
+		GameObject prefab = EngineLoop.Prefab("Battle card");
+		prefab.AddComponent<RectTransform>();
+		prefab.AddComponent<TweenForUi>();
+		CardRepresentationForBattle card = prefab.AddComponent<CardRepresentationForBattle>();
+		card.statSprinter = Add<CardRepresentationForBattle_Stat>("Sprinter", prefab.transform);
+		card.statClimber = Add<CardRepresentationForBattle_Stat>("Climber", prefab.transform);
+		card.statBaroudeur = Add<CardRepresentationForBattle_Stat>("Baroudeur", prefab.transform);
+		card.statRouleur = Add<CardRepresentationForBattle_Stat>("Rouleur", prefab.transform);
+		card.PlayerGao = new GameObject("Player");
+		card.OpponentGao = new GameObject("Opponent");
+		foreach (GameObject side in new[] { card.PlayerGao, card.OpponentGao })
+		{
+			side.transform.SetParent(prefab.transform, false);
+			for (int i = 1; i <= 4; i++)
+			{
+				Add<Image>("EvoSlot_" + i, side.transform);
+			}
+		}
+		return prefab;
+	}
+
+	/// <summary>
+	/// The race intro as MenuScreen_TrialGameplay instantiates it: the places of the team's cards and
+	/// the friends' cards, a GameplayFriendCardPopulator whose cell is a FriendCardParentForSelection.
+	/// </summary>
+	private static GameplayIntroScreen ShowIntro()
+	{
+		GameObject battleCard = BattleCardPrefab();
+		GameObject cell = EngineLoop.Prefab("Friend card cell");
+		cell.AddComponent<RectTransform>();
+		FriendCardParentForSelection friendCard = cell.AddComponent<FriendCardParentForSelection>();
+		friendCard.friendNameLabel = Add<Text>("Name", cell.transform);
+		friendCard.cardRepresentationForBattlePrefab = battleCard;
+		friendCard.cardRepresentationForBattlePlaceholder = Add<RectTransform>("Card place", cell.transform);
+
+		RectTransform root = Add<RectTransform>("Intro", null);
+		root.sizeDelta = new Vector2(500f, 100f);
+		GameplayIntroScreen intro = root.gameObject.AddComponent<GameplayIntroScreen>();
+		intro.cardRepresentationForBattlePrefab = battleCard;
+		intro.playerCardPlaceholder1_leader = Add<RectTransform>("Leader", root);
+		intro.playerCardPlaceholder2 = Add<RectTransform>("Card 2", root);
+		intro.playerCardPlaceholder3 = Add<RectTransform>("Card 3", root);
+		intro.playerCardPlaceholder4 = Add<RectTransform>("Card 4", root);
+		intro.friendCardPlaceholder = Add<RectTransform>("Friend", root);
+		GameplayFriendCardPopulator friends = Add<RectTransform>("Friends", root).gameObject.AddComponent<GameplayFriendCardPopulator>();
+		friends.gameplayIntroScreen = intro;
+		friends.CellPrefab = cell;
+		friends.ContentPanel = Add<RectTransform>("Content", friends.transform).gameObject;
+		friends.ContentPanel.AddComponent<GridLayoutGroup>();
+		friends.scrollRect = friends.gameObject.AddComponent<ScrollRect>();
+		intro.friendCardPopulator = friends;
+		EngineLoop.Frame();
+		return intro;
+	}
+
+	private static IEnumerable<string> FriendCardNames(GameplayIntroScreen intro)
+	{
+		return intro.GetComponentsInChildren<FriendCardParentForSelection>().Select(c => c.friendNameLabel.text);
+	}
+
+	private static List<FriendView> Cells(FriendSelection selection)
+	{
+		return selection.GetComponentsInChildren<FriendView>().ToList();
+	}
+
+	/// <summary>
+	/// The hub asks for anonymous friends (GameDataManager.GetAnonymousFriends): the first time in a day
+	/// they are picked from the DeckPower leaderboard near the player and their ids saved; at the next
+	/// start the same day the saved friends are read back without the leaderboard; the next day the
+	/// leaderboard is asked again. The friend selection lists them, with the NPC last.
+	/// </summary>
+	[Fact]
+	public void AnonymousFriendsComeFromTheDeckPowerLeaderboardOnceADay()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			string rival = Rival(game, "Ann", 400);
+			int leaderboardReads = 0;
+			EngineLoop.LogHook = (type, message) => leaderboardReads += message == "GetAnonymousFriends" ? 1 : 0;
+
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+			Assert.Equal(1, leaderboardReads);
+			PlayerData friend = Assert.Single(Data.AnonymousFriendsList);
+			Assert.Equal(rival, friend.BelviniaId);
+			Assert.Equal("Ann", friend.playerName);
+			Assert.Equal(PlayerData.FriendRelation.Anonymous, friend.FriendStatus);
+			Assert.False(friend.alreadyUsedToday);
+			Assert.Equal(Data.PlayerData.Deck.Cards[0].CardName, friend.GetLeaderCard().CardName);
+
+			List<FriendView> cells = Cells(ShowFriendSelection<FriendSelection>());
+			Assert.Equal(new[] { "Ann", Localization.Get("NPC") }, cells.Select(c => c.PlayerName.text));
+			Assert.Equal(Localization.Get("SELECT").ToUpper(), cells[0].ActionButtonText.text);
+
+			// The next start the same day (the session's end clears the list): the saved friends come back.
+			Data.PlayerData.ResetData();
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+			Assert.Equal(1, leaderboardReads);
+			Assert.Equal(rival, Assert.Single(Data.AnonymousFriendsList).BelviniaId);
+
+			// The next day, the leaderboard again.
+			Data.PlayerData.ResetData();
+			SaveLoadManager.Instance.SetString(Data.PlayerData.BelviniaId + "_FriendsCacheDate", DateTime.Now.AddDays(-1).ToString("O"));
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+			Assert.Equal(2, leaderboardReads);
+			Assert.Equal(rival, Assert.Single(Data.AnonymousFriendsList).BelviniaId);
+		}
+	}
+
+	/// <summary>
+	/// The anonymous friend the player raced with is added as a favourite, as the race's end screen
+	/// does (BelviniaManager.AddAnonymousAsFriend): the server keeps the friend and the next login lists
+	/// them among the favourites. A favourite used and absent for three days can be removed from the
+	/// friend selection (FriendView's button, confirmed in the notification) for 3000 coins: the server
+	/// forgets them.
+	/// </summary>
+	[Fact]
+	public void FriendIsAddedAsFavouriteAndRemoved()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			string rival = Rival(game, "Ann", 400);
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+			PlayerData ann = Data.AnonymousFriendsList[0];
+			Data.PlayerData.SelectedFriend = ann;
+			ann.UseForToday();
+			Answer(game, (ok, error) => Belvinia.AddAnonymousAsFriend(Data.PlayerData.SelectedFriend, ok, error));
+			Assert.Equal(PlayerData.FriendRelation.Favorite, ann.FriendStatus);
+			Assert.Empty(Data.AnonymousFriendsList);
+			Assert.Contains(ann, Data.PlayerData.friends);
+
+			// The next login, three days later.
+			Data.PlayerData.ResetData();
+			ServerTime.Update(ServerTime.Now.AddDays(3));
+			Answer(game, (ok, error) => Belvinia.SynchronizeFriends(ok, error));
+			Assert.Equal(new[] { rival }, Belvinia.FriendList.Select(f => f.element_id));
+			Data.PlayerData.LoadFriendsFromServerProfiles(Belvinia.FriendProfileList);
+			Assert.Equal("Ann", Assert.Single(Data.PlayerData.FavoriteFriends).playerName);
+
+			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
+			coins["C_GOLD"] = 3000;
+			Answer(game, (ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
+			FriendSelection selection = ShowFriendSelection<FriendSelection>();
+			FriendView favourite = Cells(selection)[0];
+			Assert.Equal(Localization.Get("REMOVE").ToUpper(), favourite.ActionButtonText.text);
+			Assert.True(favourite.FriendTypeImage.gameObject.activeSelf);
+			favourite.ActionButtonClicked();
+			Assert.Equal(Localization.Get("REMOVE_FRIEND"), BootScene.Notification.Title.text);
+			BootScene.Notification.YesButtonClick();
+			Assert.True(game.RunUntil(() => Data.PlayerData.FavoriteFriends.Count == 0 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.Equal(500u, Data.PlayerData.GetCoinsCount());
+			Assert.Equal(new[] { Localization.Get("NPC") }, Cells(selection).Select(c => c.PlayerName.text));
+			Answer(game, (ok, error) => Belvinia.SynchronizeFriends(ok, error));
+			Assert.Empty(Belvinia.FriendList);
+		}
+	}
+
+	/// <summary>
+	/// The race intro offers the friends' cards (GameplayFriendCardPopulator); picking one makes it the
+	/// selected friend whose leader card joins the team, and the race's play button uses the friend
+	/// (PlayerData.UseForToday). At the next start, as the friend's profile has not been updated since,
+	/// the intro offers the NPC alone and the friend selection shows the friend unavailable.
+	/// </summary>
+	[Fact]
+	public void FriendsCardIsUsedOncePerUpdateOfTheirProfile()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			string rival = Rival(game, "Ann", 400);
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+
+			GameplayIntroScreen intro = ShowIntro();
+			Assert.Equal(new[] { "Ann", Localization.Get("NPC") }, FriendCardNames(intro));
+			intro.GetComponentsInChildren<FriendCardParentForSelection>()[0].OnClick();
+			Assert.Equal(rival, Data.PlayerData.SelectedFriend.BelviniaId);
+			Assert.True(intro.friendCardRepresentation.cardDataForTrial.GetCardData().isFriendCard);
+			Assert.Same(intro.friendCardPlaceholder, intro.friendCardRepresentation.transform.parent);
+			// What the intro's play button does (MenuScreen_TrialGameplay.IntroPlayButtonPressed).
+			Data.PlayerData.SelectedFriend.UseForToday();
+			Data.PlayerData.SelectedFriend = null;
+
+			// The next start, the same day.
+			Data.PlayerData.ResetData();
+			Data.GetAnonymousFriends();
+			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
+			Assert.True(Assert.Single(Data.AnonymousFriendsList).alreadyUsedToday);
+			Assert.Equal(new[] { Localization.Get("NPC") }, FriendCardNames(ShowIntro()));
+			FriendView ann = Cells(ShowFriendSelection<FriendSelection>())[0];
+			Assert.Equal(Localization.Get("UNAVAILABLE").ToUpper(), ann.ActionButtonText.text);
+			ann.FriendClicked();
+			Assert.Null(Data.PlayerData.SelectedFriend);
+		}
+	}
+
+	/// <summary>
+	/// With no friend, the friend selection of a match (FriendSelectionMulti) offers the NPC alone,
+	/// beside the opponent's team.
+	/// </summary>
+	[Fact]
+	public void NpcFriendIsOfferedWhenThereIsNone()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			PlayerData opponent = new PlayerData();
+			opponent.playerName = "Bob";
+			opponent.LoadCardCollectionFromServerString(Data.PlayerData.CardCollectionToServerString());
+			Data.OpponentData = opponent;
+
+			FriendSelectionMulti selection = ShowFriendSelection<FriendSelectionMulti>(multi =>
+			{
+				multi.cardRepresentationForBattlePrefab = BattleCardPrefab();
+				multi.OpponentName = Add<Text>("Opponent", multi.transform);
+				multi.OpponentCardPlaceholder1_leader = Add<RectTransform>("Opponent leader", multi.transform);
+				multi.OpponentCardPlaceholder2 = Add<RectTransform>("Opponent 2", multi.transform);
+				multi.OpponentCardPlaceholder3 = Add<RectTransform>("Opponent 3", multi.transform);
+				multi.OpponentCardPlaceholder4 = Add<RectTransform>("Opponent 4", multi.transform);
+				multi.OpponentCardPlaceholder5 = Add<RectTransform>("Opponent 5", multi.transform);
+			});
+			FriendView npc = Assert.Single(Cells(selection));
+			Assert.Equal(Localization.Get("NPC"), npc.PlayerName.text);
+			Assert.Equal(Localization.Get("SELECT").ToUpper(), npc.ActionButtonText.text);
+			Assert.False(npc.FriendTypeImage.gameObject.activeSelf);
+			Assert.Equal(string.Format(Localization.Get("PLAYER_TEAM_NAME"), "BOB"), selection.OpponentName.text);
+			Assert.Equal(opponent.Deck.Cards[0].CardName, selection.OpponentCardRepresentation1_leader.cardDataForTrial.cardName);
+			Assert.True(selection.OpponentCardRepresentation1_leader.IsOpponent);
+		}
+	}
+}
