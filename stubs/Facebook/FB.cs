@@ -2,9 +2,11 @@
 // There is no Facebook service here: Init calls back; nobody is logged in; Login answers as a login the user
 // cancelled; API, AppRequest and Feed answer with an error. Answers arrive on the engine loop
 // (EngineLoop.Post), as the SDK's would. It makes no account, token or request; only a test's own call
-// (FB.LogInTestUserForTests) may log a user in, and the Graph calls still answer with an error then.
+// (FB.LogInTestUserForTests) may log a user in. The Graph then answers that user's own id and name, and
+// that the user has no app requests and no friends; its other calls still answer with an error.
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using UnityEngine;
 
 namespace Facebook
@@ -41,6 +43,7 @@ namespace Facebook
 		const string NoService = "No Facebook service is available";
 
 		static string accessToken = string.Empty;
+		static string userId, userName;
 
 		public static bool IsLoggedIn
 		{
@@ -53,12 +56,14 @@ namespace Facebook
 		}
 
 		/// <summary>
-		/// Test-only: logs a test user in with the given token, as a finished login would. Nothing in the
-		/// game calls it.
+		/// Test-only: logs a test user in with the given token, id and name, as a finished login would.
+		/// Nothing in the game calls it.
 		/// </summary>
-		public static void LogInTestUserForTests(string testAccessToken)
+		public static void LogInTestUserForTests(string testAccessToken, string testUserId, string testUserName)
 		{
 			accessToken = testAccessToken ?? string.Empty;
+			userId = testUserId;
+			userName = testUserName;
 		}
 
 		public static void Init(Action onInitComplete, Action<bool> onHideUnity = null, string authResponse = null)
@@ -79,7 +84,12 @@ namespace Facebook
 
 		public static void API(string query, HttpMethod method, FacebookDelegate callback)
 		{
-			Answer(callback, string.Empty, NoService);
+			if (IsLoggedIn && method == HttpMethod.GET && query.StartsWith("/me?"))
+				Answer(callback, JsonSerializer.Serialize(new Dictionary<string, string> { { "id", userId }, { "name", userName } }), null);
+			else if (IsLoggedIn && method == HttpMethod.GET && (query.StartsWith("/me/apprequests") || query.StartsWith("/me/friends")))
+				Answer(callback, "{\"data\":[]}", null);
+			else
+				Answer(callback, string.Empty, NoService);
 		}
 
 		public static void AppRequest(string message, OGActionType actionType, string objectId, string[] to, string data, string title, FacebookDelegate callback)

@@ -16,6 +16,7 @@ public class SocialJobsTests : IDisposable
 	public void Dispose()
 	{
 		EngineLoop.LogHook = null;
+		Facebook.FB.Logout();
 	}
 
 	private static GameDataManager Data { get { return Singleton<GameDataManager>.Instance; } }
@@ -174,6 +175,20 @@ public class SocialJobsTests : IDisposable
 	private static IEnumerable<string> FriendCardNames(GameplayIntroScreen intro)
 	{
 		return intro.GetComponentsInChildren<FriendCardParentForSelection>().Select(c => c.friendNameLabel.text);
+	}
+
+	/// <summary>The debug popup, placed in the scene with the text that shows the Facebook user.</summary>
+	private static MenuPopup_Debug ShowDebugPopup()
+	{
+		MenuPopup_Debug debug = Add<MenuPopup_Debug>("Debug", null);
+		debug.DebugLoggedAs = Add<Text>("Logged as", debug.transform);
+		EngineLoop.Frame();
+		return debug;
+	}
+
+	private static bool NoPopup()
+	{
+		return MenusPopupsManager.Instance.CurrentMenuPopup() == null;
 	}
 
 	private static List<FriendView> Cells(FriendSelection selection)
@@ -345,6 +360,92 @@ public class SocialJobsTests : IDisposable
 			Assert.Equal(string.Format(Localization.Get("PLAYER_TEAM_NAME"), "BOB"), selection.OpponentName.text);
 			Assert.Equal(opponent.Deck.Cards[0].CardName, selection.OpponentCardRepresentation1_leader.cardDataForTrial.cardName);
 			Assert.True(selection.OpponentCardRepresentation1_leader.IsOpponent);
+		}
+	}
+
+	/// <summary>
+	/// With the sign-in stand-in nobody is logged in to Facebook. Each Facebook action of the screens
+	/// asks for the login first (the debug popup's link, an invite from the race selection, asking
+	/// friends for energy when there is not enough, the Facebook login itself): the game's
+	/// not-logged-in path tells that Facebook cannot be reached, and once that is closed nothing has
+	/// changed: no link, no Facebook id, the same session at the hub.
+	/// </summary>
+	[Fact]
+	public void FacebookActionsWithNobodyLoggedInTellThatFacebookCannotBeReached()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			MenuPopup_Debug debug = ShowDebugPopup();
+			RaceSelectionController raceSelection = Add<RaceSelectionController>("Race selection", null);
+			Session session = Belvinia.SessionsService.CurrentSession;
+			uint energy = Data.PlayerData.GetEnergyCount();
+			int loginErrors = 0;
+			Action[] actions =
+			{
+				debug.EnableFacebookLogin,
+				raceSelection.FriendUnlockClicked,
+				() =>
+				{
+					Data.PlayerData.SpendEnergy((int)energy + 1, null, null);
+					Assert.Equal(Localization.Get("ASK_FRIENDS"), BootScene.Notification.CancelButton.text);
+					BootScene.Notification.CancelClick();
+				},
+				() => Belvinia.LoginWithFacebook(null, () => loginErrors++),
+			};
+			foreach (Action action in actions)
+			{
+				action();
+				Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == BootScene.Notification));
+				Assert.Equal(Localization.Get("CANT_CONNECT_TO_FACEBOOK"), BootScene.Notification.Title.text);
+				Assert.Equal(Localization.Get("CANT_CONNECT_TO_FACEBOOK_DESC"), BootScene.Notification.Message.text);
+				BootScene.Notification.CancelClick();
+				Assert.True(game.RunUntil(NoPopup));
+			}
+			Assert.Equal(1, loginErrors);
+			Assert.False(Singleton<FacebookManager>.Instance.IsLoggedIn);
+			Assert.False(Belvinia.FacebookEnabled);
+			Assert.True(string.IsNullOrEmpty(Belvinia.CurrentProfile.properties.FacebookId));
+			Assert.Same(session, Belvinia.SessionsService.CurrentSession);
+			Assert.Equal(energy, Data.PlayerData.GetEnergyCount());
+			Assert.Empty(Answer<OAuthAccount[]>(game, (ok, error) => Belvinia.OAuthService.GetMyEnabledProviders(ok, error)));
+			Assert.Equal(MenuScreenType.HubMain, game.Screens.ActualScreen);
+		}
+	}
+
+	/// <summary>
+	/// With a Facebook test user logged in (the sign-in stand-in's test entry), the debug popup links
+	/// the player's account to that user on the server (BelviniaManager.EnableFacebookLogin) and writes
+	/// the Facebook id into the profile; listing the enabled providers, as each login does
+	/// (GetEnabledOauths), finds Facebook; the debug popup's unlink removes it.
+	/// </summary>
+	[Fact]
+	public void FacebookTestUserIsLinkedToTheAccountAndListedAmongItsProviders()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			Facebook.FB.LogInTestUserForTests("test-token", "1001", "Ann Test");
+			MenuPopup_Debug debug = ShowDebugPopup();
+			debug.EnableFacebookLogin();
+			Assert.True(game.RunUntil(() => Belvinia.FacebookEnabled && NoPopup()));
+			Assert.True(Singleton<FacebookManager>.Instance.IsLoggedIn);
+			Assert.Equal("Ann Test", Singleton<FacebookManager>.Instance.GetUserName());
+			Assert.Equal("1001", Belvinia.CurrentProfile.properties.FacebookId);
+			Assert.Equal("test-token", SaveLoadManager.Instance.GetString(SaveLoadManager.SaveDataKey.FacebookAccessToken));
+			OAuthAccount linked = Assert.Single(Answer<OAuthAccount[]>(game, (ok, error) => Belvinia.OAuthService.GetMyEnabledProviders(ok, error)));
+			Assert.Equal("facebook", linked.provider_name);
+			Assert.Equal("1001", linked.user_id);
+			Criteria byFacebookId = new Criteria();
+			byFacebookId.Filters["FacebookId"] = new Criteria.Filter() { Value = "1001" };
+			CyclingStarsProfile[] profiles = Answer<CyclingStarsProfile[]>(game, (ok, error) => Belvinia.ProfilesService.Get<CyclingStarsProfile>(byFacebookId, ok, error));
+			Assert.Equal(Belvinia.CurrentProfile.ID, Assert.Single(profiles).ID);
+
+			Belvinia.FacebookEnabled = false;
+			Answer(game, (ok, error) => Belvinia.GetEnabledOauths(ok, error));
+			Assert.True(Belvinia.FacebookEnabled);
+
+			debug.DisableFacebookLogin();
+			Assert.True(game.RunUntil(() => !Belvinia.FacebookEnabled));
+			Assert.Empty(Answer<OAuthAccount[]>(game, (ok, error) => Belvinia.OAuthService.GetMyEnabledProviders(ok, error)));
 		}
 	}
 }
