@@ -448,4 +448,46 @@ public class SocialJobsTests : IDisposable
 			Assert.Empty(Answer<OAuthAccount[]>(game, (ok, error) => Belvinia.OAuthService.GetMyEnabledProviders(ok, error)));
 		}
 	}
+
+	/// <summary>
+	/// Spending coins is counted by AchievementsManager: each spend sends the new total to the server
+	/// (under ACHIEV_COINS_6), and passing 1000 unlocks ACHIEV_COINS_1, which is not reported to Google
+	/// Play, where nobody is signed in. At the next start the login reads the total back.
+	/// </summary>
+	[Fact]
+	public void AchievementProgressIsCountedFromSpendingSentToTheServerAndReadBack()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			List<string> log = new List<string>();
+			EngineLoop.LogHook = (type, message) => log.Add(message);
+			AchievementsManager achievements = Singleton<AchievementsManager>.Instance;
+			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
+			coins["C_GOLD"] = 1000;
+			Answer(game, (ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
+			Data.PlayerData.SpendCoins(300, null, null);
+			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 300));
+			Data.PlayerData.SpendCoins(800, null, null);
+			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 1100));
+			Assert.Equal(400u, Data.PlayerData.GetCoinsCount());
+			Assert.Contains("[AchievementsManager] achievement \"ACHIEV_COINS_1\" unlocked!", log);
+			Assert.DoesNotContain("[AchievementsManager] achievement \"ACHIEV_COINS_2\" unlocked!", log);
+			Assert.Contains("[AchievementsManager] UpdateAchievementToSocialAPI failed : not authenticated!", log);
+			bool signInFailed = false;
+			achievements.AuthenticateToSocialAPI(null, () => signInFailed = true);
+			Assert.True(signInFailed);
+			AchievementProgress progress = Answer<AchievementProgress>(game, (ok, error) => Belvinia.AchievementsService.Get(ok, error));
+			Assert.Equal(1100u, progress.Progress["ACHIEV_COINS_6"]);
+
+			// The next start: a new AchievementsManager, then the login's synchronisation.
+			UnityEngine.Object.DestroyImmediate(achievements.gameObject);
+			AchievementsManager next = new GameObject("Achievements").AddComponent<AchievementsManager>();
+			next.Init();
+			log.Clear();
+			Answer(game, (ok, error) => Belvinia.SynchronizeAchievements(ok, error));
+			Assert.Contains("[AchievementsManager] achievement \"ACHIEV_COINS_1\" unlocked!", log);
+			Assert.Same(next, Singleton<AchievementsManager>.Instance);
+			Assert.Equal(1100, next.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend));
+		}
+	}
 }
