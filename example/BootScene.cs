@@ -34,7 +34,8 @@ public static class BootScene
 	/// <summary>
 	/// One object with AssetBundleLoader, BootManager and AndroidSplitLoadManager (which loads "Main"),
 	/// BootManager's five prefabs (the game's server is the test instance at serverUrl) and the tagged
-	/// fade that WebViewManager looks up when it starts. FacebookManager sits on the BelviniaManager
+	/// fade that WebViewManager looks up when it starts and keeps across the load of "Main" (the fade
+	/// deactivates itself, so it cannot be looked up again there). FacebookManager sits on the BelviniaManager
 	/// prefab, which BootManager initialises right after instantiating it: its Singleton keeps that
 	/// object, and so BelviniaManager with its Controller, across the load of "Main".
 	/// </summary>
@@ -60,7 +61,7 @@ public static class BootScene
 		manager.PerformanceManagerPrefab = Prefab<PerformanceManager>();
 		manager.WebViewManagerPrefab = Prefab<WebViewManager>();
 		boot.AddComponent<AndroidSplitLoadManager>();
-		AddTransition(null);
+		UnityEngine.Object.DontDestroyOnLoad(AddTransition(null).gameObject);
 	}
 
 	/// <summary>

@@ -19,6 +19,11 @@ public class SocialJobsTests : IDisposable
 		Facebook.FB.Logout();
 	}
 
+	/// <summary>A page of the game's own site, which WebViewManager shows in the app's web view.</summary>
+	private const string GameSitePage = "https://www.example.com/selrolor/news";
+
+	private const string AskingForAd = "AdsManager:Interstitial provider has interstitial: ";
+
 	private static GameDataManager Data { get { return Singleton<GameDataManager>.Instance; } }
 
 	private static BelviniaManager Belvinia { get { return Singleton<BelviniaManager>.Instance; } }
@@ -488,6 +493,90 @@ public class SocialJobsTests : IDisposable
 			Assert.Contains("[AchievementsManager] achievement \"ACHIEV_COINS_1\" unlocked!", log);
 			Assert.Same(next, Singleton<AchievementsManager>.Instance);
 			Assert.Equal(1100, next.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend));
+		}
+	}
+
+	/// <summary>
+	/// At the end of a match (leaving MenuScreen_MultiplayerResult for the gacha screen) AdsManager
+	/// asks its providers for an interstitial in their order on its object: Flurry, Chartboost, Unity
+	/// Ads. None has an ad and the game goes on to the gacha screen. While a page is shown in the web
+	/// view, no provider is asked.
+	/// </summary>
+	[Fact]
+	public void EndOfGameAsksTheAdProvidersInOrderAndGoesOn()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			BootScene.AddScreenLoader(game.Screens, MenuScreenType.Gacha, "Gacha_Additive");
+			List<string> asked = new List<string>();
+			EngineLoop.LogHook = (type, message) =>
+			{
+				if (message.StartsWith(AskingForAd))
+				{
+					asked.Add(message.Substring(AskingForAd.Length));
+				}
+			};
+			// The result screen's buttons; its own display is not part of this job.
+			GameObject resultScreen = new GameObject("Multiplayer result");
+			resultScreen.SetActive(false);
+			MenuScreen_MultiplayerResult result = resultScreen.AddComponent<MenuScreen_MultiplayerResult>();
+
+			Data.TournamentPlayed = Data.TournamentsList[0];
+			result.IgnoreButtonPressed();
+			Assert.True(game.RunUntil(() => asked.Count == 3 && game.Screens.ActualScreen == MenuScreenType.Gacha && !game.Screens.IsInTransition()));
+			Assert.Equal(new[] { "FlurryAndroidAdsProvider", "ChartboostAdsProvider", "UnityAdsProvider" }, asked);
+			Assert.All(Singleton<AdsManager>.Instance.GetComponents<AbstractAdsProvider>(), provider => Assert.False(provider.success));
+			Assert.Null(Data.TournamentPlayed);
+
+			game.OpenScreen(MenuScreenType.HubMain);
+			asked.Clear();
+			WebViewManager.Instance.LoadUrl(GameSitePage);
+			Assert.Equal(GameSitePage, WebViewManager.Instance.WebViewGo.GetComponent<UniWebView>().url);
+			Data.TournamentPlayed = Data.TournamentsList[0];
+			result.IgnoreButtonPressed();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Gacha && !game.Screens.IsInTransition()));
+			game.Frames(200);
+			Assert.Empty(asked);
+			Assert.True(WebViewManager.Instance.WebViewGo == null);
+		}
+	}
+
+	/// <summary>A provider that always has an interstitial to show.</summary>
+	private class ProviderWithAnAd : AbstractAdsProvider
+	{
+		public override System.Collections.IEnumerator ShowInterstitial(AdsManager.AdPlacements PlacementID)
+		{
+			success = true;
+			yield return null;
+		}
+	}
+
+	/// <summary>
+	/// AdsManager passes over a provider without interstitials and stops at the first provider that
+	/// shows one: the providers after it are not asked.
+	/// </summary>
+	[Fact]
+	public void AdsManagerStopsAtTheFirstProviderThatShowsAnAd()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			List<string> asked = new List<string>();
+			EngineLoop.LogHook = (type, message) =>
+			{
+				if (message.StartsWith(AskingForAd))
+				{
+					asked.Add(message.Substring(AskingForAd.Length));
+				}
+			};
+			GameObject ads = new GameObject("Ads");
+			ads.AddComponent<ChartboostAdsProvider>().SupportsInterstitials = false;
+			ads.AddComponent<ProviderWithAnAd>();
+			ads.AddComponent<UnityAdsProvider>();
+			AdsManager manager = ads.AddComponent<AdsManager>();
+			manager.Init();
+			manager.ShowInterstitial(AdsManager.AdPlacements.EndOfGame);
+			game.Frames(10);
+			Assert.Equal(new[] { "ProviderWithAnAd" }, asked.Select(name => name.Substring(name.LastIndexOf('+') + 1)));
 		}
 	}
 }
