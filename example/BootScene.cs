@@ -195,7 +195,7 @@ public static class BootScene
 		return transition;
 	}
 
-	private static T AddPopup<T>(MenusPopupsManager popups, PopupType popupName) where T : MenuPopup
+	public static T AddPopup<T>(MenusPopupsManager popups, PopupType popupName) where T : MenuPopup
 	{
 		MenuPopupLoader loader = Add<MenuPopupLoader>(popupName + " loader", popups.transform);
 		loader.popupName = popupName;

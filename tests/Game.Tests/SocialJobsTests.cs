@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Belvinia;
 using Belvinia.Entities;
@@ -43,6 +44,15 @@ public class SocialJobsTests : IDisposable
 		Assert.True(game.RunUntil(() => done), "No answer");
 		Assert.Null(error);
 		return result;
+	}
+
+	/// <summary>Starts an SDK call and runs the engine until it fails; returns the error.</summary>
+	private static Exception Refusal<T>(GameHarness game, Action<Action<T>, Action<Exception>> call)
+	{
+		Exception error = null;
+		call(r => Assert.Fail("The call succeeded"), e => error = e);
+		Assert.True(game.RunUntil(() => error != null), "No answer");
+		return error;
 	}
 
 	private static void Answer(GameHarness game, Action<Action, Action> call)
@@ -189,6 +199,30 @@ public class SocialJobsTests : IDisposable
 		debug.DebugLoggedAs = Add<Text>("Logged as", debug.transform);
 		EngineLoop.Frame();
 		return debug;
+	}
+
+	/// <summary>Watches the log for the addresses given to Application.OpenURL.</summary>
+	private static List<string> OpenedUrls()
+	{
+		List<string> urls = new List<string>();
+		EngineLoop.LogHook = (type, message) =>
+		{
+			if (message.StartsWith("Application.OpenURL: "))
+			{
+				urls.Add(message.Substring("Application.OpenURL: ".Length));
+			}
+		};
+		return urls;
+	}
+
+	/// <summary>The options popup of the "Main" scene, with its two crosses and the player's id.</summary>
+	private static MenuPopup_Options AddOptionsPopup()
+	{
+		MenuPopup_Options options = BootScene.AddPopup<MenuPopup_Options>(MenusPopupsManager.Instance, PopupType.Options);
+		options.musicCross = Add<Image>("Music cross", options.transform);
+		options.soundCross = Add<Image>("Sound cross", options.transform);
+		options.IDText = Add<Text>("Id", options.transform);
+		return options;
 	}
 
 	private static bool NoPopup()
@@ -578,5 +612,179 @@ public class SocialJobsTests : IDisposable
 			game.Frames(10);
 			Assert.Equal(new[] { "ProviderWithAnAd" }, asked.Select(name => name.Substring(name.LastIndexOf('+') + 1)));
 		}
+	}
+
+	/// <summary>
+	/// The options popup (opened as the messages screen's button opens it) switches the music on and
+	/// the sound off: each is saved through SaveLoadManager and applied to AudioManager at once, and
+	/// the next start's AudioManager applies them again.
+	/// </summary>
+	[Fact]
+	public void OptionsSwitchMusicAndSoundAndTheNextStartAppliesThem()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AudioManager audio = Singleton<AudioManager>.Instance;
+			AudioSource music = audio.gameObject.AddComponent<AudioSource>();
+			audio.MusicChannelList.Add(music);
+			MenuPopup_Options options = AddOptionsPopup();
+			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
+			game.Frames(2);
+			Assert.True(options.musicCross.enabled);
+			Assert.False(options.soundCross.enabled);
+			Assert.Equal(0f, music.volume);
+			Assert.Equal("ID : " + Belvinia.CurrentProfile.ID, options.IDText.text);
+
+			options.OnMusicButtonHit();
+			options.OnSoundButtonHit();
+			Assert.False(options.musicCross.enabled);
+			Assert.True(options.soundCross.enabled);
+			Assert.True(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.MusicEnabled));
+			Assert.False(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.SoundEnabled, true));
+			Assert.Equal(1f, music.volume);
+			Assert.Equal(0f, audio.VolumeSFX);
+			options.ClosePopup();
+			Assert.True(game.RunUntil(NoPopup));
+
+			// The next start, on the same device.
+			EngineLoop.Reset(Path.GetDirectoryName(Application.persistentDataPath));
+			AudioManager next = Add<AudioManager>("Audio", null);
+			next.MusicChannelList.Add(next.gameObject.AddComponent<AudioSource>());
+			EngineLoop.Frame();
+			Assert.Equal(1f, next.MusicChannelList[0].volume);
+			Assert.Equal(0f, next.VolumeSFX);
+		}
+	}
+
+	/// <summary>
+	/// The options popup's credits and terms of use buttons open their pages through WebViewManager;
+	/// the links of the data are not on the game's own site, so WebViewManager hands them to the
+	/// device's browser (Application.OpenURL) and shows no web view.
+	/// </summary>
+	[Fact]
+	public void OptionsOpenTheCreditsAndTermsPages()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			List<string> urls = OpenedUrls();
+			MenuPopup_Options options = AddOptionsPopup();
+			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
+			game.Frames(2);
+			options.CreditButtonClicked();
+			options.TermOfUseButtonClicked();
+			Assert.Equal(new[] { Localization.Get("HTTP_LINK_CREDITS"), Localization.Get("HTTP_LINK_TERMS_OF_USE") }, urls);
+			Assert.True(WebViewManager.Instance.WebViewGo == null);
+		}
+	}
+
+	/// <summary>
+	/// The rate-us popup, as the end of a race shows it, opens the game's store page through
+	/// Application.OpenURL, saves that the player has rated the game and closes.
+	/// </summary>
+	[Fact]
+	public void RateUsOpensTheStorePage()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			List<string> urls = OpenedUrls();
+			MenuPopup_RateUs rateUs = BootScene.AddPopup<MenuPopup_RateUs>(MenusPopupsManager.Instance, PopupType.RateUs);
+			rateUs.Description = Add<Text>("Description", rateUs.transform);
+			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.RateUs);
+			((MenuPopup_RateUs)MenusPopupsManager.Instance.CurrentMenuPopup()).SetPopup(false);
+			Assert.Equal(Localization.Get("GIVE_US_5_STARS"), rateUs.Description.text);
+			rateUs.RateUsButtonClicked();
+			Assert.Equal(new[] { "market://details?id=com.example.racinggame" }, urls);
+			Assert.True(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.HasRatedUs));
+			Assert.True(NoPopup());
+			Assert.True(game.RunUntil(() => !rateUs.gameObject.activeSelf));
+		}
+	}
+
+	/// <summary>
+	/// The debug popup's reset of the tutorials marks every screen's tutorial as not done, so that each
+	/// screen's help scene is loaded again when it opens.
+	/// </summary>
+	[Fact]
+	public void DebugPopupResetsTheTutorials()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			foreach (MenuScreenType screen in Enum.GetValues(typeof(MenuScreenType)))
+			{
+				HelpManager.Instance.SetTutoAs(screen, true);
+			}
+			Assert.Null(HelpManager.Instance.SceneToLoadForTuto(MenuScreenType.Shop));
+			ShowDebugPopup().ResetTuto();
+			Assert.False(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.MainTutoDone));
+			Assert.False(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.SoloResultTutoDone));
+			Assert.Equal("ShopTuto", HelpManager.Instance.SceneToLoadForTuto(MenuScreenType.Shop));
+		}
+	}
+
+	/// <summary>
+	/// The debug popup's account deletion deletes the account on the server, whose stored login is
+	/// then refused, ends the session and opens the Login screen.
+	/// </summary>
+	[Fact]
+	public void DebugPopupDeletesTheAccountAndOpensTheLoginScreen()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			LoginData stored = new LoginData
+			{
+				email_address = SaveLoadManager.Instance.GetString(SaveLoadManager.SaveDataKey.AnonymousLogin),
+				password = SaveLoadManager.Instance.GetString(SaveLoadManager.SaveDataKey.AnonymousPassword),
+			};
+			ShowDebugPopup().DeleteAccount();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login && !game.Screens.IsInTransition()));
+			Assert.False(Belvinia.IsLoggedIn);
+			Assert.Null(Belvinia.CurrentProfile);
+			Assert.IsType<IllegalAccessException>(Refusal<Session>(game, (ok, error) => Belvinia.SessionsService.Login(stored, ok, error)));
+		}
+	}
+
+	private static void ResetEngine()
+	{
+		EngineLoop.LogToConsole = false;
+		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+	}
+
+	/// <summary>
+	/// A friend used (PlayerData.UseForToday) stays used until their profile is updated one minute or
+	/// more after the use; a friend never used is free.
+	/// </summary>
+	[Theory]
+	[InlineData(-3600, true)]
+	[InlineData(59, true)]
+	[InlineData(60, false)]
+	public void FriendStaysUsedUntilTheirProfileIsUpdatedAMinuteAfter(int updatedSecondsAfterUse, bool used)
+	{
+		ResetEngine();
+		Data.PlayerData = new PlayerData();
+		Data.PlayerData.BelviniaId = "player";
+		DateTime use = new DateTime(2026, 1, 1, 12, 0, 0);
+		ServerTime.Update(use);
+		PlayerData ann = new PlayerData();
+		ann.BelviniaId = "ann";
+		Assert.False(Data.PlayerData.IsFriendAlreadyUsed("ann", use.AddDays(-1)));
+		ann.UseForToday();
+		Assert.Equal(used, Data.PlayerData.IsFriendAlreadyUsed("ann", use.AddSeconds(updatedSecondsAfterUse)));
+	}
+
+	/// <summary>
+	/// The tiers of an achievement counter unlock when the counter reaches their threshold, inclusive:
+	/// with the stages won read back from the server, 4 unlock nothing, 5 the first tier, 20 the first two.
+	/// </summary>
+	[Theory]
+	[InlineData(4u, new string[0])]
+	[InlineData(5u, new[] { "ACHIEV_WIN_1" })]
+	[InlineData(20u, new[] { "ACHIEV_WIN_1", "ACHIEV_WIN_2" })]
+	public void AchievementTiersUnlockAtTheirThreshold(uint stagesWon, string[] unlocked)
+	{
+		ResetEngine();
+		AchievementsManager achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
+		achievements.Init();
+		achievements.SyncAchievement("ACHIEV_WIN_6", stagesWon);
+		Assert.Equal(unlocked, achievements.CheckAchievements(AchievementsManager.CounterType.NbStageWon, true).Select(a => a.Id).OrderBy(id => id));
 	}
 }
