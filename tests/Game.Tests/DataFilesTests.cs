@@ -26,4 +26,29 @@ public class DataFilesTests
 		Assert.False(Localization.SelectLanguage("Klingon"));
 		Assert.Equal("Ask friends", Localization.Get("ASK_FRIENDS"));
 	}
+
+	[Fact]
+	public void FileThatDiffersFromItsChecksumIsRefusedAndDownloadedAgain()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			EconomyStaticData economy = data.EconomyData;
+			Assert.True(data.IsDataSync);
+			File.AppendAllText(Path.Combine(Application.persistentDataPath, "Economy"), " ");
+
+			data.LoadAndSyncAllData();
+			Assert.False(data.IsDataSync);
+			Assert.Same(economy, data.EconomyData);
+
+			// The next synchronisation replaces the refused file with the server's.
+			bool synced = false;
+			Singleton<BelviniaManager>.Instance.SynchronizeFiles(() => synced = true);
+			Assert.True(game.RunUntil(() => synced));
+			data.LoadAndSyncAllData();
+			Assert.True(data.IsDataSync);
+			Assert.NotSame(economy, data.EconomyData);
+			Assert.Equal(economy.MaxEnergy, data.EconomyData.MaxEnergy);
+		}
+	}
 }
