@@ -24,19 +24,6 @@ public class GachaShopJobsTests
 
 	private static MenuPopup_Notification Notification { get { return MenusPopupsManager.Instance.CurrentMenuPopup() as MenuPopup_Notification; } }
 
-	/// <summary>
-	/// The billing plugin's events are static, as in a device's process; a new game here stands for a new
-	/// process, so the handlers of the games that earlier tests started are dropped first.
-	/// </summary>
-	private static GameHarness NewGame()
-	{
-		foreach (FieldInfo handlers in typeof(GoogleIABManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-		{
-			handlers.SetValue(null, null);
-		}
-		return GameHarness.StartAtHub();
-	}
-
 	// ---- What the screens' additive scenes hold ----
 
 	private static T Add<T>(Transform parent, string name) where T : Component
@@ -231,7 +218,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void GachaStatusOfTheThreeTypesIsShownAsRemainingCardsByRarityInTheSharesOfTheirDropRates()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			OpenGacha(game);
 			GachaData rates = Singleton<GameDataManager>.Instance.gachaData;
@@ -256,7 +243,7 @@ public class GachaShopJobsTests
 	[InlineData(GachaType.HYPER_GACHA, RewardType.HyperGacha)]
 	public void ADrawWithATokenSpendsItAndAddsACardOfARarityOfThatGachaWhoseCountIsLowered(GachaType type, RewardType token)
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, token, 1);
 			OpenGacha(game);
@@ -289,7 +276,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void ADrawWithoutATokenBuysOneWithGemsThroughATransactionAndDraws()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, RewardType.HardCurrency, 7);
 			OpenGacha(game);
@@ -315,7 +302,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void AGachaResetRefillsItsBoxAndDealsTheGridAgain()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, RewardType.NormalGacha, 1);
 			Await(game, done => Singleton<GameDataManager>.Instance.GetCardDataForGacha(GachaType.NORMAL_GACHA, card => done()));
@@ -341,7 +328,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void AShopPackageBoughtWithGemsDebitsThemAndCreditsItsItemsAndOneTooDearIsRefused()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, RewardType.HardCurrency, 12);
 			OpenShop(game);
@@ -373,7 +360,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void GemsBoughtWithRealMoneyAreNotPaidByTheStoreSoTheGameShowsItsFailureAndCreditsNothing()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			OpenShop(game);
 			shop.GemButtonClicked();
@@ -392,7 +379,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void TheStarterPackIsTheDailyOfferShownFromTheIAPPackagesAndBoughtFromTheInventory()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			OpenShop(game);
 			DailyOfferView offer = shop.DailyOfferContainer.GetComponentInChildren<DailyOfferView>();
@@ -425,7 +412,7 @@ public class GachaShopJobsTests
 	[Fact]
 	public void GemPricesOfTheGachasAndOfTheShopPacksComeFromTheEconomy()
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			OpenGacha(game);
 			int[] costs = Singleton<GameDataManager>.Instance.EconomyData.GachaCosts;
@@ -451,7 +438,7 @@ public class GachaShopJobsTests
 	[InlineData(GachaType.HYPER_GACHA, 0, 240)]
 	public void WhenGemsAreShortTheGameOffersTheSmallestGemPackageAboveTheShortfallAndBuysNothing(GachaType type, int gems, int offered)
 	{
-		using (GameHarness game = NewGame())
+		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, RewardType.HardCurrency, gems);
 			OpenGacha(game);

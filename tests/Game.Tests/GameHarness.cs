@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,15 @@ public sealed class GameHarness : IDisposable
 
 	public static GameHarness StartAtHub()
 	{
+		// The billing plugin's events are static, as in a device's process; a new game here stands for a new
+		// process, so the handlers of the games that earlier tests started are dropped first.
+		foreach (FieldInfo handlers in typeof(GoogleIABManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+		{
+			if (typeof(Delegate).IsAssignableFrom(handlers.FieldType))
+			{
+				handlers.SetValue(null, null);
+			}
+		}
 		EngineLoop.LogToConsole = false;
 		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 		GameHarness game = new GameHarness();
