@@ -115,7 +115,7 @@ public static class BootScene
 		MenuPopup_Loading loading = AddPopup<MenuPopup_Loading>(popups, PopupType.Loading);
 		loading.LoadingText = Add<Text>("Loading text", loading.transform);
 
-		HintBar hintBar = Add<HintBar>("Hint bar", Add<RectTransform>("Hint bar root", canvas));
+		HintBar hintBar = Add<RectTransform>("Hint bar", Add<RectTransform>("Hint bar root", canvas)).gameObject.AddComponent<HintBar>();
 		hintBar.tween = hintBar.gameObject.AddComponent<TweenForUi>();
 		hintBar.tween.startTransform = Add<RectTransform>("Hint bar hidden", canvas);
 		hintBar.tween.endTransform = Add<RectTransform>("Hint bar shown", canvas);
