@@ -686,6 +686,8 @@ namespace UnityEngine
 			pendingLoads.Add(new PendingLoad { name = name, additive = additive, operation = operation, framesLeft = operation != null ? 1 : 0 });
 		}
 
+		internal static bool IsBuildingScene { get { return building > 0; } }
+
 		internal static bool IsLoadingLevel { get { return pendingLoads.Count > 0; } }
 
 		internal static string SceneName(int index) { return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : ""; }

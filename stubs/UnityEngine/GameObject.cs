@@ -77,6 +77,14 @@ namespace UnityEngine
 			components.Add(c);
 		}
 
+		bool InPrefab()
+		{
+			for (Transform t = transformComponent; t != null; t = t.parent)
+				if (t.gameObject.isPrefabAsset)
+					return true;
+			return false;
+		}
+
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform))
@@ -87,7 +95,10 @@ namespace UnityEngine
 				if (GetComponent(r.required) == null)
 					AddComponent(r.required);
 			var c = (Component)Activator.CreateInstance(componentType, true);
-			Cloner.InitSerializedFields(c);
+			// Serialized data fills the fields of what a scene or a prefab holds; a component added at run time
+			// keeps the values its class gives them, as in a player build.
+			if (EngineLoop.IsBuildingScene || InPrefab())
+				Cloner.InitSerializedFields(c);
 			if (c is RectTransform)
 			{
 				// A RectTransform takes the place of the plain Transform, keeping its links and values.
