@@ -39,9 +39,6 @@ public class DailyJobsTests
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.RedeemCoupon, "RedeemCoupon_Additive", BuildRedeemCoupon);
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.TrialGameplay, "TrialGameplay_Additive");
 		AddDailyRewardPopup();
-		// The engine stand-in gives this public [Serializable] field a blank tournament (no stages) when
-		// the manager is created; the game sets it back to null whenever no tournament race is played.
-		GameDataManager.Instance.TournamentPlayed = null;
 		return game;
 	}
 
