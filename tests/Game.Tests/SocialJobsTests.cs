@@ -25,6 +25,9 @@ public class SocialJobsTests : IDisposable
 
 	private const string AskingForAd = "AdsManager:Interstitial provider has interstitial: ";
 
+	/// <summary>How the engine stand-in logs Application.OpenURL.</summary>
+	private const string OpenedUrl = "Application.OpenURL: ";
+
 	private static GameDataManager Data { get { return Singleton<GameDataManager>.Instance; } }
 
 	private static BelviniaManager Belvinia { get { return Singleton<BelviniaManager>.Instance; } }
@@ -32,6 +35,28 @@ public class SocialJobsTests : IDisposable
 	private static T Add<T>(string name, Transform parent) where T : Component
 	{
 		return BootScene.Add<T>(name, parent);
+	}
+
+	/// <summary>
+	/// The harness's player at the hub, past the tutorial's races (during them the NPC is the only
+	/// friend offered).
+	/// </summary>
+	private static GameHarness StartPastTheTutorialRaces()
+	{
+		GameHarness game = GameHarness.StartAtHub();
+		Data.PlayerData.TutorialProgression = (int)PlayerData.TutorialState.Shop;
+		return game;
+	}
+
+	/// <summary>
+	/// The player's next start: the session ends (BelviniaManager.EndSession) and the Login screen logs
+	/// the stored account in again, synchronising it, up to the hub.
+	/// </summary>
+	private static void NextStart(GameHarness game)
+	{
+		Belvinia.EndSession();
+		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login));
+		Assert.True(game.RunUntil(() => BootScene.HubOpened), "The login chain did not end");
 	}
 
 	/// <summary>Starts an SDK or game call with its two callbacks and runs the engine until one of them answers.</summary>
@@ -201,18 +226,31 @@ public class SocialJobsTests : IDisposable
 		return debug;
 	}
 
-	/// <summary>Watches the log for the addresses given to Application.OpenURL.</summary>
-	private static List<string> OpenedUrls()
+	/// <summary>Watches the log: the rest of each message that starts with the prefix.</summary>
+	private static List<string> Logged(string prefix)
 	{
-		List<string> urls = new List<string>();
+		List<string> found = new List<string>();
 		EngineLoop.LogHook = (type, message) =>
 		{
-			if (message.StartsWith("Application.OpenURL: "))
+			if (message.StartsWith(prefix))
 			{
-				urls.Add(message.Substring("Application.OpenURL: ".Length));
+				found.Add(message.Substring(prefix.Length));
 			}
 		};
-		return urls;
+		return found;
+	}
+
+	/// <summary>AudioManager as the game's scene holds it, with a music channel and a sound channel, started.</summary>
+	private static AudioManager StartAudio()
+	{
+		GameObject prefab = EngineLoop.Prefab("Audio");
+		AudioManager audio = prefab.AddComponent<AudioManager>();
+		audio.MusicChannelList.Add(Add<AudioSource>("Music", prefab.transform));
+		audio.SfxChannelList.Add(Add<AudioSource>("Sound", prefab.transform));
+		audio = UnityEngine.Object.Instantiate(prefab).GetComponent<AudioManager>();
+		EngineLoop.Frame();
+		Assert.Same(audio, Singleton<AudioManager>.Instance);
+		return audio;
 	}
 
 	/// <summary>The options popup of the "Main" scene, with its two crosses and the player's id.</summary>
@@ -244,15 +282,14 @@ public class SocialJobsTests : IDisposable
 	[Fact]
 	public void AnonymousFriendsComeFromTheDeckPowerLeaderboardOnceADay()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = StartPastTheTutorialRaces())
 		{
 			string rival = Rival(game, "Ann", 400);
-			int leaderboardReads = 0;
-			EngineLoop.LogHook = (type, message) => leaderboardReads += message == "GetAnonymousFriends" ? 1 : 0;
+			List<string> leaderboardReads = Logged("GetAnonymousFriends");
 
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
-			Assert.Equal(1, leaderboardReads);
+			Assert.Single(leaderboardReads);
 			PlayerData friend = Assert.Single(Data.AnonymousFriendsList);
 			Assert.Equal(rival, friend.BelviniaId);
 			Assert.Equal("Ann", friend.playerName);
@@ -264,19 +301,19 @@ public class SocialJobsTests : IDisposable
 			Assert.Equal(new[] { "Ann", Localization.Get("NPC") }, cells.Select(c => c.PlayerName.text));
 			Assert.Equal(Localization.Get("SELECT").ToUpper(), cells[0].ActionButtonText.text);
 
-			// The next start the same day (the session's end clears the list): the saved friends come back.
-			Data.PlayerData.ResetData();
+			// The next start the same day: the saved friends come back.
+			NextStart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
-			Assert.Equal(1, leaderboardReads);
+			Assert.Single(leaderboardReads);
 			Assert.Equal(rival, Assert.Single(Data.AnonymousFriendsList).BelviniaId);
 
 			// The next day, the leaderboard again.
-			Data.PlayerData.ResetData();
 			SaveLoadManager.Instance.SetString(Data.PlayerData.BelviniaId + "_FriendsCacheDate", DateTime.Now.AddDays(-1).ToString("O"));
+			NextStart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
-			Assert.Equal(2, leaderboardReads);
+			Assert.Equal(2, leaderboardReads.Count);
 			Assert.Equal(rival, Assert.Single(Data.AnonymousFriendsList).BelviniaId);
 		}
 	}
@@ -291,7 +328,7 @@ public class SocialJobsTests : IDisposable
 	[Fact]
 	public void FriendIsAddedAsFavouriteAndRemoved()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = StartPastTheTutorialRaces())
 		{
 			string rival = Rival(game, "Ann", 400);
 			Data.GetAnonymousFriends();
@@ -304,22 +341,22 @@ public class SocialJobsTests : IDisposable
 			Assert.Empty(Data.AnonymousFriendsList);
 			Assert.Contains(ann, Data.PlayerData.friends);
 
-			// The next login, three days later.
-			Data.PlayerData.ResetData();
+			// The next start, three days later.
+			NextStart(game);
 			ServerTime.Update(ServerTime.Now.AddDays(3));
-			Answer(game, (ok, error) => Belvinia.SynchronizeFriends(ok, error));
 			Assert.Equal(new[] { rival }, Belvinia.FriendList.Select(f => f.element_id));
-			Data.PlayerData.LoadFriendsFromServerProfiles(Belvinia.FriendProfileList);
-			Assert.Equal("Ann", Assert.Single(Data.PlayerData.FavoriteFriends).playerName);
+			PlayerData favourite = Assert.Single(Data.PlayerData.FavoriteFriends);
+			Assert.Equal("Ann", favourite.playerName);
+			Assert.True(favourite.alreadyUsedToday);
 
 			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
 			coins["C_GOLD"] = 3000;
 			Answer(game, (ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
 			FriendSelection selection = ShowFriendSelection<FriendSelection>();
-			FriendView favourite = Cells(selection)[0];
-			Assert.Equal(Localization.Get("REMOVE").ToUpper(), favourite.ActionButtonText.text);
-			Assert.True(favourite.FriendTypeImage.gameObject.activeSelf);
-			favourite.ActionButtonClicked();
+			FriendView favouriteCell = Cells(selection)[0];
+			Assert.Equal(Localization.Get("REMOVE").ToUpper(), favouriteCell.ActionButtonText.text);
+			Assert.True(favouriteCell.FriendTypeImage.gameObject.activeSelf);
+			favouriteCell.ActionButtonClicked();
 			Assert.Equal(Localization.Get("REMOVE_FRIEND"), BootScene.Notification.Title.text);
 			BootScene.Notification.YesButtonClick();
 			Assert.True(game.RunUntil(() => Data.PlayerData.FavoriteFriends.Count == 0 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
@@ -339,7 +376,7 @@ public class SocialJobsTests : IDisposable
 	[Fact]
 	public void FriendsCardIsUsedOncePerUpdateOfTheirProfile()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = StartPastTheTutorialRaces())
 		{
 			string rival = Rival(game, "Ann", 400);
 			Data.GetAnonymousFriends();
@@ -356,7 +393,7 @@ public class SocialJobsTests : IDisposable
 			Data.PlayerData.SelectedFriend = null;
 
 			// The next start, the same day.
-			Data.PlayerData.ResetData();
+			NextStart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
 			Assert.True(Assert.Single(Data.AnonymousFriendsList).alreadyUsedToday);
@@ -375,7 +412,7 @@ public class SocialJobsTests : IDisposable
 	[Fact]
 	public void NpcFriendIsOfferedWhenThereIsNone()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = StartPastTheTutorialRaces())
 		{
 			PlayerData opponent = new PlayerData();
 			opponent.playerName = "Bob";
@@ -498,8 +535,7 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			List<string> log = new List<string>();
-			EngineLoop.LogHook = (type, message) => log.Add(message);
+			List<string> log = Logged("[AchievementsManager] ");
 			AchievementsManager achievements = Singleton<AchievementsManager>.Instance;
 			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
 			coins["C_GOLD"] = 1000;
@@ -509,9 +545,9 @@ public class SocialJobsTests : IDisposable
 			Data.PlayerData.SpendCoins(800, null, null);
 			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 1100));
 			Assert.Equal(400u, Data.PlayerData.GetCoinsCount());
-			Assert.Contains("[AchievementsManager] achievement \"ACHIEV_COINS_1\" unlocked!", log);
-			Assert.DoesNotContain("[AchievementsManager] achievement \"ACHIEV_COINS_2\" unlocked!", log);
-			Assert.Contains("[AchievementsManager] UpdateAchievementToSocialAPI failed : not authenticated!", log);
+			Assert.Contains("achievement \"ACHIEV_COINS_1\" unlocked!", log);
+			Assert.DoesNotContain("achievement \"ACHIEV_COINS_2\" unlocked!", log);
+			Assert.Contains("UpdateAchievementToSocialAPI failed : not authenticated!", log);
 			bool signInFailed = false;
 			achievements.AuthenticateToSocialAPI(null, () => signInFailed = true);
 			Assert.True(signInFailed);
@@ -524,7 +560,7 @@ public class SocialJobsTests : IDisposable
 			next.Init();
 			log.Clear();
 			Answer(game, (ok, error) => Belvinia.SynchronizeAchievements(ok, error));
-			Assert.Contains("[AchievementsManager] achievement \"ACHIEV_COINS_1\" unlocked!", log);
+			Assert.Contains("achievement \"ACHIEV_COINS_1\" unlocked!", log);
 			Assert.Same(next, Singleton<AchievementsManager>.Instance);
 			Assert.Equal(1100, next.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend));
 		}
@@ -542,14 +578,7 @@ public class SocialJobsTests : IDisposable
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			BootScene.AddScreenLoader(game.Screens, MenuScreenType.Gacha, "Gacha_Additive");
-			List<string> asked = new List<string>();
-			EngineLoop.LogHook = (type, message) =>
-			{
-				if (message.StartsWith(AskingForAd))
-				{
-					asked.Add(message.Substring(AskingForAd.Length));
-				}
-			};
+			List<string> asked = Logged(AskingForAd);
 			// The result screen's buttons; its own display is not part of this job.
 			GameObject resultScreen = new GameObject("Multiplayer result");
 			resultScreen.SetActive(false);
@@ -594,14 +623,7 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			List<string> asked = new List<string>();
-			EngineLoop.LogHook = (type, message) =>
-			{
-				if (message.StartsWith(AskingForAd))
-				{
-					asked.Add(message.Substring(AskingForAd.Length));
-				}
-			};
+			List<string> asked = Logged(AskingForAd);
 			GameObject ads = new GameObject("Ads");
 			ads.AddComponent<ChartboostAdsProvider>().SupportsInterstitials = false;
 			ads.AddComponent<ProviderWithAnAd>();
@@ -624,9 +646,8 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			AudioManager audio = Singleton<AudioManager>.Instance;
-			AudioSource music = audio.gameObject.AddComponent<AudioSource>();
-			audio.MusicChannelList.Add(music);
+			AudioManager audio = StartAudio();
+			AudioSource music = audio.MusicChannelList[0];
 			MenuPopup_Options options = AddOptionsPopup();
 			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
 			game.Frames(2);
@@ -648,9 +669,7 @@ public class SocialJobsTests : IDisposable
 
 			// The next start, on the same device.
 			EngineLoop.Reset(Path.GetDirectoryName(Application.persistentDataPath));
-			AudioManager next = Add<AudioManager>("Audio", null);
-			next.MusicChannelList.Add(next.gameObject.AddComponent<AudioSource>());
-			EngineLoop.Frame();
+			AudioManager next = StartAudio();
 			Assert.Equal(1f, next.MusicChannelList[0].volume);
 			Assert.Equal(0f, next.VolumeSFX);
 		}
@@ -666,7 +685,7 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			List<string> urls = OpenedUrls();
+			List<string> urls = Logged(OpenedUrl);
 			MenuPopup_Options options = AddOptionsPopup();
 			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
 			game.Frames(2);
@@ -686,7 +705,7 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			List<string> urls = OpenedUrls();
+			List<string> urls = Logged(OpenedUrl);
 			MenuPopup_RateUs rateUs = BootScene.AddPopup<MenuPopup_RateUs>(MenusPopupsManager.Instance, PopupType.RateUs);
 			rateUs.Description = Add<Text>("Description", rateUs.transform);
 			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.RateUs);
