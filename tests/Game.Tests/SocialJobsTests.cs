@@ -49,14 +49,14 @@ public class SocialJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// The player's next start: the session ends (BelviniaManager.EndSession) and the Login screen logs
-	/// the stored account in again, synchronising it, up to the hub.
+	/// The game started again on the same device, as the start does: the engine reset in the same
+	/// folder, the boot scene, and the login of the stored account up to the hub.
 	/// </summary>
-	private static void NextStart(GameHarness game)
+	private static void Restart(GameHarness game)
 	{
-		Belvinia.EndSession();
-		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login));
-		Assert.True(game.RunUntil(() => BootScene.HubOpened), "The login chain did not end");
+		EngineLoop.Reset(Path.GetDirectoryName(Application.persistentDataPath));
+		BootScene.Load(game.Server.BaseUrl);
+		Assert.True(game.RunUntil(() => BootScene.LoginEnded(GameHarness.PlayerName)) && BootScene.HubOpened, "The login chain did not end");
 	}
 
 	/// <summary>Starts an SDK or game call with its two callbacks and runs the engine until one of them answers.</summary>
@@ -240,19 +240,6 @@ public class SocialJobsTests : IDisposable
 		return found;
 	}
 
-	/// <summary>AudioManager as the game's scene holds it, with a music channel and a sound channel, started.</summary>
-	private static AudioManager StartAudio()
-	{
-		GameObject prefab = EngineLoop.Prefab("Audio");
-		AudioManager audio = prefab.AddComponent<AudioManager>();
-		audio.MusicChannelList.Add(Add<AudioSource>("Music", prefab.transform));
-		audio.SfxChannelList.Add(Add<AudioSource>("Sound", prefab.transform));
-		audio = UnityEngine.Object.Instantiate(prefab).GetComponent<AudioManager>();
-		EngineLoop.Frame();
-		Assert.Same(audio, Singleton<AudioManager>.Instance);
-		return audio;
-	}
-
 	/// <summary>The options popup of the "Main" scene, with its two crosses and the player's id.</summary>
 	private static MenuPopup_Options AddOptionsPopup()
 	{
@@ -302,7 +289,7 @@ public class SocialJobsTests : IDisposable
 			Assert.Equal(Localization.Get("SELECT").ToUpper(), cells[0].ActionButtonText.text);
 
 			// The next start the same day: the saved friends come back.
-			NextStart(game);
+			Restart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
 			Assert.Single(leaderboardReads);
@@ -310,7 +297,7 @@ public class SocialJobsTests : IDisposable
 
 			// The next day, the leaderboard again.
 			SaveLoadManager.Instance.SetString(Data.PlayerData.BelviniaId + "_FriendsCacheDate", DateTime.Now.AddDays(-1).ToString("O"));
-			NextStart(game);
+			Restart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
 			Assert.Equal(2, leaderboardReads.Count);
@@ -320,7 +307,7 @@ public class SocialJobsTests : IDisposable
 
 	/// <summary>
 	/// The anonymous friend the player raced with is added as a favourite, as the race's end screen
-	/// does (BelviniaManager.AddAnonymousAsFriend): the server keeps the friend and the next login lists
+	/// does (BelviniaManager.AddAnonymousAsFriend): the server keeps the friend and the next start lists
 	/// them among the favourites. A favourite used and absent for three days can be removed from the
 	/// friend selection (FriendView's button, confirmed in the notification) for 3000 coins: the server
 	/// forgets them.
@@ -342,7 +329,7 @@ public class SocialJobsTests : IDisposable
 			Assert.Contains(ann, Data.PlayerData.friends);
 
 			// The next start, three days later.
-			NextStart(game);
+			Restart(game);
 			ServerTime.Update(ServerTime.Now.AddDays(3));
 			Assert.Equal(new[] { rival }, Belvinia.FriendList.Select(f => f.element_id));
 			PlayerData favourite = Assert.Single(Data.PlayerData.FavoriteFriends);
@@ -393,7 +380,7 @@ public class SocialJobsTests : IDisposable
 			Data.PlayerData.SelectedFriend = null;
 
 			// The next start, the same day.
-			NextStart(game);
+			Restart(game);
 			Data.GetAnonymousFriends();
 			Assert.True(game.RunUntil(() => Data.AnonymousfriendsRefreshed));
 			Assert.True(Assert.Single(Data.AnonymousFriendsList).alreadyUsedToday);
@@ -554,14 +541,12 @@ public class SocialJobsTests : IDisposable
 			AchievementProgress progress = Answer<AchievementProgress>(game, (ok, error) => Belvinia.AchievementsService.Get(ok, error));
 			Assert.Equal(1100u, progress.Progress["ACHIEV_COINS_6"]);
 
-			// The next start: a new AchievementsManager, then the login's synchronisation.
-			UnityEngine.Object.DestroyImmediate(achievements.gameObject);
-			AchievementsManager next = new GameObject("Achievements").AddComponent<AchievementsManager>();
-			next.Init();
+			// The next start: the login reads the total back into the new AchievementsManager.
 			log.Clear();
-			Answer(game, (ok, error) => Belvinia.SynchronizeAchievements(ok, error));
+			Restart(game);
+			AchievementsManager next = Singleton<AchievementsManager>.Instance;
+			Assert.NotSame(achievements, next);
 			Assert.Contains("achievement \"ACHIEV_COINS_1\" unlocked!", log);
-			Assert.Same(next, Singleton<AchievementsManager>.Instance);
 			Assert.Equal(1100, next.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend));
 		}
 	}
@@ -646,7 +631,7 @@ public class SocialJobsTests : IDisposable
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			AudioManager audio = StartAudio();
+			AudioManager audio = Singleton<AudioManager>.Instance;
 			AudioSource music = audio.MusicChannelList[0];
 			MenuPopup_Options options = AddOptionsPopup();
 			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
@@ -667,9 +652,9 @@ public class SocialJobsTests : IDisposable
 			options.ClosePopup();
 			Assert.True(game.RunUntil(NoPopup));
 
-			// The next start, on the same device.
-			EngineLoop.Reset(Path.GetDirectoryName(Application.persistentDataPath));
-			AudioManager next = StartAudio();
+			Restart(game);
+			AudioManager next = Singleton<AudioManager>.Instance;
+			Assert.NotSame(audio, next);
 			Assert.Equal(1f, next.MusicChannelList[0].volume);
 			Assert.Equal(0f, next.VolumeSFX);
 		}
