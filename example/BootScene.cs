@@ -66,7 +66,7 @@ public static class BootScene
 	/// <summary>
 	/// The "Main" scene: the camera, the screens manager with its tagged layer and transition, the Login
 	/// screen and the hub's loader, the popups manager with the Notification and Loading popups, the hint
-	/// bar, the top bar and the help manager.
+	/// bar, the top bar, the help manager and the sound manager (with empty sound banks).
 	/// </summary>
 	public static MenusScreensManager BuildMain(MenuScreenType screenAtStart)
 	{
@@ -122,6 +122,7 @@ public static class BootScene
 		hintBar.hintText = Add<Text>("Hint", hintBar.transform);
 		new GameObject("Top bar").AddComponent<MenuTopBar>();
 		new GameObject("Help").AddComponent<HelpManager>();
+		new GameObject("Audio").AddComponent<AudioManager>();
 
 		Screens = screens;
 		Login = login;

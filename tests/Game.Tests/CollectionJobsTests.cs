@@ -219,11 +219,6 @@ public class CollectionJobsTests : IDisposable
 
 		Add<RectTransform>("UIs Bottom Anchor Collec", null);
 		Add<RectTransform>("TopBarContainer", null);
-		// The screen plays the menu music: the sound manager with its (empty) banks, unless one is loaded.
-		if (UnityEngine.Object.FindObjectOfType<AudioManager>() == null)
-		{
-			Add<AudioManager>("Audio", null);
-		}
 	}
 
 	/// <summary>

@@ -66,6 +66,13 @@ public sealed class GameHarness : IDisposable
 
 	public void Dispose()
 	{
+		// The game's requests still in flight are aborted, as the Controller does when the application
+		// quits, so that no answer of this game reaches the next one.
+		Belvinia.Controller controller = UnityEngine.Object.FindObjectOfType<Belvinia.Controller>();
+		if (controller != null)
+		{
+			controller.AbortAllRequests();
+		}
 		Server.Stop();
 	}
 }
