@@ -37,8 +37,7 @@ public static class BootScene
 	/// fade that WebViewManager looks up when it starts and keeps across the load of "Main" (the fade
 	/// deactivates itself, so it cannot be looked up again there). FacebookManager sits on the BelviniaManager
 	/// prefab, which BootManager initialises right after instantiating it: its Singleton keeps that
-	/// object, and so BelviniaManager with its Controller, across the load of "Main". AudioManager, with
-	/// a music channel and a sound channel, keeps itself across it when it starts.
+	/// object, and so BelviniaManager with its Controller, across the load of "Main".
 	/// </summary>
 	public static void BuildBoot(string serverUrl)
 	{
@@ -63,9 +62,6 @@ public static class BootScene
 		manager.WebViewManagerPrefab = Prefab<WebViewManager>();
 		boot.AddComponent<AndroidSplitLoadManager>();
 		UnityEngine.Object.DontDestroyOnLoad(AddTransition(null).gameObject);
-		AudioManager audio = Add<AudioManager>("AudioManager", null);
-		audio.MusicChannelList.Add(Add<AudioSource>("Music", audio.transform));
-		audio.SfxChannelList.Add(Add<AudioSource>("Sound", audio.transform));
 	}
 
 	/// <summary>

@@ -632,13 +632,12 @@ public class SocialJobsTests : IDisposable
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			AudioManager audio = Singleton<AudioManager>.Instance;
-			AudioSource music = audio.MusicChannelList[0];
 			MenuPopup_Options options = AddOptionsPopup();
 			MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Options);
 			game.Frames(2);
 			Assert.True(options.musicCross.enabled);
 			Assert.False(options.soundCross.enabled);
-			Assert.Equal(0f, music.volume);
+			Assert.Equal(0f, audio.VolumeMusic);
 			Assert.Equal("ID : " + Belvinia.CurrentProfile.ID, options.IDText.text);
 
 			options.OnMusicButtonHit();
@@ -647,7 +646,7 @@ public class SocialJobsTests : IDisposable
 			Assert.True(options.soundCross.enabled);
 			Assert.True(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.MusicEnabled));
 			Assert.False(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.SoundEnabled, true));
-			Assert.Equal(1f, music.volume);
+			Assert.Equal(1f, audio.VolumeMusic);
 			Assert.Equal(0f, audio.VolumeSFX);
 			options.ClosePopup();
 			Assert.True(game.RunUntil(NoPopup));
@@ -655,7 +654,7 @@ public class SocialJobsTests : IDisposable
 			Restart(game);
 			AudioManager next = Singleton<AudioManager>.Instance;
 			Assert.NotSame(audio, next);
-			Assert.Equal(1f, next.MusicChannelList[0].volume);
+			Assert.Equal(1f, next.VolumeMusic);
 			Assert.Equal(0f, next.VolumeSFX);
 		}
 	}
