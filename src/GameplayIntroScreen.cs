@@ -6,8 +6,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Intro of a race: the stage, its itinerary of card battles, the player's four deck cards, the
 /// friend's card and the other friends' cards to pick from, and a progress bar while the race map
-/// loads. The play button tells the
-/// gameplay screen, which moves the cards and the itinerary into the race.
+/// loads. The play button tells the gameplay screen, which moves the cards and the itinerary into
+/// the race.
 /// </summary>
 public class GameplayIntroScreen : MonoBehaviour
 {
