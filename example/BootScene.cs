@@ -34,7 +34,8 @@ public static class BootScene
 	/// <summary>
 	/// One object with AssetBundleLoader, BootManager and AndroidSplitLoadManager (which loads "Main"),
 	/// BootManager's five prefabs (the game's server is the test instance at serverUrl) and the tagged
-	/// fade that WebViewManager looks up when it starts. FacebookManager sits on the BelviniaManager
+	/// fade that WebViewManager looks up when it starts and keeps across the load of "Main" (the fade
+	/// deactivates itself, so it cannot be looked up again there). FacebookManager sits on the BelviniaManager
 	/// prefab, which BootManager initialises right after instantiating it: its Singleton keeps that
 	/// object, and so BelviniaManager with its Controller, across the load of "Main".
 	/// </summary>
@@ -60,13 +61,13 @@ public static class BootScene
 		manager.PerformanceManagerPrefab = Prefab<PerformanceManager>();
 		manager.WebViewManagerPrefab = Prefab<WebViewManager>();
 		boot.AddComponent<AndroidSplitLoadManager>();
-		AddTransition(null);
+		UnityEngine.Object.DontDestroyOnLoad(AddTransition(null).gameObject);
 	}
 
 	/// <summary>
 	/// The "Main" scene: the camera, the screens manager with its tagged layer and transition, the Login
 	/// screen and the hub's loader, the popups manager with the Notification and Loading popups, the hint
-	/// bar, the top bar and the help manager.
+	/// bar, the top bar, the help manager and the sound manager (with empty sound banks).
 	/// </summary>
 	public static MenusScreensManager BuildMain(MenuScreenType screenAtStart)
 	{
@@ -115,13 +116,14 @@ public static class BootScene
 		MenuPopup_Loading loading = AddPopup<MenuPopup_Loading>(popups, PopupType.Loading);
 		loading.LoadingText = Add<Text>("Loading text", loading.transform);
 
-		HintBar hintBar = Add<HintBar>("Hint bar", Add<RectTransform>("Hint bar root", canvas));
+		HintBar hintBar = Add<RectTransform>("Hint bar", Add<RectTransform>("Hint bar root", canvas)).gameObject.AddComponent<HintBar>();
 		hintBar.tween = hintBar.gameObject.AddComponent<TweenForUi>();
 		hintBar.tween.startTransform = Add<RectTransform>("Hint bar hidden", canvas);
 		hintBar.tween.endTransform = Add<RectTransform>("Hint bar shown", canvas);
 		hintBar.hintText = Add<Text>("Hint", hintBar.transform);
 		new GameObject("Top bar").AddComponent<MenuTopBar>();
 		new GameObject("Help").AddComponent<HelpManager>();
+		new GameObject("Audio").AddComponent<AudioManager>();
 
 		Screens = screens;
 		Login = login;
@@ -194,7 +196,7 @@ public static class BootScene
 		return transition;
 	}
 
-	private static T AddPopup<T>(MenusPopupsManager popups, PopupType popupName) where T : MenuPopup
+	public static T AddPopup<T>(MenusPopupsManager popups, PopupType popupName) where T : MenuPopup
 	{
 		MenuPopupLoader loader = Add<MenuPopupLoader>(popupName + " loader", popups.transform);
 		loader.popupName = popupName;
