@@ -9,21 +9,21 @@ using Xunit;
 
 public class SoloJobsTests
 {
-	// ---------------------------------------------------------------- the player and the screens
+	// ---------------------------------------------------------------- the player, the server, the screens
+
+	/// <summary>The exceptions the game's code threw in the test (logged as Unity logs them).</summary>
+	private static readonly List<string> exceptions = new List<string>();
 
 	/// <summary>
 	/// A logged-in player at the hub who has gone through the tutorial (the game's own end of it: the
 	/// progress saved, the reward card and gems), with the solo screens' loaders in "Main".
 	/// </summary>
-	private static readonly List<string> exceptions = new List<string>();
-
 	private static GameHarness StartSolo()
 	{
 		GameHarness game = GameHarness.StartAtHub();
 		exceptions.Clear();
 		EngineLoop.LogHook = (type, message) =>
 		{
-			if (Environment.GetEnvironmentVariable("SOLO_LOG") != null && (type != "Log" || Environment.GetEnvironmentVariable("SOLO_LOG") == "all")) System.IO.File.AppendAllText("/tmp/solo.log", type + ": " + message + "\n");
 			if (type == "Exception")
 			{
 				exceptions.Add(message);
@@ -36,22 +36,6 @@ public class SoloJobsTests
 		return game;
 	}
 
-	/// <summary>The lane that the race carousel shows for the race at that index.</summary>
-	private static RaceSelectionLane Lane(RaceSelectionController races, int index)
-	{
-		return races.carousel.carouselArray[index].GetComponent<RaceSelectionLane>();
-	}
-
-	/// <summary>The player's swipe on a carousel: a drag of that speed, then the release.</summary>
-	private static void Swipe(GameHarness game, Carousel carousel, float speed)
-	{
-		carousel.OnDragBeginEvent();
-		carousel.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0f, speed) });
-		game.Frames(1);
-		carousel.OnDragEndEvent();
-		game.Frames(30);
-	}
-
 	/// <summary>
 	/// The end of a test: the requests still in flight answered (so that none reaches the next test's
 	/// game), and no exception thrown by the game's code.
@@ -60,56 +44,6 @@ public class SoloJobsTests
 	{
 		game.Frames(30);
 		Assert.Empty(exceptions);
-	}
-
-	[Fact]
-	public void RaceSelectionShowsTheReachedRaceOpenAndGoesToTheStagesOfTheChosenOne()
-	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			game.OpenScreen(MenuScreenType.SoloMode);
-			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
-
-			// A new player has reached the first race only: it is open, the next one locked.
-			Text raceName = UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay;
-			Assert.True(Lane(races, 0).centerElement.activeSelf);
-			Assert.False(Lane(races, 0).locker.activeSelf);
-			Assert.Equal("0", Lane(races, 0).score.text);
-			Assert.Equal("/15", Lane(races, 0).maxScore.text);
-			Assert.True(Lane(races, 1).locker.activeSelf);
-			Assert.False(Lane(races, 1).centerElement.activeSelf);
-			Assert.Equal("Coast Classic", raceName.text);
-
-			// The locked race can be looked at, not chosen.
-			Swipe(game, races.carousel, -30f);
-			Assert.Equal("Valley Tour", raceName.text);
-			races.OnSelectButtonClick();
-			game.Frames(10);
-			Assert.Equal(MenuScreenType.SoloMode, game.Screens.ActualScreen);
-
-			Swipe(game, races.carousel, 30f);
-			Assert.Equal("Coast Classic", raceName.text);
-			races.OnSelectButtonClick();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloModeStageSelection && !game.Screens.IsInTransition()));
-			Assert.Same(data.Races[0], data.SelectedRace);
-			game.Frames(100);
-			Settle(game);
-		}
-	}
-
-	/// <summary>
-	/// The player's race progression as the game saves it: the farthest race reached, and when its
-	/// unlocking started (daysAgo), or none.
-	/// </summary>
-	private static void SaveRaceProgression(GameHarness game, int maxRaceId, double? daysAgo)
-	{
-		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
-		player.MaxRaceId = maxRaceId;
-		player.StartUnlockDate = daysAgo.HasValue ? ServerTime.Now.AddDays(-daysAgo.Value) : DateTime.MinValue;
-		string saved = player.RaceProgressionToServerString();
-		Singleton<BelviniaManager>.Instance.UpdatePlayerRaceProgression();
-		Assert.True(game.RunUntil(() => player.GetCurrentServerRaceProgressionString() == saved));
 	}
 
 	/// <summary>The player's profile properties and inventory as the server keeps them.</summary>
@@ -130,84 +64,24 @@ public class SoloJobsTests
 		}
 	}
 
-	[Fact]
-	public void TheReachedRaceWaitsItsDaysAndItsFirstUnlockIsFree()
+	private static int SavedCount(GameHarness game, string item)
 	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			SaveRaceProgression(game, 1, 1.0);
-			game.OpenScreen(MenuScreenType.SoloMode);
-			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
-
-			// The race reached a day ago waits one day more (raceUnlockWaitDays 2): the carousel shows it.
-			Assert.Equal("Valley Tour", UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay.text);
-			Assert.True(data.Races[1].Locked);
-			Assert.True(Lane(races, 1).lockedItems.activeSelf);
-			Assert.Equal("1d", Lane(races, 1).ClockTimer.text);
-			Assert.Equal("Wait 1 days or invite friends", races.unlockBar.waitTime.text);
-			Assert.True(races.topBar.UnlockBar.activeSelf);
-			Assert.Equal("Unlock now: free", races.botBar.IapUnlockButtonText.text);
-			Assert.True(races.botBar.PointingHand.activeSelf);
-
-			// The first unlock is offered: the race opens at once and the server keeps it.
-			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
-			Assert.True(game.RunUntil(() => data.PlayerData.GetCurrentServerRaceProgressionString() == "1_00010101000000" && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
-			Assert.False(data.Races[1].Locked);
-			Assert.True(Lane(races, 1).centerElement.activeSelf);
-			Assert.Equal("1_00010101000000", (string)Saved(game, "RacesProgression"));
-			Settle(game);
-		}
+		JsonNode count = Saved(game, "inventory")[item];
+		return count == null ? 0 : (int)count;
 	}
 
-	[Fact]
-	public void AReachedRaceOpensWhenItsWaitIsOverOrWithAnUnlockToken()
+	/// <summary>
+	/// The player's race progression as the game saves it: the farthest race reached, and when its
+	/// unlocking started (daysAgo), or none.
+	/// </summary>
+	private static void SaveRaceProgression(GameHarness game, int maxRaceId, double? daysAgo)
 	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			SaveRaceProgression(game, 1, 2.1);
-			game.OpenScreen(MenuScreenType.SoloMode);
-			Assert.True(game.RunUntil(() => (string)Saved(game, "RacesProgression") == "1_00010101000000", 50));
-			Assert.False(data.Races[1].Locked);
-
-			// The next race reached an hour ago, and a race unlock token bought earlier: showing the
-			// race selection uses the token up.
-			game.OpenScreen(MenuScreenType.HubMain);
-			SaveRaceProgression(game, 2, 1.0 / 24);
-			Belvinia.Entities.Inventory.ItemsCollection token = new Belvinia.Entities.Inventory.ItemsCollection();
-			token["C_RACE_UNLOCK_TOKEN"] = 1;
-			Singleton<BelviniaManager>.Instance.AddItemsToMyInventory(token);
-			Assert.True(game.RunUntil(() => Singleton<BelviniaManager>.Instance.CurrentInventory.ContainsKey("C_RACE_UNLOCK_TOKEN")));
-			Assert.True(data.Races[2].Locked);
-			game.OpenScreen(MenuScreenType.SoloMode);
-			Assert.True(game.RunUntil(() => !data.Races[2].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
-			Assert.Equal(0u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_RACE_UNLOCK_TOKEN"]);
-			Assert.Equal("2_00010101000000", (string)Saved(game, "RacesProgression"));
-			Settle(game);
-		}
-	}
-
-	[Fact]
-	public void AnUnlockByPurchaseStaysUnpaid()
-	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			SaveRaceProgression(game, 2, 1.0);
-			string saved = data.PlayerData.RaceProgressionToServerString();
-			game.OpenScreen(MenuScreenType.SoloMode);
-			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
-			Assert.False(races.botBar.PointingHand.activeSelf);
-
-			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
-			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
-			Assert.Equal(Localization.Get("IAP_FAILED_TITLE"), BootScene.Notification.Title.text);
-			Assert.True(data.Races[2].Locked);
-			Assert.Equal(saved, (string)Saved(game, "RacesProgression"));
-			Assert.Null(Saved(game, "inventory")["C_RACE_UNLOCK_TOKEN"]);
-			Settle(game);
-		}
+		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
+		player.MaxRaceId = maxRaceId;
+		player.StartUnlockDate = daysAgo.HasValue ? ServerTime.Now.AddDays(-daysAgo.Value) : DateTime.MinValue;
+		string saved = player.RaceProgressionToServerString();
+		Singleton<BelviniaManager>.Instance.UpdatePlayerRaceProgression();
+		Assert.True(game.RunUntil(() => player.GetCurrentServerRaceProgressionString() == saved));
 	}
 
 	/// <summary>The player's scores on a stage as the game saves them (best and progression score).</summary>
@@ -221,72 +95,37 @@ public class SoloJobsTests
 		Assert.True(game.RunUntil(() => player.GetCurrentServerStageProgressionString() == saved));
 	}
 
+	/// <summary>The player puts that card of the album at that place of the deck.</summary>
+	private static void PutInDeck(int serial, int index)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		CardData card = new CardData(data.GetCardStaticDataFromSerialNumber(serial));
+		data.PlayerData.CardCollection.Add(card);
+		data.SetCardAtIndexInDeck(card, index);
+	}
+
+	/// <summary>The lane that the race carousel shows for the race at that index.</summary>
+	private static RaceSelectionLane Lane(RaceSelectionController races, int index)
+	{
+		return races.carousel.carouselArray[index].GetComponent<RaceSelectionLane>();
+	}
+
 	private static StageSelectionLane StageLane(StageSelectionController stages, int index)
 	{
 		return stages.carousel.carouselArray[index].GetComponent<StageSelectionLane>();
 	}
 
-	[Fact]
-	public void StageSelectionOpensTheStagesWhoseStarsAreReachedAndPlaySpendsTheEnergyForTheTrial()
+	/// <summary>The player's swipe on a carousel: a drag of that speed, then the release.</summary>
+	private static void Swipe(GameHarness game, Carousel carousel, float speed)
 	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			SaveStageScore(game, 0, 50000);
-			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
-			StageSelectionController stages = UnityEngine.Object.FindObjectOfType<StageSelectionController>();
-
-			// Two stars on the first stage open the second (1 star needed), not the third (3 needed).
-			Assert.Equal("x2", stages.stars.text);
-			Assert.Equal(new[] { 1f, 1f, 0f, 0f, 0f }, StageLane(stages, 0).Stars.images.Select(i => i.fillAmount));
-			Assert.False(StageLane(stages, 1).lockedItems.activeSelf);
-			Assert.True(StageLane(stages, 2).lockedItems.activeSelf);
-			Assert.Equal("x3", StageLane(stages, 2).starsToUnlockText.text);
-			// The carousel stands on the first stage not played yet.
-			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
-			Assert.True(stages.PlayButton.activeSelf);
-			Swipe(game, stages.carousel, -60f);
-			Assert.Equal("Dune Road", stages.StageNameToDisplay.text);
-			Assert.False(stages.PlayButton.activeSelf);
-			Swipe(game, stages.carousel, 30f);
-			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
-
-			Assert.Equal(30u, data.PlayerData.GetEnergyCount());
-			stages.PlayButtonClicked();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
-			Assert.Same(data.Races[0].Stages[1], data.SelectedStage);
-			Assert.Equal(25u, data.PlayerData.GetEnergyCount());
-			Assert.Equal(25, (int)Saved(game, "inventory")["C_ENERGY"]);
-			Settle(game);
-		}
+		carousel.OnDragBeginEvent();
+		carousel.OnDrag(new UnityEngine.EventSystems.PointerEventData { delta = new Vector2(0f, speed) });
+		game.Frames(1);
+		carousel.OnDragEndEvent();
+		game.Frames(30);
 	}
 
-	[Fact]
-	public void PlayWithoutEnoughEnergyOffersEnergyForGemsThenOpensTheTrial()
-	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			data.PlayerData.SpendEnergy(26, null, null);
-			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null), "DBG " + data.PlayerData.GetEnergyCount() + " " + MenusPopupsManager.Instance.CurrentMenuPopup() + " " + BootScene.Notification.Title.text + " " + BootScene.Notification.Message.text);
-			uint gems = data.PlayerData.GetGemsCount();
-			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
-			UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
-
-			// The offer fills the energy up in packs of five, a gem a pack: (30 - 4) / 5 = 5 packs.
-			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
-			Assert.Equal("Not enough energy", BootScene.Notification.Title.text);
-			Assert.Equal("Buy 25 energy for 5 gems?", BootScene.Notification.Message.text);
-			Assert.Equal(MenuScreenType.SoloModeStageSelection, game.Screens.ActualScreen);
-
-			BootScene.Notification.YesButtonClick();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
-			Assert.Equal(gems - 5, data.PlayerData.GetGemsCount());
-			Assert.Equal(24u, data.PlayerData.GetEnergyCount());
-			Assert.Equal(24, (int)Saved(game, "inventory")["C_ENERGY"]);
-			Settle(game);
-		}
-	}
+	// ---------------------------------------------------------------- the trial, as the player plays it
 
 	/// <summary>
 	/// The stage selection's Play on the stage where the carousel stands, then the race's start: the
@@ -335,6 +174,232 @@ public class SoloJobsTests
 		}
 		return moment;
 	}
+
+	/// <summary>The opponent's card that the battle used (the one whose result is set).</summary>
+	private static CardData FoePlayed(TrialController trial)
+	{
+		return trial.foeCardsDataParent.GetComponentsInChildren<CardDataForTrial>().Select(c => c.GetCardData()).Single(c => c.CardBattleResult != CardBattleController.CardBattleResultType.NONE);
+	}
+
+	/// <summary>
+	/// The trial's end as MenuScreen_TrialGameplay.OnTrialEnd hands it to the results (the scores, the
+	/// team's final and starting rank), on the stage and with the friend picked before; then the
+	/// results until their rewards are synchronised with the server.
+	/// </summary>
+	private static GameplayTrialEndScreen Results(GameHarness game, int race, int stage, int total, float rank)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		data.SelectedRace = data.Races[race];
+		data.SelectedStage = data.Races[race].Stages[stage];
+		data.PlayerData.SelectedFriend = data.PlayerData.GetAvailableFriends().Last();
+		data.ScoreBattle = total;
+		data.ScoreActions = data.ScoreRank = data.ScoreFinal = 0;
+		data.ScoreTotal = total;
+		data.TeamRank = rank;
+		data.InitialTeamRank = 50f;
+		game.OpenScreen(MenuScreenType.SoloResult);
+		GameplayTrialEndScreen results = UnityEngine.Object.FindObjectOfType<GameplayTrialEndScreen>();
+		Assert.True(game.RunUntil(() => !TrialScenes.Field<bool>(results, "synchronizingReward")));
+		return results;
+	}
+
+	/// <summary>
+	/// A trial's controller as the gameplay screen's UI holds it, with a stage of the first race loaded
+	/// as the screen loads it (its file read, its battles chosen).
+	/// </summary>
+	private static TrialController LoadedTrial(int stage)
+	{
+		GameDataManager data = Singleton<GameDataManager>.Instance;
+		data.SelectedStage = data.Races[0].Stages[stage];
+		TrialController trial = UnityEngine.Object.Instantiate(TrialScenes.TrialUiPrefab()).GetComponentInChildren<TrialController>();
+		trial.LoadStage(data.SelectedStage);
+		return trial;
+	}
+
+	// ---------------------------------------------------------------- race selection
+
+	[Fact]
+	public void RaceSelectionShowsTheReachedRaceOpenAndGoesToTheStagesOfTheChosenOne()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+
+			// A new player has reached the first race only: it is open, the next one locked.
+			Text raceName = UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay;
+			Assert.True(Lane(races, 0).centerElement.activeSelf);
+			Assert.False(Lane(races, 0).locker.activeSelf);
+			Assert.Equal("0", Lane(races, 0).score.text);
+			Assert.Equal("/15", Lane(races, 0).maxScore.text);
+			Assert.True(Lane(races, 1).locker.activeSelf);
+			Assert.False(Lane(races, 1).centerElement.activeSelf);
+			Assert.Equal("Coast Classic", raceName.text);
+
+			// The locked race can be looked at, not chosen.
+			Swipe(game, races.carousel, -30f);
+			Assert.Equal("Valley Tour", raceName.text);
+			races.OnSelectButtonClick();
+			game.Frames(10);
+			Assert.Equal(MenuScreenType.SoloMode, game.Screens.ActualScreen);
+
+			Swipe(game, races.carousel, 30f);
+			Assert.Equal("Coast Classic", raceName.text);
+			races.OnSelectButtonClick();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloModeStageSelection && !game.Screens.IsInTransition()));
+			Assert.Same(data.Races[0], data.SelectedRace);
+			Settle(game);
+		}
+	}
+
+	[Fact]
+	public void TheReachedRaceWaitsItsDaysAndItsFirstUnlockIsFree()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 1, 1.0);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+
+			// The race reached a day ago waits one day more (raceUnlockWaitDays 2): the carousel shows it.
+			Assert.Equal("Valley Tour", UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().raceNameDisplay.text);
+			Assert.True(data.Races[1].Locked);
+			Assert.True(Lane(races, 1).lockedItems.activeSelf);
+			Assert.Equal("1d", Lane(races, 1).ClockTimer.text);
+			Assert.Equal("Wait 1 days or invite friends", races.unlockBar.waitTime.text);
+			Assert.True(races.topBar.UnlockBar.activeSelf);
+			Assert.Equal("Unlock now: free", races.botBar.IapUnlockButtonText.text);
+			Assert.True(races.botBar.PointingHand.activeSelf);
+
+			// The first unlock is offered: the race opens at once and the server keeps it.
+			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
+			Assert.True(game.RunUntil(() => data.PlayerData.GetCurrentServerRaceProgressionString() == "1_00010101000000" && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.False(data.Races[1].Locked);
+			Assert.True(Lane(races, 1).centerElement.activeSelf);
+			Assert.Equal("1_00010101000000", (string)Saved(game, "RacesProgression"));
+			Settle(game);
+		}
+	}
+
+	[Fact]
+	public void AReachedRaceOpensWhenItsWaitIsOverOrWithAnUnlockToken()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 1, 2.1);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			// Two days have passed since the race was reached: it opens as it is shown.
+			Assert.True(game.RunUntil(() => data.PlayerData.GetCurrentServerRaceProgressionString() == "1_00010101000000"));
+			Assert.False(data.Races[1].Locked);
+			Assert.Equal("1_00010101000000", (string)Saved(game, "RacesProgression"));
+
+			// The next race reached an hour ago, and a race unlock token bought earlier: showing the
+			// race selection uses the token up.
+			game.OpenScreen(MenuScreenType.HubMain);
+			SaveRaceProgression(game, 2, 1.0 / 24);
+			Belvinia.Entities.Inventory.ItemsCollection token = new Belvinia.Entities.Inventory.ItemsCollection();
+			token["C_RACE_UNLOCK_TOKEN"] = 1;
+			Singleton<BelviniaManager>.Instance.AddItemsToMyInventory(token);
+			Assert.True(game.RunUntil(() => Singleton<BelviniaManager>.Instance.CurrentInventory.ContainsKey("C_RACE_UNLOCK_TOKEN")));
+			Assert.True(data.Races[2].Locked);
+			game.OpenScreen(MenuScreenType.SoloMode);
+			Assert.True(game.RunUntil(() => !data.Races[2].Locked && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Assert.Equal(0u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_RACE_UNLOCK_TOKEN"]);
+			Assert.Equal("2_00010101000000", (string)Saved(game, "RacesProgression"));
+			Settle(game);
+		}
+	}
+
+	[Fact]
+	public void AnUnlockByPurchaseStaysUnpaid()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveRaceProgression(game, 2, 1.0);
+			string saved = data.PlayerData.RaceProgressionToServerString();
+			game.OpenScreen(MenuScreenType.SoloMode);
+			RaceSelectionController races = UnityEngine.Object.FindObjectOfType<RaceSelectionController>();
+			Assert.False(races.botBar.PointingHand.activeSelf);
+
+			UnityEngine.Object.FindObjectOfType<MenuScreen_SoloMode>().UnlockWithIAPClicked();
+			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
+			Assert.Equal(Localization.Get("IAP_FAILED_TITLE"), BootScene.Notification.Title.text);
+			Assert.True(data.Races[2].Locked);
+			Assert.Equal(saved, (string)Saved(game, "RacesProgression"));
+			Assert.Null(Saved(game, "inventory")["C_RACE_UNLOCK_TOKEN"]);
+			Settle(game);
+		}
+	}
+
+	// ---------------------------------------------------------------- stage selection
+
+	[Fact]
+	public void StageSelectionOpensTheStagesWhoseStarsAreReachedAndPlaySpendsTheEnergyForTheTrial()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			SaveStageScore(game, 0, 50000);
+			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+			StageSelectionController stages = UnityEngine.Object.FindObjectOfType<StageSelectionController>();
+
+			// Two stars on the first stage open the second (1 star needed), not the third (3 needed).
+			Assert.Equal("x2", stages.stars.text);
+			Assert.Equal(new[] { 1f, 1f, 0f, 0f, 0f }, StageLane(stages, 0).Stars.images.Select(i => i.fillAmount));
+			Assert.False(StageLane(stages, 1).lockedItems.activeSelf);
+			Assert.True(StageLane(stages, 2).lockedItems.activeSelf);
+			Assert.Equal("x3", StageLane(stages, 2).starsToUnlockText.text);
+			// The carousel stands on the first stage not played yet.
+			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
+			Assert.True(stages.PlayButton.activeSelf);
+			Swipe(game, stages.carousel, -60f);
+			Assert.Equal("Dune Road", stages.StageNameToDisplay.text);
+			Assert.False(stages.PlayButton.activeSelf);
+			Swipe(game, stages.carousel, 30f);
+			Assert.Equal("Lighthouse Climb", stages.StageNameToDisplay.text);
+
+			Assert.Equal(30u, data.PlayerData.GetEnergyCount());
+			stages.PlayButtonClicked();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.Same(data.Races[0].Stages[1], data.SelectedStage);
+			Assert.Equal(25u, data.PlayerData.GetEnergyCount());
+			Assert.Equal(25, (int)Saved(game, "inventory")["C_ENERGY"]);
+			Settle(game);
+		}
+	}
+
+	[Fact]
+	public void PlayWithoutEnoughEnergyOffersEnergyForGemsThenOpensTheTrial()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			data.PlayerData.SpendEnergy(26, null, null);
+			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			uint gems = data.PlayerData.GetGemsCount();
+			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
+			UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
+
+			// The offer fills the energy up in packs of five, a gem a pack: (30 - 4) / 5 = 5 packs.
+			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
+			Assert.Equal("Not enough energy", BootScene.Notification.Title.text);
+			Assert.Equal("Buy 25 energy for 5 gems?", BootScene.Notification.Message.text);
+			Assert.Equal(MenuScreenType.SoloModeStageSelection, game.Screens.ActualScreen);
+
+			BootScene.Notification.YesButtonClick();
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.Equal(gems - 5, data.PlayerData.GetGemsCount());
+			Assert.Equal(24u, data.PlayerData.GetEnergyCount());
+			Assert.Equal(24, (int)Saved(game, "inventory")["C_ENERGY"]);
+			Settle(game);
+		}
+	}
+
+	// ---------------------------------------------------------------- the trial
 
 	[Fact]
 	public void AWholeSoloTrialRunsFromTheStageSelectionToTheSavedResults()
@@ -405,21 +470,6 @@ public class SoloJobsTests
 		}
 	}
 
-	/// <summary>The player puts that card of the album at that place of the deck.</summary>
-	private static void PutInDeck(int serial, int index)
-	{
-		GameDataManager data = Singleton<GameDataManager>.Instance;
-		CardData card = new CardData(data.GetCardStaticDataFromSerialNumber(serial));
-		data.PlayerData.CardCollection.Add(card);
-		data.SetCardAtIndexInDeck(card, index);
-	}
-
-	/// <summary>The opponent's card that the last battles used (their result is set).</summary>
-	private static CardData FoePlayed(TrialController trial)
-	{
-		return trial.foeCardsDataParent.GetComponentsInChildren<CardDataForTrial>().Select(c => c.GetCardData()).Single(c => c.CardBattleResult != CardBattleController.CardBattleResultType.NONE);
-	}
-
 	[Fact]
 	public void ACardBattleAppliesTheLeadersSkillAndIsWonOnTheMarginOfItsStat()
 	{
@@ -458,6 +508,11 @@ public class SoloJobsTests
 			Assert.Equal(10000 + margin, trial.GetTotalScoreForBattles());
 			Assert.Equal(33f, trial.teamRank);
 			Assert.False(cards[0].cardDataForTrial.IsUsable());
+			// On the road, the player's team sprints away and the opponents tire.
+			foreach (TrialBattleRoadCyclist cyclist in road.Peloton.LCyclist)
+			{
+				Assert.Equal(cyclist.RiderType == TrialBattleRoadCyclist.RiderTypeEnum.Opponent ? TrialBattleRoadCyclist.CyclistBehaviourType.EXHAUSTED : TrialBattleRoadCyclist.CyclistBehaviourType.WINNER, cyclist.cyclistBehaviourType);
+			}
 			Settle(game);
 		}
 	}
@@ -521,33 +576,7 @@ public class SoloJobsTests
 		}
 	}
 
-	/// <summary>
-	/// The trial's end as MenuScreen_TrialGameplay.OnTrialEnd hands it to the results (the scores, the
-	/// team's final and starting rank), on the stage and with the friend picked before; then the
-	/// results until their rewards are synchronised with the server.
-	/// </summary>
-	private static GameplayTrialEndScreen Results(GameHarness game, int race, int stage, int total, float rank)
-	{
-		GameDataManager data = Singleton<GameDataManager>.Instance;
-		data.SelectedRace = data.Races[race];
-		data.SelectedStage = data.Races[race].Stages[stage];
-		data.PlayerData.SelectedFriend = data.PlayerData.GetAvailableFriends().Last();
-		data.ScoreBattle = total;
-		data.ScoreActions = data.ScoreRank = data.ScoreFinal = 0;
-		data.ScoreTotal = total;
-		data.TeamRank = rank;
-		data.InitialTeamRank = 50f;
-		game.OpenScreen(MenuScreenType.SoloResult);
-		GameplayTrialEndScreen results = UnityEngine.Object.FindObjectOfType<GameplayTrialEndScreen>();
-		Assert.True(game.RunUntil(() => !TrialScenes.Field<bool>(results, "synchronizingReward")));
-		return results;
-	}
-
-	private static int SavedCount(GameHarness game, string item)
-	{
-		JsonNode count = Saved(game, "inventory")[item];
-		return count == null ? 0 : (int)count;
-	}
+	// ---------------------------------------------------------------- the results
 
 	/// <summary>
 	/// The results of a first race on a stage: its stars for the total score; coins and normal gachas
@@ -625,19 +654,6 @@ public class SoloJobsTests
 	}
 
 	// ---------------------------------------------------------------- the rules the trial rests on
-
-	/// <summary>
-	/// A trial's controller as the gameplay screen's UI holds it, with a stage of the first race loaded
-	/// as the screen loads it (its file read, its battles chosen).
-	/// </summary>
-	private static TrialController LoadedTrial(int stage)
-	{
-		GameDataManager data = Singleton<GameDataManager>.Instance;
-		data.SelectedStage = data.Races[0].Stages[stage];
-		TrialController trial = UnityEngine.Object.Instantiate(TrialScenes.TrialUiPrefab()).GetComponentInChildren<TrialController>();
-		trial.LoadStage(data.SelectedStage);
-		return trial;
-	}
 
 	[Fact]
 	public void ABattleScoresTheVictoryTheMarginsSoFarTheSprintCappedAndTheRunOfWins()

@@ -34,7 +34,8 @@ public static class TrialScenes
 		EngineLoop.RegisterScene(GeographicalViewSceneName, GeographicalView);
 		EngineLoop.RegisterScene(CardBattleSceneName, CardBattle);
 		EngineLoop.RegisterScene(SprintSceneName, Sprint);
-		AddPopup<MenuPopup_Downloading>(PopupType.Downloading).LoadingText = Add<Text>("Downloading text", null);
+		MenuPopup_Downloading downloading = BootScene.AddPopup<MenuPopup_Downloading>(MenusPopupsManager.Instance, PopupType.Downloading);
+		downloading.LoadingText = Add<Text>("Progress", downloading.transform);
 	}
 
 	// ---------------------------------------------------------------- helpers
@@ -62,20 +63,6 @@ public static class TrialScenes
 		GameObject prefab = EngineLoop.Prefab(name);
 		prefab.AddComponent<RectTransform>();
 		return prefab;
-	}
-
-	/// <summary>A popup of "Main" (its loader under the popups manager), hidden until pushed.</summary>
-	public static T AddPopup<T>(PopupType popupName) where T : MenuPopup
-	{
-		MenusPopupsManager popups = MenusPopupsManager.Instance;
-		MenuPopupLoader loader = Add<MenuPopupLoader>(popupName + " loader", popups.transform);
-		loader.popupName = popupName;
-		T popup = Add<T>(popupName.ToString(), loader.transform);
-		popup.popupName = popupName;
-		popup.gameObject.SetActive(false);
-		loader.Popup = popup;
-		popups.menuPopupLoaders.Add(loader);
-		return popup;
 	}
 
 	/// <summary>A bezier road from (0,0,0) to (length,0,side), its arc-length table made as the editor makes it.</summary>
@@ -142,43 +129,37 @@ public static class TrialScenes
 		return side;
 	}
 
-	/// <summary>The big card a battle turns the chosen cards into (DetailCollectionCard), a panel per rarity.</summary>
-	private static GameObject DetailedCardPrefab()
+	/// <summary>A card of the collection's kind: its name, image and four stats.</summary>
+	private static T CollectionCardPrefab<T>(string name) where T : BaseCollectionCard
 	{
-		GameObject prefab = UiPrefab("Detailed card");
-		DetailCollectionCard card = prefab.AddComponent<DetailCollectionCard>();
-		card.Size = BaseCollectionCard.CardSize.S;
-		card.CardImage = Add<Image>("Image", prefab.transform);
-		card.SprinterStat = Add<Text>("Sprint", prefab.transform);
-		card.ClimberStat = Add<Text>("Climb", prefab.transform);
-		card.RouleurStat = Add<Text>("Ride", prefab.transform);
-		card.BaroudeurStat = Add<Text>("Stunt", prefab.transform);
-		card.FamilyIcon = Add<Image>("Family", prefab.transform);
-		card.FamilyOffroadImage = card.FamilyPolyvalentImage = card.FamilySpecialistImage = card.FamilyTechnicImage = new Sprite[7];
-		foreach (string rarity in new[] { "C", "UC", "R", "SR", "UR", "L", "E" })
-		{
-			GameObject panel = Rect(rarity, prefab.transform).gameObject;
-			GameObject bottom = Rect(rarity + " bottom", prefab.transform).gameObject;
-			Text name = Add<Text>("Name", bottom.transform);
-			typeof(DetailCollectionCard).GetField("Specific_" + rarity).SetValue(card, panel);
-			typeof(DetailCollectionCard).GetField("Specific_" + rarity + "_BottomPanel").SetValue(card, bottom);
-			typeof(DetailCollectionCard).GetField("Specific_" + rarity + "_NameText").SetValue(card, name);
-		}
-		return prefab;
-	}
-
-	/// <summary>A small card of the collection (as the friend list shows a friend's leader).</summary>
-	private static GameObject DeckCardPrefab()
-	{
-		GameObject prefab = UiPrefab("Deck card");
-		CollectionDeckCard card = prefab.AddComponent<CollectionDeckCard>();
+		GameObject prefab = UiPrefab(name);
+		T card = prefab.AddComponent<T>();
 		card.CardName = Add<Text>("Name", prefab.transform);
 		card.CardImage = Add<Image>("Image", prefab.transform);
 		card.SprinterStat = Add<Text>("Sprint", prefab.transform);
 		card.ClimberStat = Add<Text>("Climb", prefab.transform);
 		card.RouleurStat = Add<Text>("Ride", prefab.transform);
 		card.BaroudeurStat = Add<Text>("Stunt", prefab.transform);
-		return prefab;
+		return card;
+	}
+
+	/// <summary>The big card a battle turns the chosen cards into (DetailCollectionCard), a panel per rarity.</summary>
+	private static GameObject DetailedCardPrefab()
+	{
+		DetailCollectionCard card = CollectionCardPrefab<DetailCollectionCard>("Detailed card");
+		card.Size = BaseCollectionCard.CardSize.S;
+		card.FamilyIcon = Add<Image>("Family", card.transform);
+		card.FamilyOffroadImage = card.FamilyPolyvalentImage = card.FamilySpecialistImage = card.FamilyTechnicImage = new Sprite[7];
+		foreach (string rarity in new[] { "C", "UC", "R", "SR", "UR", "L", "E" })
+		{
+			GameObject panel = Rect(rarity, card.transform).gameObject;
+			GameObject bottom = Rect(rarity + " bottom", card.transform).gameObject;
+			Text name = Add<Text>("Name", bottom.transform);
+			typeof(DetailCollectionCard).GetField("Specific_" + rarity).SetValue(card, panel);
+			typeof(DetailCollectionCard).GetField("Specific_" + rarity + "_BottomPanel").SetValue(card, bottom);
+			typeof(DetailCollectionCard).GetField("Specific_" + rarity + "_NameText").SetValue(card, name);
+		}
+		return card.gameObject;
 	}
 
 	/// <summary>
@@ -330,7 +311,7 @@ public static class TrialScenes
 		friend.ActionButton = Rect("Action", cell).gameObject;
 		friend.ActionButtonText = Add<Text>("Action text", friend.ActionButton.transform);
 		friend.CardPlaceHolder = Rect("Card", cell);
-		friend.CardPrefab = DeckCardPrefab();
+		friend.CardPrefab = CollectionCardPrefab<CollectionDeckCard>("Deck card").gameObject;
 		return prefab;
 	}
 
