@@ -88,6 +88,9 @@ namespace BestHTTP
 			Exception error = null;
 			try
 			{
+				// As over a real network, no answer comes back within the millisecond the request left: the game
+				// draws its idempotency keys from the clock's milliseconds (BelviniaManager.GetIdemPotency).
+				await Task.Delay(1);
 				using (HttpResponseMessage answer = await HTTPManager.Client.SendAsync(message, cancellation.Token))
 				{
 					byte[] data = await answer.Content.ReadAsByteArrayAsync();

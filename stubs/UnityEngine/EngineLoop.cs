@@ -82,9 +82,10 @@ namespace UnityEngine
 		/// </summary>
 		public static void Reset(string dataFolder)
 		{
-			foreach (Transform root in roots.ToArray())
-				DestroyNow(root.gameObject);
-			roots.Clear();
+			// Until none is left: an OnDestroy may make an object (a manager's Instance, looked up again).
+			while (roots.Count > 0)
+				foreach (Transform root in roots.ToArray())
+					DestroyNow(root.gameObject);
 			behaviours.Clear();
 			startQueue.Clear();
 			pendingAwake.Clear();
