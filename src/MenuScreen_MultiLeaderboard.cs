@@ -202,7 +202,7 @@ public class MenuScreen_MultiLeaderboard : MenuScreen {
                         if (Singleton<GameDataManager>.Instance.MyScore.rank <= Singleton<GameDataManager>.Instance.CurrentTournament.ScoreCount)
                             CenterOnPlayerButton.interactable = true;
 
-                RefreshLeaderboard();
+                Singleton<BelviniaManager>.Instance.GetScores(Singleton<GameDataManager>.Instance.CurrentTournament.LeaderboardTag, (uint)Mathf.Max(startingPos, 0), numberOfScores, RefreshLeaderboard, () => { MenusPopupsManager.Instance.PopPopupWithType(PopupType.Loading); processing = false; });
                 SetRank();
             }, () =>
             {
