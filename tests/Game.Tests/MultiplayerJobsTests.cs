@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Belvinia.Entities;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MultiplayerJobsTests
+{
+	private static readonly Type[] UiFields = { typeof(Text), typeof(Image), typeof(RectTransform), typeof(GameObject), typeof(Button), typeof(TournamentTopBar) };
+
+	/// <summary>
+	/// A UI object with T, its empty inspector fields of the plain UI kinds (texts, images, rect
+	/// transforms, objects, buttons, a tournament top bar) filled with children, as the screen's prefab holds
+	/// them; its lists empty and its sprite arrays one blank slot per card rarity.
+	/// </summary>
+	private static Component Ui(Type type, string name, Transform parent)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		go.AddComponent<RectTransform>();
+		Component component = type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
+		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			if (field.GetValue(component) == null && UiFields.Contains(field.FieldType))
+			{
+				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, go.transform);
+				field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child.gameObject : child);
+			}
+			else if (field.GetValue(component) == null && (field.FieldType == typeof(Sprite[]) || field.FieldType == typeof(List<Image>)))
+			{
+				field.SetValue(component, field.FieldType == typeof(Sprite[]) ? (object)new Sprite[7] : new List<Image>());
+			}
+		}
+		return component;
+	}
+
+	private static T Ui<T>(string name, Transform parent = null) where T : Component
+	{
+		return (T)Ui(typeof(T), name, parent);
+	}
+
+	private static RectTransform[] Slots(string name, Transform parent, int count)
+	{
+		return Enumerable.Range(0, count).Select(i => Ui<RectTransform>(name + i, parent)).ToArray();
+	}
+
+	/// <summary>A card prefab (CollectionDeckCard) as the lists, rows and result screen instantiate it.</summary>
+	private static GameObject CardPrefab()
+	{
+		GameObject prefab = EngineLoop.Prefab("Card");
+		Ui(typeof(CollectionDeckCard), "Card", prefab.transform);
+		return prefab.transform.GetChild(0).gameObject;
+	}
+
+	/// <summary>Loaders for the multiplayer screens, each in its own additive scene holding the screen as its prefab does.</summary>
+	private static void AddMultiplayerScreens(GameHarness game)
+	{
+		Screen<MenuScreen_MultiMode>(game, MenuScreenType.MultiMode, s => { });
+		Screen<MenuScreen_MultiModeFirstTime>(game, MenuScreenType.MultiModeFirstTime, s => { });
+		Screen<MenuScreen_MultiplayerOpponentSelection>(game, MenuScreenType.MultiplayerOpponentSelection, s =>
+		{
+			GameObject view = EngineLoop.Prefab("Opponent");
+			OpponentView opponent = Ui<OpponentView>("Opponent", view.transform);
+			opponent.CardPrefab = CardPrefab();
+			s.OpponentViewPrefab = opponent.gameObject;
+			s.OpponentViewPlaceHolders = Slots("Opponent slot", s.transform, 4);
+			s.ParticipationPopup = Ui<ParticipationPrizePopup>("Participation prize", s.transform);
+			s.ParticipationPopup.gameObject.SetActive(false);
+			s.OpponentSelectionZone = null;
+		});
+		Screen<MenuScreen_MultiplayerResult>(game, MenuScreenType.MultiplayerResult, s =>
+		{
+			s.CardPrefab = CardPrefab();
+			s.PlayerCardPlaceholders = Slots("Player card", s.transform, 5);
+			s.OpponentCardPlaceholders = Slots("Opponent card", s.transform, 5);
+		});
+		Screen<MenuScreen_MultiLeaderboard>(game, MenuScreenType.MultiLeaderboard, s =>
+		{
+			LeaderboardViewPopulator rows = s.LeaderboardViewPopulator = Ui<LeaderboardViewPopulator>("Rows", s.transform);
+			((RectTransform)rows.transform).sizeDelta = new Vector2(400, 400);
+			rows.scrollRect = rows.gameObject.AddComponent<ScrollRect>();
+			rows.scrollRect.horizontal = false;
+			rows.ContentPanel.AddComponent<GridLayoutGroup>().cellSize = new Vector2(100, 100);
+			GameObject row = EngineLoop.Prefab("Row");
+			LeaderboardScoreView view = Ui<LeaderboardScoreView>("Row", row.transform);
+			view.CardPrefab = CardPrefab();
+			rows.CellPrefab = view.gameObject;
+		});
+		BootScene.AddScreenLoader(game.Screens, MenuScreenType.Gacha, "Gacha_Additive");
+	}
+
+	/// <summary>The end-of-tournament popup, with the popups of "Main".</summary>
+	private static MenuPopup_TournamentReward AddRewardPopup()
+	{
+		MenuPopupLoader loader = Ui<MenuPopupLoader>("TournamentReward loader", MenusPopupsManager.Instance.transform);
+		loader.popupName = PopupType.TournamentReward;
+		MenuPopup_TournamentReward popup = Ui<MenuPopup_TournamentReward>("TournamentReward", loader.transform);
+		popup.popupName = PopupType.TournamentReward;
+		popup.CardObject = null;
+		popup.CardPlaceHolder = popup.transform;
+		GameObject card = EngineLoop.Prefab("Prize card");
+		popup.CardPrefab = Ui<CollectionCard>("Prize card", card.transform).gameObject;
+		popup.gameObject.SetActive(false);
+		loader.Popup = popup;
+		MenusPopupsManager.Instance.menuPopupLoaders.Add(loader);
+		return popup;
+	}
+
+	private static void Screen<T>(GameHarness game, MenuScreenType screenName, Action<T> fill) where T : MenuScreen
+	{
+		BootScene.AddScreenLoader(game.Screens, screenName, screenName + "_Additive", () =>
+		{
+			T screen = Ui<T>(screenName.ToString());
+			screen.screenName = screenName;
+			fill(screen);
+		});
+	}
+
+	private static T Current<T>(GameHarness game) where T : MenuScreen
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	private static bool Shown(GameHarness game, MenuScreenType screen)
+	{
+		return game.RunUntil(() => game.Screens.ActualScreen == screen && !game.Screens.IsInTransition());
+	}
+
+	/// <summary>A new account logged in through the server's public routes, as the SDK calls them.</summary>
+	private static HttpClient LoggedIn(GameHarness game, string name)
+	{
+		HttpClient http = new HttpClient { BaseAddress = new Uri(game.Server.BaseUrl) };
+		http.DefaultRequestHeaders.Add("X-Application-Id", Belvinia.Settings.ApplicationID);
+		Post(http, "accounts", new JsonObject { ["email_address"] = name + "@rivals.test", ["password"] = "pw", ["fullname"] = name });
+		http.DefaultRequestHeaders.Add("X-Session-Token", (string)Post(http, "sessions", new JsonObject { ["email_address"] = name + "@rivals.test", ["password"] = "pw" })["token"]);
+		return http;
+	}
+
+	private static JsonNode Post(HttpClient http, string route, JsonObject body)
+	{
+		HttpResponseMessage answer = http.PostAsync(route, new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json")).Result;
+		return JsonNode.Parse(answer.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+	}
+
+	private static JsonNode Get(HttpClient http, string route, string field, string value)
+	{
+		JsonObject criteria = new JsonObject { ["filters"] = new JsonObject { [field] = new JsonObject { ["value"] = value } } };
+		return JsonNode.Parse(http.GetStringAsync(route + "?criteria=" + Uri.EscapeDataString(criteria.ToJsonString())).Result);
+	}
+
+	/// <summary>Another player: a profile with a four-card deck and a score on the board.</summary>
+	private static string AddRival(GameHarness game, string name, string board, int score)
+	{
+		using (HttpClient http = LoggedIn(game, name))
+		{
+			string deck = string.Join(";", Enumerable.Range(0, 4).Select(i => (i + 1) + "_0_0_0_50_50_50_50_" + i));
+			JsonObject properties = new JsonObject { ["Name"] = name, ["CardsCollection"] = deck, ["LeaderCard"] = "1_0_0_0_50_50_50_50_0" };
+			string profile = (string)Post(http, "profiles/" + Belvinia.Settings.ApplicationID, new JsonObject { ["name"] = name, ["properties"] = properties })["id"];
+			Post(http, "scores/" + (string)Get(http, "leaderboards", "name", board)[0]["id"], new JsonObject { ["profile_id"] = profile, ["value"] = score });
+			return profile;
+		}
+	}
+
+	/// <summary>A property of a profile as the server holds it.</summary>
+	private static string ServerProperty(GameHarness game, string profileId, string key)
+	{
+		using (HttpClient http = LoggedIn(game, "Reader" + Guid.NewGuid().ToString("N")))
+		{
+			return (string)Get(http, "profiles/" + Belvinia.Settings.ApplicationID, "id", profileId)[0]["properties"][key];
+		}
+	}
+
+	/// <summary>
+	/// The hub's Multiplayer button (the harness's hub is a plain screen: its button runs on a hub component
+	/// that is not shown): a tournament new to the player opens the first-time screen, else the lobby.
+	/// </summary>
+	private static void MultiplayerButton(GameHarness game)
+	{
+		GameObject hub = new GameObject("Hub button");
+		hub.SetActive(false);
+		hub.AddComponent<MenuScreen_HubMain>().MultiplayerButtonClicked();
+	}
+
+	[Fact]
+	public void TheCurrentTournamentComesFromTheDataAndTheServerTime()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+
+			// Seen for the first time: the tournament is marked new and its tag is stored in the profile.
+			Assert.Equal("OPEN_CUP", data.CurrentTournament.LeaderboardTag);
+			Assert.True(data.IsNewTournament);
+			Assert.True(game.RunUntil(() => (string)Singleton<BelviniaManager>.Instance.CurrentProfile.properties["TournamentTag"] == "OPEN_CUP"));
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.False(data.IsNewTournament);
+
+			// The stage of the day: the third day of the Open Cup runs its third stage (Id 3).
+			Assert.Equal(3, data.GetCurrentMultiplayerStage().StageStaticData.Id);
+			TimeSpan left = new DateTime(2036, 12, 1) - ServerTime.Now;
+			MenuScreen_MultiModeFirstTime firstTime = Current<MenuScreen_MultiModeFirstTime>(game);
+			Assert.Equal("Open Cup", firstTime.tournamentName.text);
+			Assert.Equal(left.Days + "d " + left.Hours + ":" + left.Minutes, firstTime.timeLeft.text);
+
+			// Seen again, the hub's button opens the lobby.
+			game.OpenScreen(MenuScreenType.HubMain);
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>(game).TournamentTopBar.tournamentName.text);
+		}
+	}
+
+	[Fact]
+	public void PlayingSpendsEnergyAndParticipationAndPicksFourOpponents()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			AddRival(game, "Anna", "OPEN_CUP", 120);
+			AddRival(game, "Bruno", "OPEN_CUP", 80);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			game.OpenScreen(MenuScreenType.MultiMode);
+			uint energy = data.PlayerData.GetEnergyCount();
+
+			Current<MenuScreen_MultiMode>(game).PlayButtonClicked();
+			Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
+			Assert.True(game.RunUntil(() => Current<MenuScreen_MultiplayerOpponentSelection>(game).OpponentViews.All(v => v != null)));
+
+			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
+			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
+			// No score yet: 0 points, ranked just after the two scores of the board.
+			Assert.Equal(0, data.MyScore.value);
+			Assert.Equal(3, data.MyScore.rank);
+			Assert.Equal(new[] { "Anna", "Bruno", "Rival 1", "Rival 2" }, data.OpponentsList.Select(o => o.playerName));
+			Assert.Equal(new[] { 1, 2, 3, 4 }, data.OpponentsList.Select(o => o.Rank));
+		}
+	}
+
+	/// <summary>From the hub to the opponents' list: the lobby's Play button, then the list once it is filled.</summary>
+	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
+	{
+		MultiplayerButton(game);
+		if (game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime && !game.Screens.IsInTransition(), 100))
+		{
+			game.OpenScreen(MenuScreenType.MultiMode);
+		}
+		Assert.True(Shown(game, MenuScreenType.MultiMode));
+		Current<MenuScreen_MultiMode>(game).PlayButtonClicked();
+		Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
+		MenuScreen_MultiplayerOpponentSelection selection = Current<MenuScreen_MultiplayerOpponentSelection>(game);
+		Assert.True(game.RunUntil(() => selection.OpponentViews.All(v => v != null)));
+		return selection;
+	}
+
+	/// <summary>What the trial leaves on the decks: each card of the player and of the opponent won or lost.</summary>
+	private static void CardResults(List<CardData> cards, params bool[] won)
+	{
+		for (int i = 0; i < cards.Count; i++)
+		{
+			cards[i].CardBattleResult = i < won.Length && won[i] ? CardBattleController.CardBattleResultType.WIN : CardBattleController.CardBattleResultType.LOSE;
+		}
+	}
+
+	[Fact]
+	public void AWinWithThreeCardsSubmitsTheScoreAndGivesHonourAndGacha()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			AddRival(game, "Anna", "OPEN_CUP", 120);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			MenuScreen_MultiplayerOpponentSelection selection = Play(game);
+			selection.OpponentViews[0].OnClick();
+			Assert.Equal("Anna", data.OpponentData.playerName);
+			uint gachas = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
+
+			CardResults(data.PlayerData.Deck.Cards, true, true, true, false);
+			CardResults(data.OpponentData.Deck.Cards, false, false, false, true);
+			game.OpenScreen(MenuScreenType.MultiplayerResult);
+			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>(game);
+			Assert.Equal("Victory!", result.ResultText.text);
+			Assert.Equal("3", result.PlayerScore.text);
+			Assert.Equal("1", result.OpponentScore.text);
+			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40), "honour " + data.PlayerData.TotalHonorPoints);
+			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == "40", 50));
+			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
+
+			result.IgnoreButtonPressed();
+			Assert.True(Shown(game, MenuScreenType.Gacha));
+			Assert.Null(data.TournamentPlayed);
+			belvinia.GetMyScore("OPEN_CUP");
+			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == 40));
+			Assert.Equal(2, data.MyScore.rank);
+		}
+	}
+
+	[Fact]
+	public void TheEndedTournamentsPrizeByRankIsClaimedOnce()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			MenuPopup_TournamentReward popup = AddRewardPopup();
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+
+			// The player takes part in the Autumn Cup and ends second, behind Anna.
+			ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
+			AddRival(game, "Anna", "AUTUMN_CUP", 120);
+			bool submitted = false;
+			belvinia.SubmitScore("AUTUMN_CUP", 60, () => submitted = true);
+			Assert.True(game.RunUntil(() => submitted));
+			uint gems = belvinia.CurrentInventory["C_GEM"];
+
+			// Two days after its end the Open Cup is new to the player; the lobby then gives the Autumn Cup's prize.
+			ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
+			game.OpenScreen(MenuScreenType.HubMain);
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
+			MultiplayerButton(game);
+			Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
+			Assert.Equal("100x", popup.RewardCountText.text);
+			popup.OkClicked();
+			Assert.True(game.RunUntil(() => belvinia.CurrentInventory["C_GEM"] == gems + 100 && !popup.gameObject.activeSelf));
+			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
+
+			// Claimed once: the lobby opened again gives nothing more.
+			game.OpenScreen(MenuScreenType.HubMain);
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			game.Frames(50);
+			Assert.False(popup.gameObject.activeSelf);
+			Assert.Equal(gems + 100, belvinia.CurrentInventory["C_GEM"]);
+		}
+	}
+
+	[Fact]
+	public void TheLeaderboardShowsItsPagesFromTheServer()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			for (int i = 1; i <= 53; i++)
+			{
+				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
+			}
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Current<MenuScreen_MultiMode>(game).LeaderboardButtonClicked();
+			Assert.True(Shown(game, MenuScreenType.MultiLeaderboard));
+			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>(game);
+			BaseScrollViewPopulator rows = screen.LeaderboardViewPopulator;
+
+			// The first page: the board from rank 1, each row with its rank, name and points.
+			Assert.True(game.RunUntil(() => rows.dataList != null));
+			Assert.Equal(Enumerable.Range(1, 53), rows.dataList.Cast<Score>().Select(score => score.rank.Value));
+			LeaderboardScoreView first = rows.ContentPanel.GetComponentsInChildren<LeaderboardScoreView>()[0];
+			Assert.Equal(new[] { "1", "Rival1", "999" }, new[] { first.RankText.text, first.PlayerName.text, first.HonorPointsWorth.text });
+
+			// Scrolled down to its end, the list moves on by half a page.
+			screen.ScrollDown();
+			Assert.True(game.RunUntil(() => rows.dataList.Count == 3));
+			Assert.Equal(new[] { 51, 52, 53 }, rows.dataList.Cast<Score>().Select(score => score.rank.Value));
+		}
+	}
+}
