@@ -17,7 +17,7 @@ public class MultiplayerJobsTests
 	/// <summary>
 	/// A UI object with T, its empty inspector fields of the plain UI kinds (texts, images, rect
 	/// transforms, objects, buttons, a tournament top bar) filled with children, as the screen's prefab holds
-	/// them; its lists empty and its sprite arrays one blank slot per card rarity.
+	/// them; its sprite arrays with one blank slot per card rarity.
 	/// </summary>
 	private static Component Ui(Type type, string name, Transform parent)
 	{
@@ -35,9 +35,9 @@ public class MultiplayerJobsTests
 				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, go.transform);
 				field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child.gameObject : child);
 			}
-			else if (field.GetValue(component) == null && (field.FieldType == typeof(Sprite[]) || field.FieldType == typeof(List<Image>)))
+			else if (field.FieldType == typeof(Sprite[]) && ((Sprite[])field.GetValue(component) ?? new Sprite[0]).Length == 0)
 			{
-				field.SetValue(component, field.FieldType == typeof(Sprite[]) ? (object)new Sprite[7] : new List<Image>());
+				field.SetValue(component, new Sprite[7]);
 			}
 		}
 		return component;
@@ -254,7 +254,8 @@ public class MultiplayerJobsTests
 	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
 	{
 		MultiplayerButton(game);
-		if (game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime && !game.Screens.IsInTransition(), 100))
+		Assert.True(game.RunUntil(() => (game.Screens.ActualScreen == MenuScreenType.MultiMode || game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime) && !game.Screens.IsInTransition()));
+		if (game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime)
 		{
 			game.OpenScreen(MenuScreenType.MultiMode);
 		}
@@ -266,12 +267,12 @@ public class MultiplayerJobsTests
 		return selection;
 	}
 
-	/// <summary>What the trial leaves on the decks: each card of the player and of the opponent won or lost.</summary>
-	private static void CardResults(List<CardData> cards, params bool[] won)
+	/// <summary>What the trial leaves on a deck: each card won (W), drawn (D) or lost (L).</summary>
+	private static void CardResults(List<CardData> cards, string results)
 	{
 		for (int i = 0; i < cards.Count; i++)
 		{
-			cards[i].CardBattleResult = i < won.Length && won[i] ? CardBattleController.CardBattleResultType.WIN : CardBattleController.CardBattleResultType.LOSE;
+			cards[i].CardBattleResult = results[i] == 'W' ? CardBattleController.CardBattleResultType.WIN : results[i] == 'D' ? CardBattleController.CardBattleResultType.DRAW : CardBattleController.CardBattleResultType.LOSE;
 		}
 	}
 
@@ -289,13 +290,13 @@ public class MultiplayerJobsTests
 			Assert.Equal("Anna", data.OpponentData.playerName);
 			uint gachas = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
 
-			CardResults(data.PlayerData.Deck.Cards, true, true, true, false);
-			CardResults(data.OpponentData.Deck.Cards, false, false, false, true);
+			CardResults(data.PlayerData.Deck.Cards, "WWWLL");
+			CardResults(data.OpponentData.Deck.Cards, "LLLWW");
 			game.OpenScreen(MenuScreenType.MultiplayerResult);
 			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>(game);
 			Assert.Equal("Victory!", result.ResultText.text);
 			Assert.Equal("3", result.PlayerScore.text);
-			Assert.Equal("1", result.OpponentScore.text);
+			Assert.Equal("2", result.OpponentScore.text);
 			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40), "honour " + data.PlayerData.TotalHonorPoints);
 			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == "40", 50));
 			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
@@ -309,35 +310,51 @@ public class MultiplayerJobsTests
 		}
 	}
 
+	/// <summary>
+	/// The player takes part in the Autumn Cup (with a score of 60 when scored), behind rivalsAbove other
+	/// players; two days after its end the Open Cup is new to him, and the lobby then shows the Autumn Cup's
+	/// end-of-tournament popup.
+	/// </summary>
+	private static MenuPopup_TournamentReward AutumnCupEnded(GameHarness game, int rivalsAbove, bool scored)
+	{
+		MenuPopup_TournamentReward popup = AddRewardPopup();
+		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+		ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
+		MultiplayerButton(game);
+		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
+		for (int i = 1; i <= rivalsAbove; i++)
+		{
+			AddRival(game, "Rival" + i, "AUTUMN_CUP", 1000 - i);
+		}
+		bool submitted = !scored;
+		if (scored)
+		{
+			belvinia.SubmitScore("AUTUMN_CUP", 60, () => submitted = true);
+		}
+		Assert.True(game.RunUntil(() => submitted));
+
+		ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
+		game.OpenScreen(MenuScreenType.HubMain);
+		MultiplayerButton(game);
+		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
+		MultiplayerButton(game);
+		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
+		return popup;
+	}
+
 	[Fact]
 	public void TheEndedTournamentsPrizeByRankIsClaimedOnce()
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			AddMultiplayerScreens(game);
-			MenuPopup_TournamentReward popup = AddRewardPopup();
-			GameDataManager data = Singleton<GameDataManager>.Instance;
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-
-			// The player takes part in the Autumn Cup and ends second, behind Anna.
-			ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
-			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
-			AddRival(game, "Anna", "AUTUMN_CUP", 120);
-			bool submitted = false;
-			belvinia.SubmitScore("AUTUMN_CUP", 60, () => submitted = true);
-			Assert.True(game.RunUntil(() => submitted));
 			uint gems = belvinia.CurrentInventory["C_GEM"];
 
-			// Two days after its end the Open Cup is new to the player; the lobby then gives the Autumn Cup's prize.
-			ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
-			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
-			MultiplayerButton(game);
-			Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
+			// Second of the Autumn Cup: 100 gems, given when the popup's button is pressed.
+			MenuPopup_TournamentReward popup = AutumnCupEnded(game, 1, true);
 			Assert.Equal("100x", popup.RewardCountText.text);
 			popup.OkClicked();
 			Assert.True(game.RunUntil(() => belvinia.CurrentInventory["C_GEM"] == gems + 100 && !popup.gameObject.activeSelf));
@@ -382,6 +399,208 @@ public class MultiplayerJobsTests
 			screen.ScrollDown();
 			Assert.True(game.RunUntil(() => rows.dataList.Count == 3));
 			Assert.Equal(new[] { 51, 52, 53 }, rows.dataList.Cast<Score>().Select(score => score.rank.Value));
+		}
+	}
+
+	[Fact]
+	public void TheThirdPlayGivesTheFirstParticipationRewardOnce()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			Play(game);
+			uint gachas = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
+			Play(game);
+			Assert.False(belvinia.CurrentInventory.ContainsKey("C_PARTICIPATION_REWARDS"));
+
+			// The third participation reaches the first threshold: one normal gacha, shown on the opponents' list.
+			ParticipationPrizePopup prize = Play(game).ParticipationPopup;
+			Assert.True(game.RunUntil(() => prize.gameObject.activeSelf));
+			Assert.True(prize.nGacha.gameObject.activeSelf);
+			Assert.Equal("x1", prize.RewardCount.text);
+			Assert.Equal(1u, belvinia.CurrentInventory["C_PARTICIPATION_REWARDS"]);
+			Assert.Equal(gachas + 1, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
+
+			// A fourth play gives nothing more.
+			prize = Play(game).ParticipationPopup;
+			game.Frames(20);
+			Assert.False(prize.gameObject.activeSelf);
+			Assert.Equal(4u, belvinia.CurrentInventory["C_PARTICIPATION"]);
+			Assert.Equal(1u, belvinia.CurrentInventory["C_PARTICIPATION_REWARDS"]);
+			Assert.Equal(gachas + 1, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
+		}
+	}
+
+	/// <summary>
+	/// The four opponents are picked from the board by rank, one in each band around the player's rank (a
+	/// tenth of the board wide), from the stronger at the top of the board, the weaker at its bottom; NPCs
+	/// fill what the board lacks; the list, best first, is worth 40, 30, 20 and 10 honour points.
+	/// </summary>
+	[Theory]
+	[InlineData(1000, 1, 2, 10, 0, 4)]
+	[InlineData(155, 16, 10, 22, 2, 2)]
+	[InlineData(-1, 31, 25, 30, 2, 0)]
+	public void OpponentsComeFromTheBandsAroundTheRank(int myScore, int myRank, int lowest, int highest, int stronger, int weaker)
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			for (int i = 1; i <= 30; i++)
+			{
+				AddRival(game, "Racer" + i, "OPEN_CUP", 310 - 10 * i);
+			}
+			bool submitted = myScore < 0;
+			if (!submitted)
+			{
+				Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, () => submitted = true);
+			}
+			Assert.True(game.RunUntil(() => submitted));
+
+			Play(game);
+			Assert.Equal(myRank, data.MyScore.rank);
+			List<PlayerData> real = data.OpponentsList.Where(o => o.playerName.StartsWith("Racer")).ToList();
+			Assert.All(real, o => Assert.InRange(o.Rank, lowest, highest));
+			Assert.Equal(real.Count, real.Select(o => o.Rank).Distinct().Count());
+			Assert.DoesNotContain(myRank, real.Select(o => o.Rank));
+			Assert.True(real.Count(o => o.Rank < myRank) >= stronger && real.Count(o => o.Rank > myRank) >= weaker);
+			Assert.All(data.OpponentsList.Except(real), npc => Assert.StartsWith("Rival ", npc.playerName));
+			Assert.Equal(new[] { 40, 30, 20, 10 }, data.OpponentsList.Select(o => o.HonorPointsWorth));
+			Assert.Equal(data.OpponentsList.Select(o => o.Rank).OrderBy(r => r), data.OpponentsList.Select(o => o.Rank));
+		}
+	}
+
+	/// <summary>
+	/// Three card wins or more win; otherwise equal wins draw and anything else loses, even with more wins than
+	/// the opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
+	/// </summary>
+	[Theory]
+	[InlineData("WWDLL", "LLDWW", "Draw!", 1)]
+	[InlineData("WWDDL", "LLDDW", "Defeat!", 0)]
+	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int gachas)
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			AddRival(game, "Anna", "OPEN_CUP", 120);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			Play(game).OpponentViews[0].OnClick();
+			uint before = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
+			CardResults(data.PlayerData.Deck.Cards, mine);
+			CardResults(data.OpponentData.Deck.Cards, theirs);
+
+			game.OpenScreen(MenuScreenType.MultiplayerResult);
+			MenuScreen_MultiplayerResult screen = Current<MenuScreen_MultiplayerResult>(game);
+			Assert.Equal(result, screen.ResultText.text);
+			Assert.Equal("0 x", screen.pointReward.text);
+			screen.IgnoreButtonPressed();
+			Assert.True(Shown(game, MenuScreenType.Gacha));
+			Assert.Equal(before + (uint)gachas, belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0);
+			Assert.Equal(0, data.PlayerData.TotalHonorPoints);
+			belvinia.GetMyScore("OPEN_CUP");
+			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.rank == 2));
+			Assert.Equal(0, data.MyScore.value);
+		}
+	}
+
+	/// <summary>The lobby's honour rank: the last threshold (0, 200, 600) reached, and the points within it.</summary>
+	[Theory]
+	[InlineData(250, "Domestique", "50/400", true, 0.125f)]
+	[InlineData(700, "Team leader", "400/400", false, 1f)]
+	public void TheHonourRankIsTheLastThresholdReached(int points, string rank, string progress, bool progressShown, float fill)
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			Singleton<GameDataManager>.Instance.PlayerData.TotalHonorPoints = points;
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			MultiplayerButton(game);
+			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>(game);
+			Assert.Equal(rank, lobby.GlobalRankText.text);
+			Assert.Equal(progress, lobby.GlobalRankExperienceText.text);
+			Assert.Equal(progressShown, lobby.GlobalRankExperienceText.gameObject.activeSelf);
+			Assert.Equal(fill, lobby.ExperienceFillBar.fillAmount);
+		}
+	}
+
+	/// <summary>
+	/// The next participation reward not yet given, once its threshold (3, 10, 20 participations) is reached;
+	/// none below it or once all three are given.
+	/// </summary>
+	[Theory]
+	[InlineData(2, 0, null, 0)]
+	[InlineData(10, 1, "C_GACHA_SUPER", 1)]
+	[InlineData(25, 3, null, 0)]
+	public void AParticipationRewardNeedsItsThreshold(int participations, int given, string item, int amount)
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			Assert.NotNull(data.CurrentTournament);
+			Inventory.ItemsCollection items = new Inventory.ItemsCollection();
+			items["C_PARTICIPATION"] = (uint)participations;
+			if (given > 0)
+			{
+				items["C_PARTICIPATION_REWARDS"] = (uint)given;
+			}
+			bool added = false;
+			belvinia.AddItemsToMyInventory(items, () => added = true);
+			Assert.True(game.RunUntil(() => added));
+			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
+			TournamentStaticData.ParticipationReward awarded = null;
+			data.TournamentParticipationRewardAwarded += reward => awarded = reward;
+
+			data.CheckParticipationReward();
+			game.RunUntil(() => awarded != null, 50);
+			Assert.Equal(item != null, awarded != null);
+			foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory.Where(c => c.Key != "C_PARTICIPATION_REWARDS"))
+			{
+				Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == item ? (uint)amount : 0), count.Value);
+			}
+			Assert.Equal((uint)(given + (item != null ? 1 : 0)), belvinia.CurrentInventory.ContainsKey("C_PARTICIPATION_REWARDS") ? belvinia.CurrentInventory["C_PARTICIPATION_REWARDS"] : 0);
+		}
+	}
+
+	/// <summary>
+	/// The ended tournament's prize is the one whose rank range holds the final rank: a card for the first,
+	/// then gachas, then coins, nothing past the last range; who has no score took no part.
+	/// </summary>
+	[Theory]
+	[InlineData(0, true, "card 79")]
+	[InlineData(9, true, "C_GACHA_HYPER 1")]
+	[InlineData(10, true, "C_GOLD 1000")]
+	[InlineData(100, true, null)]
+	[InlineData(0, false, null)]
+	public void ThePrizeIsTheOneOfTheFinalRank(int rivalsAbove, bool scored, string prize)
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
+			MenuPopup_TournamentReward popup = AutumnCupEnded(game, rivalsAbove, scored);
+			Assert.Equal(prize != null, popup.RewardText.gameObject.activeSelf);
+			Assert.Equal(prize == null, popup.ResultText.gameObject.activeSelf);
+			Assert.Equal(prize == null ? (scored ? "Autumn Cup is over.\nFinal rank: 101\n\nNo prize this time. Keep racing!" : "Autumn Cup is over.\n\nYou did not take part.") : popup.ResultText.text, popup.ResultText.text);
+
+			popup.OkClicked();
+			Assert.True(game.RunUntil(() => !popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
+			Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == ""));
+			string[] given = (prize ?? "none 0").Split(' ');
+			if (given[0] == "card")
+			{
+				Assert.True(game.RunUntil(() => data.PlayerData.CardCollection.Any(c => c.StaticData.serialNumber == 79)));
+			}
+			foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory)
+			{
+				Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == given[0] ? uint.Parse(given[1]) : 0), count.Value);
+			}
 		}
 	}
 }
