@@ -98,6 +98,28 @@ public class MultiplayerJobsTests
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.Gacha, "Gacha_Additive");
 	}
 
+	/// <summary>
+	/// The multiplayer trial's screen: the trial's screen and scenes of TrialScenes, its intro with the
+	/// opponent's name and the placeholders of his five cards.
+	/// </summary>
+	private static void AddMultiplayerTrial(GameHarness game)
+	{
+		BootScene.AddScreenLoader(game.Screens, MenuScreenType.MultiplayerGameplay, "MultiplayerGameplay_Additive", () =>
+		{
+			GameObject prefab = TrialScenes.IntroPrefab<MultiplayerGameplayIntroScreen>();
+			MultiplayerGameplayIntroScreen intro = prefab.GetComponent<MultiplayerGameplayIntroScreen>();
+			intro.OpponentName = Ui<Text>("Opponent", prefab.transform);
+			RectTransform[] cards = Slots("Opponent card", prefab.transform, 5);
+			intro.OpponentCardPlaceholder1_leader = cards[0];
+			intro.OpponentCardPlaceholder2 = cards[1];
+			intro.OpponentCardPlaceholder3 = cards[2];
+			intro.OpponentCardPlaceholder4 = cards[3];
+			intro.OpponentCardPlaceholder5 = cards[4];
+			TrialScenes.Gameplay<MenuScreen_MultiplayerGameplay>(MenuScreenType.MultiplayerGameplay, prefab);
+		});
+		TrialScenes.RegisterTrialScenes();
+	}
+
 	/// <summary>The end-of-tournament popup, with the popups of "Main".</summary>
 	private static MenuPopup_TournamentReward AddRewardPopup()
 	{
@@ -157,12 +179,15 @@ public class MultiplayerJobsTests
 		return JsonNode.Parse(http.GetStringAsync(route + "?criteria=" + Uri.EscapeDataString(criteria.ToJsonString())).Result);
 	}
 
-	/// <summary>Another player: a profile with a four-card deck and a score on the board.</summary>
+	/// <summary>
+	/// Another player who has raced in the tournament: a profile with his deck (four cards and the fifth of
+	/// his last race, saved by his result screen) and a score on the board.
+	/// </summary>
 	private static string AddRival(GameHarness game, string name, string board, int score)
 	{
 		using (HttpClient http = LoggedIn(game, name))
 		{
-			string deck = string.Join(";", Enumerable.Range(0, 4).Select(i => (i + 1) + "_0_0_0_50_50_50_50_" + i));
+			string deck = string.Join(";", Enumerable.Range(0, 5).Select(i => (i + 1) + "_0_0_0_50_50_50_50_" + i));
 			JsonObject properties = new JsonObject { ["Name"] = name, ["CardsCollection"] = deck, ["LeaderCard"] = "1_0_0_0_50_50_50_50_0" };
 			string profile = (string)Post(http, "profiles/" + Belvinia.Settings.ApplicationID, new JsonObject { ["name"] = name, ["properties"] = properties })["id"];
 			Post(http, "scores/" + (string)Get(http, "leaderboards", "name", board)[0]["id"], new JsonObject { ["profile_id"] = profile, ["value"] = score });
@@ -342,6 +367,52 @@ public class MultiplayerJobsTests
 		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 		return popup;
+	}
+
+	[Fact]
+	public void TheMultiplayerTrialRacesTheChosenOpponentsDeck()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			AddMultiplayerScreens(game);
+			AddMultiplayerTrial(game);
+			AddRival(game, "Anna", "OPEN_CUP", 120);
+			GameDataManager data = Singleton<GameDataManager>.Instance;
+			// Done with the tutorial, whose first sprint waits for a tap.
+			data.PlayerData.TutorialProgression = (int)PlayerData.TutorialState.Done;
+			Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null));
+			Play(game).OpponentViews[0].OnClick();
+			Assert.True(Shown(game, MenuScreenType.MultiplayerGameplay));
+			FriendView friend = null;
+			Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
+			friend.ActionButtonClicked();
+			MultiplayerGameplayIntroScreen intro = null;
+			Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<MultiplayerGameplayIntroScreen>()) != null && intro.PlayButton.interactable));
+			Assert.Contains("ANNA", intro.OpponentName.text);
+			intro.PlayButtonClicked();
+
+			// The stage of the day, raced against Anna's five cards, one battle each, in the order of her deck.
+			TrialController trial = TrialController.Instance;
+			Assert.True(trial.IsMultiplayer);
+			Assert.Equal(data.GetCurrentMultiplayerStage(), data.SelectedStage);
+			FieldInfo state = typeof(CardBattleController).GetField("battleState", BindingFlags.Instance | BindingFlags.NonPublic);
+			FieldInfo sprint = typeof(CardBattleController).GetField("CriticalMomentController", BindingFlags.Instance | BindingFlags.NonPublic);
+			for (int i = 0; i < trial.GetCardBattleConfigurationsCount(); i++)
+			{
+				CardBattleController battle = null;
+				Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE), "battle " + i);
+				new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend }.First(c => c.cardDataForTrial.IsUsable()).OnPointerClick(null);
+				Assert.True(game.RunUntil(() => (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.BATTLE_END || (sprint.GetValue(battle) is CriticalMomentController moment && moment.IsSequenceDone()), 5000), "battle end " + i);
+			}
+
+			// Every card of both decks won, drew or lost, and the result counts the wins of each side.
+			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiplayerResult && !game.Screens.IsInTransition(), 5000));
+			Assert.Equal(5, data.OpponentData.Deck.Cards.Count);
+			Assert.All(data.OpponentData.Deck.Cards.Concat(data.PlayerData.Deck.Cards), c => Assert.NotEqual(CardBattleController.CardBattleResultType.NONE, c.CardBattleResult));
+			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>(game);
+			Assert.Equal(data.PlayerData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.PlayerScore.text);
+			Assert.Equal(data.OpponentData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.OpponentScore.text);
+		}
 	}
 
 	[Fact]
