@@ -75,7 +75,6 @@ public class MultiplayerJobsTests
 			s.OpponentViewPlaceHolders = Slots("Opponent slot", s.transform, 4);
 			s.ParticipationPopup = Ui<ParticipationPrizePopup>("Participation prize", s.transform);
 			s.ParticipationPopup.gameObject.SetActive(false);
-			s.OpponentSelectionZone = null;
 		});
 		Screen<MenuScreen_MultiplayerResult>(game, MenuScreenType.MultiplayerResult, s =>
 		{
@@ -127,7 +126,7 @@ public class MultiplayerJobsTests
 		loader.popupName = PopupType.TournamentReward;
 		MenuPopup_TournamentReward popup = Ui<MenuPopup_TournamentReward>("TournamentReward", loader.transform);
 		popup.popupName = PopupType.TournamentReward;
-		popup.CardObject = null;
+		popup.CardObject = null; // made by the popup for a card prize
 		popup.CardPlaceHolder = popup.transform;
 		GameObject card = EngineLoop.Prefab("Prize card");
 		popup.CardPrefab = Ui<CollectionCard>("Prize card", card.transform).gameObject;
@@ -147,7 +146,7 @@ public class MultiplayerJobsTests
 		});
 	}
 
-	private static T Current<T>(GameHarness game) where T : MenuScreen
+	private static T Current<T>() where T : MenuScreen
 	{
 		return UnityEngine.Object.FindObjectOfType<T>();
 	}
@@ -208,7 +207,7 @@ public class MultiplayerJobsTests
 	/// The hub's Multiplayer button (the harness's hub is a plain screen: its button runs on a hub component
 	/// that is not shown): a tournament new to the player opens the first-time screen, else the lobby.
 	/// </summary>
-	private static void MultiplayerButton(GameHarness game)
+	private static void MultiplayerButton()
 	{
 		GameObject hub = new GameObject("Hub button");
 		hub.SetActive(false);
@@ -228,22 +227,22 @@ public class MultiplayerJobsTests
 			Assert.Equal("OPEN_CUP", data.CurrentTournament.LeaderboardTag);
 			Assert.True(data.IsNewTournament);
 			Assert.True(game.RunUntil(() => (string)Singleton<BelviniaManager>.Instance.CurrentProfile.properties["TournamentTag"] == "OPEN_CUP"));
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 			Assert.False(data.IsNewTournament);
 
 			// The stage of the day: the third day of the Open Cup runs its third stage (Id 3).
 			Assert.Equal(3, data.GetCurrentMultiplayerStage().StageStaticData.Id);
 			TimeSpan left = new DateTime(2036, 12, 1) - ServerTime.Now;
-			MenuScreen_MultiModeFirstTime firstTime = Current<MenuScreen_MultiModeFirstTime>(game);
+			MenuScreen_MultiModeFirstTime firstTime = Current<MenuScreen_MultiModeFirstTime>();
 			Assert.Equal("Open Cup", firstTime.tournamentName.text);
 			Assert.Equal(left.Days + "d " + left.Hours + ":" + left.Minutes, firstTime.timeLeft.text);
 
 			// Seen again, the hub's button opens the lobby.
 			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
-			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>(game).TournamentTopBar.tournamentName.text);
+			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
 		}
 	}
 
@@ -256,14 +255,8 @@ public class MultiplayerJobsTests
 			AddRival(game, "Anna", "OPEN_CUP", 120);
 			AddRival(game, "Bruno", "OPEN_CUP", 80);
 			GameDataManager data = Singleton<GameDataManager>.Instance;
-			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			game.OpenScreen(MenuScreenType.MultiMode);
 			uint energy = data.PlayerData.GetEnergyCount();
-
-			Current<MenuScreen_MultiMode>(game).PlayButtonClicked();
-			Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
-			Assert.True(game.RunUntil(() => Current<MenuScreen_MultiplayerOpponentSelection>(game).OpponentViews.All(v => v != null)));
+			Play(game);
 
 			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
 			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
@@ -278,16 +271,16 @@ public class MultiplayerJobsTests
 	/// <summary>From the hub to the opponents' list: the lobby's Play button, then the list once it is filled.</summary>
 	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
 	{
-		MultiplayerButton(game);
+		MultiplayerButton();
 		Assert.True(game.RunUntil(() => (game.Screens.ActualScreen == MenuScreenType.MultiMode || game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime) && !game.Screens.IsInTransition()));
 		if (game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime)
 		{
 			game.OpenScreen(MenuScreenType.MultiMode);
 		}
 		Assert.True(Shown(game, MenuScreenType.MultiMode));
-		Current<MenuScreen_MultiMode>(game).PlayButtonClicked();
+		Current<MenuScreen_MultiMode>().PlayButtonClicked();
 		Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
-		MenuScreen_MultiplayerOpponentSelection selection = Current<MenuScreen_MultiplayerOpponentSelection>(game);
+		MenuScreen_MultiplayerOpponentSelection selection = Current<MenuScreen_MultiplayerOpponentSelection>();
 		Assert.True(game.RunUntil(() => selection.OpponentViews.All(v => v != null)));
 		return selection;
 	}
@@ -318,11 +311,11 @@ public class MultiplayerJobsTests
 			CardResults(data.PlayerData.Deck.Cards, "WWWLL");
 			CardResults(data.OpponentData.Deck.Cards, "LLLWW");
 			game.OpenScreen(MenuScreenType.MultiplayerResult);
-			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>(game);
+			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal("Victory!", result.ResultText.text);
 			Assert.Equal("3", result.PlayerScore.text);
 			Assert.Equal("2", result.OpponentScore.text);
-			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40), "honour " + data.PlayerData.TotalHonorPoints);
+			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40));
 			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == "40", 50));
 			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
 
@@ -345,7 +338,7 @@ public class MultiplayerJobsTests
 		MenuPopup_TournamentReward popup = AddRewardPopup();
 		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 		ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
-		MultiplayerButton(game);
+		MultiplayerButton();
 		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 		Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
 		for (int i = 1; i <= rivalsAbove; i++)
@@ -361,10 +354,10 @@ public class MultiplayerJobsTests
 
 		ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
 		game.OpenScreen(MenuScreenType.HubMain);
-		MultiplayerButton(game);
+		MultiplayerButton();
 		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 		Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
-		MultiplayerButton(game);
+		MultiplayerButton();
 		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 		return popup;
 	}
@@ -409,7 +402,7 @@ public class MultiplayerJobsTests
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiplayerResult && !game.Screens.IsInTransition(), 5000));
 			Assert.Equal(5, data.OpponentData.Deck.Cards.Count);
 			Assert.All(data.OpponentData.Deck.Cards.Concat(data.PlayerData.Deck.Cards), c => Assert.NotEqual(CardBattleController.CardBattleResultType.NONE, c.CardBattleResult));
-			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>(game);
+			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal(data.PlayerData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.PlayerScore.text);
 			Assert.Equal(data.OpponentData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.OpponentScore.text);
 		}
@@ -433,7 +426,7 @@ public class MultiplayerJobsTests
 
 			// Claimed once: the lobby opened again gives nothing more.
 			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
 			game.Frames(50);
 			Assert.False(popup.gameObject.activeSelf);
@@ -451,13 +444,13 @@ public class MultiplayerJobsTests
 			{
 				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
 			}
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
-			Current<MenuScreen_MultiMode>(game).LeaderboardButtonClicked();
+			Current<MenuScreen_MultiMode>().LeaderboardButtonClicked();
 			Assert.True(Shown(game, MenuScreenType.MultiLeaderboard));
-			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>(game);
+			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>();
 			BaseScrollViewPopulator rows = screen.LeaderboardViewPopulator;
 
 			// The first page: the board from rank 1, each row with its rank, name and points.
@@ -563,7 +556,7 @@ public class MultiplayerJobsTests
 			CardResults(data.OpponentData.Deck.Cards, theirs);
 
 			game.OpenScreen(MenuScreenType.MultiplayerResult);
-			MenuScreen_MultiplayerResult screen = Current<MenuScreen_MultiplayerResult>(game);
+			MenuScreen_MultiplayerResult screen = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal(result, screen.ResultText.text);
 			Assert.Equal("0 x", screen.pointReward.text);
 			screen.IgnoreButtonPressed();
@@ -586,11 +579,11 @@ public class MultiplayerJobsTests
 		{
 			AddMultiplayerScreens(game);
 			Singleton<GameDataManager>.Instance.PlayerData.TotalHonorPoints = points;
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton(game);
+			MultiplayerButton();
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
-			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>(game);
+			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>();
 			Assert.Equal(rank, lobby.GlobalRankText.text);
 			Assert.Equal(progress, lobby.GlobalRankExperienceText.text);
 			Assert.Equal(progressShown, lobby.GlobalRankExperienceText.gameObject.activeSelf);
