@@ -82,7 +82,7 @@ namespace UnityEngine
 		/// </summary>
 		public static void Reset(string dataFolder)
 		{
-			// Until none is left: an OnDestroy may make an object (a manager's Instance, looked up again).
+			// An OnDestroy may make an object (a manager's Instance asked for once it is gone): it goes too.
 			while (roots.Count > 0)
 				foreach (Transform root in roots.ToArray())
 					DestroyNow(root.gameObject);
