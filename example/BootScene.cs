@@ -66,7 +66,7 @@ public static class BootScene
 	/// <summary>
 	/// The "Main" scene: the camera, the screens manager with its tagged layer and transition, the Login
 	/// screen and the hub's loader, the popups manager with the Notification and Loading popups, the hint
-	/// bar, the top bar and the help manager.
+	/// bar, the top bar, the help manager and the sound manager (with empty sound banks).
 	/// </summary>
 	public static MenusScreensManager BuildMain(MenuScreenType screenAtStart)
 	{
@@ -115,13 +115,14 @@ public static class BootScene
 		MenuPopup_Loading loading = AddPopup<MenuPopup_Loading>(popups, PopupType.Loading);
 		loading.LoadingText = Add<Text>("Loading text", loading.transform);
 
-		HintBar hintBar = Add<HintBar>("Hint bar", Add<RectTransform>("Hint bar root", canvas));
+		HintBar hintBar = Add<RectTransform>("Hint bar", Add<RectTransform>("Hint bar root", canvas)).gameObject.AddComponent<HintBar>();
 		hintBar.tween = hintBar.gameObject.AddComponent<TweenForUi>();
 		hintBar.tween.startTransform = Add<RectTransform>("Hint bar hidden", canvas);
 		hintBar.tween.endTransform = Add<RectTransform>("Hint bar shown", canvas);
 		hintBar.hintText = Add<Text>("Hint", hintBar.transform);
 		new GameObject("Top bar").AddComponent<MenuTopBar>();
 		new GameObject("Help").AddComponent<HelpManager>();
+		new GameObject("Audio").AddComponent<AudioManager>();
 
 		Screens = screens;
 		Login = login;
