@@ -99,9 +99,6 @@ namespace UnityEngine
 			building = 0;
 			lock (gate)
 			{
-				// An operation of the last run still in flight (an HTTP request) ends first, so that its answer is
-				// dropped here and never reaches the new run.
-				while (externals > 0 && Monitor.Wait(gate, 5000)) { }
 				posted.Clear();
 				externals = 0;
 			}
