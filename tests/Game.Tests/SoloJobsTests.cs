@@ -33,10 +33,6 @@ public class SoloJobsTests
 		player.TutorialProgression = (int)PlayerData.TutorialState.Done;
 		Assert.True(game.RunUntil(() => player.GetGemsCount() == 50 && MenusPopupsManager.Instance.CurrentMenuPopup() == null && !MenusPopupsManager.Instance.IsInTransition()));
 		SoloScenes.AddLoaders(game.Screens);
-		// The game keys its inventory requests by the millisecond of the day (GetIdemPotency), and the
-		// server refuses a key used twice: the player's first action is not in the millisecond of the
-		// game's last inventory request (the tutorial's gems), as on a device.
-		System.Threading.Thread.Sleep(2);
 		return game;
 	}
 
