@@ -1,33 +1,29 @@
-// Stand-in for Unity's legacy Animation, with AnimationClip and AnimationState: an Animation
-// holds the states of its clips, which can be walked and removed by clip name. No clip is
-// played: nothing here adds a state, and Stop() has nothing to stop.
+// Stand-in for Unity's legacy Animation, with AnimationClip and AnimationState. No clip is added or
+// played here, so an Animation has no states to walk, RemoveClip has nothing to remove and Stop()
+// nothing to stop.
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Animation : Behaviour, IEnumerable
 	{
-		private readonly List<AnimationState> states = new List<AnimationState>();
-
 		public void Stop()
 		{
 		}
 
 		public void RemoveClip(string clipName)
 		{
-			states.RemoveAll(state => state.clip.name == clipName);
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			return states.GetEnumerator();
+			yield break;
 		}
 	}
 
 	public class AnimationState
 	{
-		public AnimationClip clip { get; set; }
+		public AnimationClip clip { get; }
 	}
 
 	public class AnimationClip : Object

@@ -1,14 +1,9 @@
-// Stand-in for Unity's Animator: keeps the speed, the float parameters and the triggers that the
-// code sets. No state machine runs and nothing is animated.
-using System.Collections.Generic;
-
+// Stand-in for Unity's Animator: keeps the speed that the code sets. No state machine runs and nothing
+// is animated, so the float parameters and triggers it is given are dropped.
 namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
-		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		private readonly HashSet<int> triggers = new HashSet<int>();
-
 		public static int StringToHash(string name)
 		{
 			return name.GetHashCode();
@@ -18,12 +13,10 @@ namespace UnityEngine
 
 		public void SetFloat(int id, float value)
 		{
-			floats[id] = value;
 		}
 
 		public void SetTrigger(int id)
 		{
-			triggers.Add(id);
 		}
 	}
 }

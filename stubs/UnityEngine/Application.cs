@@ -1,7 +1,7 @@
 // Stand-in for Unity's Application: level loading through the scene builders registered with
 // EngineLoop.RegisterScene (an unknown scene loads empty), data paths under the folder given to
-// EngineLoop.Reset, and the player settings the game reads. OpenURL only logs; Quit logs and sets
-// EngineLoop.QuitRequested, the host decides when to stop. No Unity build, no platform services.
+// EngineLoop.Reset, and the player settings the game reads. OpenURL and Quit only log: the host decides
+// when to stop. No Unity build, no platform services.
 using System.IO;
 
 namespace UnityEngine
@@ -63,12 +63,8 @@ namespace UnityEngine
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
-		/// <summary>Logs and sets EngineLoop.QuitRequested; the host stops (and sends OnApplicationQuit) when it chooses.</summary>
-		public static void Quit()
-		{
-			Debug.Log("Application.Quit");
-			EngineLoop.RequestQuit();
-		}
+		/// <summary>Only logs; the host stops (and sends OnApplicationQuit) when it chooses.</summary>
+		public static void Quit() { Debug.Log("Application.Quit"); }
 	}
 
 	public enum SystemLanguage

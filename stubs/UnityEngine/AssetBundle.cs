@@ -1,6 +1,6 @@
-// Stand-in for Unity's AssetBundle, AssetBundleManifest and Caching. No bundle format is read: bundles
-// come only from the game's own downloads, and data that is not a bundle gives none (null), as Unity does
-// for bytes it cannot parse. Nothing is ever in the download cache.
+// Stand-in for Unity's AssetBundle, AssetBundleManifest and Caching. No bundle format is read, so no bundle
+// is ever made: CreateFromMemoryImmediate gives none (null), as Unity does for bytes it cannot parse.
+// Nothing is ever in the download cache.
 using System;
 
 namespace UnityEngine

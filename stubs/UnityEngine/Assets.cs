@@ -34,7 +34,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>No pixels are kept; the call only checks the arguments.</summary>
+		/// <summary>No pixels are kept: nothing is read.</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { }
 
 		public void Apply(bool updateMipmaps) { }
@@ -80,19 +80,13 @@ namespace UnityEngine
 
 	public enum TextureWrapMode
 	{
-		Repeat,
 		Clamp
 	}
 
 	public sealed class Sprite : Object
 	{
-		internal Texture2D texture;
-		internal Rect rect;
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return new Sprite { texture = texture, rect = rect };
-		}
+		/// <summary>A sprite that keeps nothing of the texture: nothing is drawn.</summary>
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
 	}
 
 	public class Material : Object

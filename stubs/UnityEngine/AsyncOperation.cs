@@ -21,7 +21,8 @@ namespace UnityEngine
 
 	public class AssetBundleRequest : AsyncOperation
 	{
-		public Object asset { get; internal set; }
+		/// <summary>No bundle holds assets here: always null.</summary>
+		public Object asset { get; }
 
 		internal AssetBundleRequest() { }
 	}

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Color and Color32: plain RGBA values with the named colours the game uses.
+// Stand-in for Unity's Color and Color32: plain RGBA values with the named colours the game uses; a Color32
+// holds only the alpha byte (the one part the game reads).
 using System;
 
 namespace UnityEngine
@@ -26,29 +27,15 @@ namespace UnityEngine
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
 		public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
-		public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-		public static bool operator !=(Color x, Color y) { return !(x == y); }
 
-		public override bool Equals(object other) { return other is Color && this == (Color)other; }
-		public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
 	[Serializable]
 	public struct Color32
 	{
-		public byte r;
-		public byte g;
-		public byte b;
 		public byte a;
 
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-		public static implicit operator Color32(Color c)
-		{
-			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-		}
-
-		static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+		public static implicit operator Color32(Color c) { return new Color32 { a = (byte)Math.Round(Mathf.Clamp01(c.a) * 255f) }; }
 	}
 }

@@ -1,6 +1,6 @@
 // The host side of the Unity stand-in (not a Unity type): the frame loop that the start and the tests
 // drive on their own thread, as Unity's player loop does. It sends the script messages (Awake, OnEnable,
-// Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause/Focus/Quit) by name,
+// Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit) by name,
 // runs coroutines and Invoke on simulated time, destroys objects at the end of the frame and loads the
 // scenes that the host registered. No threads of its own, no rendering, no physics, no input.
 using System;
@@ -108,7 +108,6 @@ namespace UnityEngine
 			Time.timeScaleValue = 1f;
 			loadedLevel = 0;
 			LoggedErrors = 0;
-			QuitRequested = false;
 			EngineLoop.dataFolder = Path.GetFullPath(dataFolder);
 			Directory.CreateDirectory(EngineLoop.dataFolder);
 			PlayerPrefs.Load();
@@ -201,19 +200,13 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Sends OnApplicationPause(paused) to every running script, as when the app goes to the background.</summary>
-		public static void SendApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
-
 		/// <summary>Sends OnApplicationQuit to every running script: the host calls it when it stops the game.</summary>
-		public static void SendApplicationQuit() { Broadcast("OnApplicationQuit", null); }
-
-		/// <summary>Set by Application.Quit (the game asked to quit); the host decides when to stop.</summary>
-		public static bool QuitRequested { get; private set; }
-
-		internal static void RequestQuit() { QuitRequested = true; }
-
-		/// <summary>Sends OnApplicationFocus(focused) to every running script.</summary>
-		public static void SendApplicationFocus(bool focused) { Broadcast("OnApplicationFocus", focused); }
+		public static void SendApplicationQuit()
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+				if (mb.enabledRunning && !mb.destroyed)
+					Send(mb, "OnApplicationQuit");
+		}
 
 		// ---------------------------------------------------------------- frame parts
 
@@ -274,7 +267,7 @@ namespace UnityEngine
 					if (mb.started || !Object.IsAlive(mb) || !mb.enabledRunning)
 						continue;
 					mb.started = true;
-					Send(mb, "Start", null);
+					Send(mb, "Start");
 				}
 			}
 		}
@@ -283,20 +276,14 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.started && mb.enabledRunning && !mb.destroyed)
-					Send(mb, message, null);
+					Send(mb, message);
 		}
 
-		static void Broadcast(string message, object arg)
-		{
-			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.enabledRunning && !mb.destroyed)
-					Send(mb, message, arg);
-		}
 
 
 		// ---------------------------------------------------------------- messages
 
-		/// <summary>The method of that name on the type or a base type (any visibility), fewest parameters first.</summary>
+		/// <summary>The parameterless method of that name on the type or a base type (any visibility).</summary>
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
 			Dictionary<string, MethodInfo> byName;
@@ -306,34 +293,27 @@ namespace UnityEngine
 			if (byName.TryGetValue(name, out found))
 				return found;
 			for (Type t = type; t != null && found == null; t = t.BaseType)
-			{
-				found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.Where(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition)
-					.OrderBy(m => m.GetParameters().Length)
-					.FirstOrDefault();
-			}
+				found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
 			byName[name] = found;
 			return found;
 		}
 
-		static void Send(MonoBehaviour mb, string message, object arg)
+		static void Send(MonoBehaviour mb, string message)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), message);
-			// Messages without an argument go only to methods without parameters.
-			if (m != null && (arg != null || m.GetParameters().Length == 0))
-				Call(mb, m, arg);
+			if (m != null)
+				Call(mb, m);
 		}
 
-		static object Call(MonoBehaviour mb, MethodInfo m, object arg)
+		static void Call(MonoBehaviour mb, MethodInfo m)
 		{
 			try
 			{
-				return m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+				m.Invoke(mb, null);
 			}
 			catch (TargetInvocationException e)
 			{
 				Debug.LogException(e.InnerException ?? e);
-				return null;
 			}
 		}
 
@@ -375,14 +355,14 @@ namespace UnityEngine
 					return;
 				}
 				mb.awoken = true;
-				Send(mb, "Awake", null);
+				Send(mb, "Awake");
 				if (!Object.IsAlive(mb) || !mb.gameObject.activeInHierarchy)
 					return;
 			}
 			if (mb.enabledValue && !mb.enabledRunning)
 			{
 				mb.enabledRunning = true;
-				Send(mb, "OnEnable", null);
+				Send(mb, "OnEnable");
 				if (!mb.started && !mb.startQueued)
 				{
 					mb.startQueued = true;
@@ -396,7 +376,7 @@ namespace UnityEngine
 			if (mb.enabledRunning)
 			{
 				mb.enabledRunning = false;
-				Send(mb, "OnDisable", null);
+				Send(mb, "OnDisable");
 			}
 			if (stopCoroutines)
 				StopCoroutines(mb, c => true);
@@ -507,7 +487,7 @@ namespace UnityEngine
 				Deactivate(mb, true);
 				invokes.RemoveAll(i => i.owner == mb);
 				if (mb.awoken)
-					Send(mb, "OnDestroy", null);
+					Send(mb, "OnDestroy");
 			}
 			c.destroyed = true;
 		}
@@ -532,7 +512,7 @@ namespace UnityEngine
 		internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay, float repeat)
 		{
 			MethodInfo m = FindMethod(owner.GetType(), methodName);
-			if (m == null || m.GetParameters().Length != 0)
+			if (m == null)
 			{
 				Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + methodName + " couldn't be called.");
 				return;
@@ -555,7 +535,7 @@ namespace UnityEngine
 					invokes.Remove(e);
 				else
 					e.due = e.repeat > 0f ? e.due + e.repeat : Time.timeValue;
-				Call(e.owner, e.method, null);
+				Call(e.owner, e.method);
 			}
 		}
 

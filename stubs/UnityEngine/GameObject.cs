@@ -206,11 +206,6 @@ namespace UnityEngine
 
 	public enum PrimitiveType
 	{
-		Sphere,
-		Capsule,
-		Cylinder,
-		Cube,
-		Plane,
-		Quad
+		Sphere
 	}
 }

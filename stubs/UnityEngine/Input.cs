@@ -21,23 +21,20 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public TouchPhase phase { get; set; }
-		public Vector2 position { get; set; }
+		public int fingerId { get; }
+		public TouchPhase phase { get; }
+		public Vector2 position { get; }
 	}
 
 	public enum TouchPhase
 	{
 		Began,
-		Moved,
-		Stationary,
 		Ended,
 		Canceled
 	}
 
 	public enum KeyCode
 	{
-		None = 0,
 		Escape = 27
 	}
 
@@ -56,13 +53,12 @@ namespace UnityEngine
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static int sleepTimeout { get; set; }
 	}
 
 	public static class SleepTimeout
 	{
 		public const int NeverSleep = -1;
-		public const int SystemSetting = -2;
 	}
 
 	public static class SystemInfo

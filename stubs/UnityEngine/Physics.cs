@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics: Physics.Raycast, RaycastHit, Rigidbody and Collider. There is no
-// physics world: a ray hits nothing, and a Rigidbody only records whether it was put to sleep.
+// physics world: a ray hits nothing, and a Rigidbody's Sleep and WakeUp change nothing.
 namespace UnityEngine
 {
 	public static class Physics
@@ -13,21 +13,17 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Vector3 point { get; set; }
+		public Vector3 point { get; }
 	}
 
 	public class Rigidbody : Component
 	{
-		private bool sleeping;
-
 		public void Sleep()
 		{
-			sleeping = true;
 		}
 
 		public void WakeUp()
 		{
-			sleeping = false;
 		}
 	}
 

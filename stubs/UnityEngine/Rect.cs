@@ -1,4 +1,5 @@
-// Stand-in for Unity's Rect (x, y, width, height; y grows upwards) and Bounds (center and extents).
+// Stand-in for Unity's Rect (x, y, width, height; y grows upwards) and Bounds (its extents only: nothing
+// here makes bounds, so they stay empty).
 using System;
 
 namespace UnityEngine
@@ -13,11 +14,7 @@ namespace UnityEngine
 
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-		public Vector2 size
-		{
-			get { return new Vector2(width, height); }
-			set { width = value.x; height = value.y; }
-		}
+		public Vector2 size { get { return new Vector2(width, height); } }
 
 		internal Vector2 min { get { return new Vector2(Math.Min(x, x + width), Math.Min(y, y + height)); } }
 		internal Vector2 max { get { return new Vector2(Math.Max(x, x + width), Math.Max(y, y + height)); } }
@@ -37,9 +34,6 @@ namespace UnityEngine
 	[Serializable]
 	public struct Bounds
 	{
-		public Vector3 center;
 		public Vector3 extents;
-
-		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.extents = size * 0.5f; }
 	}
 }

@@ -32,28 +32,10 @@ namespace UnityEngine
 		}
 
 		/// <summary>Lower-left corner relative to the lower-left anchor.</summary>
-		public Vector2 offsetMin
-		{
-			get { return anchoredPositionValue - Vector2.Scale(sizeDeltaValue, pivotValue); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				sizeDeltaValue -= offset;
-				anchoredPositionValue += Vector2.Scale(offset, Vector2.one - pivotValue);
-			}
-		}
+		public Vector2 offsetMin { get { return anchoredPositionValue - Vector2.Scale(sizeDeltaValue, pivotValue); } }
 
 		/// <summary>Upper-right corner relative to the upper-right anchor.</summary>
-		public Vector2 offsetMax
-		{
-			get { return anchoredPositionValue + Vector2.Scale(sizeDeltaValue, Vector2.one - pivotValue); }
-			set
-			{
-				Vector2 offset = value - offsetMax;
-				sizeDeltaValue += offset;
-				anchoredPositionValue += Vector2.Scale(offset, pivotValue);
-			}
-		}
+		public Vector2 offsetMax { get { return anchoredPositionValue + Vector2.Scale(sizeDeltaValue, Vector2.one - pivotValue); } }
 
 		Rect ParentRect()
 		{

@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 		public Material material { get; set; }
 
-		public Bounds bounds { get; set; }
+		public Bounds bounds { get; }
 	}
 
 	public class SkinnedMeshRenderer : Renderer

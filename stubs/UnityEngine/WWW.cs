@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 
 namespace UnityEngine
@@ -87,15 +86,6 @@ namespace UnityEngine
 		}
 
 		public byte[] bytes { get { return data; } }
-
-		public string text
-		{
-			get
-			{
-				int skip = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
-				return Encoding.UTF8.GetString(data, skip, data.Length - skip);
-			}
-		}
 
 		/// <summary>A texture of the downloaded image's size; 8x8 when the data is not a PNG or JPEG, as in Unity.</summary>
 		public Texture2D texture
