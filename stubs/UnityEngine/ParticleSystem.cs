@@ -27,11 +27,11 @@ namespace UnityEngine
 		private bool playing;
 		private float playStartTime;
 
-		public float duration { get; set; } = 5f;
+		public float duration { get; } = 5f;
 
 		public float emissionRate { get; set; } = 10f;
 
-		public float startLifetime { get; set; } = 5f;
+		public float startLifetime { get; } = 5f;
 
 		public float startSpeed { get; set; } = 5f;
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI Text, with the TextGenerator and FontStyle it uses: holds the string and
 // the font settings that the code sets. No font is loaded and nothing is laid out: the preferred
-// width is 0 and best fit keeps the text's own font size.
+// width is 0, best fit is off (nothing turns it on) and keeps the text's own font size.
 namespace UnityEngine.UI
 {
 	public class Text : Graphic
@@ -11,9 +11,9 @@ namespace UnityEngine.UI
 
 		public FontStyle fontStyle { get; set; }
 
-		public bool resizeTextForBestFit { get; set; }
+		public bool resizeTextForBestFit { get; }
 
-		public int resizeTextMaxSize { get; set; } = 40;
+		public int resizeTextMaxSize { get; } = 40;
 
 		public float preferredWidth
 		{

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UI BaseVertexEffect and Shadow, with UIVertex: the bases of the project's
 // own outline effects (src/UnityEngine/UI). ApplyShadow does the vertex work those effects build
 // on; nothing builds a mesh or calls ModifyVertices here, since nothing is drawn, and Shadow is
-// abstract: only the project's effects derive from it.
+// abstract: only the project's effects derive from it. Its colour and distance keep Unity's defaults.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -19,9 +19,9 @@ namespace UnityEngine.UI
 
 	public abstract class Shadow : BaseVertexEffect
 	{
-		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+		public Color effectColor { get; } = new Color(0f, 0f, 0f, 0.5f);
 
-		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+		public Vector2 effectDistance { get; } = new Vector2(1f, -1f);
 
 		/// <summary>
 		/// Appends a copy of each vertex in [start, end), then moves the vertex itself by (x, y)
