@@ -14,33 +14,25 @@ namespace BestHTTP
 {
 	public class HTTPRequest
 	{
+		private readonly Uri uri;
+		private readonly HTTPMethods method;
 		private readonly Action<HTTPRequest, HTTPResponse> callback;
 		private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
 		private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
+		private bool inFlight;
+		private bool aborted;
 
 		public HTTPRequest(Uri uri, HTTPMethods methodType, Action<HTTPRequest, HTTPResponse> callback)
 		{
-			Uri = uri;
-			MethodType = methodType;
+			this.uri = uri;
+			method = methodType;
 			this.callback = callback;
-			State = HTTPRequestStates.Initial;
 		}
-
-		public Uri Uri { get; private set; }
-		public HTTPMethods MethodType { get; private set; }
 
 		/// <summary>
 		/// The body sent with the request, if any (also allowed on GET and DELETE).
 		/// </summary>
 		public byte[] RawData { get; set; }
-
-		public HTTPRequestStates State { get; private set; }
-		public HTTPResponse Response { get; private set; }
-
-		/// <summary>
-		/// Why no answer came, when State is Error.
-		/// </summary>
-		public Exception Exception { get; private set; }
 
 		public void SetHeader(string name, string value)
 		{
@@ -49,11 +41,11 @@ namespace BestHTTP
 
 		/// <summary>
 		/// Starts the request. The callback runs once, on the main loop: with the response when an answer came
-		/// (State Finished, whatever its status), with null otherwise (State Error or Aborted).
+		/// (whatever its status), with null otherwise (no answer, or aborted).
 		/// </summary>
 		public HTTPRequest Send()
 		{
-			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
+			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method.ToString().ToUpperInvariant()), uri);
 			if (RawData != null) message.Content = new ByteArrayContent(RawData);
 			foreach (KeyValuePair<string, string> header in headers)
 			{
@@ -66,26 +58,25 @@ namespace BestHTTP
 					message.Headers.TryAddWithoutValidation(header.Key, header.Value);
 				}
 			}
-			State = HTTPRequestStates.Processing;
+			inFlight = true;
 			EngineLoop.BeginExternal();
 			Task.Run(() => run(message));
 			return this;
 		}
 
 		/// <summary>
-		/// Cancels the request; its callback then gets a null response with State Aborted.
+		/// Cancels a request in flight; its callback then gets a null response.
 		/// </summary>
 		public void Abort()
 		{
-			if (State != HTTPRequestStates.Processing) return;
-			State = HTTPRequestStates.Aborted;
+			if (!inFlight) return;
+			aborted = true;
 			cancellation.Cancel();
 		}
 
 		private async Task run(HttpRequestMessage message)
 		{
 			HTTPResponse response = null;
-			Exception error = null;
 			try
 			{
 				// As over a real network, no answer comes back within the millisecond the request left: the game
@@ -97,27 +88,22 @@ namespace BestHTTP
 					response = new HTTPResponse((int)answer.StatusCode, data);
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				error = e;
+				// No answer (refused connection, unknown host, timeout, abort): the callback gets null.
 			}
 			finally
 			{
 				message.Dispose();
-				EngineLoop.Post(() => finish(response, error));
+				EngineLoop.Post(() => finish(response));
 				EngineLoop.EndExternal();
 			}
 		}
 
-		private void finish(HTTPResponse response, Exception error)
+		private void finish(HTTPResponse response)
 		{
-			if (State != HTTPRequestStates.Aborted)
-			{
-				Response = response;
-				Exception = error;
-				State = response != null ? HTTPRequestStates.Finished : HTTPRequestStates.Error;
-			}
-			if (callback != null) callback(this, Response);
+			inFlight = false;
+			if (callback != null) callback(this, aborted ? null : response);
 		}
 	}
 }
