@@ -7,17 +7,9 @@ using UnityEngine;
 
 public class UniWebViewEdgeInsets
 {
-	public int top;
-	public int left;
-	public int bottom;
-	public int right;
-
+	/// <summary>Nothing is shown, so the sizes are not kept.</summary>
 	public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
 	{
-		top = aTop;
-		left = aLeft;
-		bottom = aBottom;
-		right = aRight;
 	}
 }
 
@@ -41,7 +33,7 @@ public class UniWebView : MonoBehaviour
 	public event WebViewShouldCloseDelegate OnWebViewShouldClose;
 
 	public string url;
-	public UniWebViewEdgeInsets insets = new UniWebViewEdgeInsets(0, 0, 0, 0);
+	public UniWebViewEdgeInsets insets;
 	public bool bouncesEnable;
 	public bool zoomEnable;
 
