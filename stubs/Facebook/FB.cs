@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK's FB API (Unity SDK 6 style), as FacebookManager and the popups call it.
 // There is no Facebook service here: Init calls back; nobody is logged in; Login answers as a login the user
-// cancelled; API, AppRequest and Feed answer with an error. Answers arrive on the engine loop
+// cancelled (no error, still logged out); API, AppRequest and Feed answer with an error. Answers arrive on the engine loop
 // (EngineLoop.Post), as the SDK's would. It makes no account, token or request; only a test's own call
 // (FB.LogInTestUserForTests) may log a user in. The Graph then answers that user's own id and name, and
 // that the user has no app requests and no friends; its other calls still answer with an error.
@@ -74,7 +74,7 @@ namespace Facebook
 
 		public static void Login(string scope, FacebookDelegate callback)
 		{
-			Answer(callback, "{\"is_logged_in\":" + (IsLoggedIn ? "true" : "false") + ",\"cancelled\":" + (IsLoggedIn ? "false" : "true") + "}", null);
+			Answer(callback, string.Empty, null);
 		}
 
 		public static void Logout()
