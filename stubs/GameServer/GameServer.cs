@@ -3,14 +3,13 @@
 // requests and that state. It does not persist anything, check receipts with a store, send push
 // notifications, scale, or hold any rule of the real server beyond what the game's calls need.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-public sealed class GameServer : IDisposable
+public sealed class GameServer
 {
 	private readonly HttpListener listener = new HttpListener();
 	private readonly Routes routes;
@@ -19,13 +18,10 @@ public sealed class GameServer : IDisposable
 	/// <summary>"http://127.0.0.1:&lt;port&gt;/", the address to give the SDK as its base URI.</summary>
 	public string BaseUrl { get; private set; }
 
-	public int Port { get; private set; }
-
-	private GameServer(string dataFolder, int port)
+	private GameServer(string dataFolder)
 	{
-		Port = port == 0 ? FreePort() : port;
-		BaseUrl = "http://127.0.0.1:" + Port + "/";
-		routes = new Routes(new Store(dataFolder), BaseUrl);
+		BaseUrl = "http://127.0.0.1:" + FreePort() + "/";
+		routes = new Routes(new Store(dataFolder));
 		listener.Prefixes.Add(BaseUrl);
 		listener.Start();
 		loop = new Thread(Listen) { IsBackground = true, Name = "GameServer" };
@@ -33,12 +29,12 @@ public sealed class GameServer : IDisposable
 	}
 
 	/// <summary>
-	/// Starts listening on 127.0.0.1, on <paramref name="port"/> or on a free port when it is 0.
-	/// <paramref name="dataFolder"/> holds the game's data files (Resources/Data) served as FileHandlers.
+	/// Starts listening on a free port of 127.0.0.1. <paramref name="dataFolder"/> holds the game's data files
+	/// (Resources/Data) served as FileHandlers.
 	/// </summary>
-	public static GameServer Start(string dataFolder, int port = 0)
+	public static GameServer Start(string dataFolder)
 	{
-		return new GameServer(dataFolder, port);
+		return new GameServer(dataFolder);
 	}
 
 	public void Stop()
@@ -48,11 +44,6 @@ public sealed class GameServer : IDisposable
 			listener.Stop();
 		}
 		listener.Close();
-	}
-
-	public void Dispose()
-	{
-		Stop();
 	}
 
 	private static int FreePort()

@@ -1,5 +1,5 @@
 // Stand-in for the game's server (Belvinia): one request as the routes see it, the reply they give and the
-// refusal they throw. It does not handle chunked uploads, compression or content negotiation.
+// refusal they throw. It does not decompress bodies or negotiate content types.
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -96,8 +96,7 @@ public sealed partial class Routes
 		On("POST", "oauth/sessions", c =>
 		{
 			JsonObject body = c.Json();
-			bool create = body["create_account"] != null && (bool)body["create_account"];
-			return Reply.Created(Store.SessionJson(store.LoginWithProvider((string)body["provider_name"], (string)body["user_id"], create, App(c))));
+			return Reply.Created(Store.SessionJson(store.LoginWithProvider((string)body["provider_name"], (string)body["user_id"], App(c))));
 		});
 
 		// Profiles

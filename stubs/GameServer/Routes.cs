@@ -19,12 +19,10 @@ public sealed partial class Routes
 
 	private readonly List<Route> table = new List<Route>();
 	private readonly Store store;
-	private readonly string baseUrl;
 
-	public Routes(Store store, string baseUrl)
+	public Routes(Store store)
 	{
 		this.store = store;
-		this.baseUrl = baseUrl;
 		Register();
 	}
 

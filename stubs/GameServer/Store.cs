@@ -121,16 +121,11 @@ public sealed class Store
 		return OpenSession(account, applicationId);
 	}
 
-	/// <summary>Logs in the account linked to the provider's user id; with create, an unlinked id gets a new account.</summary>
-	public Session LoginWithProvider(string provider, string userId, bool create, string applicationId)
+	/// <summary>Logs in the account linked to the provider's user id; an unlinked id is refused.</summary>
+	public Session LoginWithProvider(string provider, string userId, string applicationId)
 	{
 		string key = (provider ?? "").ToLowerInvariant();
 		Account account = accounts.Find(a => a.Providers.TryGetValue(key, out string id) && id == userId);
-		if (account == null && create && !string.IsNullOrEmpty(userId))
-		{
-			account = CreateAccount(key + "-" + userId + "@" + key, NewId(), null);
-			account.Providers[key] = userId;
-		}
 		if (account == null)
 		{
 			throw Refusal.IllegalAccess("No account is linked to this " + provider + " id");
@@ -694,7 +689,7 @@ public sealed class Store
 		return Array(topics.Where(t => Matches(t, filters)).Select(Copy));
 	}
 
-	/// <summary>Stores the profile's push settings for the topic (the topic is made on first use).</summary>
+	/// <summary>Subscribes the profile to the topic (made on first use); its push settings are not kept: no push is sent.</summary>
 	public void Subscribe(Session session, string applicationId, string topic, JsonObject subscriber)
 	{
 		string profileId = (string)subscriber["profile_id"];
@@ -703,10 +698,7 @@ public sealed class Store
 		{
 			topics.Add(new JsonObject { ["id"] = NewId(), ["name"] = topic, ["application_id"] = applicationId });
 		}
-		subscribers[applicationId + "/" + topic + "/" + profileId] = new JsonObject
-		{
-			["topic"] = topic, ["profile_id"] = profileId, ["push_properties"] = subscriber["push_properties"]?.DeepClone()
-		};
+		subscribers[applicationId + "/" + topic + "/" + profileId] = new JsonObject { ["topic"] = topic, ["profile_id"] = profileId };
 	}
 
 	public void Unsubscribe(Session session, string applicationId, string topic, string profileId)
