@@ -16,7 +16,7 @@ namespace UnityEngine
 
 		public Object LoadAsset(string name, Type type) { return null; }
 
-		public AssetBundleRequest LoadAssetAsync(string name) { return EngineLoop.Complete(new AssetBundleRequest(), 1); }
+		public AssetBundleRequest LoadAssetAsync(string name) { return EngineLoop.Complete(new AssetBundleRequest()); }
 
 		public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
 	}

@@ -35,7 +35,7 @@ namespace UnityEngine
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
-		static readonly List<PendingOperation> pendingOperations = new List<PendingOperation>();
+		static readonly List<AsyncOperation> pendingOperations = new List<AsyncOperation>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		internal static readonly List<string> sceneOrder = new List<string>();
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
@@ -58,12 +58,6 @@ namespace UnityEngine
 			public double due;
 			public float repeat;
 			public int frame;
-		}
-
-		sealed class PendingOperation
-		{
-			public AsyncOperation operation;
-			public int framesLeft;
 		}
 
 		sealed class PendingLoad
@@ -673,23 +667,21 @@ namespace UnityEngine
 
 		internal static string SceneName(int index) { return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : ""; }
 
-		/// <summary>Marks the operation done at the end of a later frame (frames: how many frames on).</summary>
-		internal static T Complete<T>(T operation, int frames) where T : AsyncOperation
+		/// <summary>Marks the operation done at the end of the frame.</summary>
+		internal static T Complete<T>(T operation) where T : AsyncOperation
 		{
-			pendingOperations.Add(new PendingOperation { operation = operation, framesLeft = frames });
+			pendingOperations.Add(operation);
 			return operation;
 		}
 
 		static void RunLoads()
 		{
-			foreach (PendingOperation p in pendingOperations.ToArray())
+			foreach (AsyncOperation operation in pendingOperations)
 			{
-				if (--p.framesLeft > 0)
-					continue;
-				pendingOperations.Remove(p);
-				p.operation.progress = 1f;
-				p.operation.isDone = true;
+				operation.progress = 1f;
+				operation.isDone = true;
 			}
+			pendingOperations.Clear();
 			foreach (PendingLoad load in pendingLoads.ToArray())
 			{
 				if (load.framesLeft > 0)

@@ -31,15 +31,15 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
-		/// <summary>The asset is found now; the request is done at the end of the next frame.</summary>
+		/// <summary>The asset is found now; the request is done at the end of the frame.</summary>
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
 			var request = new ResourceRequest();
 			request.asset = Load(path, type);
-			return EngineLoop.Complete(request, 1);
+			return EngineLoop.Complete(request);
 		}
 
-		/// <summary>Nothing is cached, so nothing is unloaded; done at the end of the next frame.</summary>
-		public static AsyncOperation UnloadUnusedAssets() { return EngineLoop.Complete(new AsyncOperation(), 1); }
+		/// <summary>Nothing is cached, so nothing is unloaded; done at the end of the frame.</summary>
+		public static AsyncOperation UnloadUnusedAssets() { return EngineLoop.Complete(new AsyncOperation()); }
 	}
 }
