@@ -309,11 +309,6 @@ public static class LeanTween
 			}
 		}
 	}
-
-	internal static void Clear()
-	{
-		tweens.Clear();
-	}
 }
 
 /// <summary>
@@ -324,10 +319,5 @@ class LeanTweenDriver : MonoBehaviour
 	void Update()
 	{
 		LeanTween.Update(Time.deltaTime, EngineLoop.FixedStep);
-	}
-
-	void OnDestroy()
-	{
-		LeanTween.Clear();
 	}
 }
