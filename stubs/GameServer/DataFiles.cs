@@ -27,19 +27,11 @@ public sealed class DataFile
 	public static List<DataFile> ReadFolder(string folder)
 	{
 		List<DataFile> files = new List<DataFile>();
-		if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
-		{
-			return files;
-		}
 		string[] paths = Directory.GetFiles(folder);
 		Array.Sort(paths, StringComparer.Ordinal);
 		foreach (string path in paths)
 		{
 			string label = Path.GetFileNameWithoutExtension(path);
-			if (label.Length == 0 || files.Exists(f => f.Label == label))
-			{
-				continue;
-			}
 			string text = File.ReadAllText(path);
 			files.Add(new DataFile
 			{

@@ -60,8 +60,7 @@ public sealed class Store
 				entry["id"] = NewId();
 			}
 		}
-		DataFile cardsFile = Files.Find(f => f.Label == "CyclingStarsCards");
-		cards = cardsFile == null ? new JsonArray() : (JsonNode.Parse(cardsFile.Content)["characters"] as JsonArray ?? new JsonArray());
+		cards = JsonNode.Parse(Files.Find(f => f.Label == "CyclingStarsCards").Content)["characters"].AsArray();
 	}
 
 	public static string NewId()
