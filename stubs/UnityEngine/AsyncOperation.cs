@@ -1,5 +1,6 @@
 // Stand-in for Unity's AsyncOperation, ResourceRequest and AssetBundleRequest: handles that the engine
-// loop completes on a later frame; a coroutine that yields one resumes once isDone.
+// loop marks done at the end of a frame (a level load's a frame later); a coroutine that yields one
+// resumes once isDone.
 namespace UnityEngine
 {
 	public class AsyncOperation : YieldInstruction

@@ -1,5 +1,6 @@
 // Stand-ins for the Unity inspector and editor attributes the game's scripts carry. They only mark code;
-// the stand-in has no inspector. SerializeField is read by Instantiate (Cloner) to copy private fields.
+// the stand-in has no inspector. SerializeField is read by Instantiate (Cloner) to copy private fields,
+// RequireComponent by AddComponent to add the required component first.
 using System;
 
 namespace UnityEngine

@@ -3,7 +3,8 @@
 // would (public or [SerializeField] fields of serializable types, lists and arrays and [Serializable]
 // classes deep-copied, references to objects inside the cloned hierarchy pointed at their clones, other
 // fields keep the values the clone's constructor gave them). Components of the stand-ins themselves
-// have all their fields treated as serialized. Awake/OnEnable then run on the active clones.
+// have all their fields but readonly ones treated as serialized. Awake/OnEnable then run on the
+// active clones.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's ParticleSystem: a system plays for its duration from Play() (it does not
 // loop) and keeps the particles that Emit() makes, each living startLifetime seconds of game time.
 // Nothing is simulated or drawn: a playing system emits nothing by itself and particles stay
-// where they are put; Simulate() only restarts.
+// where they are put; Simulate() only clears the particles when asked to restart.
 using System.Collections.Generic;
 
 namespace UnityEngine
