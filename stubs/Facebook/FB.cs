@@ -66,7 +66,7 @@ namespace Facebook
 			userName = testUserName;
 		}
 
-		public static void Init(Action onInitComplete, Action<bool> onHideUnity = null, string authResponse = null)
+		public static void Init(Action onInitComplete, Action<bool> onHideUnity, string authResponse)
 		{
 			if (onInitComplete != null)
 				EngineLoop.Post(onInitComplete);
@@ -102,12 +102,12 @@ namespace Facebook
 			Answer(callback, string.Empty, NoService);
 		}
 
-		public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null)
+		public static void AppRequest(string message, List<object> filters, FacebookDelegate callback)
 		{
 			Answer(callback, string.Empty, NoService);
 		}
 
-		public static void Feed(string toId = "", string link = "", string linkName = "", string linkCaption = "", string linkDescription = "", string picture = "", string mediaSource = "", string actionName = "", string actionLink = "", string reference = "", Dictionary<string, string[]> properties = null, FacebookDelegate callback = null)
+		public static void Feed(string toId, string link, string linkName, string linkCaption, string linkDescription, string picture, string mediaSource, string actionName, string actionLink, string reference, Dictionary<string, string[]> properties, FacebookDelegate callback)
 		{
 			Answer(callback, string.Empty, NoService);
 		}
