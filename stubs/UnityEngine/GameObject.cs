@@ -137,22 +137,20 @@ namespace UnityEngine
 			return GetComponentsInChildren<T>().FirstOrDefault();
 		}
 
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-
-		internal T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>()
 		{
 			var found = new List<T>();
-			CollectInChildren(this, includeInactive, found);
+			CollectInChildren(this, found);
 			return found.ToArray();
 		}
 
-		static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> found)
+		static void CollectInChildren<T>(GameObject go, List<T> found)
 		{
-			if (!includeInactive && !go.activeInHierarchy)
+			if (!go.activeInHierarchy)
 				return;
 			found.AddRange(go.GetComponents<T>());
 			foreach (Transform child in go.transformComponent.children.ToArray())
-				CollectInChildren(child.gameObject, includeInactive, found);
+				CollectInChildren(child.gameObject, found);
 		}
 
 		/// <summary>This object first, then each parent up to the root; inactive objects are skipped.</summary>

@@ -71,7 +71,7 @@ namespace UnityEngine
 				Clear();
 		}
 
-		public bool IsAlive(bool withChildren = true)
+		public bool IsAlive(bool withChildren)
 		{
 			return isPlaying || particleCount > 0;
 		}

@@ -27,10 +27,10 @@ namespace UnityEngine
 			Save();
 		}
 
-		public static string GetString(string key, string defaultValue = "")
+		public static string GetString(string key)
 		{
 			string value;
-			return values.TryGetValue(key, out value) ? value : defaultValue;
+			return values.TryGetValue(key, out value) ? value : "";
 		}
 
 		public static bool HasKey(string key) { return values.ContainsKey(key); }
