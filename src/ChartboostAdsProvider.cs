@@ -54,7 +54,7 @@ public class ChartboostAdsProvider : AbstractAdsProvider
         {
             case AdsManager.AdPlacements.EndOfGame:
                 return CBLocation.GameOver;
-            // Every placement other than EndOfGame uses the default location.
+            // Every placement other than EndGame uses the default location.
             default:
                 return CBLocation.Default;
         }

@@ -149,7 +149,7 @@ public class MenuScreen_MultiplayerResult : MenuScreen
             tmpDeckCard = goNewCard.GetComponent<CollectionDeckCard>();
             tmpDeckCard.CardData = GameDataManager.Instance.OpponentData.Deck.Cards[iIter];  
             tmpDeckCard.SetCardTeamColor(true);
-            // The opponent's cards are tested against the same WIN value as the player's, so each
+            // The opponent's cards are tested against the same IWIN value as the player's, so each
             // deck's results are read from that card's own side.
             if (tmpDeckCard.CardData.CardBattleResult == CardBattleController.CardBattleResultType.WIN) // Opponent has win this card
             {
