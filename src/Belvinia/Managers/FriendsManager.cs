@@ -13,7 +13,7 @@ namespace Belvinia.Managers
 	public class FriendsManager : BelviniaService, IFriendsManager
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IFriendsManager _instance;
 
@@ -29,11 +29,6 @@ namespace Belvinia.Managers
 				if (_instance == null) _instance = new FriendsManager();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		public IProfilesService ProfilesService { get; set; }

@@ -16,8 +16,6 @@ namespace Belvinia.Request
 
 		public BelviniaRequest(Uri uri, HTTPMethods method, HeaderCollection headers, string body, Action<BelviniaRequest, IResponse> callback)
 		{
-			Uri = uri;
-			Method = method;
 			request = new HTTPRequest(uri, method, delegate(HTTPRequest httpRequest, HTTPResponse httpResponse)
 			{
 				if (finished) return;
@@ -31,8 +29,6 @@ namespace Belvinia.Request
 			if (body != null) request.RawData = Encoding.UTF8.GetBytes(body);
 		}
 
-		public Uri Uri { get; private set; }
-		public HTTPMethods Method { get; private set; }
 		public bool IsFinished { get { return finished; } }
 
 		public void Send()

@@ -1,6 +1,3 @@
-using System;
-using BestHTTP;
-
 namespace Belvinia.Request
 {
 	/// <summary>
@@ -8,9 +5,6 @@ namespace Belvinia.Request
 	/// </summary>
 	public interface IRequest
 	{
-		Uri Uri { get; }
-		HTTPMethods Method { get; }
-
 		/// <summary>
 		/// True once the answer (or the failure) was handled, or the request aborted.
 		/// </summary>

@@ -11,7 +11,7 @@ namespace Belvinia.Services
 	public class AchievementsService : BelviniaService, IAchievementsService
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IAchievementsService _instance;
 
@@ -31,11 +31,6 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new AchievementsService();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		public IProfilesService ProfilesService { get; set; }

@@ -14,7 +14,7 @@ namespace Belvinia.Services
 	public class IAPService : BelviniaService, IIAPService
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IIAPService _instance;
 
@@ -30,11 +30,6 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new IAPService();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		public IProfilesService ProfilesService { get; set; }

@@ -13,7 +13,7 @@ namespace Belvinia.Services
 	public class OAuthService : BelviniaService, IOAuthService
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IOAuthService _instance;
 
@@ -24,11 +24,6 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new OAuthService();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		protected override string BaseServiceUri

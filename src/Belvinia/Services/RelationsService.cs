@@ -9,7 +9,7 @@ namespace Belvinia.Services
 	public class RelationsService : BelviniaService, IRelationsService
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IRelationsService _instance;
 
@@ -20,11 +20,6 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new RelationsService();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		protected override string BaseServiceUri

@@ -12,7 +12,7 @@ namespace Belvinia.Services
 	public class ScoresService : BelviniaService, IScoresService
 	{
 		/// <summary>
-		/// Lazy singleton, cleared by ResetInstance.
+		/// Lazy singleton.
 		/// </summary>
 		private static IScoresService _instance;
 
@@ -23,11 +23,6 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new ScoresService();
 				return _instance;
 			}
-		}
-
-		public static void ResetInstance()
-		{
-			_instance = null;
 		}
 
 		protected override string BaseServiceUri
