@@ -18,7 +18,6 @@ public class IAPPackage : Entity
 
 	public string id { get; set; }
 	public string label { get; set; }
-	public string description { get; set; }
 	public string StoreID { get; set; }
 	public PackageContent content { get; set; }
 

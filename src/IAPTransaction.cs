@@ -12,7 +12,6 @@ public class IAPTransaction : Entity
 	public string relation_id { get; set; }
 	public string package_id { get; set; }
 	public string profile_id { get; set; }
-	public string status { get; set; }
 
 	[JsonIgnore]
 	public override string ID { get { return relation_id; } set { relation_id = value; } }

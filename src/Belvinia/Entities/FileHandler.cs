@@ -12,7 +12,6 @@ namespace Belvinia.Entities
 	{
 		public string id { get; set; }
 		public string label { get; set; }
-		public string description { get; set; }
 		public PropertyCollection properties { get; set; }
 
 		/// <summary>

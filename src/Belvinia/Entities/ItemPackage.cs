@@ -21,7 +21,6 @@ namespace Belvinia.Entities
 
 		public string id { get; set; }
 		public string label { get; set; }
-		public string description { get; set; }
 		public PackageContent content { get; set; }
 
 		[JsonIgnore]

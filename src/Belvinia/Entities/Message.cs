@@ -14,7 +14,6 @@ namespace Belvinia.Entities
 		public string destination { get; set; }
 		public string body { get; set; }
 		public string status { get; set; }
-		public DateTime? created { get; set; }
 
 		[JsonIgnore]
 		public override string ID { get { return id; } set { id = value; } }

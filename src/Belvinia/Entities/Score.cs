@@ -9,12 +9,9 @@ namespace Belvinia.Entities
 	[Serializable]
 	public class Score<TProfile> : Entity where TProfile : AbstractProfile
 	{
-		public string leaderboard_id { get; set; }
 		public string profile_id { get; set; }
 		public int? value { get; set; }
 		public int? rank { get; set; }
-		public DateTime? created { get; set; }
-		public DateTime? updated { get; set; }
 		public TProfile profile { get; set; }
 
 		[JsonIgnore]

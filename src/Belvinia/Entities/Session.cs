@@ -12,7 +12,6 @@ namespace Belvinia.Entities
 		public string token { get; set; }
 		public string account_id { get; set; }
 		public string application_id { get; set; }
-		public DateTime? created { get; set; }
 
 		[JsonIgnore]
 		public override string ID { get { return id; } set { id = value; } }

@@ -16,7 +16,6 @@ namespace Belvinia.Entities
 
 		public string id { get; set; }
 		public string label { get; set; }
-		public string description { get; set; }
 		public SettingContent content { get; set; }
 
 		[JsonIgnore]

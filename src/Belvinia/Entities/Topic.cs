@@ -9,8 +9,6 @@ namespace Belvinia.Entities
 	public class Topic : Entity
 	{
 		public string id { get; set; }
-		public string name { get; set; }
-		public string application_id { get; set; }
 
 		[JsonIgnore]
 		public override string ID { get { return id; } set { id = value; } }
