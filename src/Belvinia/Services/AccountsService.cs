@@ -10,7 +10,7 @@ namespace Belvinia.Services
 	public class AccountsService : BelviniaService, IAccountsService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IAccountsService _instance;
 
@@ -21,6 +21,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new AccountsService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

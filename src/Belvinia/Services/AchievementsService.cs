@@ -11,7 +11,7 @@ namespace Belvinia.Services
 	public class AchievementsService : BelviniaService, IAchievementsService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IAchievementsService _instance;
 
@@ -31,6 +31,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new AchievementsService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		public IProfilesService ProfilesService { get; set; }

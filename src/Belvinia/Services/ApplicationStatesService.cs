@@ -10,7 +10,7 @@ namespace Belvinia.Services
 	public class ApplicationStatesService : BelviniaService, IApplicationStatesService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IApplicationStatesService _instance;
 
@@ -21,6 +21,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new ApplicationStatesService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

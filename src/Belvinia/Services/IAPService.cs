@@ -14,7 +14,7 @@ namespace Belvinia.Services
 	public class IAPService : BelviniaService, IIAPService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IIAPService _instance;
 
@@ -30,6 +30,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new IAPService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		public IProfilesService ProfilesService { get; set; }

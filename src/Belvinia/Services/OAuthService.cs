@@ -13,7 +13,7 @@ namespace Belvinia.Services
 	public class OAuthService : BelviniaService, IOAuthService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IOAuthService _instance;
 
@@ -24,6 +24,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new OAuthService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

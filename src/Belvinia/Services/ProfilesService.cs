@@ -10,7 +10,7 @@ namespace Belvinia.Services
 	public class ProfilesService : BelviniaService, IProfilesService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance (which also forgets the current profile).
 		/// </summary>
 		private static IProfilesService _instance;
 
@@ -21,6 +21,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new ProfilesService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

@@ -9,7 +9,7 @@ namespace Belvinia.Services
 	public class RelationsService : BelviniaService, IRelationsService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IRelationsService _instance;
 
@@ -20,6 +20,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new RelationsService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

@@ -12,7 +12,7 @@ namespace Belvinia.Services
 	public class ResourcesService : BelviniaService, IResourcesService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IResourcesService _instance;
 
@@ -23,6 +23,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new ResourcesService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

@@ -12,7 +12,7 @@ namespace Belvinia.Services
 	public class ScoresService : BelviniaService, IScoresService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance.
 		/// </summary>
 		private static IScoresService _instance;
 
@@ -23,6 +23,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new ScoresService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri

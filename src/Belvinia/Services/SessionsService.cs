@@ -11,7 +11,7 @@ namespace Belvinia.Services
 	public class SessionsService : BelviniaService, ISessionsService
 	{
 		/// <summary>
-		/// Lazy singleton.
+		/// Lazy singleton, cleared by ResetInstance (which also forgets the current session).
 		/// </summary>
 		private static ISessionsService _instance;
 
@@ -22,6 +22,11 @@ namespace Belvinia.Services
 				if (_instance == null) _instance = new SessionsService();
 				return _instance;
 			}
+		}
+
+		public static void ResetInstance()
+		{
+			_instance = null;
 		}
 
 		protected override string BaseServiceUri
