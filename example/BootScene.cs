@@ -1,6 +1,7 @@
 // What Unity's scenes would hold for the start (engine scenes are not written): the boot scene that the
-// build loads first, the "Main" scene's menus for the login and the hub's additive scene, built through
-// EngineLoop.RegisterScene with only the objects and inspector fields that the game's code looks up.
+// build loads first, the "Main" scene's menus for the login and the hub's additive scene with the hub
+// screen, built through EngineLoop.RegisterScene with only the objects and inspector fields that the
+// game's code looks up.
 // Shared by Program (the start) and the tests' GameHarness.
 using System;
 using System.Reflection;
@@ -10,7 +11,7 @@ using UnityEngine.UI;
 public static class BootScene
 {
 	public const string Name = "Boot";
-	public const string HubSceneName = "HubMain_Additive";
+	private const string HubSceneName = "HubMain_Additive";
 
 	/// <summary>The "Main" scene's screens manager, Login screen and Notification popup, once it is built.</summary>
 	public static MenusScreensManager Screens { get; private set; }
@@ -66,8 +67,9 @@ public static class BootScene
 
 	/// <summary>
 	/// The "Main" scene: the camera, the screens manager with its tagged layer and transition, the Login
-	/// screen and the hub's loader, the popups manager with the Notification and Loading popups, the hint
-	/// bar, the top bar, the help manager and the sound manager (with empty sound banks).
+	/// screen and the hub's loader (its scene: BuildHub), the popups manager with the Notification and
+	/// Loading popups, the hint bar, the top bar, the help manager and the sound manager (with empty
+	/// sound banks).
 	/// </summary>
 	public static MenusScreensManager BuildMain(MenuScreenType screenAtStart)
 	{
@@ -91,7 +93,7 @@ public static class BootScene
 		login.LoginNamePanel = login.LoginNameText.gameObject;
 		login.gameObject.SetActive(false);
 		typeof(MenuScreenLoader).GetField("screen", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loginLoader, login);
-		AddScreenLoader(screens, MenuScreenType.HubMain, HubSceneName);
+		AddScreenLoader(screens, MenuScreenType.HubMain, HubSceneName, BuildHub);
 
 		MenusPopupsManager popups = Add<MenusPopupsManager>("Popups", canvas);
 		popups.popupsStackLayer = Add<RectTransform>("Popups layer", canvas);
@@ -129,6 +131,40 @@ public static class BootScene
 		Login = login;
 		Notification = notification;
 		return screens;
+	}
+
+	/// <summary>
+	/// The hub's scene: the hub screen with its five quick-start buttons as the scroll view's cells, its
+	/// counters and its two compete buttons.
+	/// </summary>
+	public static void BuildHub()
+	{
+		RectTransform root = Add<RectTransform>("Hub", null);
+		MenuScreen_HubMain hub = root.gameObject.AddComponent<MenuScreen_HubMain>();
+		hub.screenName = MenuScreenType.HubMain;
+		hub.scrollView = Add<HomeScrollView>("Scroll view", root);
+		hub.scrollView.scrollRect = hub.scrollView.gameObject.AddComponent<ScrollRect>();
+		hub.scrollView.scrollRect.vertical = false;
+		RectTransform content = Add<RectTransform>("Content", hub.scrollView.transform);
+		content.gameObject.AddComponent<GridLayoutGroup>();
+		hub.scrollView.ContentPanel = content.gameObject;
+		foreach (MenuScreen_HubMain.MainButtonIndex button in Enum.GetValues(typeof(MenuScreen_HubMain.MainButtonIndex)))
+		{
+			RectTransform cell = Add<RectTransform>(button.ToString(), content);
+			hub.scrollButtons.Add(cell.gameObject);
+			hub.EnergyCosts.Add(Add<Text>("Cost", cell));
+			hub.scrollingImages.Add(Add<Image>("Image", cell));
+		}
+		hub.energyText = Add<Text>("Energy", root);
+		hub.coinText = Add<Text>("Coins", root);
+		hub.gemText = Add<Text>("Gems", root);
+		hub.playerNameText = Add<Text>("Name", root);
+		hub.TimeBeforeEnergyText = Add<Text>("Refill", root);
+		hub.gachaCountText = Add<Text>("Count", Add<Image>("Gacha badge", root).transform);
+		hub.mailCount = Add<Text>("Count", Add<Image>("Mail badge", root).transform);
+		hub.newCardCount = Add<Text>("Count", Add<Image>("Cards badge", root).transform);
+		hub.CompeteButton = Add<Button>("Compete", root);
+		hub.ScrollViewCompeteButton = Add<Button>("Compete cell", root);
 	}
 
 	/// <summary>

@@ -27,50 +27,17 @@ public class DailyJobsTests
 	// ---------------------------------------------------------------- scenes
 
 	/// <summary>
-	/// A player at the hub, with the scenes of the screens these jobs go through: the real hub (the
-	/// harness's hub scene holds a plain screen), Messages, RedeemCoupon and a plain TrialGameplay,
-	/// and the DailyReward popup that the hub's scene hands to its loader.
+	/// A player at the hub, with the scenes of the screens these jobs go through: Messages, RedeemCoupon
+	/// and a plain TrialGameplay, and the DailyReward popup that the hub pushes.
 	/// </summary>
 	private static GameHarness Start()
 	{
 		GameHarness game = GameHarness.StartAtHub();
-		EngineLoop.RegisterScene(BootScene.HubSceneName, BuildHub);
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.MessageMain, "MessageMain_Additive", BuildMessages);
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.RedeemCoupon, "RedeemCoupon_Additive", BuildRedeemCoupon);
 		BootScene.AddScreenLoader(game.Screens, MenuScreenType.TrialGameplay, "TrialGameplay_Additive");
 		AddDailyRewardPopup();
 		return game;
-	}
-
-	/// <summary>The hub's scene: the five quick-start buttons as the scroll view's cells, the counters and the compete buttons.</summary>
-	private static void BuildHub()
-	{
-		RectTransform root = BootScene.Add<RectTransform>("Hub", null);
-		MenuScreen_HubMain hub = root.gameObject.AddComponent<MenuScreen_HubMain>();
-		hub.screenName = MenuScreenType.HubMain;
-		hub.scrollView = BootScene.Add<HomeScrollView>("Scroll view", root);
-		hub.scrollView.scrollRect = hub.scrollView.gameObject.AddComponent<ScrollRect>();
-		hub.scrollView.scrollRect.vertical = false;
-		RectTransform content = BootScene.Add<RectTransform>("Content", hub.scrollView.transform);
-		content.gameObject.AddComponent<GridLayoutGroup>();
-		hub.scrollView.ContentPanel = content.gameObject;
-		foreach (MenuScreen_HubMain.MainButtonIndex button in Enum.GetValues(typeof(MenuScreen_HubMain.MainButtonIndex)))
-		{
-			RectTransform cell = BootScene.Add<RectTransform>(button.ToString(), content);
-			hub.scrollButtons.Add(cell.gameObject);
-			hub.EnergyCosts.Add(BootScene.Add<Text>("Cost", cell));
-			hub.scrollingImages.Add(BootScene.Add<Image>("Image", cell));
-		}
-		hub.energyText = BootScene.Add<Text>("Energy", root);
-		hub.coinText = BootScene.Add<Text>("Coins", root);
-		hub.gemText = BootScene.Add<Text>("Gems", root);
-		hub.playerNameText = BootScene.Add<Text>("Name", root);
-		hub.TimeBeforeEnergyText = BootScene.Add<Text>("Refill", root);
-		hub.gachaCountText = BootScene.Add<Text>("Count", BootScene.Add<Image>("Gacha badge", root).transform);
-		hub.mailCount = BootScene.Add<Text>("Count", BootScene.Add<Image>("Mail badge", root).transform);
-		hub.newCardCount = BootScene.Add<Text>("Count", BootScene.Add<Image>("Cards badge", root).transform);
-		hub.CompeteButton = BootScene.Add<Button>("Compete", root);
-		hub.ScrollViewCompeteButton = BootScene.Add<Button>("Compete cell", root);
 	}
 
 	/// <summary>The Messages screen's scene: the list of message rows and the daily offer's place.</summary>

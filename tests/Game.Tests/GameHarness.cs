@@ -17,7 +17,11 @@ public sealed class GameHarness : IDisposable
 
 	public MenusScreensManager Screens { get { return BootScene.Screens; } }
 
-	public static GameHarness StartAtHub()
+	/// <summary>
+	/// The game started as the start starts it, up to the hub. With serverNow, the login's time sync reads
+	/// serverNow in place of the server stand-in's clock (the machine's), as if the game started on that date.
+	/// </summary>
+	public static GameHarness StartAtHub(DateTime? serverNow = null)
 	{
 		// The billing plugin's events are static, as in a device's process; a new game here stands for a new
 		// process, so the handlers of the games that earlier tests started are dropped first.
@@ -32,6 +36,16 @@ public sealed class GameHarness : IDisposable
 		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 		GameHarness game = new GameHarness();
 		game.Server = GameServer.Start(Path.Combine(AppContext.BaseDirectory, "Resources", "Data"));
+		ServerTime.ServerTimeUpdated atServerNow = null;
+		atServerNow = () =>
+		{
+			ServerTime.OnServerTimeUpdated -= atServerNow;
+			ServerTime.Update(serverNow.Value);
+		};
+		if (serverNow.HasValue)
+		{
+			ServerTime.OnServerTimeUpdated += atServerNow;
+		}
 		try
 		{
 			BootScene.Load(game.Server.BaseUrl);
@@ -40,6 +54,7 @@ public sealed class GameHarness : IDisposable
 		}
 		catch
 		{
+			ServerTime.OnServerTimeUpdated -= atServerNow;
 			game.Dispose();
 			throw;
 		}

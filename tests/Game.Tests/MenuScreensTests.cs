@@ -64,6 +64,7 @@ public class MenuScreensTests
 		{
 			screens = BootScene.BuildMain(MenuScreenType.Shop);
 			BootScene.AddScreenLoader(screens, MenuScreenType.Shop, "Shop_Additive");
+			BootScene.AddScreenLoader(screens, MenuScreenType.Gacha, "Gacha_Additive");
 		});
 		EngineLoop.RegisterScene("ShopTuto_Additive", () =>
 		{
@@ -90,8 +91,8 @@ public class MenuScreensTests
 		Assert.False(HelpManager.Instance.IsDisplayingHelp());
 		Assert.True(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.ShopTutoDone));
 
-		screens.OpenScreenWithName(MenuScreenType.HubMain);
-		Assert.True(Opened(MenuScreenType.HubMain));
+		screens.OpenScreenWithName(MenuScreenType.Gacha);
+		Assert.True(Opened(MenuScreenType.Gacha));
 		screens.OpenScreenWithName(MenuScreenType.Shop);
 		Assert.True(Opened(MenuScreenType.Shop));
 		Assert.Equal(1, tutoScenesLoaded);

@@ -204,30 +204,31 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The hub's Multiplayer button (the harness's hub is a plain screen: its button runs on a hub component
-	/// that is not shown): a tournament new to the player opens the first-time screen, else the lobby.
+	/// The hub's Multiplayer button, back at the hub first: a tournament new to the player opens the
+	/// first-time screen, else the lobby.
 	/// </summary>
-	private static void MultiplayerButton()
+	private static void MultiplayerButton(GameHarness game)
 	{
-		GameObject hub = new GameObject("Hub button");
-		hub.SetActive(false);
-		hub.AddComponent<MenuScreen_HubMain>().MultiplayerButtonClicked();
+		if (game.Screens.ActualScreen != MenuScreenType.HubMain)
+		{
+			game.OpenScreen(MenuScreenType.HubMain);
+		}
+		Current<MenuScreen_HubMain>().MultiplayerButtonClicked();
 	}
 
 	[Fact]
 	public void TheCurrentTournamentComesFromTheDataAndTheServerTime()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = GameHarness.StartAtHub(new DateTime(2026, 12, 3, 10, 0, 0)))
 		{
 			AddMultiplayerScreens(game);
-			ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 
 			// Seen for the first time: the tournament is marked new and its tag is stored in the profile.
 			Assert.Equal("OPEN_CUP", data.CurrentTournament.LeaderboardTag);
 			Assert.True(data.IsNewTournament);
 			Assert.True(game.RunUntil(() => (string)Singleton<BelviniaManager>.Instance.CurrentProfile.properties["TournamentTag"] == "OPEN_CUP"));
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 			Assert.False(data.IsNewTournament);
 
@@ -239,8 +240,7 @@ public class MultiplayerJobsTests
 			Assert.Equal(left.Days + "d " + left.Hours + ":" + left.Minutes, firstTime.timeLeft.text);
 
 			// Seen again, the hub's button opens the lobby.
-			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
 			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
 		}
@@ -271,7 +271,7 @@ public class MultiplayerJobsTests
 	/// <summary>From the hub to the opponents' list: the lobby's Play button, then the list once it is filled.</summary>
 	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
 	{
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => (game.Screens.ActualScreen == MenuScreenType.MultiMode || game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime) && !game.Screens.IsInTransition()));
 		if (game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime)
 		{
@@ -328,17 +328,19 @@ public class MultiplayerJobsTests
 		}
 	}
 
+	/// <summary>A day of the Autumn Cup, which ended on 1 December.</summary>
+	private static readonly DateTime DuringTheAutumnCup = new DateTime(2026, 11, 20, 12, 0, 0);
+
 	/// <summary>
-	/// The player takes part in the Autumn Cup (with a score of 60 when scored), behind rivalsAbove other
-	/// players; two days after its end the Open Cup is new to him, and the lobby then shows the Autumn Cup's
-	/// end-of-tournament popup.
+	/// The player, whose game started DuringTheAutumnCup, takes part in it (with a score of 60 when scored),
+	/// behind rivalsAbove other players; two days after its end the Open Cup is new to him, and the lobby
+	/// then shows the Autumn Cup's end-of-tournament popup.
 	/// </summary>
 	private static MenuPopup_TournamentReward AutumnCupEnded(GameHarness game, int rivalsAbove, bool scored)
 	{
 		MenuPopup_TournamentReward popup = AddRewardPopup();
 		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-		ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 		Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
 		for (int i = 1; i <= rivalsAbove; i++)
@@ -353,11 +355,10 @@ public class MultiplayerJobsTests
 		Assert.True(game.RunUntil(() => submitted));
 
 		ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
-		game.OpenScreen(MenuScreenType.HubMain);
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
 		Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 		return popup;
 	}
@@ -411,7 +412,7 @@ public class MultiplayerJobsTests
 	[Fact]
 	public void TheEndedTournamentsPrizeByRankIsClaimedOnce()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
 		{
 			AddMultiplayerScreens(game);
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
@@ -425,8 +426,7 @@ public class MultiplayerJobsTests
 			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
 
 			// Claimed once: the lobby opened again gives nothing more.
-			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
 			game.Frames(50);
 			Assert.False(popup.gameObject.activeSelf);
@@ -444,9 +444,9 @@ public class MultiplayerJobsTests
 			{
 				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
 			}
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
 			Current<MenuScreen_MultiMode>().LeaderboardButtonClicked();
 			Assert.True(Shown(game, MenuScreenType.MultiLeaderboard));
@@ -579,9 +579,9 @@ public class MultiplayerJobsTests
 		{
 			AddMultiplayerScreens(game);
 			Singleton<GameDataManager>.Instance.PlayerData.TotalHonorPoints = points;
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton();
+			MultiplayerButton(game);
 			Assert.True(Shown(game, MenuScreenType.MultiMode));
 			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>();
 			Assert.Equal(rank, lobby.GlobalRankText.text);
@@ -642,7 +642,7 @@ public class MultiplayerJobsTests
 	[InlineData(0, false, null)]
 	public void ThePrizeIsTheOneOfTheFinalRank(int rivalsAbove, bool scored, string prize)
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
 		{
 			AddMultiplayerScreens(game);
 			GameDataManager data = Singleton<GameDataManager>.Instance;

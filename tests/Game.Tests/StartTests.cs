@@ -10,7 +10,7 @@ public class StartTests
 	/// <summary>
 	/// The start as example/ runs it: the boot scene's managers, a new anonymous account logged in through
 	/// BelviniaManager, the synchronisation with its loading bar, the checked data files, the new
-	/// player's first deck, and the hub opened.
+	/// player's first deck, and the hub's screen opened.
 	/// </summary>
 	[Fact]
 	public void NewPlayerGoesFromTheBootSceneThroughTheLoginToTheHub()
@@ -68,7 +68,11 @@ public class StartTests
 			Assert.True(game.RunUntil(() => profileRead));
 			Assert.Equal(data.PlayerData.CardCollectionToServerString(), belvinia.GetPlayerCardCollectionString());
 
+			// The hub's screen, from its scene, shows the player's name and counters.
 			Assert.Equal(MenuScreenType.HubMain, game.Screens.ActualScreen);
+			MenuScreen_HubMain hub = UnityEngine.Object.FindObjectOfType<MenuScreen_HubMain>();
+			Assert.Equal(GameHarness.PlayerName, hub.playerNameText.text);
+			Assert.Equal("500", hub.coinText.text);
 			Assert.Equal(MenuScreenType.Login, game.Screens.PreviousScreen);
 			Assert.False(BootScene.Login.gameObject.activeSelf);
 			Assert.Same(game.Screens.menuScreenLoaders[0].transform, BootScene.Login.transform.parent);
