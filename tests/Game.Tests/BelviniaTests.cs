@@ -34,14 +34,10 @@ public class BelviniaTests
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			bool updated = false;
-			Belvinia.UpdateTournamentInfo("T_SPRING", "T_WINTER", () => updated = true);
-			Assert.True(game.RunUntil(() => updated));
+			game.Await(done => Belvinia.UpdateTournamentInfo("T_SPRING", "T_WINTER", done));
 
 			CyclingStarsProfile before = Belvinia.CurrentProfile;
-			bool read = false;
-			Belvinia.SynchronizeProfiles(() => read = true);
-			Assert.True(game.RunUntil(() => read));
+			game.Await(done => Belvinia.SynchronizeProfiles(done));
 			Assert.NotSame(before, Belvinia.CurrentProfile);
 			Assert.Equal("T_SPRING", Belvinia.CurrentProfile.properties.TournamentTag);
 			Assert.Equal("T_WINTER", Belvinia.CurrentProfile.properties.OldTournamentTag);
@@ -56,16 +52,12 @@ public class BelviniaTests
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
-			bool added = false;
-			Belvinia.AddGoldAndGemToInventory(200, 30, () => added = true);
-			Assert.True(game.RunUntil(() => added));
+			game.Await(done => Belvinia.AddGoldAndGemToInventory(200, 30, done));
 			Assert.Equal(700u, Belvinia.CurrentInventory["C_GOLD"]);
 			Assert.Equal(30u, Singleton<GameDataManager>.Instance.PlayerData.GetGemsCount());
 
 			// More gems than the player has: the count stops at 0 on both sides.
-			bool removed = false;
-			Belvinia.RemoveItemsFromMyInventory(new Inventory.ItemsCollection { { "C_GOLD", 100 }, { "C_GEM", 50 } }, () => removed = true);
-			Assert.True(game.RunUntil(() => removed));
+			game.Await(done => Belvinia.RemoveItemsFromMyInventory(new Inventory.ItemsCollection { { "C_GOLD", 100 }, { "C_GEM", 50 } }, done));
 			Assert.Equal(600u, Singleton<GameDataManager>.Instance.PlayerData.GetCoinsCount());
 			Assert.Equal(0u, Belvinia.CurrentInventory["C_GEM"]);
 			Assert.Equal(new Dictionary<string, uint>(Belvinia.CurrentInventory), new Dictionary<string, uint>(ServerInventory(game)));
@@ -110,9 +102,7 @@ public class BelviniaTests
 		{
 			// The server ends the session while the game still holds its token.
 			Session session = Belvinia.SessionsService.CurrentSession;
-			bool ended = false;
-			Belvinia.SessionsService.Logout(() => ended = true);
-			Assert.True(game.RunUntil(() => ended));
+			game.Await(done => Belvinia.SessionsService.Logout(done));
 			Belvinia.SessionsService.CurrentSession = session;
 
 			bool failed = false;

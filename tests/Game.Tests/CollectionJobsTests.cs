@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TrialScenes;
 
 /// <summary>
 /// The jobs of the collection screen (deck, sorting, selling, training, evolution, card limit) for a
@@ -14,25 +15,7 @@ using Xunit;
 public class CollectionJobsTests : IDisposable
 {
 	private readonly GameHarness game = GameHarness.StartAtHub();
-	private readonly List<string> exceptions = new List<string>();
-	private readonly Action<string, string> log = EngineLoop.LogHook;
 	private CollectionSceneController screen;
-
-	/// <summary>Collects the exceptions that the game's scripts throw, as Unity would log them.</summary>
-	public CollectionJobsTests()
-	{
-		EngineLoop.LogHook = (type, message) =>
-		{
-			if (log != null)
-			{
-				log(type, message);
-			}
-			if (type == "Exception")
-			{
-				exceptions.Add(message);
-			}
-		};
-	}
 
 	/// <summary>
 	/// Lets the requests still in flight (achievement updates) end before the server stops: a late
@@ -42,7 +25,6 @@ public class CollectionJobsTests : IDisposable
 	{
 		game.Frames(30);
 		game.Dispose();
-		EngineLoop.LogHook = log;
 	}
 
 	private static GameDataManager Data
@@ -56,12 +38,6 @@ public class CollectionJobsTests : IDisposable
 	}
 
 	// ------------------------------------------------------------------ what the scene holds
-
-	/// <summary>A UI object (with a RectTransform) holding a T.</summary>
-	private static T Add<T>(string name, Transform parent) where T : Component
-	{
-		return BootScene.Add<RectTransform>(name, parent).gameObject.AddComponent<T>();
-	}
 
 	/// <summary>
 	/// Fills the component's empty engine-typed inspector fields (objects, texts, images, buttons,
@@ -82,38 +58,30 @@ public class CollectionJobsTests : IDisposable
 				RectTransform[] slots = (RectTransform[])value;
 				for (int i = 0; i < slots.Length; i++)
 				{
-					slots[i] = Add<RectTransform>(f.Name + i, component.transform);
+					slots[i] = Rect(f.Name + i, component.transform);
 				}
 			}
 			else if (value == null && type == typeof(GameObject))
 			{
-				f.SetValue(component, Add<RectTransform>(f.Name, component.transform).gameObject);
+				f.SetValue(component, Rect(f.Name, component.transform).gameObject);
 			}
 			else if (value == null && typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly)
 			{
-				f.SetValue(component, Add<RectTransform>(f.Name, component.transform).gameObject.AddComponent(type == typeof(Transform) ? typeof(RectTransform) : type));
+				f.SetValue(component, Rect(f.Name, component.transform).gameObject.AddComponent(type == typeof(Transform) ? typeof(RectTransform) : type));
 			}
 		}
 		return component;
 	}
 
-	/// <summary>A prefab asset whose root is a UI object.</summary>
-	private static GameObject Prefab(string name)
-	{
-		GameObject prefab = EngineLoop.Prefab(name);
-		prefab.AddComponent<RectTransform>();
-		return prefab;
-	}
-
 	private static GameObject CardPrefab<T>() where T : CollectionCard
 	{
-		GameObject prefab = Prefab(typeof(T).Name);
+		GameObject prefab = UiPrefab(typeof(T).Name);
 		T card = prefab.AddComponent<T>();
 		DetailCollectionCard detail = card as DetailCollectionCard;
 		if (detail != null)
 		{
 			detail.EvoPointFull = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.one * 0.5f);
-			GameObject infoBox = Prefab("Info box");
+			GameObject infoBox = UiPrefab("Info box");
 			Wire(infoBox.AddComponent<DetailViewCardInfoBox>());
 			detail.InfoBoxPrefab = infoBox;
 			Wire(detail);
@@ -122,7 +90,7 @@ public class CollectionJobsTests : IDisposable
 			{
 				for (int i = 1; i <= 4; i++)
 				{
-					Add<RectTransform>("Fill", Add<RectTransform>("EvolvePoint_" + i, ((GameObject)f.GetValue(detail)).transform));
+					Rect("Fill", Rect("EvolvePoint_" + i, ((GameObject)f.GetValue(detail)).transform));
 				}
 			}
 		}
@@ -131,26 +99,26 @@ public class CollectionJobsTests : IDisposable
 
 	private static GameObject DeckCardPrefab()
 	{
-		GameObject prefab = Prefab("Deck card");
+		GameObject prefab = UiPrefab("Deck card");
 		Wire(prefab.AddComponent<CollectionDeckCard>());
 		return prefab;
 	}
 
 	private static TweenForUi Tween(string name, Transform parent)
 	{
-		TweenForUi tween = Add<TweenForUi>(name, parent);
-		tween.endTransform = Add<RectTransform>(name + " end", parent);
+		TweenForUi tween = Ui<TweenForUi>(name, parent);
+		tween.endTransform = Rect(name + " end", parent);
 		return tween;
 	}
 
 	private static CollectionViewPopulator Populator(string name, Transform parent, GameObject cell)
 	{
-		RectTransform view = Add<RectTransform>(name + " view", parent);
+		RectTransform view = Rect(name + " view", parent);
 		view.sizeDelta = new Vector2(2000f, 500f);
-		CollectionViewPopulator populator = Add<CollectionViewPopulator>(name, view);
+		CollectionViewPopulator populator = Ui<CollectionViewPopulator>(name, view);
 		populator.scrollRect = populator.gameObject.AddComponent<ScrollRect>();
 		populator.scrollRect.vertical = false;
-		populator.ContentPanel = Add<GridLayoutGroup>("Content", populator.transform).gameObject;
+		populator.ContentPanel = Ui<GridLayoutGroup>("Content", populator.transform).gameObject;
 		populator.CellPrefab = cell;
 		return populator;
 	}
@@ -165,27 +133,27 @@ public class CollectionJobsTests : IDisposable
 		GameObject detail = CardPrefab<DetailCollectionCard>();
 		GameObject deckCard = DeckCardPrefab();
 
-		screen = Add<CollectionSceneController>("Collection", null);
+		screen = Ui<CollectionSceneController>("Collection", null);
 		screen.screenName = MenuScreenType.CollectionMain;
 		Transform root = screen.transform;
 		screen.CardDetailPrefab = detail;
-		screen.TitleLabel = Add<Text>("Title", Add<RectTransform>("Title bar", root));
+		screen.TitleLabel = Ui<Text>("Title", Rect("Title bar", root));
 		screen.ViewPopulatorNormal = Populator("Carousel", root, cell);
 		screen.ViewPopulatorCatalog = Populator("Catalog", root, cell);
 		screen.CrtViewPopulator = screen.ViewPopulatorNormal;
-		screen.InfoBox = Wire(Add<TeamViewCardInfoBox>("Info box", root));
+		screen.InfoBox = Wire(Ui<TeamViewCardInfoBox>("Info box", root));
 		for (int i = 0; i < 6; i++)
 		{
-			screen.InfoBox.LEvolutionPoint.Add(Add<Image>("Evolution point", screen.InfoBox.transform).gameObject);
+			screen.InfoBox.LEvolutionPoint.Add(Ui<Image>("Evolution point", screen.InfoBox.transform).gameObject);
 		}
 
-		screen.DeckView = Add<DeckView>("Deck", Add<RectTransform>("Deck panel", root));
+		screen.DeckView = Ui<DeckView>("Deck", Rect("Deck panel", root));
 		screen.DeckView.DeckCardPrefab = deckCard;
-		screen.DeckView.playerDeckPlaceholders = Enumerable.Range(0, 4).Select(i => Add<RectTransform>("Slot " + i, screen.DeckView.transform)).ToList();
+		screen.DeckView.playerDeckPlaceholders = Enumerable.Range(0, 4).Select(i => Rect("Slot " + i, screen.DeckView.transform)).ToList();
 
-		screen.TrainingView = Add<TrainingView>("Training", Add<RectTransform>("Training panel", root));
+		screen.TrainingView = Ui<TrainingView>("Training", Rect("Training panel", root));
 		screen.TrainingView.DeckCardPrefab = deckCard;
-		TrainingAnimation training = Add<TrainingAnimation>("Training animation", root);
+		TrainingAnimation training = Ui<TrainingAnimation>("Training animation", root);
 		training.gameObject.AddComponent<TweenForUi>();
 		training.cardsTween = Tween("Cards tween", training.transform);
 		training.CardPrefab = cell;
@@ -193,32 +161,32 @@ public class CollectionJobsTests : IDisposable
 		Wire(screen.TrainingView).ConfirmationPopup.SetActive(false);
 		training.TrainingAnimationUnderlay.SetActive(false);
 
-		screen.EvolutionView = Add<EvolutionView>("Evolution", Add<RectTransform>("Evolution panel", root));
+		screen.EvolutionView = Ui<EvolutionView>("Evolution", Rect("Evolution panel", root));
 		screen.EvolutionView.DeckCardPrefab = deckCard;
-		EvolutionAnimation evolution = Add<EvolutionAnimation>("Evolution animation", root);
+		EvolutionAnimation evolution = Ui<EvolutionAnimation>("Evolution animation", root);
 		evolution.DetailedCardPrefab = detail;
 		evolution.EvolveAnimTween = Tween("Evolve tween", evolution.transform);
 		evolution.SacrificeAnimTween = Tween("Sacrifice tween", evolution.transform);
-		evolution.EvoAnimMask = Add<Image>("White mask", evolution.transform).gameObject;
+		evolution.EvoAnimMask = Ui<Image>("White mask", evolution.transform).gameObject;
 		evolution.LCardBgPrefab = Enumerable.Range(0, 4).Select(i => EngineLoop.Prefab("Card background " + i)).ToList();
 		screen.EvolutionView.EvoAnim = Wire(evolution);
 		Wire(screen.EvolutionView);
 
-		TrainingResultOverlay overlay = Add<TrainingResultOverlay>("Training result", root);
+		TrainingResultOverlay overlay = Ui<TrainingResultOverlay>("Training result", root);
 		overlay.LevelUpAnimTween = Tween("Level up", overlay.transform);
 		overlay.LevelUpAnimTween.gameObject.AddComponent<Text>();
 		screen.TrainingResultOverLay = Wire(overlay);
 		Wire(screen);
 
-		MenuPopup_SortCards sort = Wire(Add<MenuPopup_SortCards>("Sort popup", null));
+		MenuPopup_SortCards sort = Wire(Ui<MenuPopup_SortCards>("Sort popup", null));
 		sort.popupName = PopupType.SortCards;
-		MenuPopup_CardDetail cardDetail = Add<MenuPopup_CardDetail>("Card detail popup", null);
+		MenuPopup_CardDetail cardDetail = Ui<MenuPopup_CardDetail>("Card detail popup", null);
 		cardDetail.popupName = PopupType.CardDetail;
 		cardDetail.DetailedCardPrefab = detail;
-		cardDetail.DetailedInfoBox = Wire(Add<DetailViewCardInfoBox>("Detail info box", cardDetail.transform));
+		cardDetail.DetailedInfoBox = Wire(Ui<DetailViewCardInfoBox>("Detail info box", cardDetail.transform));
 
-		Add<RectTransform>("UIs Bottom Anchor Collec", null);
-		Add<RectTransform>("TopBarContainer", null);
+		Rect("UIs Bottom Anchor Collec", null);
+		Rect("TopBarContainer", null);
 	}
 
 	/// <summary>
@@ -228,7 +196,7 @@ public class CollectionJobsTests : IDisposable
 	{
 		foreach (PopupType popup in new[] { PopupType.SortCards, PopupType.CardDetail })
 		{
-			MenuPopupLoader loader = Add<MenuPopupLoader>(popup + " loader", MenusPopupsManager.Instance.transform);
+			MenuPopupLoader loader = Ui<MenuPopupLoader>(popup + " loader", MenusPopupsManager.Instance.transform);
 			loader.popupName = popup;
 			MenusPopupsManager.Instance.menuPopupLoaders.Add(loader);
 		}
@@ -239,26 +207,17 @@ public class CollectionJobsTests : IDisposable
 
 	// ------------------------------------------------------------------ the player's cards and coins
 
-	/// <summary>Runs a call of the game that answers through callbacks, until one of them runs.</summary>
-	private void Await(Action<Action, Action> call)
-	{
-		bool? ok = null;
-		call(() => ok = true, () => ok = false);
-		Assert.True(game.RunUntil(() => ok != null));
-		Assert.True(ok.Value);
-	}
-
 	private CardData GiveCard(int serial)
 	{
-		Await((ok, error) => Data.GiveCard(serial, "init", string.Empty, ok, error));
+		game.Await((ok, error) => Data.GiveCard(serial, "init", string.Empty, ok, error));
 		return Data.PlayerData.CardCollection.Last();
 	}
 
 	/// <summary>The player as the server holds it: the profile and inventory read back into a new PlayerData.</summary>
 	private PlayerData Saved()
 	{
-		Await((ok, error) => Server.SynchronizeProfiles(ok, error));
-		Await((ok, error) => Server.SynchronizeInventory(ok, error));
+		game.Await((ok, error) => Server.SynchronizeProfiles(ok, error));
+		game.Await((ok, error) => Server.SynchronizeInventory(ok, error));
 		PlayerData saved = new PlayerData();
 		saved.LoadInfoFromServerProfile(Server.CurrentProfile);
 		saved.LoadInfoFromServerInventory(Server.CurrentInventory);
@@ -327,7 +286,7 @@ public class CollectionJobsTests : IDisposable
 		Assert.Same(old.StaticData, saved.CardCollection.Single(c => c.indexInDeck == CardData.NOT_IN_DECK_INDEX).StaticData);
 		Assert.Equal(70, saved.Deck.Cards[CardData.FRIEND_INDEX].StaticData.serialNumber);
 		Assert.DoesNotContain(saved.CardCollection, c => c.StaticData.serialNumber == 70);
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -375,7 +334,7 @@ public class CollectionJobsTests : IDisposable
 			}
 		}
 		Assert.Equal(CollectionSceneController.SortingValue.Adventurer, screen.CrtSortingValue);
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -397,7 +356,7 @@ public class CollectionJobsTests : IDisposable
 		Assert.Equal(4, saved.CardCollection.Count);
 		Assert.DoesNotContain(saved.CardCollection, c => c.StaticData.serialNumber == 55);
 		Assert.Equal(0, OnServer(55));
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -429,7 +388,7 @@ public class CollectionJobsTests : IDisposable
 		Assert.Equal(new[] { 0, 0 }, new[] { OnServer(40), OnServer(55) });
 		CardData trained = saved.CardCollection.Single(c => c.trainingLevel > 0);
 		Assert.Equal(new[] { 1, 1, 70 }, new[] { trained.StaticData.serialNumber, trained.trainingLevel, trained.experience });
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -467,7 +426,7 @@ public class CollectionJobsTests : IDisposable
 		Assert.Equal(evolved.ToServerString(), saved.CardCollection.Single(c => c.evolutionLevel == 1).ToServerString());
 		Assert.DoesNotContain(saved.CardCollection, c => c.StaticData.serialNumber == 45);
 		Assert.Equal(new[] { 1, 0 }, new[] { OnServer(40), OnServer(45) });
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -485,8 +444,8 @@ public class CollectionJobsTests : IDisposable
 		MenuPopup_Notification popup = (MenuPopup_Notification)MenusPopupsManager.Instance.CurrentMenuPopup();
 		Assert.Equal("Team full", popup.Title.text);
 		popup.YesButtonClick();
-		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.CollectionMain && !game.Screens.IsInTransition()));
-		Assert.Empty(exceptions);
+		Assert.True(game.Shown(MenuScreenType.CollectionMain));
+		Assert.Empty(game.Exceptions);
 	}
 
 	[Fact]
@@ -494,7 +453,7 @@ public class CollectionJobsTests : IDisposable
 	{
 		CardData rider = GiveCard(1);
 		CardData epic = GiveCard(79);
-		Await((ok, error) => Server.AddGemToInventory(10, ok, error));
+		game.Await((ok, error) => Server.AddGemToInventory(10, ok, error));
 		OpenCollection();
 
 		Tap(rider);
@@ -517,7 +476,7 @@ public class CollectionJobsTests : IDisposable
 		Assert.Equal(0u, Data.PlayerData.GetGemsCount());
 		Assert.DoesNotContain(epic, Data.PlayerData.CardCollection);
 		Assert.Equal(220u, Saved().GetCoinsCount());
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	// ------------------------------------------------------------------ the rules

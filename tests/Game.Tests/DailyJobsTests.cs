@@ -53,8 +53,7 @@ public class DailyJobsTests
 		RectTransform content = BootScene.Add<RectTransform>("Content", list.transform);
 		content.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(600f, 100f);
 		list.ContentPanel = content.gameObject;
-		GameObject row = EngineLoop.Prefab("Message row");
-		row.AddComponent<RectTransform>();
+		GameObject row = TrialScenes.UiPrefab("Message row");
 		MessageView view = row.AddComponent<MessageView>();
 		view.Message = BootScene.Add<Text>("Message", row.transform);
 		view.Title = BootScene.Add<Text>("Title", row.transform);
@@ -62,8 +61,7 @@ public class DailyJobsTests
 		view.MessageImage = BootScene.Add<Image>("Image", row.transform);
 		list.CellPrefab = row;
 		screen.MessagesViewPopulator = list;
-		GameObject offer = EngineLoop.Prefab("Daily offer");
-		offer.AddComponent<RectTransform>();
+		GameObject offer = TrialScenes.UiPrefab("Daily offer");
 		DailyOfferView offerView = offer.AddComponent<DailyOfferView>();
 		offerView.CoinsAmount = BootScene.Add<Text>("Coins", offer.transform);
 		offerView.GemsAmount = BootScene.Add<Text>("Gems", offer.transform);
@@ -88,10 +86,7 @@ public class DailyJobsTests
 	/// </summary>
 	private static void AddDailyRewardPopup()
 	{
-		MenuPopupLoader loader = BootScene.Add<MenuPopupLoader>("DailyReward loader", MenusPopupsManager.Instance.transform);
-		loader.popupName = PopupType.DailyReward;
-		MenuPopup_DailyReward popup = BootScene.Add<MenuPopup_DailyReward>("DailyReward", loader.transform);
-		popup.popupName = PopupType.DailyReward;
+		MenuPopup_DailyReward popup = BootScene.AddPopup<MenuPopup_DailyReward>(MenusPopupsManager.Instance, PopupType.DailyReward);
 		Transform p = popup.transform;
 		popup.RankValueText = BootScene.Add<Text>("Rank", p);
 		popup.BadgeImage = BootScene.Add<Image>("Badge", p);
@@ -103,15 +98,11 @@ public class DailyJobsTests
 		popup.SparkEffect = BootScene.Add<ParticleSystem>("Sparks", p);
 		popup.SlotsContainer = BootScene.Add<RectTransform>("Slots", p);
 		popup.botOffSet = -3 * popup.prefabHeight;
-		GameObject line = EngineLoop.Prefab("DailyRewardLine");
-		line.AddComponent<RectTransform>();
+		GameObject line = TrialScenes.UiPrefab("DailyRewardLine");
 		DailyRewardLine rewardLine = line.AddComponent<DailyRewardLine>();
 		rewardLine.RewardImage = BootScene.Add<Image>("Image", line.transform);
 		rewardLine.RewardCount = BootScene.Add<TMPro.TextMeshProUGUI>("Count", line.transform);
 		popup.LinePrefab = line;
-		popup.gameObject.SetActive(false);
-		loader.Popup = popup;
-		MenusPopupsManager.Instance.menuPopupLoaders.Add(loader);
 	}
 
 	// ---------------------------------------------------------------- steps
@@ -122,13 +113,6 @@ public class DailyJobsTests
 		game.OpenScreen(MenuScreenType.MessageMain);
 		game.OpenScreen(MenuScreenType.HubMain);
 		game.Frames(100);
-	}
-
-	private static void Wait(GameHarness game, Action<Action> call)
-	{
-		bool done = false;
-		call(() => done = true);
-		Assert.True(game.RunUntil(() => done), "no answer");
 	}
 
 	/// <summary>The spin button, then the reels run until they stop on the drawn reward; returns the line under the arrow.</summary>
@@ -171,7 +155,7 @@ public class DailyJobsTests
 	private static void Play(GameHarness game)
 	{
 		Hub.ContinueRacingButtonClicked();
-		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+		Assert.True(game.Shown(MenuScreenType.TrialGameplay));
 		game.OpenScreen(MenuScreenType.HubMain);
 	}
 
@@ -179,7 +163,7 @@ public class DailyJobsTests
 	{
 		game.OpenScreen(MenuScreenType.MessageMain);
 		Object.FindObjectOfType<MenuScreen_Messages>().CouponButtonClicked();
-		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.RedeemCoupon && !game.Screens.IsInTransition()));
+		Assert.True(game.Shown(MenuScreenType.RedeemCoupon));
 		return Object.FindObjectOfType<MenuScreen_RedeemCoupon>();
 	}
 
@@ -202,7 +186,7 @@ public class DailyJobsTests
 		GameDataManager.Instance.LoginName = string.Empty;
 		BelviniaManager.Instance.EndSession();
 		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login));
-		Assert.True(game.RunUntil(() => BootScene.LoginEnded(newPlayerName)) && BootScene.HubOpened);
+		game.LogIn(newPlayerName);
 	}
 
 	// ---------------------------------------------------------------- jobs
@@ -229,7 +213,7 @@ public class DailyJobsTests
 			AssertOnlyGiven(before, reward);
 			DateTime claimed = Player.LastDailyRewardTime;
 			Assert.Equal(ServerTime.Now.Date, claimed.Date);
-			Wait(game, done => BelviniaManager.Instance.SynchronizeProfiles(done));
+			game.Await(done => BelviniaManager.Instance.SynchronizeProfiles(done));
 			Assert.Equal(claimed, DateTime.ParseExact((string)BelviniaManager.Instance.CurrentProfile.properties["DailyReward"], "O", CultureInfo.InvariantCulture));
 
 			popup.OkClicked();
@@ -279,7 +263,7 @@ public class DailyJobsTests
 			gift.RewardAmount = 300;
 			gift.RewardType = RewardType.SoftCurrency;
 			gift.BelviniaMessageDataType = BelviniaMessageData.BelviniaMessageType.Reward;
-			Wait(game, done => BelviniaManager.Instance.SendBelviniaMessage(gift, recipient, done));
+			game.Await(done => BelviniaManager.Instance.SendBelviniaMessage(gift, recipient, done));
 
 			LogInAs(game, login, password, null);
 			Assert.Equal(recipient, BelviniaManager.Instance.CurrentProfile.id);
@@ -317,17 +301,17 @@ public class DailyJobsTests
 			Assert.Equal("0", Hub.energyText.text);
 			Assert.Equal(0u, BelviniaManager.Instance.CurrentInventory["C_ENERGY"]);
 
-			Wait(game, done => BelviniaManager.Instance.AddGemToInventory(10, done));
+			game.Await(done => BelviniaManager.Instance.AddGemToInventory(10, done));
 			Hub.ContinueRacingButtonClicked();
 			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
 			Assert.Equal(Localization.Get("NOT_ENOUGH_ENERGY"), BootScene.Notification.Title.text);
 			int packs = Economy.MaxEnergy / 5;
 			Assert.Equal(string.Format(Localization.Get("NOT_ENOUGHT_ENERGY_DESC"), packs * 5, packs), BootScene.Notification.Message.text);
 			BootScene.Notification.YesButtonClick();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(MenuScreenType.TrialGameplay));
 			Assert.Equal(10u - (uint)packs, Player.GetGemsCount());
 			Assert.Equal((uint)(packs * 5 - cost), Player.GetEnergyCount());
-			Wait(game, done => BelviniaManager.Instance.SynchronizeInventory(done));
+			game.Await(done => BelviniaManager.Instance.SynchronizeInventory(done));
 			Assert.Equal((uint)(packs * 5 - cost), BelviniaManager.Instance.CurrentInventory["C_ENERGY"]);
 			Assert.Equal(10u - (uint)packs, BelviniaManager.Instance.CurrentInventory["C_GEM"]);
 		}
@@ -339,10 +323,10 @@ public class DailyJobsTests
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			// A new player has 500 coins.
-			Wait(game, done => Player.SpendCoins(300, done, null));
+			game.Await(done => Player.SpendCoins(300, done, null));
 			Assert.Equal(200u, Player.GetCoinsCount());
 
-			Wait(game, done => BelviniaManager.Instance.AddGemToInventory(25, done));
+			game.Await(done => BelviniaManager.Instance.AddGemToInventory(25, done));
 			bool spent = false;
 			Player.SpendCoins(1200, () => spent = true, null);
 			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
@@ -352,8 +336,8 @@ public class DailyJobsTests
 			Assert.Equal(200u + 2000u - 1200u, Player.GetCoinsCount());
 			Assert.Equal(5u, Player.GetGemsCount());
 
-			Wait(game, done => Player.SpendGems(5, done, null, false));
-			Wait(game, done => BelviniaManager.Instance.SynchronizeInventory(done));
+			game.Await(done => Player.SpendGems(5, done, null, false));
+			game.Await(done => BelviniaManager.Instance.SynchronizeInventory(done));
 			Assert.Equal(1000u, BelviniaManager.Instance.CurrentInventory["C_GOLD"]);
 			Assert.Equal(0u, BelviniaManager.Instance.CurrentInventory["C_GEM"]);
 
@@ -421,8 +405,8 @@ public class DailyJobsTests
 			Player.TutorialProgression = (int)PlayerData.TutorialState.Shop;
 			DateTime day = ServerTime.Now.Date;
 			ServerTime.Update(day.AddHours(savedHour));
-			Wait(game, done => BelviniaManager.Instance.UpdateDailyRewardTime(done));
-			Wait(game, done => BelviniaManager.Instance.UpdateDailyCouponTime(done));
+			game.Await(done => BelviniaManager.Instance.UpdateDailyRewardTime(done));
+			game.Await(done => BelviniaManager.Instance.UpdateDailyCouponTime(done));
 			ServerTime.Update(day.AddHours(nowHour));
 
 			Assert.Equal(Localization.Get(due ? "INVALID_COUPON" : "CANT_REDEEM_COUPON"), Redeem(game, OpenCoupons(game), "00000"));

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -7,8 +6,7 @@ public class DataFilesTests
 {
 	public DataFilesTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 	}
 
 	[Fact]
@@ -42,9 +40,7 @@ public class DataFilesTests
 			Assert.Same(economy, data.EconomyData);
 
 			// The next synchronisation replaces the refused file with the server's.
-			bool synced = false;
-			Singleton<BelviniaManager>.Instance.SynchronizeFiles(() => synced = true);
-			Assert.True(game.RunUntil(() => synced));
+			game.Await(done => Singleton<BelviniaManager>.Instance.SynchronizeFiles(done));
 			data.LoadAndSyncAllData();
 			Assert.True(data.IsDataSync);
 			Assert.NotSame(economy, data.EconomyData);

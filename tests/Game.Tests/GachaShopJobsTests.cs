@@ -6,6 +6,7 @@ using Belvinia.Entities;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TrialScenes;
 
 /// <summary>
 /// The jobs of the Gacha and Shop screens, from a logged-in player at the hub, against the server
@@ -26,46 +27,31 @@ public class GachaShopJobsTests
 
 	// ---- What the screens' additive scenes hold ----
 
-	private static T Add<T>(Transform parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-		{
-			go.transform.SetParent(parent, false);
-		}
-		go.AddComponent<RectTransform>();
-		return go.AddComponent<T>();
-	}
-
 	/// <summary>Gives each named inspector field of the component a child object holding what the field refers to.</summary>
 	private static void Wire(Component owner, params string[] fields)
 	{
 		foreach (string name in fields)
 		{
 			FieldInfo field = owner.GetType().GetField(name);
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(owner.transform, false);
-			go.AddComponent<RectTransform>();
+			GameObject go = Rect(name, owner.transform).gameObject;
 			field.SetValue(owner, field.FieldType == typeof(GameObject) ? (object)go : go.AddComponent(field.FieldType));
 		}
 	}
 
 	private static T Prefab<T>(string name) where T : Component
 	{
-		GameObject prefab = EngineLoop.Prefab(name);
-		prefab.AddComponent<RectTransform>();
-		return prefab.AddComponent<T>();
+		return UiPrefab(name).AddComponent<T>();
 	}
 
 	/// <summary>The Gacha screen: its three panels with their grids and labels, the tier buttons and the drawn card's reveal.</summary>
 	private MenuScreen_Gacha BuildGacha()
 	{
-		MenuScreen_Gacha screen = Add<MenuScreen_Gacha>(null, "Gacha");
+		MenuScreen_Gacha screen = Ui<MenuScreen_Gacha>("Gacha", null);
 		screen.screenName = MenuScreenType.Gacha;
 		Wire(screen, "totalOverlay", "NormalButton", "SuperButton", "HyperButton", "switchToNormal", "switchToSuper", "switchToHyper", "gachaParticleSystem",
 			"gachaNormalNotificationCountLabel", "gachaSuperNotificationCountLabel", "gachaHyperNotificationCountLabel", "newCardCountNotificationTween", "newCardGachaNotificationCountLabel");
 		screen.totalOverlay.gameObject.SetActive(false);
-		screen.RarityLabel = Add<Text>(Add<TweenForUi>(screen.transform, "Rarity").transform, "Rarity label");
+		screen.RarityLabel = Ui<Text>("Rarity label", Ui<TweenForUi>("Rarity", screen.transform).transform);
 		for (int i = 0; i < 5; i++)
 		{
 			screen.LGachaFX.Add(EngineLoop.Prefab("Gacha FX " + i));
@@ -82,7 +68,7 @@ public class GachaShopJobsTests
 		detail.FamilyOffroadImage = detail.FamilyPolyvalentImage = detail.FamilySpecialistImage = detail.FamilyTechnicImage = new Sprite[7];
 		Func<GachaType, GachaPanel> panel = type =>
 		{
-			GachaPanel p = Add<GachaPanel>(screen.transform, type.ToString());
+			GachaPanel p = Ui<GachaPanel>(type.ToString(), screen.transform);
 			p.gachaType = type;
 			p.gachaCardStackPrefab = stack.gameObject;
 			p.gachaCardBackPrefab = back.gameObject;
@@ -100,21 +86,21 @@ public class GachaShopJobsTests
 	/// <summary>The Shop screen: the daily offer's prefab and place, and the list of shop cells.</summary>
 	private MenuScreen_Shop BuildShop()
 	{
-		MenuScreen_Shop screen = Add<MenuScreen_Shop>(null, "Shop");
+		MenuScreen_Shop screen = Ui<MenuScreen_Shop>("Shop", null);
 		screen.screenName = MenuScreenType.Shop;
-		screen.DailyOfferContainer = Add<RectTransform>(screen.transform, "Daily offer");
+		screen.DailyOfferContainer = Rect("Daily offer", screen.transform);
 		DailyOfferView offer = Prefab<DailyOfferView>("Daily offer view");
 		Wire(offer, "CoinsAmount", "GemsAmount", "GachaAmount", "GachaImage");
 		offer.SGacha = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-		offer.IAPCost = Add<Text>(Add<Button>(offer.transform, "Buy").transform, "Price");
+		offer.IAPCost = Ui<Text>("Price", Ui<Button>("Buy", offer.transform).transform);
 		screen.DailyOfferViewPrefab = offer.gameObject;
 
-		RectTransform view = Add<RectTransform>(screen.transform, "View");
+		RectTransform view = Rect("View", screen.transform);
 		view.sizeDelta = new Vector2(800, 300);
-		ShopViewPopulator list = Add<ShopViewPopulator>(view, "List");
+		ShopViewPopulator list = Ui<ShopViewPopulator>("List", view);
 		list.scrollRect = list.gameObject.AddComponent<ScrollRect>();
 		list.scrollRect.vertical = false;
-		list.ContentPanel = Add<GridLayoutGroup>(list.transform, "Content").gameObject;
+		list.ContentPanel = Ui<GridLayoutGroup>("Content", list.transform).gameObject;
 		list.ContentPanel.GetComponent<GridLayoutGroup>().cellSize = new Vector2(200, 300);
 		ShopIAPView cell = Prefab<ShopIAPView>("Shop cell");
 		Wire(cell, "IAPQuantity", "IAPCost", "GemCost", "IAPFreePercentText", "IAPThumbUp", "IAPTypeImage", "IAPSizeImage", "GemCostIcon");
@@ -126,24 +112,16 @@ public class GachaShopJobsTests
 
 	// ---- Steps of the jobs ----
 
-	/// <summary>Runs a call of the game that answers through a callback, until it has answered.</summary>
-	private static void Await(GameHarness game, Action<Action> call)
-	{
-		bool done = false;
-		call(() => done = true);
-		Assert.True(game.RunUntil(() => done));
-	}
-
 	/// <summary>A reward given through the game's own call (as messages, tournaments and daily rewards give them).</summary>
 	private static void Reward(GameHarness game, RewardType type, int amount)
 	{
-		Await(game, done => Singleton<GameDataManager>.Instance.ClaimReward(type, amount, -1, string.Empty, done));
+		game.Await(done => Singleton<GameDataManager>.Instance.ClaimReward(type, amount, -1, string.Empty, done));
 	}
 
 	/// <summary>The player's inventory as the server holds it, read again through the game.</summary>
 	private static Inventory.ItemsCollection ServerInventory(GameHarness game)
 	{
-		Await(game, done => Online.SynchronizeInventory(done));
+		game.Await(done => Online.SynchronizeInventory(done));
 		return Online.CurrentInventory;
 	}
 
@@ -155,7 +133,7 @@ public class GachaShopJobsTests
 	/// <summary>The cards left by rarity in a gacha, as the server tells them now.</summary>
 	private static int[] ServerBox(GameHarness game, GachaType type)
 	{
-		Await(game, done => Online.GetGachaStatus(type, done, null));
+		game.Await(done => Online.GetGachaStatus(type, done, null));
 		return (int[])Box(type).Clone();
 	}
 
@@ -268,7 +246,7 @@ public class GachaShopJobsTests
 			Assert.Equal(0u, Count(ServerInventory(game), "C_GACHA_" + type.ToString().Split('_')[0]));
 
 			// Saved: the collection on the server holds the drawn card.
-			Await(game, done => Online.SynchronizeProfiles(done));
+			game.Await(done => Online.SynchronizeProfiles(done));
 			Assert.Contains(card.StaticData.serialNumber + "_", Online.GetPlayerCardCollectionString().Split(';').Select(c => c.Substring(0, c.IndexOf('_') + 1)));
 		}
 	}
@@ -305,7 +283,7 @@ public class GachaShopJobsTests
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			Reward(game, RewardType.NormalGacha, 1);
-			Await(game, done => Singleton<GameDataManager>.Instance.GetCardDataForGacha(GachaType.NORMAL_GACHA, card => done()));
+			game.Await(done => Singleton<GameDataManager>.Instance.GetCardDataForGacha(GachaType.NORMAL_GACHA, card => done()));
 			Assert.Equal(99, Box(GachaType.NORMAL_GACHA).Where(n => n > 0).Sum());
 			OpenGacha(game);
 			GachaPanel panel = gacha.gachaNormal;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -10,8 +8,7 @@ public class GameObjectPoolManagerTests
 {
 	public GameObjectPoolManagerTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 	}
 
 	[Fact]

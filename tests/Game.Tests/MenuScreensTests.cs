@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -14,8 +12,7 @@ public class MenuScreensTests
 
 	public MenuScreensTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 	}
 
 	private bool Opened(MenuScreenType screenName)

@@ -21,18 +21,17 @@ public class MultiplayerJobsTests
 	/// </summary>
 	private static Component Ui(Type type, string name, Transform parent)
 	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-		{
-			go.transform.SetParent(parent, false);
-		}
-		go.AddComponent<RectTransform>();
-		Component component = type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
-		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+		return Wire(TrialScenes.Rect(name, parent).gameObject.AddComponent(type));
+	}
+
+	/// <summary>Fills the component's empty inspector fields as Ui does.</summary>
+	private static Component Wire(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 		{
 			if (field.GetValue(component) == null && UiFields.Contains(field.FieldType))
 			{
-				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, go.transform);
+				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, component.transform);
 				field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child.gameObject : child);
 			}
 			else if (field.FieldType == typeof(Sprite[]) && ((Sprite[])field.GetValue(component) ?? new Sprite[0]).Length == 0)
@@ -122,17 +121,12 @@ public class MultiplayerJobsTests
 	/// <summary>The end-of-tournament popup, with the popups of "Main".</summary>
 	private static MenuPopup_TournamentReward AddRewardPopup()
 	{
-		MenuPopupLoader loader = Ui<MenuPopupLoader>("TournamentReward loader", MenusPopupsManager.Instance.transform);
-		loader.popupName = PopupType.TournamentReward;
-		MenuPopup_TournamentReward popup = Ui<MenuPopup_TournamentReward>("TournamentReward", loader.transform);
-		popup.popupName = PopupType.TournamentReward;
+		MenuPopup_TournamentReward popup = BootScene.AddPopup<MenuPopup_TournamentReward>(MenusPopupsManager.Instance, PopupType.TournamentReward);
+		Wire(popup);
 		popup.CardObject = null; // made by the popup for a card prize
 		popup.CardPlaceHolder = popup.transform;
 		GameObject card = EngineLoop.Prefab("Prize card");
 		popup.CardPrefab = Ui<CollectionCard>("Prize card", card.transform).gameObject;
-		popup.gameObject.SetActive(false);
-		loader.Popup = popup;
-		MenusPopupsManager.Instance.menuPopupLoaders.Add(loader);
 		return popup;
 	}
 
@@ -149,11 +143,6 @@ public class MultiplayerJobsTests
 	private static T Current<T>() where T : MenuScreen
 	{
 		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
-	private static bool Shown(GameHarness game, MenuScreenType screen)
-	{
-		return game.RunUntil(() => game.Screens.ActualScreen == screen && !game.Screens.IsInTransition());
 	}
 
 	/// <summary>A new account logged in through the server's public routes, as the SDK calls them.</summary>
@@ -229,7 +218,7 @@ public class MultiplayerJobsTests
 			Assert.True(data.IsNewTournament);
 			Assert.True(game.RunUntil(() => (string)Singleton<BelviniaManager>.Instance.CurrentProfile.properties["TournamentTag"] == "OPEN_CUP"));
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 			Assert.False(data.IsNewTournament);
 
 			// The stage of the day: the third day of the Open Cup runs its third stage (Id 3).
@@ -241,7 +230,7 @@ public class MultiplayerJobsTests
 
 			// Seen again, the hub's button opens the lobby.
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
 		}
 	}
@@ -277,9 +266,9 @@ public class MultiplayerJobsTests
 		{
 			game.OpenScreen(MenuScreenType.MultiMode);
 		}
-		Assert.True(Shown(game, MenuScreenType.MultiMode));
+		Assert.True(game.Shown(MenuScreenType.MultiMode));
 		Current<MenuScreen_MultiMode>().PlayButtonClicked();
-		Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
+		Assert.True(game.Shown(MenuScreenType.MultiplayerOpponentSelection));
 		MenuScreen_MultiplayerOpponentSelection selection = Current<MenuScreen_MultiplayerOpponentSelection>();
 		Assert.True(game.RunUntil(() => selection.OpponentViews.All(v => v != null)));
 		return selection;
@@ -320,7 +309,7 @@ public class MultiplayerJobsTests
 			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
 
 			result.IgnoreButtonPressed();
-			Assert.True(Shown(game, MenuScreenType.Gacha));
+			Assert.True(game.Shown(MenuScreenType.Gacha));
 			Assert.Null(data.TournamentPlayed);
 			belvinia.GetMyScore("OPEN_CUP");
 			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == 40));
@@ -341,22 +330,20 @@ public class MultiplayerJobsTests
 		MenuPopup_TournamentReward popup = AddRewardPopup();
 		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 		MultiplayerButton(game);
-		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 		Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
 		for (int i = 1; i <= rivalsAbove; i++)
 		{
 			AddRival(game, "Rival" + i, "AUTUMN_CUP", 1000 - i);
 		}
-		bool submitted = !scored;
 		if (scored)
 		{
-			belvinia.SubmitScore("AUTUMN_CUP", 60, () => submitted = true);
+			game.Await(done => belvinia.SubmitScore("AUTUMN_CUP", 60, done));
 		}
-		Assert.True(game.RunUntil(() => submitted));
 
 		ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
 		MultiplayerButton(game);
-		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 		Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
 		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
@@ -376,12 +363,8 @@ public class MultiplayerJobsTests
 			data.PlayerData.TutorialProgression = (int)PlayerData.TutorialState.Done;
 			Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null));
 			Play(game).OpponentViews[0].OnClick();
-			Assert.True(Shown(game, MenuScreenType.MultiplayerGameplay));
-			FriendView friend = null;
-			Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
-			friend.ActionButtonClicked();
-			MultiplayerGameplayIntroScreen intro = null;
-			Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<MultiplayerGameplayIntroScreen>()) != null && intro.PlayButton.interactable));
+			Assert.True(game.Shown(MenuScreenType.MultiplayerGameplay));
+			MultiplayerGameplayIntroScreen intro = TrialScenes.Intro<MultiplayerGameplayIntroScreen>(game);
 			Assert.Contains("ANNA", intro.OpponentName.text);
 			intro.PlayButtonClicked();
 
@@ -389,18 +372,14 @@ public class MultiplayerJobsTests
 			TrialController trial = TrialController.Instance;
 			Assert.True(trial.IsMultiplayer);
 			Assert.Equal(data.GetCurrentMultiplayerStage(), data.SelectedStage);
-			FieldInfo state = typeof(CardBattleController).GetField("battleState", BindingFlags.Instance | BindingFlags.NonPublic);
-			FieldInfo sprint = typeof(CardBattleController).GetField("CriticalMomentController", BindingFlags.Instance | BindingFlags.NonPublic);
 			for (int i = 0; i < trial.GetCardBattleConfigurationsCount(); i++)
 			{
-				CardBattleController battle = null;
-				Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE), "battle " + i);
-				new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend }.First(c => c.cardDataForTrial.IsUsable()).OnPointerClick(null);
-				Assert.True(game.RunUntil(() => (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.BATTLE_END || (sprint.GetValue(battle) is CriticalMomentController moment && moment.IsSequenceDone()), 5000), "battle end " + i);
+				CardBattleController battle = TrialScenes.CardChoice(game);
+				TrialScenes.PlayCard(game, battle, TrialScenes.PlayerCards(trial).First(c => c.cardDataForTrial.IsUsable()), "");
 			}
 
 			// Every card of both decks won, drew or lost, and the result counts the wins of each side.
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiplayerResult && !game.Screens.IsInTransition(), 5000));
+			Assert.True(game.Shown(MenuScreenType.MultiplayerResult, 5000));
 			Assert.Equal(5, data.OpponentData.Deck.Cards.Count);
 			Assert.All(data.OpponentData.Deck.Cards.Concat(data.PlayerData.Deck.Cards), c => Assert.NotEqual(CardBattleController.CardBattleResultType.NONE, c.CardBattleResult));
 			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
@@ -427,7 +406,7 @@ public class MultiplayerJobsTests
 
 			// Claimed once: the lobby opened again gives nothing more.
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			game.Frames(50);
 			Assert.False(popup.gameObject.activeSelf);
 			Assert.Equal(gems + 100, belvinia.CurrentInventory["C_GEM"]);
@@ -445,11 +424,11 @@ public class MultiplayerJobsTests
 				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
 			}
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			Current<MenuScreen_MultiMode>().LeaderboardButtonClicked();
-			Assert.True(Shown(game, MenuScreenType.MultiLeaderboard));
+			Assert.True(game.Shown(MenuScreenType.MultiLeaderboard));
 			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>();
 			BaseScrollViewPopulator rows = screen.LeaderboardViewPopulator;
 
@@ -515,12 +494,10 @@ public class MultiplayerJobsTests
 			{
 				AddRival(game, "Racer" + i, "OPEN_CUP", 310 - 10 * i);
 			}
-			bool submitted = myScore < 0;
-			if (!submitted)
+			if (myScore >= 0)
 			{
-				Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, () => submitted = true);
+				game.Await(done => Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, done));
 			}
-			Assert.True(game.RunUntil(() => submitted));
 
 			Play(game);
 			Assert.Equal(myRank, data.MyScore.rank);
@@ -560,7 +537,7 @@ public class MultiplayerJobsTests
 			Assert.Equal(result, screen.ResultText.text);
 			Assert.Equal("0 x", screen.pointReward.text);
 			screen.IgnoreButtonPressed();
-			Assert.True(Shown(game, MenuScreenType.Gacha));
+			Assert.True(game.Shown(MenuScreenType.Gacha));
 			Assert.Equal(before + (uint)gachas, belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0);
 			Assert.Equal(0, data.PlayerData.TotalHonorPoints);
 			belvinia.GetMyScore("OPEN_CUP");
@@ -580,9 +557,9 @@ public class MultiplayerJobsTests
 			AddMultiplayerScreens(game);
 			Singleton<GameDataManager>.Instance.PlayerData.TotalHonorPoints = points;
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 			MultiplayerButton(game);
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>();
 			Assert.Equal(rank, lobby.GlobalRankText.text);
 			Assert.Equal(progress, lobby.GlobalRankExperienceText.text);
@@ -612,9 +589,7 @@ public class MultiplayerJobsTests
 			{
 				items["C_PARTICIPATION_REWARDS"] = (uint)given;
 			}
-			bool added = false;
-			belvinia.AddItemsToMyInventory(items, () => added = true);
-			Assert.True(game.RunUntil(() => added));
+			game.Await(done => belvinia.AddItemsToMyInventory(items, done));
 			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
 			TournamentStaticData.ParticipationReward awarded = null;
 			data.TournamentParticipationRewardAwarded += reward => awarded = reward;

@@ -1,18 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class SaveLoadManagerTests
 {
-	private readonly string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SaveLoadManagerTests()
-	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(folder);
-	}
+	private readonly string folder = GameHarness.ResetEngine();
 
 	[Fact]
 	public void SavedValuesComeBackAfterARestart()

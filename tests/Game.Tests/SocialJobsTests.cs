@@ -7,6 +7,7 @@ using Belvinia.Entities;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BootScene;
 
 /// <summary>
 /// Friends, Facebook, achievements, ads, options and the debug popup, run from a logged-in player at
@@ -32,11 +33,6 @@ public class SocialJobsTests : IDisposable
 
 	private static BelviniaManager Belvinia { get { return Singleton<BelviniaManager>.Instance; } }
 
-	private static T Add<T>(string name, Transform parent) where T : Component
-	{
-		return BootScene.Add<T>(name, parent);
-	}
-
 	/// <summary>
 	/// The harness's player at the hub, past the tutorial's races (during them the NPC is the only
 	/// friend offered).
@@ -56,7 +52,7 @@ public class SocialJobsTests : IDisposable
 	{
 		EngineLoop.Reset(Path.GetDirectoryName(Application.persistentDataPath));
 		BootScene.Load(game.Server.BaseUrl);
-		Assert.True(game.RunUntil(() => BootScene.LoginEnded(GameHarness.PlayerName)) && BootScene.HubOpened, "The login chain did not end");
+		game.LogIn(GameHarness.PlayerName);
 	}
 
 	/// <summary>Starts an SDK or game call with its two callbacks and runs the engine until one of them answers.</summary>
@@ -78,11 +74,6 @@ public class SocialJobsTests : IDisposable
 		call(r => Assert.Fail("The call succeeded"), e => error = e);
 		Assert.True(game.RunUntil(() => error != null), "No answer");
 		return error;
-	}
-
-	private static void Answer(GameHarness game, Action<Action, Action> call)
-	{
-		Answer<bool>(game, (ok, error) => call(() => ok(true), () => error(new Exception("error callback"))));
 	}
 
 	/// <summary>
@@ -107,45 +98,12 @@ public class SocialJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// FriendSelection as MenuScreen_TrialGameplay instantiates it (or FriendSelectionMulti): its list, a
-	/// FriendsViewPopulator over a vertical scroll view, whose cell is a FriendView with its texts,
-	/// images, action button and card.
+	/// FriendSelection (or FriendSelectionMulti) as MenuScreen_TrialGameplay instantiates it from its
+	/// prefab: its list, a FriendsViewPopulator whose cell is a FriendView.
 	/// </summary>
 	private static T ShowFriendSelection<T>(Action<T> setFields = null) where T : FriendSelection
 	{
-		GameObject card = EngineLoop.Prefab("Friend card");
-		card.AddComponent<RectTransform>();
-		CollectionDeckCard deckCard = card.AddComponent<CollectionDeckCard>();
-		deckCard.CardName = Add<Text>("Name", card.transform);
-		deckCard.SprinterStat = Add<Text>("Sprinter", card.transform);
-		deckCard.ClimberStat = Add<Text>("Climber", card.transform);
-		deckCard.RouleurStat = Add<Text>("Rouleur", card.transform);
-		deckCard.BaroudeurStat = Add<Text>("Baroudeur", card.transform);
-
-		GameObject cell = EngineLoop.Prefab("Friend cell");
-		cell.AddComponent<RectTransform>();
-		FriendView view = cell.AddComponent<FriendView>();
-		view.PlayerName = Add<Text>("Player", cell.transform);
-		view.LastConnectionDate = Add<Text>("Last connection", cell.transform);
-		view.CardName = Add<Text>("Card name", cell.transform);
-		view.InviteFriendText = Add<Text>("Invite", cell.transform);
-		view.FBImage = Add<Image>("Facebook picture", cell.transform);
-		view.FriendTypeImage = Add<Image>("Friend type", cell.transform);
-		view.ActionButton = Add<Button>("Action", cell.transform).gameObject;
-		view.ActionButtonText = Add<Text>("Action text", view.ActionButton.transform);
-		view.CardPlaceHolder = Add<RectTransform>("Card place", cell.transform);
-		view.CardPrefab = card;
-
-		RectTransform list = Add<RectTransform>("Friend selection", null);
-		T selection = list.gameObject.AddComponent<T>();
-		FriendsViewPopulator populator = Add<RectTransform>("Friends", list).gameObject.AddComponent<FriendsViewPopulator>();
-		populator.CellPrefab = cell;
-		populator.ContentPanel = Add<RectTransform>("Content", populator.transform).gameObject;
-		populator.ContentPanel.AddComponent<GridLayoutGroup>();
-		populator.scrollRect = populator.gameObject.AddComponent<ScrollRect>();
-		populator.scrollRect.horizontal = false;
-		((RectTransform)populator.transform).sizeDelta = new Vector2(100f, 500f);
-		selection.friendsViewPopulator = populator;
+		T selection = UnityEngine.Object.Instantiate(TrialScenes.FriendSelectionPrefab<T>()).GetComponent<T>();
 		if (setFields != null)
 		{
 			setFields(selection);
@@ -154,39 +112,14 @@ public class SocialJobsTests : IDisposable
 		return selection;
 	}
 
-	/// <summary>The battle card's prefab: its four stats and the player's and opponent's evolution slots.</summary>
-	private static GameObject BattleCardPrefab()
-	{
-		GameObject prefab = EngineLoop.Prefab("Battle card");
-		prefab.AddComponent<RectTransform>();
-		prefab.AddComponent<TweenForUi>();
-		CardRepresentationForBattle card = prefab.AddComponent<CardRepresentationForBattle>();
-		card.statSprinter = Add<CardRepresentationForBattle_Stat>("Sprinter", prefab.transform);
-		card.statClimber = Add<CardRepresentationForBattle_Stat>("Climber", prefab.transform);
-		card.statBaroudeur = Add<CardRepresentationForBattle_Stat>("Baroudeur", prefab.transform);
-		card.statRouleur = Add<CardRepresentationForBattle_Stat>("Rouleur", prefab.transform);
-		card.PlayerGao = new GameObject("Player");
-		card.OpponentGao = new GameObject("Opponent");
-		foreach (GameObject side in new[] { card.PlayerGao, card.OpponentGao })
-		{
-			side.transform.SetParent(prefab.transform, false);
-			for (int i = 1; i <= 4; i++)
-			{
-				Add<Image>("EvoSlot_" + i, side.transform);
-			}
-		}
-		return prefab;
-	}
-
 	/// <summary>
 	/// The race intro as MenuScreen_TrialGameplay instantiates it: the places of the team's cards and
 	/// the friends' cards, a GameplayFriendCardPopulator whose cell is a FriendCardParentForSelection.
 	/// </summary>
 	private static GameplayIntroScreen ShowIntro()
 	{
-		GameObject battleCard = BattleCardPrefab();
-		GameObject cell = EngineLoop.Prefab("Friend card cell");
-		cell.AddComponent<RectTransform>();
+		GameObject battleCard = TrialScenes.CardPrefab();
+		GameObject cell = TrialScenes.UiPrefab("Friend card cell");
 		FriendCardParentForSelection friendCard = cell.AddComponent<FriendCardParentForSelection>();
 		friendCard.friendNameLabel = Add<Text>("Name", cell.transform);
 		friendCard.cardRepresentationForBattlePrefab = battleCard;
@@ -323,7 +256,7 @@ public class SocialJobsTests : IDisposable
 			PlayerData ann = Data.AnonymousFriendsList[0];
 			Data.PlayerData.SelectedFriend = ann;
 			ann.UseForToday();
-			Answer(game, (ok, error) => Belvinia.AddAnonymousAsFriend(Data.PlayerData.SelectedFriend, ok, error));
+			game.Await((ok, error) => Belvinia.AddAnonymousAsFriend(Data.PlayerData.SelectedFriend, ok, error));
 			Assert.Equal(PlayerData.FriendRelation.Favorite, ann.FriendStatus);
 			Assert.Empty(Data.AnonymousFriendsList);
 			Assert.Contains(ann, Data.PlayerData.friends);
@@ -338,7 +271,7 @@ public class SocialJobsTests : IDisposable
 
 			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
 			coins["C_GOLD"] = 3000;
-			Answer(game, (ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
+			game.Await((ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
 			FriendSelection selection = ShowFriendSelection<FriendSelection>();
 			FriendView favouriteCell = Cells(selection)[0];
 			Assert.Equal(Localization.Get("REMOVE").ToUpper(), favouriteCell.ActionButtonText.text);
@@ -349,7 +282,7 @@ public class SocialJobsTests : IDisposable
 			Assert.True(game.RunUntil(() => Data.PlayerData.FavoriteFriends.Count == 0 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
 			Assert.Equal(500u, Data.PlayerData.GetCoinsCount());
 			Assert.Equal(new[] { Localization.Get("NPC") }, Cells(selection).Select(c => c.PlayerName.text));
-			Answer(game, (ok, error) => Belvinia.SynchronizeFriends(ok, error));
+			game.Await((ok, error) => Belvinia.SynchronizeFriends(ok, error));
 			Assert.Empty(Belvinia.FriendList);
 		}
 	}
@@ -408,7 +341,7 @@ public class SocialJobsTests : IDisposable
 
 			FriendSelectionMulti selection = ShowFriendSelection<FriendSelectionMulti>(multi =>
 			{
-				multi.cardRepresentationForBattlePrefab = BattleCardPrefab();
+				multi.cardRepresentationForBattlePrefab = TrialScenes.CardPrefab();
 				multi.OpponentName = Add<Text>("Opponent", multi.transform);
 				multi.OpponentCardPlaceholder1_leader = Add<RectTransform>("Opponent leader", multi.transform);
 				multi.OpponentCardPlaceholder2 = Add<RectTransform>("Opponent 2", multi.transform);
@@ -503,7 +436,7 @@ public class SocialJobsTests : IDisposable
 			Assert.Equal(Belvinia.CurrentProfile.ID, Assert.Single(profiles).ID);
 
 			Belvinia.FacebookEnabled = false;
-			Answer(game, (ok, error) => Belvinia.GetEnabledOauths(ok, error));
+			game.Await((ok, error) => Belvinia.GetEnabledOauths(ok, error));
 			Assert.True(Belvinia.FacebookEnabled);
 
 			debug.DisableFacebookLogin();
@@ -526,7 +459,7 @@ public class SocialJobsTests : IDisposable
 			AchievementsManager achievements = Singleton<AchievementsManager>.Instance;
 			Inventory.ItemsCollection coins = new Inventory.ItemsCollection();
 			coins["C_GOLD"] = 1000;
-			Answer(game, (ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
+			game.Await((ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
 			Data.PlayerData.SpendCoins(300, null, null);
 			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 300));
 			Data.PlayerData.SpendCoins(800, null, null);
@@ -746,12 +679,6 @@ public class SocialJobsTests : IDisposable
 		}
 	}
 
-	private static void ResetEngine()
-	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-	}
-
 	/// <summary>
 	/// A friend used (PlayerData.UseForToday) stays used until their profile is updated one minute or
 	/// more after the use; a friend never used is free.
@@ -762,7 +689,7 @@ public class SocialJobsTests : IDisposable
 	[InlineData(60, false)]
 	public void FriendStaysUsedUntilTheirProfileIsUpdatedAMinuteAfter(int updatedSecondsAfterUse, bool used)
 	{
-		ResetEngine();
+		GameHarness.ResetEngine();
 		Data.PlayerData = new PlayerData();
 		Data.PlayerData.BelviniaId = "player";
 		DateTime use = new DateTime(2026, 1, 1, 12, 0, 0);
@@ -784,7 +711,7 @@ public class SocialJobsTests : IDisposable
 	[InlineData(20u, new[] { "ACHIEV_WIN_1", "ACHIEV_WIN_2" })]
 	public void AchievementTiersUnlockAtTheirThreshold(uint stagesWon, string[] unlocked)
 	{
-		ResetEngine();
+		GameHarness.ResetEngine();
 		AchievementsManager achievements = new GameObject("Achievements").AddComponent<AchievementsManager>();
 		achievements.Init();
 		achievements.SyncAchievement("ACHIEV_WIN_6", stagesWon);

@@ -6,13 +6,12 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BootScene;
+using static TrialScenes;
 
 public class SoloJobsTests
 {
 	// ---------------------------------------------------------------- the player, the server, the screens
-
-	/// <summary>The exceptions the game's code threw in the test (logged as Unity logs them).</summary>
-	private static readonly List<string> exceptions = new List<string>();
 
 	/// <summary>
 	/// A logged-in player at the hub who has gone through the tutorial (the game's own end of it: the
@@ -21,14 +20,6 @@ public class SoloJobsTests
 	private static GameHarness StartSolo()
 	{
 		GameHarness game = GameHarness.StartAtHub();
-		exceptions.Clear();
-		EngineLoop.LogHook = (type, message) =>
-		{
-			if (type == "Exception")
-			{
-				exceptions.Add(message);
-			}
-		};
 		PlayerData player = Singleton<GameDataManager>.Instance.PlayerData;
 		player.TutorialProgression = (int)PlayerData.TutorialState.Done;
 		Assert.True(game.RunUntil(() => player.GetGemsCount() == 50 && MenusPopupsManager.Instance.CurrentMenuPopup() == null && !MenusPopupsManager.Instance.IsInTransition()));
@@ -43,7 +34,7 @@ public class SoloJobsTests
 	private static void Settle(GameHarness game)
 	{
 		game.Frames(30);
-		Assert.Empty(exceptions);
+		Assert.Empty(game.Exceptions);
 	}
 
 	/// <summary>The player's profile properties and inventory as the server keeps them.</summary>
@@ -128,51 +119,16 @@ public class SoloJobsTests
 	// ---------------------------------------------------------------- the trial, as the player plays it
 
 	/// <summary>
-	/// The stage selection's Play on the stage where the carousel stands, then the race's start: the
-	/// first friend of the list picked (its button), and Play on the intro once the map is loaded.
+	/// The stage selection's Play on the stage where the carousel stands, then the race's start (see
+	/// TrialScenes.Intro) and Play on the intro.
 	/// </summary>
 	private static TrialController PlayStage(GameHarness game)
 	{
 		game.OpenScreen(MenuScreenType.SoloModeStageSelection);
 		UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
-		Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
-		FriendView friend = null;
-		Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
-		friend.ActionButtonClicked();
-		GameplayIntroScreen intro = null;
-		Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<GameplayIntroScreen>()) != null && intro.PlayButton.interactable));
-		intro.PlayButtonClicked();
+		Assert.True(game.Shown(MenuScreenType.TrialGameplay));
+		Intro<GameplayIntroScreen>(game).PlayButtonClicked();
 		return TrialController.Instance;
-	}
-
-	private static CardRepresentationForBattle[] PlayerCards(TrialController trial)
-	{
-		return new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend };
-	}
-
-	/// <summary>The card battle once it waits for the player's card.</summary>
-	private static CardBattleController CardChoice(GameHarness game)
-	{
-		CardBattleController battle = null;
-		Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && TrialScenes.State(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE));
-		return battle;
-	}
-
-	/// <summary>
-	/// The player's card played (tapped), then the battle to its end; a sprint on the way is played
-	/// with the taps given (see TrialScenes.PlaySprint). Returns the sprint, or null.
-	/// </summary>
-	private static CriticalMomentController Play(GameHarness game, CardBattleController battle, CardRepresentationForBattle card, string taps)
-	{
-		card.OnPointerClick(null);
-		CriticalMomentController moment = null;
-		Assert.True(game.RunUntil(() => TrialScenes.State(battle) == CardBattleController.BattleState.BATTLE_END || (moment = UnityEngine.Object.FindObjectOfType<CriticalMomentController>()) != null));
-		if (moment != null)
-		{
-			TrialScenes.PlaySprint(game, moment, taps);
-			Assert.True(game.RunUntil(() => TrialScenes.State(battle) == CardBattleController.BattleState.BATTLE_END));
-		}
-		return moment;
 	}
 
 	/// <summary>The opponent's card that the battle used (the one whose result is set).</summary>
@@ -247,7 +203,7 @@ public class SoloJobsTests
 			Swipe(game, races.carousel, 30f);
 			Assert.Equal("Coast Classic", raceName.text);
 			races.OnSelectButtonClick();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloModeStageSelection && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(MenuScreenType.SoloModeStageSelection));
 			Assert.Same(data.Races[0], data.SelectedRace);
 			Settle(game);
 		}
@@ -364,7 +320,7 @@ public class SoloJobsTests
 
 			Assert.Equal(30u, data.PlayerData.GetEnergyCount());
 			stages.PlayButtonClicked();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(MenuScreenType.TrialGameplay));
 			Assert.Same(data.Races[0].Stages[1], data.SelectedStage);
 			Assert.Equal(25u, data.PlayerData.GetEnergyCount());
 			Assert.Equal(25, (int)Saved(game, "inventory")["C_ENERGY"]);
@@ -391,7 +347,7 @@ public class SoloJobsTests
 			Assert.Equal(MenuScreenType.SoloModeStageSelection, game.Screens.ActualScreen);
 
 			BootScene.Notification.YesButtonClick();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.TrialGameplay && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(MenuScreenType.TrialGameplay));
 			Assert.Equal(gems - 5, data.PlayerData.GetGemsCount());
 			Assert.Equal(24u, data.PlayerData.GetEnergyCount());
 			Assert.Equal(24, (int)Saved(game, "inventory")["C_ENERGY"]);
@@ -431,7 +387,7 @@ public class SoloJobsTests
 				Assert.True(map.LMarker[Array.IndexOf(trial.CardBattleConfigurations, trial.ChallengeToBePlayer[i])].IsActivated);
 				float rank = trial.teamRank;
 				CardRepresentationForBattle card = cards.Where(c => c.cardDataForTrial.IsUsable()).OrderByDescending(c => c.GetSingleStatBattleValue(battle.GetBattleStat())).First();
-				Play(game, battle, card, "GGG");
+				PlayCard(game, battle, card, "GGG");
 				// The team's rank moves by the step the battle shows, except on a draw.
 				int step = int.Parse(TrialScenes.Field<RectTransform>(battle, "endTextNewRankTransform").Find("End Text - NewRank Value").GetComponent<Text>().text);
 				bool draw = card.cardDataForTrial.GetCardData().CardBattleResult == CardBattleController.CardBattleResultType.DRAW;
@@ -442,7 +398,7 @@ public class SoloJobsTests
 
 			// The trial's end at the arrival, the avatar at the end of the map's road; its scores handed
 			// to the results, which add them up.
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.SoloResult && !game.Screens.IsInTransition(), 5000));
+			Assert.True(game.Shown(MenuScreenType.SoloResult, 5000));
 			Assert.Equal(40f, trial.GetKmDone());
 			Assert.True(map.LMarker.All(m => m.IsActivated));
 			Assert.Equal(map.GetPointFromCompletion(1f), map.PlayerAvatar.localPosition);
@@ -462,7 +418,7 @@ public class SoloJobsTests
 			Assert.True(results.ContinueButton.activeSelf);
 			results.ContinueButtonClicked();
 			MenuScreenType next = results.subScreen2_gatchaRewardLabel.text.Trim() == "0 x" ? MenuScreenType.SoloModeStageSelection : MenuScreenType.Gacha;
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == next && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(next));
 			Assert.Equal("0_" + total + "_" + total, (string)Saved(game, "StagesProgression"));
 			Assert.Equal(total, data.PlayerData.BestScoreForStage(0));
 			Assert.Equal((int)data.PlayerData.GetCoinsCount(), (int)Saved(game, "inventory")["C_GOLD"]);
@@ -496,7 +452,7 @@ public class SoloJobsTests
 			TrialBattleRoadController road = battle.trialBattleRoadController;
 			Assert.True(road.GetFirstEntity().coords.x > 20f);
 			Assert.Equal(road.GetFirstEntity().coords.x / road.roadLength, road.GameplayCamera.GetComponent<MoveAndLookAtSpline>().Progress, 3);
-			Play(game, battle, cards[0], "");
+			PlayCard(game, battle, cards[0], "");
 			// No opponent card (46, 29, 29, 31, 32) can beat 95: the AI throws its best or its worst.
 			CardData foe = FoePlayed(trial);
 			int margin = leader - foe.GetTrueStat(CardData.StatType.SPRINTER);
@@ -541,7 +497,7 @@ public class SoloJobsTests
 			CardBattleController battle = CardChoice(game);
 			CardRepresentationForBattle card = PlayerCards(trial)[1];
 			int played = card.GetSingleStatBattleValue(CardData.StatType.SPRINTER);
-			CriticalMomentController moment = Play(game, battle, card, taps);
+			CriticalMomentController moment = PlayCard(game, battle, card, taps);
 			Assert.NotNull(moment);
 
 			int margin = played - FoePlayed(trial).GetTrueStat(CardData.StatType.SPRINTER);
@@ -647,7 +603,7 @@ public class SoloJobsTests
 			Assert.Equal("Race finished", BootScene.Notification.Title.text);
 			BootScene.Notification.YesButtonClick();
 			results.ContinueButtonClicked();
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Gacha && !game.Screens.IsInTransition()));
+			Assert.True(game.Shown(MenuScreenType.Gacha));
 			Assert.Equal(MenuScreenType.SoloMode, MenuScreen_Gacha.nextScreen);
 			Settle(game);
 		}
@@ -797,24 +753,8 @@ public static class SoloScenes
 		BootScene.AddScreenLoader(screens, MenuScreenType.Gacha, "Gacha_Additive");
 	}
 
-	public static T Add<T>(string name, Transform parent) where T : Component
-	{
-		return BootScene.Add<T>(name, parent);
-	}
-
-	public static RectTransform Rect(string name, Transform parent)
-	{
-		return Add<RectTransform>(name, parent);
-	}
-
-	/// <summary>A UI object that its code animates with a TweenForUi.</summary>
-	public static TweenForUi Tween(string name, Transform parent)
-	{
-		return Rect(name, parent).gameObject.AddComponent<TweenForUi>();
-	}
-
 	/// <summary>A Text under its own parent (the code hides the parent).</summary>
-	public static Text Label(string name, Transform parent)
+	private static Text Label(string name, Transform parent)
 	{
 		return Add<Text>(name, Rect(name + " box", parent));
 	}
@@ -826,8 +766,7 @@ public static class SoloScenes
 		MenuScreen_SoloMode screen = root.gameObject.AddComponent<MenuScreen_SoloMode>();
 		RaceSelectionController controller = root.gameObject.AddComponent<RaceSelectionController>();
 		screen.screenName = MenuScreenType.SoloMode;
-		screen.worldGlobe = new GameObject("Globe");
-		screen.worldGlobe.transform.SetParent(root, false);
+		screen.worldGlobe = Child("Globe", root);
 		controller.earth = Add<CameraEarthViewRotation>("Globe camera", screen.worldGlobe.transform);
 		controller.earth.earthCamera = controller.earth.gameObject.AddComponent<Camera>();
 		screen.selectionTrail = new GameObject("Selection trail");
@@ -835,8 +774,7 @@ public static class SoloScenes
 		screen.lineStartingPoint = new GameObject("Line start").transform;
 		screen.lineEndingPoint = new GameObject("Line end").transform;
 
-		GameObject lane = EngineLoop.Prefab("Race lane");
-		lane.AddComponent<RectTransform>();
+		GameObject lane = UiPrefab("Race lane");
 		RaceSelectionLane raceLane = lane.AddComponent<RaceSelectionLane>();
 		raceLane.raceName = Add<Text>("Name", lane.transform);
 		raceLane.maxScore = Add<Text>("Max score", lane.transform);
@@ -847,10 +785,9 @@ public static class SoloScenes
 		raceLane.FriendProfilePictureDownloadable = raceLane.friendProfilePicture.gameObject.AddComponent<ImageDownloadable>();
 		raceLane.shiningEffect = Add<Image>("Shine", lane.transform);
 		raceLane.shiningEffect.gameObject.AddComponent<TweenForUi>();
-		raceLane.locker = Tween("Locker", lane.transform).gameObject;
-		raceLane.lockedItems = Tween("Locked items", lane.transform).gameObject;
-		raceLane.centerElement = new GameObject("Center");
-		raceLane.centerElement.transform.SetParent(lane.transform, false);
+		raceLane.locker = Ui<TweenForUi>("Locker", lane.transform).gameObject;
+		raceLane.lockedItems = Ui<TweenForUi>("Locked items", lane.transform).gameObject;
+		raceLane.centerElement = Child("Center", lane.transform);
 
 		RectTransform carouselRoot = Rect("Carousel", root);
 		screen.carousel = controller.carousel = carouselRoot.gameObject.AddComponent<Carousel>();
@@ -867,13 +804,13 @@ public static class SoloScenes
 		controller.unlockBar.waitTime = Add<Text>("Wait", controller.unlockBar.transform);
 		controller.unlockBar.friendToInvite = Add<Text>("Invite", controller.unlockBar.transform);
 		controller.topBar = Add<RaceSelectionTopBarController>("Top bar", root);
-		controller.topBar.TrophyBar = Tween("Trophy bar", controller.topBar.transform).gameObject;
-		controller.topBar.UnlockBar = Tween("Unlock bar", controller.topBar.transform).gameObject;
-		controller.topBar.LockedBar = Tween("Locked bar", controller.topBar.transform).gameObject;
+		controller.topBar.TrophyBar = Ui<TweenForUi>("Trophy bar", controller.topBar.transform).gameObject;
+		controller.topBar.UnlockBar = Ui<TweenForUi>("Unlock bar", controller.topBar.transform).gameObject;
+		controller.topBar.LockedBar = Ui<TweenForUi>("Locked bar", controller.topBar.transform).gameObject;
 		RaceSelectionBotBarController bottom = controller.botBar = Add<RaceSelectionBotBarController>("Bottom bar", root);
-		bottom.LockedButtonTween = Tween("Locked buttons", bottom.transform);
+		bottom.LockedButtonTween = Ui<TweenForUi>("Locked buttons", bottom.transform);
 		bottom.lockedButtons = bottom.LockedButtonTween.gameObject;
-		bottom.SelectButtonTween = Tween("Select button", bottom.transform);
+		bottom.SelectButtonTween = Ui<TweenForUi>("Select button", bottom.transform);
 		bottom.selectButton = bottom.SelectButtonTween.gameObject;
 		bottom.inviteButton = Rect("Invite button", bottom.lockedButtons.transform).gameObject;
 		bottom.payButton = Rect("Pay button", bottom.lockedButtons.transform).gameObject;
@@ -894,17 +831,14 @@ public static class SoloScenes
 		screen.stars = Add<Text>("Stars", root);
 		screen.PlayButton = Rect("Play", root).gameObject;
 		screen.StageNameToDisplay = Label("Stage name", root);
-		screen.MapObjects = new GameObject("Map objects");
-		screen.MapObjects.transform.SetParent(root, false);
+		screen.MapObjects = Child("Map objects", root);
 		screen.MapPlane = Add<Renderer>("Map", screen.MapObjects.transform).gameObject;
-		screen.MapCamera = new GameObject("Map camera");
-		screen.MapCamera.transform.SetParent(screen.MapObjects.transform, false);
+		screen.MapCamera = Child("Map camera", screen.MapObjects.transform);
 		Add<Camera>("Camera", screen.MapCamera.transform);
 		screen.lineStartingPoint = new GameObject("Line start").transform;
 		screen.lineEndingPoint = new GameObject("Line end").transform;
 
-		GameObject lane = EngineLoop.Prefab("Stage lane");
-		lane.AddComponent<RectTransform>();
+		GameObject lane = UiPrefab("Stage lane");
 		StageSelectionLane stageLane = lane.AddComponent<StageSelectionLane>();
 		stageLane.stars = Rect("Stars", lane.transform).gameObject;
 		stageLane.Stars = stageLane.stars.AddComponent<MultipleImageFiller>();
@@ -951,18 +885,18 @@ public static class SoloScenes
 		screen.subScreen1_scoreRankLabel = Add<Text>("Rank", scores);
 		screen.subScreen1_scoreTotalLabel = Add<Text>("Total", scores);
 		screen.subScreen1_TweenAnimation = scores.gameObject.AddComponent<TweenParallel>();
-		screen.subScreen1_TweenAnimation.tweens.Add(Tween("Scores panel", scores));
+		screen.subScreen1_TweenAnimation.tweens.Add(Ui<TweenForUi>("Scores panel", scores));
 		screen.starsImageFiller = Add<MultipleImageFiller>("Stars", root);
 		for (int i = 0; i < 5; i++)
 		{
 			screen.starsImageFiller.images.Add(Add<Image>("Star " + (i + 1), screen.starsImageFiller.transform));
 		}
-		screen.ContinueButtonTween = Tween("Continue tween", root);
+		screen.ContinueButtonTween = Ui<TweenForUi>("Continue tween", root);
 		screen.ContinueButtonTween.gameObject.SetActive(false);
 
 		RectTransform rewards = Rect("Sub-screen 2", root);
 		screen.subScreen2_TweenAnimation = rewards.gameObject.AddComponent<TweenParallel>();
-		screen.subScreen2_TweenAnimation.tweens.Add(Tween("Rewards panel", rewards));
+		screen.subScreen2_TweenAnimation.tweens.Add(Ui<TweenForUi>("Rewards panel", rewards));
 		screen.subScreen2_scoreAtTopLabel = Add<Text>("Score", rewards);
 		screen.subScreen2_coinsRewardLabel = Add<Text>("Coins", rewards);
 		screen.subScreen2_gatchaRewardLabel = Add<Text>("Gacha", rewards);
@@ -983,7 +917,7 @@ public static class SoloScenes
 		{
 			screen.friendLeaderboardContentList[i] = Rect("Row " + (i + 1), rewards);
 		}
-		GameObject line = TrialScenes.UiPrefab("Leaderboard line");
+		GameObject line = UiPrefab("Leaderboard line");
 		GameplayTrialEndLeaderboardLine row = line.AddComponent<GameplayTrialEndLeaderboardLine>();
 		row.rankLabel = Add<Text>("Rank", line.transform);
 		row.playerNameLabel = Add<Text>("Name", line.transform);

@@ -63,9 +63,7 @@ public class StartTests
 			Assert.Equal(4, data.PlayerData.CardCollection.Count);
 			Assert.All(data.PlayerData.CardCollection, c => Assert.Equal(CardRarity.Common, c.StaticData.rarity));
 			Assert.Equal(data.PlayerData.CardCollection, data.PlayerData.Deck.Cards.Take(4));
-			bool profileRead = false;
-			belvinia.SynchronizeProfiles(() => profileRead = true);
-			Assert.True(game.RunUntil(() => profileRead));
+			game.Await(done => belvinia.SynchronizeProfiles(done));
 			Assert.Equal(data.PlayerData.CardCollectionToServerString(), belvinia.GetPlayerCardCollectionString());
 
 			// The hub's screen, from its scene, shows the player's name and counters.

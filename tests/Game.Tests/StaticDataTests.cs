@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using WyrmTale;
 using Xunit;
@@ -8,8 +7,7 @@ public class StaticDataTests
 {
 	public StaticDataTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 	}
 
 	[Fact]

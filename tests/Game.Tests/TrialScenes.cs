@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static BootScene;
 
 /// <summary>
 /// What the trial's scenes hold for the code that runs on them (scenes are not written), shared by the
@@ -10,6 +11,7 @@ using UnityEngine.UI;
 /// (Gameplay), the geographical view (GeographicalView), the card battle with its loader, road, riders
 /// and controller prefab (CardBattle), the critical-moment sprint (Sprint), and the Downloading popup
 /// that their loads show in "Main". Each builder sets only what the code looks up or dereferences.
+/// Its helpers (UI objects, prefabs, children) serve the other tests' scenes too.
 /// </summary>
 public static class TrialScenes
 {
@@ -40,14 +42,15 @@ public static class TrialScenes
 
 	// ---------------------------------------------------------------- helpers
 
-	public static T Add<T>(string name, Transform parent) where T : Component
-	{
-		return BootScene.Add<T>(name, parent);
-	}
-
 	public static RectTransform Rect(string name, Transform parent)
 	{
 		return Add<RectTransform>(name, parent);
+	}
+
+	/// <summary>A UI object (with a RectTransform) holding a T.</summary>
+	public static T Ui<T>(string name, Transform parent) where T : Component
+	{
+		return Rect(name, parent).gameObject.AddComponent<T>();
 	}
 
 	public static GameObject Child(string name, Transform parent)
@@ -194,7 +197,7 @@ public static class TrialScenes
 		screen.screenName = screenName;
 		screen.UiPrefab = TrialUiPrefab();
 		screen.UiIntroPRefab = introPrefab;
-		screen.FriendSelectionPrefab = FriendSelectionPrefab();
+		screen.FriendSelectionPrefab = FriendSelectionPrefab<FriendSelection>();
 		return screen;
 	}
 
@@ -284,11 +287,11 @@ public static class TrialScenes
 		return prefab;
 	}
 
-	/// <summary>The friends offered for the race: a horizontal list with a cell per friend.</summary>
-	private static GameObject FriendSelectionPrefab()
+	/// <summary>The friends offered for the race (T: for a match, FriendSelectionMulti): a horizontal list with a cell per friend.</summary>
+	public static GameObject FriendSelectionPrefab<T>() where T : FriendSelection
 	{
 		GameObject prefab = UiPrefab("Friend selection");
-		FriendSelection selection = prefab.AddComponent<FriendSelection>();
+		T selection = prefab.AddComponent<T>();
 		RectTransform view = Rect("Friends", prefab.transform);
 		view.sizeDelta = new Vector2(800f, 300f);
 		FriendsViewPopulator list = Add<FriendsViewPopulator>("List", view);
@@ -537,6 +540,51 @@ public static class TrialScenes
 	}
 
 	// ---------------------------------------------------------------- the player's input
+
+	/// <summary>
+	/// The race's start on the trial's screen: the first friend of the list picked (its button), then the
+	/// intro (T) once the map is loaded and its Play can be pressed.
+	/// </summary>
+	public static T Intro<T>(GameHarness game) where T : GameplayIntroScreen
+	{
+		FriendView friend = null;
+		Xunit.Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
+		friend.ActionButtonClicked();
+		T intro = null;
+		Xunit.Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<T>()) != null && intro.PlayButton.interactable));
+		return intro;
+	}
+
+	/// <summary>The player's cards in the trial: the deck's four, the leader first, and the friend's.</summary>
+	public static CardRepresentationForBattle[] PlayerCards(TrialController trial)
+	{
+		return new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend };
+	}
+
+	/// <summary>The card battle once it waits for the player's card.</summary>
+	public static CardBattleController CardChoice(GameHarness game)
+	{
+		CardBattleController battle = null;
+		Xunit.Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && State(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE));
+		return battle;
+	}
+
+	/// <summary>
+	/// The player's card played (tapped), then the battle to its end; a sprint on the way is played
+	/// with the taps given (see PlaySprint). Returns the sprint, or null.
+	/// </summary>
+	public static CriticalMomentController PlayCard(GameHarness game, CardBattleController battle, CardRepresentationForBattle card, string taps)
+	{
+		card.OnPointerClick(null);
+		CriticalMomentController moment = null;
+		Xunit.Assert.True(game.RunUntil(() => State(battle) == CardBattleController.BattleState.BATTLE_END || (moment = UnityEngine.Object.FindObjectOfType<CriticalMomentController>()) != null));
+		if (moment != null)
+		{
+			PlaySprint(game, moment, taps);
+			Xunit.Assert.True(game.RunUntil(() => State(battle) == CardBattleController.BattleState.BATTLE_END));
+		}
+		return moment;
+	}
 
 	public static CardBattleController.BattleState State(CardBattleController battle)
 	{

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,8 +9,7 @@ public class TweenForUiTests
 
 	public TweenForUiTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 		RectTransform start = new GameObject("Start").AddComponent<RectTransform>();
 		RectTransform end = new GameObject("End").AddComponent<RectTransform>();
 		end.anchoredPosition = new Vector2(100f, 50f);
