@@ -307,6 +307,7 @@ public class DailyJobsTests
 			Assert.Equal(Localization.Get("NOT_ENOUGH_ENERGY"), BootScene.Notification.Title.text);
 			int packs = Economy.MaxEnergy / 5;
 			Assert.Equal(string.Format(Localization.Get("NOT_ENOUGHT_ENERGY_DESC"), packs * 5, packs), BootScene.Notification.Message.text);
+			Assert.Equal(MenuScreenType.HubMain, game.Screens.ActualScreen);
 			BootScene.Notification.YesButtonClick();
 			Assert.True(game.Shown(MenuScreenType.TrialGameplay));
 			Assert.Equal(10u - (uint)packs, Player.GetGemsCount());

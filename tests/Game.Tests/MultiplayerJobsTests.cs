@@ -235,28 +235,6 @@ public class MultiplayerJobsTests
 		}
 	}
 
-	[Fact]
-	public void PlayingSpendsEnergyAndParticipationAndPicksFourOpponents()
-	{
-		using (GameHarness game = GameHarness.StartAtHub())
-		{
-			AddMultiplayerScreens(game);
-			AddRival(game, "Anna", "OPEN_CUP", 120);
-			AddRival(game, "Bruno", "OPEN_CUP", 80);
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			uint energy = data.PlayerData.GetEnergyCount();
-			Play(game);
-
-			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
-			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
-			// No score yet: 0 points, ranked just after the two scores of the board.
-			Assert.Equal(0, data.MyScore.value);
-			Assert.Equal(3, data.MyScore.rank);
-			Assert.Equal(new[] { "Anna", "Bruno", "Rival 1", "Rival 2" }, data.OpponentsList.Select(o => o.playerName));
-			Assert.Equal(new[] { 1, 2, 3, 4 }, data.OpponentsList.Select(o => o.Rank));
-		}
-	}
-
 	/// <summary>From the hub to the opponents' list: the lobby's Play button, then the list once it is filled.</summary>
 	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
 	{
@@ -280,40 +258,6 @@ public class MultiplayerJobsTests
 		for (int i = 0; i < cards.Count; i++)
 		{
 			cards[i].CardBattleResult = results[i] == 'W' ? CardBattleController.CardBattleResultType.WIN : results[i] == 'D' ? CardBattleController.CardBattleResultType.DRAW : CardBattleController.CardBattleResultType.LOSE;
-		}
-	}
-
-	[Fact]
-	public void AWinWithThreeCardsSubmitsTheScoreAndGivesHonourAndGacha()
-	{
-		using (GameHarness game = GameHarness.StartAtHub())
-		{
-			AddMultiplayerScreens(game);
-			AddRival(game, "Anna", "OPEN_CUP", 120);
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-			MenuScreen_MultiplayerOpponentSelection selection = Play(game);
-			selection.OpponentViews[0].OnClick();
-			Assert.Equal("Anna", data.OpponentData.playerName);
-			uint gachas = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
-
-			CardResults(data.PlayerData.Deck.Cards, "WWWLL");
-			CardResults(data.OpponentData.Deck.Cards, "LLLWW");
-			game.OpenScreen(MenuScreenType.MultiplayerResult);
-			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
-			Assert.Equal("Victory!", result.ResultText.text);
-			Assert.Equal("3", result.PlayerScore.text);
-			Assert.Equal("2", result.OpponentScore.text);
-			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40));
-			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == "40", 50));
-			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
-
-			result.IgnoreButtonPressed();
-			Assert.True(game.Shown(MenuScreenType.Gacha));
-			Assert.Null(data.TournamentPlayed);
-			belvinia.GetMyScore("OPEN_CUP");
-			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == 40));
-			Assert.Equal(2, data.MyScore.rank);
 		}
 	}
 
@@ -389,31 +333,6 @@ public class MultiplayerJobsTests
 	}
 
 	[Fact]
-	public void TheEndedTournamentsPrizeByRankIsClaimedOnce()
-	{
-		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
-		{
-			AddMultiplayerScreens(game);
-			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-			uint gems = belvinia.CurrentInventory["C_GEM"];
-
-			// Second of the Autumn Cup: 100 gems, given when the popup's button is pressed.
-			MenuPopup_TournamentReward popup = AutumnCupEnded(game, 1, true);
-			Assert.Equal("100x", popup.RewardCountText.text);
-			popup.OkClicked();
-			Assert.True(game.RunUntil(() => belvinia.CurrentInventory["C_GEM"] == gems + 100 && !popup.gameObject.activeSelf));
-			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
-
-			// Claimed once: the lobby opened again gives nothing more.
-			MultiplayerButton(game);
-			Assert.True(game.Shown(MenuScreenType.MultiMode));
-			game.Frames(50);
-			Assert.False(popup.gameObject.activeSelf);
-			Assert.Equal(gems + 100, belvinia.CurrentInventory["C_GEM"]);
-		}
-	}
-
-	[Fact]
 	public void TheLeaderboardShowsItsPagesFromTheServer()
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
@@ -476,21 +395,24 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The four opponents are picked from the board by rank, one in each band around the player's rank (a
-	/// tenth of the board wide), from the stronger at the top of the board, the weaker at its bottom; NPCs
-	/// fill what the board lacks; the list, best first, is worth 40, 30, 20 and 10 honour points.
+	/// Playing spends the energy and counts a participation; the four opponents are then picked from the
+	/// board of rivals by rank, one in each band around the player's rank (a tenth of the board wide), from
+	/// the stronger at the top of the board, the weaker at its bottom; NPCs fill what the board lacks; the
+	/// list, best first, is worth 40, 30, 20 and 10 honour points. A player with no score yet has 0 points,
+	/// ranked just after the board.
 	/// </summary>
 	[Theory]
-	[InlineData(1000, 1, 2, 10, 0, 4)]
-	[InlineData(155, 16, 10, 22, 2, 2)]
-	[InlineData(-1, 31, 25, 30, 2, 0)]
-	public void OpponentsComeFromTheBandsAroundTheRank(int myScore, int myRank, int lowest, int highest, int stronger, int weaker)
+	[InlineData(2, -1, 3, 1, 2, 2, 0)]
+	[InlineData(30, 1000, 1, 2, 10, 0, 4)]
+	[InlineData(30, 155, 16, 10, 22, 2, 2)]
+	[InlineData(30, -1, 31, 25, 30, 2, 0)]
+	public void PlayingPicksFourOpponentsFromTheBandsAroundTheRank(int rivals, int myScore, int myRank, int lowest, int highest, int stronger, int weaker)
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			AddMultiplayerScreens(game);
 			GameDataManager data = Singleton<GameDataManager>.Instance;
-			for (int i = 1; i <= 30; i++)
+			for (int i = 1; i <= rivals; i++)
 			{
 				AddRival(game, "Racer" + i, "OPEN_CUP", 310 - 10 * i);
 			}
@@ -498,28 +420,37 @@ public class MultiplayerJobsTests
 			{
 				game.Await(done => Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, done));
 			}
+			uint energy = data.PlayerData.GetEnergyCount();
 
 			Play(game);
+			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
+			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
+			Assert.Equal(Math.Max(myScore, 0), data.MyScore.value);
 			Assert.Equal(myRank, data.MyScore.rank);
 			List<PlayerData> real = data.OpponentsList.Where(o => o.playerName.StartsWith("Racer")).ToList();
 			Assert.All(real, o => Assert.InRange(o.Rank, lowest, highest));
 			Assert.Equal(real.Count, real.Select(o => o.Rank).Distinct().Count());
 			Assert.DoesNotContain(myRank, real.Select(o => o.Rank));
 			Assert.True(real.Count(o => o.Rank < myRank) >= stronger && real.Count(o => o.Rank > myRank) >= weaker);
-			Assert.All(data.OpponentsList.Except(real), npc => Assert.StartsWith("Rival ", npc.playerName));
+			List<PlayerData> npcs = data.OpponentsList.Except(real).ToList();
+			Assert.Equal(Enumerable.Range(1, npcs.Count).Select(i => "Rival " + i), npcs.Select(npc => npc.playerName));
 			Assert.Equal(new[] { 40, 30, 20, 10 }, data.OpponentsList.Select(o => o.HonorPointsWorth));
 			Assert.Equal(data.OpponentsList.Select(o => o.Rank).OrderBy(r => r), data.OpponentsList.Select(o => o.Rank));
+			Assert.Equal(Enumerable.Range(real.Max(o => o.Rank) + 1, npcs.Count), npcs.Select(npc => npc.Rank));
 		}
 	}
 
 	/// <summary>
-	/// Three card wins or more win; otherwise equal wins draw and anything else loses, even with more wins than
-	/// the opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
+	/// The result screen counts each side's card wins: three or more win, which gives the player the
+	/// opponent's honour points (also submitted as his score and saved in his profile) and two normal
+	/// gachas; otherwise equal wins draw (one gacha) and anything else loses, even with more wins than the
+	/// opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
 	/// </summary>
 	[Theory]
-	[InlineData("WWDLL", "LLDWW", "Draw!", 1)]
-	[InlineData("WWDDL", "LLDDW", "Defeat!", 0)]
-	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int gachas)
+	[InlineData("WWWLL", "LLLWW", "Victory!", 40, 2)]
+	[InlineData("WWDLL", "LLDWW", "Draw!", 0, 1)]
+	[InlineData("WWDDL", "LLDDW", "Defeat!", 0, 0)]
+	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int honour, int gachas)
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
@@ -528,6 +459,7 @@ public class MultiplayerJobsTests
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 			Play(game).OpponentViews[0].OnClick();
+			Assert.Equal("Anna", data.OpponentData.playerName);
 			uint before = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
 			CardResults(data.PlayerData.Deck.Cards, mine);
 			CardResults(data.OpponentData.Deck.Cards, theirs);
@@ -535,14 +467,21 @@ public class MultiplayerJobsTests
 			game.OpenScreen(MenuScreenType.MultiplayerResult);
 			MenuScreen_MultiplayerResult screen = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal(result, screen.ResultText.text);
-			Assert.Equal("0 x", screen.pointReward.text);
+			Assert.Equal(mine.Count(c => c == 'W').ToString(), screen.PlayerScore.text);
+			Assert.Equal(theirs.Count(c => c == 'W').ToString(), screen.OpponentScore.text);
+			Assert.Equal(honour + " x", screen.pointReward.text);
+			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == honour));
+			if (honour > 0)
+			{
+				Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == honour.ToString(), 50));
+			}
 			screen.IgnoreButtonPressed();
 			Assert.True(game.Shown(MenuScreenType.Gacha));
+			Assert.Null(data.TournamentPlayed);
 			Assert.Equal(before + (uint)gachas, belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0);
-			Assert.Equal(0, data.PlayerData.TotalHonorPoints);
+			Assert.Equal(honour, data.PlayerData.TotalHonorPoints);
 			belvinia.GetMyScore("OPEN_CUP");
-			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.rank == 2));
-			Assert.Equal(0, data.MyScore.value);
+			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == honour && data.MyScore.rank == 2));
 		}
 	}
 
@@ -607,15 +546,17 @@ public class MultiplayerJobsTests
 
 	/// <summary>
 	/// The ended tournament's prize is the one whose rank range holds the final rank: a card for the first,
-	/// then gachas, then coins, nothing past the last range; who has no score took no part.
+	/// then gems, gachas, coins, nothing past the last range; who has no score took no part. It is given
+	/// when the popup's button is pressed, once: the lobby opened again gives nothing more.
 	/// </summary>
 	[Theory]
 	[InlineData(0, true, "card 79")]
+	[InlineData(1, true, "C_GEM 100")]
 	[InlineData(9, true, "C_GACHA_HYPER 1")]
 	[InlineData(10, true, "C_GOLD 1000")]
 	[InlineData(100, true, null)]
 	[InlineData(0, false, null)]
-	public void ThePrizeIsTheOneOfTheFinalRank(int rivalsAbove, bool scored, string prize)
+	public void ThePrizeIsTheOneOfTheFinalRankAndIsClaimedOnce(int rivalsAbove, bool scored, string prize)
 	{
 		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
 		{
@@ -623,23 +564,38 @@ public class MultiplayerJobsTests
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
+			string[] given = (prize ?? "none 0").Split(' ');
 			MenuPopup_TournamentReward popup = AutumnCupEnded(game, rivalsAbove, scored);
 			Assert.Equal(prize != null, popup.RewardText.gameObject.activeSelf);
 			Assert.Equal(prize == null, popup.ResultText.gameObject.activeSelf);
 			Assert.Equal(prize == null ? (scored ? "Autumn Cup is over.\nFinal rank: 101\n\nNo prize this time. Keep racing!" : "Autumn Cup is over.\n\nYou did not take part.") : popup.ResultText.text, popup.ResultText.text);
+			if (prize != null && given[0] != "card")
+			{
+				Assert.Equal(given[1] + "x", popup.RewardCountText.text);
+			}
 
 			popup.OkClicked();
 			Assert.True(game.RunUntil(() => !popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 			Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == ""));
-			string[] given = (prize ?? "none 0").Split(' ');
+			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
 			if (given[0] == "card")
 			{
 				Assert.True(game.RunUntil(() => data.PlayerData.CardCollection.Any(c => c.StaticData.serialNumber == 79)));
 			}
-			foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory)
+			Action prizeGiven = () =>
 			{
-				Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == given[0] ? uint.Parse(given[1]) : 0), count.Value);
-			}
+				foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory)
+				{
+					Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == given[0] ? uint.Parse(given[1]) : 0), count.Value);
+				}
+			};
+			prizeGiven();
+
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
+			game.Frames(50);
+			Assert.False(popup.gameObject.activeSelf);
+			prizeGiven();
 		}
 	}
 }

@@ -328,33 +328,6 @@ public class SoloJobsTests
 		}
 	}
 
-	[Fact]
-	public void PlayWithoutEnoughEnergyOffersEnergyForGemsThenOpensTheTrial()
-	{
-		using (GameHarness game = StartSolo())
-		{
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			data.PlayerData.SpendEnergy(26, null, null);
-			Assert.True(game.RunUntil(() => data.PlayerData.GetEnergyCount() == 4 && MenusPopupsManager.Instance.CurrentMenuPopup() == null));
-			uint gems = data.PlayerData.GetGemsCount();
-			game.OpenScreen(MenuScreenType.SoloModeStageSelection);
-			UnityEngine.Object.FindObjectOfType<StageSelectionController>().PlayButtonClicked();
-
-			// The offer fills the energy up in packs of five, a gem a pack: (30 - 4) / 5 = 5 packs.
-			Assert.True(game.RunUntil(() => BootScene.Notification.gameObject.activeSelf));
-			Assert.Equal("Not enough energy", BootScene.Notification.Title.text);
-			Assert.Equal("Buy 25 energy for 5 gems?", BootScene.Notification.Message.text);
-			Assert.Equal(MenuScreenType.SoloModeStageSelection, game.Screens.ActualScreen);
-
-			BootScene.Notification.YesButtonClick();
-			Assert.True(game.Shown(MenuScreenType.TrialGameplay));
-			Assert.Equal(gems - 5, data.PlayerData.GetGemsCount());
-			Assert.Equal(24u, data.PlayerData.GetEnergyCount());
-			Assert.Equal(24, (int)Saved(game, "inventory")["C_ENERGY"]);
-			Settle(game);
-		}
-	}
-
 	// ---------------------------------------------------------------- the trial
 
 	[Fact]
