@@ -397,9 +397,9 @@ public class MultiplayerJobsTests
 	/// <summary>
 	/// Playing spends the energy and counts a participation; the four opponents are then picked from the
 	/// board of rivals by rank, one in each band around the player's rank (a tenth of the board wide), from
-	/// the stronger at the top of the board, the weaker at its bottom; NPCs fill what the board lacks; the
-	/// list, best first, is worth 40, 30, 20 and 10 honour points. A player with no score yet has 0 points,
-	/// ranked just after the board.
+	/// the stronger at the top of the board, the weaker at its bottom; NPCs, ranked after the board's scores,
+	/// fill what the board lacks; the list, best first, is worth 40, 30, 20 and 10 honour points. A player
+	/// with no score yet has 0 points, ranked just after the board.
 	/// </summary>
 	[Theory]
 	[InlineData(2, -1, 3, 1, 2, 2, 0)]
@@ -436,7 +436,8 @@ public class MultiplayerJobsTests
 			Assert.Equal(Enumerable.Range(1, npcs.Count).Select(i => "Rival " + i), npcs.Select(npc => npc.playerName));
 			Assert.Equal(new[] { 40, 30, 20, 10 }, data.OpponentsList.Select(o => o.HonorPointsWorth));
 			Assert.Equal(data.OpponentsList.Select(o => o.Rank).OrderBy(r => r), data.OpponentsList.Select(o => o.Rank));
-			Assert.Equal(Enumerable.Range(real.Max(o => o.Rank) + 1, npcs.Count), npcs.Select(npc => npc.Rank));
+			int scores = rivals + (myScore >= 0 ? 1 : 0);
+			Assert.Equal(Enumerable.Range(scores + 1, npcs.Count), npcs.Select(npc => npc.Rank));
 		}
 	}
 
