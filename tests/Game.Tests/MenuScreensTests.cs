@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -14,8 +12,7 @@ public class MenuScreensTests
 
 	public MenuScreensTests()
 	{
-		EngineLoop.LogToConsole = false;
-		EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameHarness.ResetEngine();
 	}
 
 	private bool Opened(MenuScreenType screenName)
@@ -64,6 +61,7 @@ public class MenuScreensTests
 		{
 			screens = BootScene.BuildMain(MenuScreenType.Shop);
 			BootScene.AddScreenLoader(screens, MenuScreenType.Shop, "Shop_Additive");
+			BootScene.AddScreenLoader(screens, MenuScreenType.Gacha, "Gacha_Additive");
 		});
 		EngineLoop.RegisterScene("ShopTuto_Additive", () =>
 		{
@@ -90,8 +88,8 @@ public class MenuScreensTests
 		Assert.False(HelpManager.Instance.IsDisplayingHelp());
 		Assert.True(SaveLoadManager.Instance.GetBool(SaveLoadManager.SaveDataKey.ShopTutoDone));
 
-		screens.OpenScreenWithName(MenuScreenType.HubMain);
-		Assert.True(Opened(MenuScreenType.HubMain));
+		screens.OpenScreenWithName(MenuScreenType.Gacha);
+		Assert.True(Opened(MenuScreenType.Gacha));
 		screens.OpenScreenWithName(MenuScreenType.Shop);
 		Assert.True(Opened(MenuScreenType.Shop));
 		Assert.Equal(1, tutoScenesLoaded);

@@ -21,18 +21,17 @@ public class MultiplayerJobsTests
 	/// </summary>
 	private static Component Ui(Type type, string name, Transform parent)
 	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-		{
-			go.transform.SetParent(parent, false);
-		}
-		go.AddComponent<RectTransform>();
-		Component component = type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
-		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+		return Wire(TrialScenes.Rect(name, parent).gameObject.AddComponent(type));
+	}
+
+	/// <summary>Fills the component's empty inspector fields as Ui does.</summary>
+	private static Component Wire(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 		{
 			if (field.GetValue(component) == null && UiFields.Contains(field.FieldType))
 			{
-				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, go.transform);
+				Component child = Ui(field.FieldType == typeof(GameObject) ? typeof(RectTransform) : field.FieldType, field.Name, component.transform);
 				field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child.gameObject : child);
 			}
 			else if (field.FieldType == typeof(Sprite[]) && ((Sprite[])field.GetValue(component) ?? new Sprite[0]).Length == 0)
@@ -122,17 +121,12 @@ public class MultiplayerJobsTests
 	/// <summary>The end-of-tournament popup, with the popups of "Main".</summary>
 	private static MenuPopup_TournamentReward AddRewardPopup()
 	{
-		MenuPopupLoader loader = Ui<MenuPopupLoader>("TournamentReward loader", MenusPopupsManager.Instance.transform);
-		loader.popupName = PopupType.TournamentReward;
-		MenuPopup_TournamentReward popup = Ui<MenuPopup_TournamentReward>("TournamentReward", loader.transform);
-		popup.popupName = PopupType.TournamentReward;
+		MenuPopup_TournamentReward popup = BootScene.AddPopup<MenuPopup_TournamentReward>(MenusPopupsManager.Instance, PopupType.TournamentReward);
+		Wire(popup);
 		popup.CardObject = null; // made by the popup for a card prize
 		popup.CardPlaceHolder = popup.transform;
 		GameObject card = EngineLoop.Prefab("Prize card");
 		popup.CardPrefab = Ui<CollectionCard>("Prize card", card.transform).gameObject;
-		popup.gameObject.SetActive(false);
-		loader.Popup = popup;
-		MenusPopupsManager.Instance.menuPopupLoaders.Add(loader);
 		return popup;
 	}
 
@@ -149,11 +143,6 @@ public class MultiplayerJobsTests
 	private static T Current<T>() where T : MenuScreen
 	{
 		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
-	private static bool Shown(GameHarness game, MenuScreenType screen)
-	{
-		return game.RunUntil(() => game.Screens.ActualScreen == screen && !game.Screens.IsInTransition());
 	}
 
 	/// <summary>A new account logged in through the server's public routes, as the SDK calls them.</summary>
@@ -204,31 +193,32 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The hub's Multiplayer button (the harness's hub is a plain screen: its button runs on a hub component
-	/// that is not shown): a tournament new to the player opens the first-time screen, else the lobby.
+	/// The hub's Multiplayer button, back at the hub first: a tournament new to the player opens the
+	/// first-time screen, else the lobby.
 	/// </summary>
-	private static void MultiplayerButton()
+	private static void MultiplayerButton(GameHarness game)
 	{
-		GameObject hub = new GameObject("Hub button");
-		hub.SetActive(false);
-		hub.AddComponent<MenuScreen_HubMain>().MultiplayerButtonClicked();
+		if (game.Screens.ActualScreen != MenuScreenType.HubMain)
+		{
+			game.OpenScreen(MenuScreenType.HubMain);
+		}
+		Current<MenuScreen_HubMain>().MultiplayerButtonClicked();
 	}
 
 	[Fact]
 	public void TheCurrentTournamentComesFromTheDataAndTheServerTime()
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = GameHarness.StartAtHub(new DateTime(2026, 12, 3, 10, 0, 0)))
 		{
 			AddMultiplayerScreens(game);
-			ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 
 			// Seen for the first time: the tournament is marked new and its tag is stored in the profile.
 			Assert.Equal("OPEN_CUP", data.CurrentTournament.LeaderboardTag);
 			Assert.True(data.IsNewTournament);
 			Assert.True(game.RunUntil(() => (string)Singleton<BelviniaManager>.Instance.CurrentProfile.properties["TournamentTag"] == "OPEN_CUP"));
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 			Assert.False(data.IsNewTournament);
 
 			// The stage of the day: the third day of the Open Cup runs its third stage (Id 3).
@@ -239,47 +229,24 @@ public class MultiplayerJobsTests
 			Assert.Equal(left.Days + "d " + left.Hours + ":" + left.Minutes, firstTime.timeLeft.text);
 
 			// Seen again, the hub's button opens the lobby.
-			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
-		}
-	}
-
-	[Fact]
-	public void PlayingSpendsEnergyAndParticipationAndPicksFourOpponents()
-	{
-		using (GameHarness game = GameHarness.StartAtHub())
-		{
-			AddMultiplayerScreens(game);
-			AddRival(game, "Anna", "OPEN_CUP", 120);
-			AddRival(game, "Bruno", "OPEN_CUP", 80);
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			uint energy = data.PlayerData.GetEnergyCount();
-			Play(game);
-
-			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
-			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
-			// No score yet: 0 points, ranked just after the two scores of the board.
-			Assert.Equal(0, data.MyScore.value);
-			Assert.Equal(3, data.MyScore.rank);
-			Assert.Equal(new[] { "Anna", "Bruno", "Rival 1", "Rival 2" }, data.OpponentsList.Select(o => o.playerName));
-			Assert.Equal(new[] { 1, 2, 3, 4 }, data.OpponentsList.Select(o => o.Rank));
 		}
 	}
 
 	/// <summary>From the hub to the opponents' list: the lobby's Play button, then the list once it is filled.</summary>
 	private static MenuScreen_MultiplayerOpponentSelection Play(GameHarness game)
 	{
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => (game.Screens.ActualScreen == MenuScreenType.MultiMode || game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime) && !game.Screens.IsInTransition()));
 		if (game.Screens.ActualScreen == MenuScreenType.MultiModeFirstTime)
 		{
 			game.OpenScreen(MenuScreenType.MultiMode);
 		}
-		Assert.True(Shown(game, MenuScreenType.MultiMode));
+		Assert.True(game.Shown(MenuScreenType.MultiMode));
 		Current<MenuScreen_MultiMode>().PlayButtonClicked();
-		Assert.True(Shown(game, MenuScreenType.MultiplayerOpponentSelection));
+		Assert.True(game.Shown(MenuScreenType.MultiplayerOpponentSelection));
 		MenuScreen_MultiplayerOpponentSelection selection = Current<MenuScreen_MultiplayerOpponentSelection>();
 		Assert.True(game.RunUntil(() => selection.OpponentViews.All(v => v != null)));
 		return selection;
@@ -294,70 +261,35 @@ public class MultiplayerJobsTests
 		}
 	}
 
-	[Fact]
-	public void AWinWithThreeCardsSubmitsTheScoreAndGivesHonourAndGacha()
-	{
-		using (GameHarness game = GameHarness.StartAtHub())
-		{
-			AddMultiplayerScreens(game);
-			AddRival(game, "Anna", "OPEN_CUP", 120);
-			GameDataManager data = Singleton<GameDataManager>.Instance;
-			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-			MenuScreen_MultiplayerOpponentSelection selection = Play(game);
-			selection.OpponentViews[0].OnClick();
-			Assert.Equal("Anna", data.OpponentData.playerName);
-			uint gachas = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
-
-			CardResults(data.PlayerData.Deck.Cards, "WWWLL");
-			CardResults(data.OpponentData.Deck.Cards, "LLLWW");
-			game.OpenScreen(MenuScreenType.MultiplayerResult);
-			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
-			Assert.Equal("Victory!", result.ResultText.text);
-			Assert.Equal("3", result.PlayerScore.text);
-			Assert.Equal("2", result.OpponentScore.text);
-			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == 40));
-			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == "40", 50));
-			Assert.Equal(gachas + 2, belvinia.CurrentInventory["C_GACHA_NORMAL"]);
-
-			result.IgnoreButtonPressed();
-			Assert.True(Shown(game, MenuScreenType.Gacha));
-			Assert.Null(data.TournamentPlayed);
-			belvinia.GetMyScore("OPEN_CUP");
-			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == 40));
-			Assert.Equal(2, data.MyScore.rank);
-		}
-	}
+	/// <summary>A day of the Autumn Cup, which ended on 1 December.</summary>
+	private static readonly DateTime DuringTheAutumnCup = new DateTime(2026, 11, 20, 12, 0, 0);
 
 	/// <summary>
-	/// The player takes part in the Autumn Cup (with a score of 60 when scored), behind rivalsAbove other
-	/// players; two days after its end the Open Cup is new to him, and the lobby then shows the Autumn Cup's
-	/// end-of-tournament popup.
+	/// The player, whose game started DuringTheAutumnCup, takes part in it (with a score of 60 when scored),
+	/// behind rivalsAbove other players; two days after its end the Open Cup is new to him, and the lobby
+	/// then shows the Autumn Cup's end-of-tournament popup.
 	/// </summary>
 	private static MenuPopup_TournamentReward AutumnCupEnded(GameHarness game, int rivalsAbove, bool scored)
 	{
 		MenuPopup_TournamentReward popup = AddRewardPopup();
 		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-		ServerTime.Update(new DateTime(2026, 11, 20, 12, 0, 0));
-		MultiplayerButton();
-		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		MultiplayerButton(game);
+		Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 		Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["TournamentTag"]);
 		for (int i = 1; i <= rivalsAbove; i++)
 		{
 			AddRival(game, "Rival" + i, "AUTUMN_CUP", 1000 - i);
 		}
-		bool submitted = !scored;
 		if (scored)
 		{
-			belvinia.SubmitScore("AUTUMN_CUP", 60, () => submitted = true);
+			game.Await(done => belvinia.SubmitScore("AUTUMN_CUP", 60, done));
 		}
-		Assert.True(game.RunUntil(() => submitted));
 
 		ServerTime.Update(new DateTime(2026, 12, 3, 10, 0, 0));
-		game.OpenScreen(MenuScreenType.HubMain);
-		MultiplayerButton();
-		Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
+		MultiplayerButton(game);
+		Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 		Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == "AUTUMN_CUP"));
-		MultiplayerButton();
+		MultiplayerButton(game);
 		Assert.True(game.RunUntil(() => popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 		return popup;
 	}
@@ -375,12 +307,8 @@ public class MultiplayerJobsTests
 			data.PlayerData.TutorialProgression = (int)PlayerData.TutorialState.Done;
 			Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null));
 			Play(game).OpponentViews[0].OnClick();
-			Assert.True(Shown(game, MenuScreenType.MultiplayerGameplay));
-			FriendView friend = null;
-			Assert.True(game.RunUntil(() => (friend = UnityEngine.Object.FindObjectOfType<FriendView>()) != null));
-			friend.ActionButtonClicked();
-			MultiplayerGameplayIntroScreen intro = null;
-			Assert.True(game.RunUntil(() => (intro = UnityEngine.Object.FindObjectOfType<MultiplayerGameplayIntroScreen>()) != null && intro.PlayButton.interactable));
+			Assert.True(game.Shown(MenuScreenType.MultiplayerGameplay));
+			MultiplayerGameplayIntroScreen intro = TrialScenes.Intro<MultiplayerGameplayIntroScreen>(game);
 			Assert.Contains("ANNA", intro.OpponentName.text);
 			intro.PlayButtonClicked();
 
@@ -388,49 +316,19 @@ public class MultiplayerJobsTests
 			TrialController trial = TrialController.Instance;
 			Assert.True(trial.IsMultiplayer);
 			Assert.Equal(data.GetCurrentMultiplayerStage(), data.SelectedStage);
-			FieldInfo state = typeof(CardBattleController).GetField("battleState", BindingFlags.Instance | BindingFlags.NonPublic);
-			FieldInfo sprint = typeof(CardBattleController).GetField("CriticalMomentController", BindingFlags.Instance | BindingFlags.NonPublic);
 			for (int i = 0; i < trial.GetCardBattleConfigurationsCount(); i++)
 			{
-				CardBattleController battle = null;
-				Assert.True(game.RunUntil(() => (battle = CardBattleController.Instance) != null && (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.WAITING_FOR_CARD_CHOICE), "battle " + i);
-				new[] { trial.playerCard1_Leader, trial.playerCard2, trial.playerCard3, trial.playerCard4, trial.playerCard5_Friend }.First(c => c.cardDataForTrial.IsUsable()).OnPointerClick(null);
-				Assert.True(game.RunUntil(() => (CardBattleController.BattleState)state.GetValue(battle) == CardBattleController.BattleState.BATTLE_END || (sprint.GetValue(battle) is CriticalMomentController moment && moment.IsSequenceDone()), 5000), "battle end " + i);
+				CardBattleController battle = TrialScenes.CardChoice(game);
+				TrialScenes.PlayCard(game, battle, TrialScenes.PlayerCards(trial).First(c => c.cardDataForTrial.IsUsable()), "");
 			}
 
 			// Every card of both decks won, drew or lost, and the result counts the wins of each side.
-			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.MultiplayerResult && !game.Screens.IsInTransition(), 5000));
+			Assert.True(game.Shown(MenuScreenType.MultiplayerResult, 5000));
 			Assert.Equal(5, data.OpponentData.Deck.Cards.Count);
 			Assert.All(data.OpponentData.Deck.Cards.Concat(data.PlayerData.Deck.Cards), c => Assert.NotEqual(CardBattleController.CardBattleResultType.NONE, c.CardBattleResult));
 			MenuScreen_MultiplayerResult result = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal(data.PlayerData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.PlayerScore.text);
 			Assert.Equal(data.OpponentData.Deck.Cards.Count(c => c.CardBattleResult == CardBattleController.CardBattleResultType.WIN).ToString(), result.OpponentScore.text);
-		}
-	}
-
-	[Fact]
-	public void TheEndedTournamentsPrizeByRankIsClaimedOnce()
-	{
-		using (GameHarness game = GameHarness.StartAtHub())
-		{
-			AddMultiplayerScreens(game);
-			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
-			uint gems = belvinia.CurrentInventory["C_GEM"];
-
-			// Second of the Autumn Cup: 100 gems, given when the popup's button is pressed.
-			MenuPopup_TournamentReward popup = AutumnCupEnded(game, 1, true);
-			Assert.Equal("100x", popup.RewardCountText.text);
-			popup.OkClicked();
-			Assert.True(game.RunUntil(() => belvinia.CurrentInventory["C_GEM"] == gems + 100 && !popup.gameObject.activeSelf));
-			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
-
-			// Claimed once: the lobby opened again gives nothing more.
-			game.OpenScreen(MenuScreenType.HubMain);
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
-			game.Frames(50);
-			Assert.False(popup.gameObject.activeSelf);
-			Assert.Equal(gems + 100, belvinia.CurrentInventory["C_GEM"]);
 		}
 	}
 
@@ -444,12 +342,12 @@ public class MultiplayerJobsTests
 			{
 				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
 			}
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			Current<MenuScreen_MultiMode>().LeaderboardButtonClicked();
-			Assert.True(Shown(game, MenuScreenType.MultiLeaderboard));
+			Assert.True(game.Shown(MenuScreenType.MultiLeaderboard));
 			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>();
 			BaseScrollViewPopulator rows = screen.LeaderboardViewPopulator;
 
@@ -497,52 +395,63 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The four opponents are picked from the board by rank, one in each band around the player's rank (a
-	/// tenth of the board wide), from the stronger at the top of the board, the weaker at its bottom; NPCs
-	/// fill what the board lacks; the list, best first, is worth 40, 30, 20 and 10 honour points.
+	/// Playing spends the energy and counts a participation; the four opponents are then picked from the
+	/// board of rivals by rank, one in each band around the player's rank (a tenth of the board wide), from
+	/// the stronger at the top of the board, the weaker at its bottom; NPCs, ranked after the board's scores,
+	/// fill what the board lacks; the list, best first, is worth 40, 30, 20 and 10 honour points. A player
+	/// with no score yet has 0 points, ranked just after the board.
 	/// </summary>
 	[Theory]
-	[InlineData(1000, 1, 2, 10, 0, 4)]
-	[InlineData(155, 16, 10, 22, 2, 2)]
-	[InlineData(-1, 31, 25, 30, 2, 0)]
-	public void OpponentsComeFromTheBandsAroundTheRank(int myScore, int myRank, int lowest, int highest, int stronger, int weaker)
+	[InlineData(2, -1, 3, 1, 2, 2, 0)]
+	[InlineData(30, 1000, 1, 2, 10, 0, 4)]
+	[InlineData(30, 155, 16, 10, 22, 2, 2)]
+	[InlineData(30, -1, 31, 25, 30, 2, 0)]
+	public void PlayingPicksFourOpponentsFromTheBandsAroundTheRank(int rivals, int myScore, int myRank, int lowest, int highest, int stronger, int weaker)
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			AddMultiplayerScreens(game);
 			GameDataManager data = Singleton<GameDataManager>.Instance;
-			for (int i = 1; i <= 30; i++)
+			for (int i = 1; i <= rivals; i++)
 			{
 				AddRival(game, "Racer" + i, "OPEN_CUP", 310 - 10 * i);
 			}
-			bool submitted = myScore < 0;
-			if (!submitted)
+			if (myScore >= 0)
 			{
-				Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, () => submitted = true);
+				game.Await(done => Singleton<BelviniaManager>.Instance.SubmitScore("OPEN_CUP", myScore, done));
 			}
-			Assert.True(game.RunUntil(() => submitted));
+			uint energy = data.PlayerData.GetEnergyCount();
 
 			Play(game);
+			Assert.Equal(energy - 5, data.PlayerData.GetEnergyCount());
+			Assert.Equal(1u, Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"]);
+			Assert.Equal(Math.Max(myScore, 0), data.MyScore.value);
 			Assert.Equal(myRank, data.MyScore.rank);
 			List<PlayerData> real = data.OpponentsList.Where(o => o.playerName.StartsWith("Racer")).ToList();
 			Assert.All(real, o => Assert.InRange(o.Rank, lowest, highest));
 			Assert.Equal(real.Count, real.Select(o => o.Rank).Distinct().Count());
 			Assert.DoesNotContain(myRank, real.Select(o => o.Rank));
 			Assert.True(real.Count(o => o.Rank < myRank) >= stronger && real.Count(o => o.Rank > myRank) >= weaker);
-			Assert.All(data.OpponentsList.Except(real), npc => Assert.StartsWith("Rival ", npc.playerName));
+			List<PlayerData> npcs = data.OpponentsList.Except(real).ToList();
+			Assert.Equal(Enumerable.Range(1, npcs.Count).Select(i => "Rival " + i), npcs.Select(npc => npc.playerName));
 			Assert.Equal(new[] { 40, 30, 20, 10 }, data.OpponentsList.Select(o => o.HonorPointsWorth));
 			Assert.Equal(data.OpponentsList.Select(o => o.Rank).OrderBy(r => r), data.OpponentsList.Select(o => o.Rank));
+			int scores = rivals + (myScore >= 0 ? 1 : 0);
+			Assert.Equal(Enumerable.Range(scores + 1, npcs.Count), npcs.Select(npc => npc.Rank));
 		}
 	}
 
 	/// <summary>
-	/// Three card wins or more win; otherwise equal wins draw and anything else loses, even with more wins than
-	/// the opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
+	/// The result screen counts each side's card wins: three or more win, which gives the player the
+	/// opponent's honour points (also submitted as his score and saved in his profile) and two normal
+	/// gachas; otherwise equal wins draw (one gacha) and anything else loses, even with more wins than the
+	/// opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
 	/// </summary>
 	[Theory]
-	[InlineData("WWDLL", "LLDWW", "Draw!", 1)]
-	[InlineData("WWDDL", "LLDDW", "Defeat!", 0)]
-	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int gachas)
+	[InlineData("WWWLL", "LLLWW", "Victory!", 40, 2)]
+	[InlineData("WWDLL", "LLDWW", "Draw!", 0, 1)]
+	[InlineData("WWDDL", "LLDDW", "Defeat!", 0, 0)]
+	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int honour, int gachas)
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
@@ -551,6 +460,7 @@ public class MultiplayerJobsTests
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 			Play(game).OpponentViews[0].OnClick();
+			Assert.Equal("Anna", data.OpponentData.playerName);
 			uint before = belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0;
 			CardResults(data.PlayerData.Deck.Cards, mine);
 			CardResults(data.OpponentData.Deck.Cards, theirs);
@@ -558,14 +468,21 @@ public class MultiplayerJobsTests
 			game.OpenScreen(MenuScreenType.MultiplayerResult);
 			MenuScreen_MultiplayerResult screen = Current<MenuScreen_MultiplayerResult>();
 			Assert.Equal(result, screen.ResultText.text);
-			Assert.Equal("0 x", screen.pointReward.text);
+			Assert.Equal(mine.Count(c => c == 'W').ToString(), screen.PlayerScore.text);
+			Assert.Equal(theirs.Count(c => c == 'W').ToString(), screen.OpponentScore.text);
+			Assert.Equal(honour + " x", screen.pointReward.text);
+			Assert.True(game.RunUntil(() => data.PlayerData.TotalHonorPoints == honour));
+			if (honour > 0)
+			{
+				Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "TotalHonorPoints") == honour.ToString(), 50));
+			}
 			screen.IgnoreButtonPressed();
-			Assert.True(Shown(game, MenuScreenType.Gacha));
+			Assert.True(game.Shown(MenuScreenType.Gacha));
+			Assert.Null(data.TournamentPlayed);
 			Assert.Equal(before + (uint)gachas, belvinia.CurrentInventory.ContainsKey("C_GACHA_NORMAL") ? belvinia.CurrentInventory["C_GACHA_NORMAL"] : 0);
-			Assert.Equal(0, data.PlayerData.TotalHonorPoints);
+			Assert.Equal(honour, data.PlayerData.TotalHonorPoints);
 			belvinia.GetMyScore("OPEN_CUP");
-			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.rank == 2));
-			Assert.Equal(0, data.MyScore.value);
+			Assert.True(game.RunUntil(() => data.MyScore != null && data.MyScore.value == honour && data.MyScore.rank == 2));
 		}
 	}
 
@@ -579,10 +496,10 @@ public class MultiplayerJobsTests
 		{
 			AddMultiplayerScreens(game);
 			Singleton<GameDataManager>.Instance.PlayerData.TotalHonorPoints = points;
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiModeFirstTime));
-			MultiplayerButton();
-			Assert.True(Shown(game, MenuScreenType.MultiMode));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
 			MenuScreen_MultiMode lobby = Current<MenuScreen_MultiMode>();
 			Assert.Equal(rank, lobby.GlobalRankText.text);
 			Assert.Equal(progress, lobby.GlobalRankExperienceText.text);
@@ -612,9 +529,7 @@ public class MultiplayerJobsTests
 			{
 				items["C_PARTICIPATION_REWARDS"] = (uint)given;
 			}
-			bool added = false;
-			belvinia.AddItemsToMyInventory(items, () => added = true);
-			Assert.True(game.RunUntil(() => added));
+			game.Await(done => belvinia.AddItemsToMyInventory(items, done));
 			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
 			TournamentStaticData.ParticipationReward awarded = null;
 			data.TournamentParticipationRewardAwarded += reward => awarded = reward;
@@ -632,39 +547,56 @@ public class MultiplayerJobsTests
 
 	/// <summary>
 	/// The ended tournament's prize is the one whose rank range holds the final rank: a card for the first,
-	/// then gachas, then coins, nothing past the last range; who has no score took no part.
+	/// then gems, gachas, coins, nothing past the last range; who has no score took no part. It is given
+	/// when the popup's button is pressed, once: the lobby opened again gives nothing more.
 	/// </summary>
 	[Theory]
 	[InlineData(0, true, "card 79")]
+	[InlineData(1, true, "C_GEM 100")]
 	[InlineData(9, true, "C_GACHA_HYPER 1")]
 	[InlineData(10, true, "C_GOLD 1000")]
 	[InlineData(100, true, null)]
 	[InlineData(0, false, null)]
-	public void ThePrizeIsTheOneOfTheFinalRank(int rivalsAbove, bool scored, string prize)
+	public void ThePrizeIsTheOneOfTheFinalRankAndIsClaimedOnce(int rivalsAbove, bool scored, string prize)
 	{
-		using (GameHarness game = GameHarness.StartAtHub())
+		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
 		{
 			AddMultiplayerScreens(game);
 			GameDataManager data = Singleton<GameDataManager>.Instance;
 			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
 			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
+			string[] given = (prize ?? "none 0").Split(' ');
 			MenuPopup_TournamentReward popup = AutumnCupEnded(game, rivalsAbove, scored);
 			Assert.Equal(prize != null, popup.RewardText.gameObject.activeSelf);
 			Assert.Equal(prize == null, popup.ResultText.gameObject.activeSelf);
 			Assert.Equal(prize == null ? (scored ? "Autumn Cup is over.\nFinal rank: 101\n\nNo prize this time. Keep racing!" : "Autumn Cup is over.\n\nYou did not take part.") : popup.ResultText.text, popup.ResultText.text);
+			if (prize != null && given[0] != "card")
+			{
+				Assert.Equal(given[1] + "x", popup.RewardCountText.text);
+			}
 
 			popup.OkClicked();
 			Assert.True(game.RunUntil(() => !popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
 			Assert.True(game.RunUntil(() => (string)belvinia.CurrentProfile.properties["OldTournamentTag"] == ""));
-			string[] given = (prize ?? "none 0").Split(' ');
+			Assert.True(game.RunUntil(() => ServerProperty(game, belvinia.CurrentProfile.ID, "OldTournamentTag") == "", 50));
 			if (given[0] == "card")
 			{
 				Assert.True(game.RunUntil(() => data.PlayerData.CardCollection.Any(c => c.StaticData.serialNumber == 79)));
 			}
-			foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory)
+			Action prizeGiven = () =>
 			{
-				Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == given[0] ? uint.Parse(given[1]) : 0), count.Value);
-			}
+				foreach (KeyValuePair<string, uint> count in belvinia.CurrentInventory)
+				{
+					Assert.Equal((before.ContainsKey(count.Key) ? before[count.Key] : 0) + (count.Key == given[0] ? uint.Parse(given[1]) : 0), count.Value);
+				}
+			};
+			prizeGiven();
+
+			MultiplayerButton(game);
+			Assert.True(game.Shown(MenuScreenType.MultiMode));
+			game.Frames(50);
+			Assert.False(popup.gameObject.activeSelf);
+			prizeGiven();
 		}
 	}
 }

@@ -10,7 +10,7 @@ public class StartTests
 	/// <summary>
 	/// The start as example/ runs it: the boot scene's managers, a new anonymous account logged in through
 	/// BelviniaManager, the synchronisation with its loading bar, the checked data files, the new
-	/// player's first deck, and the hub opened.
+	/// player's first deck, and the hub's screen opened.
 	/// </summary>
 	[Fact]
 	public void NewPlayerGoesFromTheBootSceneThroughTheLoginToTheHub()
@@ -63,12 +63,14 @@ public class StartTests
 			Assert.Equal(4, data.PlayerData.CardCollection.Count);
 			Assert.All(data.PlayerData.CardCollection, c => Assert.Equal(CardRarity.Common, c.StaticData.rarity));
 			Assert.Equal(data.PlayerData.CardCollection, data.PlayerData.Deck.Cards.Take(4));
-			bool profileRead = false;
-			belvinia.SynchronizeProfiles(() => profileRead = true);
-			Assert.True(game.RunUntil(() => profileRead));
+			game.Await(done => belvinia.SynchronizeProfiles(done));
 			Assert.Equal(data.PlayerData.CardCollectionToServerString(), belvinia.GetPlayerCardCollectionString());
 
+			// The hub's screen, from its scene, shows the player's name and counters.
 			Assert.Equal(MenuScreenType.HubMain, game.Screens.ActualScreen);
+			MenuScreen_HubMain hub = UnityEngine.Object.FindObjectOfType<MenuScreen_HubMain>();
+			Assert.Equal(GameHarness.PlayerName, hub.playerNameText.text);
+			Assert.Equal("500", hub.coinText.text);
 			Assert.Equal(MenuScreenType.Login, game.Screens.PreviousScreen);
 			Assert.False(BootScene.Login.gameObject.activeSelf);
 			Assert.Same(game.Screens.menuScreenLoaders[0].transform, BootScene.Login.transform.parent);
