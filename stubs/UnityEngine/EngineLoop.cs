@@ -91,11 +91,9 @@ namespace UnityEngine
 			scenes.Clear();
 			sceneOrder.Clear();
 			building = 0;
+			// Operations still in flight keep their count: each ends (EndExternal) whatever was reset.
 			lock (gate)
-			{
 				posted.Clear();
-				externals = 0;
-			}
 			Time.timeValue = 0f;
 			Time.realtimeValue = 0f;
 			Time.frameCountValue = 0;
