@@ -125,7 +125,9 @@ public static class BootScene
 		hintBar.hintText = Add<Text>("Hint", hintBar.transform);
 		new GameObject("Top bar").AddComponent<MenuTopBar>();
 		new GameObject("Help").AddComponent<HelpManager>();
-		new GameObject("Audio").AddComponent<AudioManager>();
+		// The music banks name each track's clip in Resources/Music (the clips themselves are art, not here).
+		AudioManager audio = new GameObject("Audio").AddComponent<AudioManager>();
+		audio.Musics = Array.ConvertAll((AudioManager.MusicKey[])Enum.GetValues(typeof(AudioManager.MusicKey)), key => new MusicDictCouple { key = key, clipName = key.ToString() });
 
 		Screens = screens;
 		Login = login;
