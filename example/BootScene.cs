@@ -91,6 +91,7 @@ public static class BootScene
 		login.LoadingBar = Add<Image>("Loading bar", login.LoadingPanel.transform);
 		login.LoginNameText = Add<Text>("Name", login.transform);
 		login.LoginNamePanel = login.LoginNameText.gameObject;
+		login.LoginNamePanel.SetActive(false);
 		login.gameObject.SetActive(false);
 		typeof(MenuScreenLoader).GetField("screen", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loginLoader, login);
 		AddScreenLoader(screens, MenuScreenType.HubMain, HubSceneName, BuildHub);

@@ -759,9 +759,9 @@ public class AchievementsManager : Singleton<AchievementsManager>
 
 	public void UpdateAchievementOnBelvinia(string label, int progress, Action callback, Action errorCallback)
 	{
-		// Only labels listed here reach the server. For any other label, such as the lower tiers
-		// or ACHIEV_QUALITY_CARD_7, neither the success nor the error callback is invoked. Callers
-		// that wait on these callbacks then silently do nothing.
+		// Only labels listed here reach the server. For any other label, such as the lower tiers,
+		// neither the success nor the error callback is invoked. Callers that wait on these
+		// callbacks then silently do nothing.
 		switch(label)
 		{
 			case "ACHIEV_WIN_6":
@@ -779,6 +779,7 @@ public class AchievementsManager : Singleton<AchievementsManager>
 			case "ACHIEV_QUALITY_CARD_4":
 			case "ACHIEV_QUALITY_CARD_5":
 			case "ACHIEV_QUALITY_CARD_6":
+			case "ACHIEV_QUALITY_CARD_7":
 			case "ACHIEV_CARD_LEVEL_1":
 			case "ACHIEV_CARD_LEVEL_2":
 			case "ACHIEV_CARD_LEVEL_3":
@@ -867,8 +868,7 @@ public class AchievementsManager : Singleton<AchievementsManager>
 		{
 			case CardRarity.Common:
 				// The rarity property goes 0 to 1 and is checked through SetValue.
-				// CheckAchievement then unlocks locally without the server, so a rarity whose
-				// label is not sent to the server still gets unlocked and reported.
+				// CheckAchievement then unlocks locally without waiting for the server.
 				AddValue(Property.GetCard_Common, 1);
 				CheckAchievement("ACHIEV_QUALITY_CARD_1");
 				break;

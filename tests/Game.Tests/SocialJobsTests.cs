@@ -448,7 +448,8 @@ public class SocialJobsTests : IDisposable
 	/// <summary>
 	/// Spending coins is counted by AchievementsManager: each spend sends the new total to the server
 	/// (under ACHIEV_COINS_6), and passing 1000 unlocks ACHIEV_COINS_1, which is not reported to Google
-	/// Play, where nobody is signed in. At the next start the login reads the total back.
+	/// Play, where nobody is signed in. A Legendary card's achievement is sent too. At the next start
+	/// the login reads both back.
 	/// </summary>
 	[Fact]
 	public void AchievementProgressIsCountedFromSpendingSentToTheServerAndReadBack()
@@ -471,6 +472,10 @@ public class SocialJobsTests : IDisposable
 			bool signInFailed = false;
 			achievements.AuthenticateToSocialAPI(null, () => signInFailed = true);
 			Assert.True(signInFailed);
+			// An Epic card at its last evolution counts as a Legendary card drawn.
+			CardData legendary = new CardData(Data.albumData.Values.First(c => c.rarity == CardRarity.Epic));
+			legendary.evolutionLevel = CardData.GetMaxEvolutionsAvailableForRarity(CardRarity.Epic);
+			achievements.UpdateGachaDrawn(legendary);
 			AchievementProgress progress = Answer<AchievementProgress>(game, (ok, error) => Belvinia.AchievementsService.Get(ok, error));
 			Assert.Equal(1100u, progress.Progress["ACHIEV_COINS_6"]);
 
@@ -481,6 +486,7 @@ public class SocialJobsTests : IDisposable
 			Assert.NotSame(achievements, next);
 			Assert.Contains("achievement \"ACHIEV_COINS_1\" unlocked!", log);
 			Assert.Equal(1100, next.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend));
+			Assert.Contains("setting achievement ACHIEV_QUALITY_CARD_7 to UNLOCKED state", log);
 		}
 	}
 
