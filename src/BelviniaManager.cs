@@ -185,6 +185,9 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 	}
 	public void DeleteAccount() {
 		AccountsService.Delete(() => {
+			SaveLoadManager.Instance.Delete(SaveLoadManager.SaveDataKey.AnonymousLogin);
+			SaveLoadManager.Instance.Delete(SaveLoadManager.SaveDataKey.AnonymousPassword);
+			Singleton<GameDataManager>.Instance.LoginName = null;
 			MenusScreensManager.Instance.OpenScreenWithName(MenuScreenType.Login);
 			this.EndSession();}, null);
 	}

@@ -665,7 +665,8 @@ public class SocialJobsTests : IDisposable
 
 	/// <summary>
 	/// The debug popup's account deletion deletes the account on the server, whose stored login is
-	/// then refused, ends the session and opens the Login screen.
+	/// then refused, ends the session and opens the Login screen, which makes a new account and asks
+	/// the player's name again.
 	/// </summary>
 	[Fact]
 	public void DebugPopupDeletesTheAccountAndOpensTheLoginScreen()
@@ -681,6 +682,12 @@ public class SocialJobsTests : IDisposable
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login && !game.Screens.IsInTransition()));
 			Assert.False(Belvinia.IsLoggedIn);
 			Assert.Null(Belvinia.CurrentProfile);
+			Assert.IsType<IllegalAccessException>(Refusal<Session>(game, (ok, error) => Belvinia.SessionsService.Login(stored, ok, error)));
+
+			// The Login screen starts over as on a first start: a new account, whose name is asked.
+			game.LogIn("Phoenix");
+			Assert.Equal("Phoenix", Data.PlayerData.playerName);
+			Assert.NotEqual(stored.email_address, SaveLoadManager.Instance.GetString(SaveLoadManager.SaveDataKey.AnonymousLogin));
 			Assert.IsType<IllegalAccessException>(Refusal<Session>(game, (ok, error) => Belvinia.SessionsService.Login(stored, ok, error)));
 		}
 	}
