@@ -89,9 +89,8 @@ public class MenuScreen_MultiLeaderboard : MenuScreen {
     {
         if (ServerTime.IsUpdated)
         {
-            // Stops paging once endingPos equals ScoreCount exactly; a window that steps past that
-            // value will not match this check.
-            if (Singleton<GameDataManager>.Instance.CurrentTournament != null && Singleton<GameDataManager>.Instance.CurrentTournament.ScoreCount > 0 && endingPos != Singleton<GameDataManager>.Instance.CurrentTournament.ScoreCount && !processing)
+            // Stops paging once the window holds the board's end (endingPos at or past ScoreCount).
+            if (Singleton<GameDataManager>.Instance.CurrentTournament != null && Singleton<GameDataManager>.Instance.CurrentTournament.ScoreCount > 0 && endingPos < Singleton<GameDataManager>.Instance.CurrentTournament.ScoreCount && !processing)
             {
                 scrollingUp = false;
                 previousStartingPos = startingPos;
@@ -270,9 +269,8 @@ public class MenuScreen_MultiLeaderboard : MenuScreen {
                     {
                         centerOnPlayer = true;
                         scrollingUp = false;
-                        // Puts the player roughly mid-window. A rank below 50 makes startingPos
-                        // negative, and the centering offset compensates for that.
-                        startingPos = (int)Singleton<GameDataManager>.Instance.MyScore.rank - 50;
+                        // Puts the player roughly mid-window; a rank below 51 starts the window at 0.
+                        startingPos = Mathf.Max((int)Singleton<GameDataManager>.Instance.MyScore.rank - 50, 0);
                         previousStartingPos = startingPos;
                         endingPos = startingPos + numberOfScores;
                         previousEndingPos = endingPos;

@@ -332,16 +332,23 @@ public class MultiplayerJobsTests
 		}
 	}
 
+	/// <summary>
+	/// On a board of 106 scores: the first page from rank 1, "centre on me" centring the player's own
+	/// row (rank 81, then rank 21 once his score is better), and paging down that stops once the window
+	/// holds the board's end.
+	/// </summary>
 	[Fact]
 	public void TheLeaderboardShowsItsPagesFromTheServer()
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
 			AddMultiplayerScreens(game);
-			for (int i = 1; i <= 53; i++)
+			for (int i = 1; i <= 105; i++)
 			{
-				AddRival(game, "Rival" + i, "OPEN_CUP", 1000 - i);
+				AddRival(game, "Rival" + i, "OPEN_CUP", 2000 - 2 * i);
 			}
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			game.Await(done => belvinia.SubmitScore("OPEN_CUP", 1839, done));
 			MultiplayerButton(game);
 			Assert.True(game.Shown(MenuScreenType.MultiModeFirstTime));
 			MultiplayerButton(game);
@@ -350,17 +357,47 @@ public class MultiplayerJobsTests
 			Assert.True(game.Shown(MenuScreenType.MultiLeaderboard));
 			MenuScreen_MultiLeaderboard screen = Current<MenuScreen_MultiLeaderboard>();
 			BaseScrollViewPopulator rows = screen.LeaderboardViewPopulator;
+			Func<IEnumerable<int>> ranks = () => rows.dataList.Cast<Score>().Select(score => score.rank.Value);
 
 			// The first page: the board from rank 1, each row with its rank, name and points.
 			Assert.True(game.RunUntil(() => rows.dataList != null));
-			Assert.Equal(Enumerable.Range(1, 53), rows.dataList.Cast<Score>().Select(score => score.rank.Value));
+			Assert.Equal(Enumerable.Range(1, 100), ranks());
 			LeaderboardScoreView first = rows.ContentPanel.GetComponentsInChildren<LeaderboardScoreView>()[0];
-			Assert.Equal(new[] { "1", "Rival1", "999" }, new[] { first.RankText.text, first.PlayerName.text, first.HonorPointsWorth.text });
+			Assert.Equal(new[] { "1", "Rival1", "1998" }, new[] { first.RankText.text, first.PlayerName.text, first.HonorPointsWorth.text });
 
-			// Scrolled down to its end, the list moves on by half a page.
+			// "Centre on me" centres the row that holds the player's score.
+			List<int> centred = new List<int>();
+			Action<string, string> hook = EngineLoop.LogHook;
+			EngineLoop.LogHook = (type, message) =>
+			{
+				hook(type, message);
+				if (message.StartsWith("center on position "))
+				{
+					centred.Add(int.Parse(message.Substring("center on position ".Length)));
+				}
+			};
+			Func<Score> centreOnMe = () =>
+			{
+				int seen = centred.Count;
+				screen.CenterOnPlayerButtonClicked();
+				Assert.True(game.RunUntil(() => centred.Count > seen));
+				return (Score)rows.dataList[centred.Last()];
+			};
+			Assert.Equal(new[] { 81, 81 }, new[] { centreOnMe().rank.Value, Singleton<GameDataManager>.Instance.MyScore.rank.Value });
+			game.Await(done => belvinia.SubmitScore("OPEN_CUP", 1959, done));
+			screen.TopLeaderboardButtonClicked();
+			Assert.True(game.RunUntil(() => Singleton<GameDataManager>.Instance.MyScore.rank == 21));
+			Score mine = centreOnMe();
+			Assert.Equal(new object[] { 21, belvinia.CurrentProfile.id }, new object[] { mine.rank.Value, mine.profile_id });
+
+			// Scrolled down to its end, the list moves on by half a page; past the board's end it stays.
 			screen.ScrollDown();
-			Assert.True(game.RunUntil(() => rows.dataList.Count == 3));
-			Assert.Equal(new[] { 51, 52, 53 }, rows.dataList.Cast<Score>().Select(score => score.rank.Value));
+			Assert.True(game.RunUntil(() => ranks().First() == 51));
+			screen.ScrollDown();
+			game.Frames(30);
+			EngineLoop.LogHook = hook;
+			Assert.Equal(Enumerable.Range(51, 56), ranks());
+			Assert.Empty(game.Exceptions);
 		}
 	}
 
