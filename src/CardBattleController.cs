@@ -1549,9 +1549,9 @@ public class CardBattleController : MonoBehaviour {
 			foeDetailedCard.ApplyCriticalMomentOffset(selectedFoeCard.cardDataForTrial, battleConfiguration.battleStat, enemyCriticalStatBonus, statAnimationTime);
 			playerDetailedCard.ApplyCriticalMomentOffset(selectedPlayerCard.cardDataForTrial, battleConfiguration.battleStat, playerCriticalStatBonus, statAnimationTime);
 
-			// The last strengths always use the single battle stat, even in two-stat battles.
-			TrialController.Instance.LastPlayerCardStrength = selectedPlayerCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
-			TrialController.Instance.LastOpponentCardStrength = selectedFoeCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
+			// The last strengths are the values the battle was decided on, the sprint's offsets included.
+			TrialController.Instance.LastPlayerCardStrength = battleConfiguration.battleWithTwoStats ? selectedPlayerCard.GetCoupleStatsBattleValue (battleConfiguration.battleStat, battleConfiguration.battleSecondStat) : selectedPlayerCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
+			TrialController.Instance.LastOpponentCardStrength = battleConfiguration.battleWithTwoStats ? selectedFoeCard.GetCoupleStatsBattleValue (battleConfiguration.battleStat, battleConfiguration.battleSecondStat) : selectedFoeCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
 			
 			yield return new WaitForSeconds(statAnimationTime);
 
@@ -1577,8 +1577,10 @@ public class CardBattleController : MonoBehaviour {
 		}
 		else if(selectedFoeCard != null && selectedPlayerCard != null){
 			
-			TrialController.Instance.LastPlayerCardStrength = selectedPlayerCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
-			TrialController.Instance.LastOpponentCardStrength = selectedFoeCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
+			TrialController.Instance.LastPlayerCardStrength = battleConfiguration.battleWithTwoStats ? selectedPlayerCard.GetCoupleStatsBattleValue (battleConfiguration.battleStat, battleConfiguration.battleSecondStat) : selectedPlayerCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
+			TrialController.Instance.LastOpponentCardStrength = battleConfiguration.battleWithTwoStats ? selectedFoeCard.GetCoupleStatsBattleValue (battleConfiguration.battleStat, battleConfiguration.battleSecondStat) : selectedFoeCard.GetSingleStatBattleValue (battleConfiguration.battleStat);
+			// No sprint in this battle: its entry scores no sprint points.
+			TrialController.Instance.LCriticalMomentResult.Add(0);
 			
 			if(battleConfiguration.battleWithTwoStats) {
 				statValuePlayerMargin = selectedPlayerCard.GetCoupleStatsBattleValue (battleConfiguration.battleStat, battleConfiguration.battleSecondStat)

@@ -517,7 +517,7 @@ public class TrialController : MonoBehaviour
 	public int GetBattleScore ()
 	{
 		// The score for a battle is the flat victory score, plus the margin summed over the whole
-		// trial, plus the last critical moment result.
+		// trial, plus this battle's critical moment result (0 for a battle without a sprint).
 		return battleScorePerVictory + cardBattleMargin + GetScoreForCurrentCriticalMoment();
 	}
 

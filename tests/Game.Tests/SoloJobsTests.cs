@@ -432,7 +432,7 @@ public class SoloJobsTests
 			Assert.Contains(foe.StaticData.serialNumber, new[] { 1, 2 });
 			Assert.Equal(CardBattleController.CardBattleResultType.WIN, cards[0].cardDataForTrial.GetCardData().CardBattleResult);
 			Assert.Equal(CardBattleController.CardBattleResultType.LOSE, foe.CardBattleResult);
-			Assert.Empty(trial.LCriticalMomentResult);
+			Assert.Equal(new[] { 0 }, trial.LCriticalMomentResult);
 			// A victory's 10000 and the margin; the rank climbs by a full step: 50 / 3 battles, rounded up.
 			Assert.Equal(10000 + margin, trial.GetTotalScoreForBattles());
 			Assert.Equal(33f, trial.teamRank);
@@ -501,6 +501,66 @@ public class SoloJobsTests
 				Assert.Equal(new[] { points }, trial.LCriticalMomentResult);
 				Assert.Equal(10000 + Math.Max(0, final) + 100 * points, trial.GetTotalScoreForBattles());
 			}
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// A battle won without a sprint, after one won in a sprint, scores its victory and the margins so
+	/// far, and no sprint points: the sprinter (38) is within 20 of the foe's card and wins the sprint
+	/// with 12 points, the climber (93) wins the climb by more than 20.
+	/// </summary>
+	[Fact]
+	public void AWinWithoutASprintAfterOneWithASprintScoresNoSprintPoints()
+	{
+		using (GameHarness game = StartSolo())
+		{
+			PutInDeck(1, 0);
+			PutInDeck(5, 1);
+			PutInDeck(77, 2);
+			TrialController trial = PlayStage(game);
+			CardRepresentationForBattle[] cards = PlayerCards(trial);
+			Assert.NotNull(PlayCard(game, CardChoice(game), cards[1], "GGG"));
+			Assert.Equal(new[] { 12 }, trial.LCriticalMomentResult);
+			CardData sprinted = FoePlayed(trial);
+			int firstMargin = trial.GetTotalScoreForBattles() - 10000 - 1200;
+
+			CardBattleController battle = CardChoice(game);
+			Assert.Null(PlayCard(game, battle, cards[2], ""));
+			CardData climbed = trial.foeCardsDataParent.GetComponentsInChildren<CardDataForTrial>().Select(c => c.GetCardData()).Single(c => c.CardBattleResult != CardBattleController.CardBattleResultType.NONE && c != sprinted);
+			int margin = cards[2].GetSingleStatBattleValue(CardData.StatType.CLIMBER) - climbed.GetTrueStat(CardData.StatType.CLIMBER);
+			Assert.Equal(CardBattleController.CardBattleResultType.WIN, cards[2].cardDataForTrial.GetCardData().CardBattleResult);
+			Text points = TrialScenes.Field<RectTransform>(battle, "endTextBattlePointsTransform").Find("End Text - BattlePoints Score").GetComponent<Text>();
+			Assert.Equal((10000 + firstMargin + margin).ToString(), points.text);
+			Settle(game);
+		}
+	}
+
+	/// <summary>
+	/// The finish is decided on two stats, sprint and rouleur, and so is the rank's step: a card that
+	/// outsprints every foe card but loses on the two (in a sprint let go) moves the rank back; one
+	/// that is outsprinted but wins on the two by more than 20 moves it forward.
+	/// </summary>
+	[Theory]
+	[InlineData(48, 1, CardBattleController.CardBattleResultType.LOSE)]
+	[InlineData(10, 95, CardBattleController.CardBattleResultType.WIN)]
+	public void TheFinishMovesTheRankOnItsTwoStats(int sprint, int rouleur, CardBattleController.CardBattleResultType result)
+	{
+		using (GameHarness game = StartSolo())
+		{
+			CardData finisher = Singleton<GameDataManager>.Instance.PlayerData.Deck.Cards[1];
+			finisher.minStatSprinter = sprint;
+			finisher.minStatRouleur = rouleur;
+			TrialController trial = PlayStage(game);
+			CardRepresentationForBattle[] cards = PlayerCards(trial);
+			PlayCard(game, CardChoice(game), cards[2], "GGG");
+			PlayCard(game, CardChoice(game), cards[3], "GGG");
+			CardBattleController battle = CardChoice(game);
+			Assert.Equal(38f, trial.GetKmDone());
+			float rank = trial.teamRank;
+			PlayCard(game, battle, cards[1], "TTT");
+			Assert.Equal(result, finisher.CardBattleResult);
+			Assert.True(result == CardBattleController.CardBattleResultType.WIN ? trial.teamRank <= rank : trial.teamRank >= rank);
 			Settle(game);
 		}
 	}
