@@ -575,14 +575,15 @@ public class AchievementsManager : Singleton<AchievementsManager>
 		// then becomes a very large number when cast back to uint.
 		int counterValue = (int)DGlobalCounters[counterType];
 		counterValue += value;
+		DGlobalCounters[counterType] = (uint)counterValue;
 		string achievementId = GetAchievementIdFromCounterType(counterType);
 		Debug.Log("achievementId is " + achievementId);
 		// The new total is sent to the server as an absolute value, not a delta. The local counter
-		// is written only in the success callback, so two AddValue calls made before either
-		// returns both start from the same base. Example: counter 3, two +1 calls both send 4 and
-		// both store 4.
+		// is written before the call, so two AddValue calls made before either returns build on
+		// each other. Example: counter 3, two +1 calls send 4 and then 5.
 		UpdateAchievementOnBelvinia(achievementId, counterValue, delegate {
-			DGlobalCounters[counterType] = (uint)counterValue;
+			if(DGlobalCounters[counterType] < (uint)counterValue)
+				DGlobalCounters[counterType] = (uint)counterValue;
 			Debug.Log("[AchievementsManager] new counter " + counterType + " value is now " + counterValue + " checking achievements...");
 			CheckAchievements(counterType);
 		}, delegate {

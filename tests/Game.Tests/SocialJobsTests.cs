@@ -462,11 +462,11 @@ public class SocialJobsTests : IDisposable
 			coins["C_GOLD"] = 1000;
 			game.Await((ok, error) => Belvinia.AddItemsToMyInventory(coins, ok, error));
 			Data.PlayerData.SpendCoins(300, null, null);
-			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 300));
+			Assert.True(game.RunUntil(() => log.Contains("new counter CoinsSpend value is now 300 checking achievements...")));
 			Data.PlayerData.SpendCoins(800, null, null);
 			Assert.True(game.RunUntil(() => achievements.GetGlobalCounterValue(AchievementsManager.CounterType.CoinsSpend) == 1100));
 			Assert.Equal(400u, Data.PlayerData.GetCoinsCount());
-			Assert.Contains("achievement \"ACHIEV_COINS_1\" unlocked!", log);
+			Assert.True(game.RunUntil(() => log.Contains("achievement \"ACHIEV_COINS_1\" unlocked!")));
 			Assert.DoesNotContain("achievement \"ACHIEV_COINS_2\" unlocked!", log);
 			Assert.Contains("UpdateAchievementToSocialAPI failed : not authenticated!", log);
 			bool signInFailed = false;
