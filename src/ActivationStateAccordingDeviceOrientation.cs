@@ -52,7 +52,7 @@ public class ActivationStateAccordingDeviceOrientation : MonoBehaviour_CustomBas
 		}
 		case DeviceOrientation.LandscapeLeft :
 		{
-			// Only LandscapeLeft hides both enabled lists before showing the landscape set.
+			// Hides both enabled lists before showing the landscape set.
 			if (useLandscape)
 			{
 				DesactivateAllObjects();
@@ -63,16 +63,31 @@ public class ActivationStateAccordingDeviceOrientation : MonoBehaviour_CustomBas
 		}
 		case DeviceOrientation.LandscapeRight :
 		{
+			if (useLandscape)
+			{
+				DesactivateAllObjects();
+			}
+
 			SetActiveObjects(useLandscape, objectsList_LandScape);
 			break;
 		}
 		case DeviceOrientation.Portrait :
 		{
+			if (usePortrait)
+			{
+				DesactivateAllObjects();
+			}
+
 			SetActiveObjects(usePortrait, objectsList_Portrait);
 			break;
 		}
 		case DeviceOrientation.PortraitUpsideDown :
 		{
+			if (usePortrait)
+			{
+				DesactivateAllObjects();
+			}
+
 			SetActiveObjects(usePortrait, objectsList_Portrait);
 			break;
 		}
