@@ -54,7 +54,7 @@ public class AnimatedTransform : PoolableObject
 	public void Init()
 	{
 		running = false;
-		// Duration is the longest span among the enabled curves. It is 0 when none is enabled, so
+		// Duration is the latest last-key time among the enabled curves. It is 0 when none is enabled, so
 		// Update finishes on the first frame.
 		animationDuration = Mathf.Max(	0f, 
 		                              	GetCustomAnimationCurveDuration(localPositionAnimation.curveX),
@@ -75,8 +75,8 @@ public class AnimatedTransform : PoolableObject
 		if(customAnimationCurve.useCurve && customAnimationCurve.animationCurve.keys.Length >= 2)
 		{
 			AnimationCurve animCurve = customAnimationCurve.animationCurve;
-			// Span from the first to the last key, e.g. keys at 0.5 and 2 give 1.5.
-			return animCurve.keys[animCurve.keys.Length-1].time - animCurve.keys[0].time;
+			// Time of the last key, since the cursor starts at 0, e.g. keys at 0.5 and 2 give 2.
+			return animCurve.keys[animCurve.keys.Length-1].time;
 		}
 		return 0f;
 	}
