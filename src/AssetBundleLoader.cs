@@ -160,12 +160,14 @@ public class AssetBundleLoader : MonoBehaviour
         else if (IsBundleInDownloadInBackgroundList(lowerBundleName))
         {
             Debug.Log("AssetBundleLoader : " + lowerBundleName + " already in download list, giving priority");
-			// The bundle now sits at index 0 of the priority queue, which the next line relies on.
+			// The same entry moves to the priority queue, or stays at the head of the background
+			// queue if it is already downloading there.
+			AssetBundleDesc queuedBundle = bundlesToDownloadInBackground.Find( x => x.bundleName == lowerBundleName);
 			GivePriorityToBundle(lowerBundleName);
 
             // If the bundle is already being loaded in background, update it to 'keepInMemory' mode.
             // Once downloaded, it will be unloaded from memory in DownloadBundle
-            bundlesToDownloadInPriority[0].keepInMemory = true;
+            queuedBundle.keepInMemory = true;
         }
         else
         {
@@ -177,11 +179,14 @@ public class AssetBundleLoader : MonoBehaviour
 			bundle.bundleVersion = versionsInfo[lowerBundleName];
 			bundle.bundleCRC = crcInfo[lowerBundleName];
             bundle.keepInMemory = true;
+            AssetBundleDesc runningBundle = downloadingInPriority ? bundlesToDownloadInPriority[0] : null;
             bundlesToDownloadInPriority.Insert(0, bundle);
 
             // The bundle is inserted first and its dependencies are inserted ahead of it, so they
             // download before it.
             AddDependenciesToList(lowerBundleName, ref bundlesToDownloadInPriority, true);
+            // A download already running keeps the head of the queue.
+            KeepAtHead(bundlesToDownloadInPriority, runningBundle);
 
             // Starts the download immediately instead of waiting for the next Update.
             if (!downloadingInPriority && bundlesToDownloadInPriority.Count > 0)
@@ -247,9 +252,11 @@ public class AssetBundleLoader : MonoBehaviour
                     bundle.bundleVersion = versionsInfo[lowerBundleName];
                     bundle.bundleCRC = crcInfo[lowerBundleName];
                     bundle.keepInMemory = false;
+                    AssetBundleDesc runningBundle = downloadingInBackground ? bundlesToDownloadInBackground[0] : null;
                     bundlesToDownloadInBackground.Insert(0, bundle);
 
                     AddDependenciesToList(lowerBundleName, ref bundlesToDownloadInBackground, false);
+                    KeepAtHead(bundlesToDownloadInBackground, runningBundle);
                 }
             }
         }
@@ -365,7 +372,7 @@ public class AssetBundleLoader : MonoBehaviour
                 	downloadTryCount++;
                 	StartCoroutine(DownloadBundle(bundle));
             	}
-            	else if (OnBundleFailed != null)
+            	else
             	{
                 	// After the last attempt the bundle is dropped from its queue, so the next
                 	// queued bundle can start.
@@ -379,7 +386,10 @@ public class AssetBundleLoader : MonoBehaviour
 						bundlesToDownloadInBackground.RemoveAt(0);
 						downloadingInBackground = false;
 					}
-                	OnBundleFailed(bundle.bundleName);
+                	if (OnBundleFailed != null)
+                	{
+                    	OnBundleFailed(bundle.bundleName);
+                	}
             	}
 				yield return null;
         	}
@@ -448,8 +458,21 @@ public class AssetBundleLoader : MonoBehaviour
     private void GivePriorityToBundle(string bundleName)
     {
         AssetBundleDesc bundle = bundlesToDownloadInBackground.Find( x => x.bundleName == bundleName);
+        // A bundle already downloading in background finishes there.
+        if (downloadingInBackground && bundlesToDownloadInBackground[0] == bundle)
+        {
+            return;
+        }
         bundlesToDownloadInBackground.Remove(bundle);
-        bundlesToDownloadInPriority.Insert(0, bundle);
+        bundlesToDownloadInPriority.Insert(downloadingInPriority ? 1 : 0, bundle);
+    }
+
+    private void KeepAtHead(List<AssetBundleDesc> list, AssetBundleDesc runningBundle)
+    {
+        if (runningBundle != null && list.Remove(runningBundle))
+        {
+            list.Insert(0, runningBundle);
+        }
     }
 
 	private string RemapVariantName(string assetBundleName)
