@@ -157,10 +157,14 @@ public abstract class BaseCollectionCard : MonoBehaviour
 		}
 		else
 		{
-			// Downloads a missing bundle, then reruns this coroutine to load the asset from it.
+			// Downloads a missing bundle, then reruns this coroutine to load the asset from it, unless
+			// another image was asked for meanwhile.
 			StartCoroutine(AssetBundleManager.DownloadAssetBundle(path, 1, delegate(AssetBundle thisBundle)
 			{
-				StartCoroutine(LoadTextureFromBundle(name, bundleName));
+				if (name == imageName && bundleName == this.bundleName)
+				{
+					loadingCoroutine = StartCoroutine(LoadTextureFromBundle(name, bundleName));
+				}
 				return;
 			}));
 		}
