@@ -453,9 +453,9 @@ public abstract class BaseScrollViewPopulator : MonoBehaviour, IDragHandler, IEn
             
             if (snapping)
             {
-                float pos = contentPanelTransform.anchoredPosition.x; // actual position
+                float pos = scrollRect.horizontal ? contentPanelTransform.anchoredPosition.x : contentPanelTransform.anchoredPosition.y; // actual position
 
-                float cellSize = gridLayoutGroup.spacing.x + gridLayoutGroup.cellSize.x;
+                float cellSize = scrollRect.horizontal ? gridLayoutGroup.spacing.x + gridLayoutGroup.cellSize.x : gridLayoutGroup.spacing.y + gridLayoutGroup.cellSize.y;
                 // Snap speed scales with the remaining distance in cells, kept between 1 and
                 // maxIndexDifferenceForForcedSnap, so far targets are approached quickly and the
                 // final approach never drops below snappingTargetSpeed.
@@ -468,7 +468,7 @@ public abstract class BaseScrollViewPopulator : MonoBehaviour, IDragHandler, IEn
                 
                 float VX = pos + snapVelocityX*Time.deltaTime;
 
-                contentPanelTransform.anchoredPosition = new Vector2(VX,contentPanelTransform.anchoredPosition.y);
+                contentPanelTransform.anchoredPosition = scrollRect.horizontal ? new Vector2(VX,contentPanelTransform.anchoredPosition.y) : new Vector2(contentPanelTransform.anchoredPosition.x,VX);
                  
                 // The sign flip means this frame moved past the target; the position is then set
                 // exactly on it.
@@ -568,6 +568,9 @@ public abstract class BaseScrollViewPopulator : MonoBehaviour, IDragHandler, IEn
         float PaddingLeft = (float)(gridLayoutGroup.padding.left)  + gridLayoutGroup.cellSize.x * 0.5f;
 
             float cellWidth = gridLayoutGroup.spacing.x + gridLayoutGroup.cellSize.x;
+        // A vertical view counts along y from its top, where the content sits at -scrollWidth.
+        if (!scrollRect.horizontal)
+            return Mathf.RoundToInt((contentPanelTransform.anchoredPosition.y + scrollWidth + targetOnScreen - gridLayoutGroup.padding.top - gridLayoutGroup.cellSize.y * 0.5f) / (gridLayoutGroup.spacing.y + gridLayoutGroup.cellSize.y) * NbRows);
         // Converts the content offset into a cell count from the first cell's centre, e.g. offset
         // -625, target 25, padding 10, cell 180 + spacing 20: (650-100)/200*1 = 2.75, rounds to 3.
         // Abs assumes the content only sits at negative x.
