@@ -34,7 +34,7 @@ namespace Belvinia {
 			{
 				// Reference-equal items match at once. Nested collections are compared
 				// recursively, Entity items through GetDifferences, other items with Equals.
-				if(originalEnumerator.Current == updatedEnumerator.Current) continue;
+				if(originalEnumerator.Current == updatedEnumerator.Current) { originalEnumerator.MoveNext(); updatedEnumerator.MoveNext(); continue; }
 				
 				ICollection originalCollection = null;
 				ICollection updatedCollection = null;
