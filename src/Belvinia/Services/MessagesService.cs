@@ -46,9 +46,8 @@ namespace Belvinia.Services
             // Create is overloaded, and the five-argument call below goes to the base Create, not
             // to this method.
             if (!checkSession(errorCallback)) return;
-            // If there is no profile, this reports an error but the send below still runs, with
-            // sender left unset.
-            this._addDefaultValues(msg, errorCallback);
+            // If there is no profile, this reports an error and the send below does not run.
+            if (!this._addDefaultValues(msg, errorCallback)) return;
             Create(msg, _constructCreateMessageCallback(callback), errorCallback, true, null);
         }
 
@@ -65,7 +64,7 @@ namespace Belvinia.Services
             msg.destination = destination;
             msg.body = body;
 
-            this._addDefaultValues(msg, errorCallback);
+            if (!this._addDefaultValues(msg, errorCallback)) return;
             Create(msg, _constructCreateMessageCallback(callback), errorCallback, true, null);
         }
 
@@ -116,17 +115,18 @@ namespace Belvinia.Services
         }
 
         /// <summary>
-        /// This fills in application_id and sender. On failure it only reports the error and cannot
-        /// stop the caller.
+        /// This fills in application_id and sender. On failure it reports the error and returns
+        /// false, so the caller does not send.
         /// </summary>
-        private void _addDefaultValues(Message msg, Action<Exception> errorCallback)
+        private bool _addDefaultValues(Message msg, Action<Exception> errorCallback)
         {
             AbstractProfile profile = ProfilesService.CurrentProfile;
-            if (!ValidatorTools.ArgumentIsNotNull(profile, "CurrentProfile", errorCallback, true, "CurrentProfile not set in ProfilesService")) return;
-            if (!ValidatorTools.StringArgumentIsNotNullOrEmpty(profile.ID, "profile id", errorCallback)) return;
+            if (!ValidatorTools.ArgumentIsNotNull(profile, "CurrentProfile", errorCallback, true, "CurrentProfile not set in ProfilesService")) return false;
+            if (!ValidatorTools.StringArgumentIsNotNullOrEmpty(profile.ID, "profile id", errorCallback)) return false;
 
             msg.application_id = Settings.ApplicationID;
             msg.sender = profile.ID;
+            return true;
         }
     }
 }
