@@ -1612,8 +1612,8 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 	private Dictionary<string, int> leaderboardsScoreCounts = new Dictionary<string, int>();
 
 	/// <summary>
-	/// Needs the leaderboard id cached. Otherwise it looks up the leaderboard, but that lookup does
-	/// not fill leaderboardsIds.
+	/// Needs the leaderboard id cached. Otherwise it looks up the leaderboard and caches its id
+	/// before trying again.
 	/// </summary>
 	public void GetScoresCountForLeaderboard(string leaderboardName, Action callback = null, Action errorCallback = null, BelviniaErrorLevel errorLevel = BelviniaErrorLevel.BlockingError) {
 		if (CurrentProfile != null && leaderboardsIds.ContainsKey(leaderboardName))
@@ -1644,7 +1644,8 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 			LeaderboardService.GetSingleByName(
 				leaderboardName,
 				(Leaderboard leaderboard) => {
-					if (leaderboard != null) {
+					if (leaderboard != null && CurrentProfile != null) {
+						leaderboardsIds[leaderboardName] = leaderboard.ID;
 						this.GetScoresCountForLeaderboard(leaderboardName, callback, errorCallback, errorLevel);
 					}
 					else if (errorCallback != null) {
@@ -1894,7 +1895,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 										}
 										}
 									}),
-								(Exception error) => { this.HandleError(error, () => { this.GetOpponentsFromLeaderboard(leaderboardName, callback, errorCallback); }, errorCallback, BelviniaErrorLevel.BlockingError); },
+								(Exception error) => { this.HandleError(error, () => { this.GetAnonymousFriends(callback, errorCallback); }, errorCallback, BelviniaErrorLevel.BlockingError); },
 								(uint?)1, (uint?)index, additionalProperties);
 							}
 						} else {
@@ -2062,7 +2063,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 		LeaderboardService.GetSingleByName(
 			leaderboardName,
 			(Leaderboard leaderboard) => {
-				if (leaderboard != null) {
+				if (leaderboard != null && CurrentProfile != null) {
 					leaderboardsIds[leaderboard.name] = leaderboard.ID;
 					this.GetMyScore(leaderboardName, callback, errorCallback, errorLevel);
 				}
@@ -2128,16 +2129,16 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 			itemLabel,
 			price,
 			(BuyTransaction buyTransaction) => {
-				// The local mirror adds exactly 1 whatever the quantity passed. The price is
-				// subtracted as uint, so a key missing from the inventory throws.
+				// The local mirror adds the quantity passed and pays the price that many times. The
+				// price is subtracted as uint, so a key missing from the inventory throws.
 				if (this.CurrentInventory.ContainsKey(itemLabel)) {
-					this.CurrentInventory[itemLabel] += 1;
+					this.CurrentInventory[itemLabel] += (uint)quantity;
 				}
 				else {
-					this.CurrentInventory[itemLabel] = 1;
+					this.CurrentInventory[itemLabel] = (uint)quantity;
 				}
 				foreach (var priceItem in price) {
-					CurrentInventory[priceItem.Key] -= priceItem.Value;
+					CurrentInventory[priceItem.Key] -= priceItem.Value * (uint)quantity;
 				}
 				Singleton<GameDataManager>.Instance.PlayerData.LoadInfoFromServerInventory(CurrentInventory);
 				if (callback != null) {
@@ -2227,15 +2228,15 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 					if (this.CurrentInventory != null) {
 								if (this.CurrentInventory.ContainsKey(package.content.items[i].item_label))
 							{
-									this.CurrentInventory[package.content.items[i].item_label] += (uint)package.content.items[i].quantity;
+									this.CurrentInventory[package.content.items[i].item_label] += (uint)(package.content.items[i].quantity * quantity);
 							}
 								else {
-									this.CurrentInventory[package.content.items[i].item_label] = (uint)package.content.items[i].quantity;
+									this.CurrentInventory[package.content.items[i].item_label] = (uint)(package.content.items[i].quantity * quantity);
 							}
 						}
 					}
 				foreach (var priceItem in price) {
-					CurrentInventory[priceItem.Key] -= priceItem.Value;
+					CurrentInventory[priceItem.Key] -= priceItem.Value * (uint)quantity;
 				}
 				
 				Singleton<GameDataManager>.Instance.PlayerData.LoadInfoFromServerInventory(CurrentInventory);
@@ -2593,7 +2594,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 						return;
 					}
 				}
-				// If only the forced setting exists and is satisfied, neither callback runs.
+				// Without an available-version setting, the callback runs straight away.
 				if(available != null) {
 					bool updated = true;
 					TrackedBundleVersionInfo currentVersion = new TrackedBundleVersion().current;
@@ -2624,6 +2625,9 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 					else if(callback != null) {
 						callback();
 					}
+				}
+				else if(callback != null) {
+					callback();
 				}
 			},
 			(Exception error) => {
@@ -2748,12 +2752,18 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 	}
 
     //Idem potency
+	private int lastIdemPotency = -1;
 	public int GetIdemPotency(){
 		// Builds an idempotency key as milliseconds since local midnight, so values run from 0 to
 		// 86,399,999. For example, 01:02:03.004 gives 4 + 3*1000 + 2*60000 + 1*3600000 =
-		// 3,723,004. Two calls in the same millisecond return the same key and share one
-		// dictionary entry.
-		return DateTime.Now.Millisecond+DateTime.Now.Second*1000 + DateTime.Now.Minute*60*1000 +DateTime.Now.Hour*60*60*1000;
+		// 3,723,004. A key equal to the previous one or still in the dictionary is raised by one
+		// until it is free.
+		int value = DateTime.Now.Millisecond+DateTime.Now.Second*1000 + DateTime.Now.Minute*60*1000 +DateTime.Now.Hour*60*60*1000;
+		while (value == lastIdemPotency || idemPotencyInventoryInfoDictionary.ContainsKey(value)) {
+			value++;
+		}
+		lastIdemPotency = value;
+		return value;
 	}
     
 	#region Error Handling

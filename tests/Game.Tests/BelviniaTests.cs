@@ -65,6 +65,23 @@ public class BelviniaTests
 	}
 
 	[Fact]
+	public void TwoInventoryChangesAskedAtOnceAreBothApplied()
+	{
+		using (GameHarness game = GameHarness.StartAtHub())
+		{
+			int answered = 0;
+			// Both asked at the start of one millisecond, the clock's step that keys are drawn from.
+			int millisecond = DateTime.Now.Millisecond;
+			while (DateTime.Now.Millisecond == millisecond) { }
+			Belvinia.AddGoldToInventory(100, () => answered++);
+			Belvinia.AddGoldToInventory(100, () => answered++);
+			Assert.True(game.RunUntil(() => answered == 2));
+			Assert.Equal(700u, Belvinia.CurrentInventory["C_GOLD"]);
+			Assert.Equal(700u, ServerInventory(game)["C_GOLD"]);
+		}
+	}
+
+	[Fact]
 	public void ReusedIdempotencyKeyIsResolvedByReadingTheInventoryAgain()
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
