@@ -60,9 +60,9 @@ public class Bouncing : MonoBehaviour_CustomBase
 			float b = initialSpeed;
 			float c = initialPosition;
 
-			// With no acceleration or no launch speed there is no parabola to rebound from, so
+			// With no acceleration there is no parabola to rebound from, so
 			// motion stops at 0.
-			if(a == 0f || b == 0f)
+			if(a == 0f)
 			{
 				Debug.Log("Stop Boucing 2");
 				enabled = false;
