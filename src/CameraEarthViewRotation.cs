@@ -16,6 +16,12 @@ public class CameraEarthViewRotation : MonoBehaviour, IDragHandler
     public float transitionDuration = 1f;
     public LeanTweenType leanTweenType = LeanTweenType.easeInOutSine;
 
+    private void Awake()
+    {
+        from = transform.localRotation;
+        to = transform.localRotation;
+    }
+
     private void Start()
     {
         if (yellowTrail != null)
