@@ -372,13 +372,13 @@ public class CardDataForTrial : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns true if the power is active and all its distance conditions are met
+	/// Returns true if the power is active and its leader and distance conditions are met
 	/// </summary>
 	public bool HasPowerEffectOnSetup()
 	{
-		// The card must have a power and also be usable; each distance condition applies only when
-		// its flag is set.
-		if (this.hasPower && IsUsable())
+		// The card must have a power and also be usable; the leader and each distance condition
+		// apply only when their flag is set.
+		if (this.hasPower && IsUsable() && (!this.leaderPower || IsLeader()))
 		{
 			// Strictly below: at exactly powerKmFromStart km done, the power is already off.
 			if (!this.powerActiveOnlyUntilKmFromStart || TrialController.Instance.GetKmDone() < powerKmFromStart)
