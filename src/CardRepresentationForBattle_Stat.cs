@@ -266,12 +266,16 @@ public class CardRepresentationForBattle_Stat : MonoBehaviour
 			}
 		}
 
+		AdaptToBattle(isBattleStat, yPos, highlightScale, downlightScale, animationDuration);
+
 		return isBattleStat;
 	}
 
 	public bool AdaptForTwoStatBattle(CardData.StatType firstBattleStat, CardData.StatType secondBattleStat, float yPos, Vector3 highlightScale, Vector3 downlightScale, float animationDuration = 0f)
 	{
 		bool isBattleStat = ((stat == firstBattleStat) || (stat == secondBattleStat));
+
+		AdaptToBattle(isBattleStat, yPos, highlightScale, downlightScale, animationDuration);
 		
 		if (isBattleStat == false)
 		{
@@ -356,6 +360,8 @@ public class CardRepresentationForBattle_Stat : MonoBehaviour
 		// Clearing the boost first keeps the following colour fade from being overridden by a
 		// boost colour.
 		ResetBoost(animationDuration);
+
+		AdaptToBattle(false, yPos, scale, scale, animationDuration);
 
 		if (animationDuration == 0)
 		{
