@@ -237,7 +237,8 @@ public class Carousel : MonoBehaviour, IDragHandler  {
 		// Position is the negative of index times element size.
 		firstElementPosition =  - index * elementsSize;
 		actualElementIndex = index;
-		PopulateCarouselWithIndex(index);
+		if(index >= carouselArray.Length || carouselArray[index] == null)
+			PopulateCarouselWithIndex(index);
 	}
     internal void SetCarouselToElement(GameObject go)
     {
