@@ -738,6 +738,8 @@ public class CollectionSceneController : MenuScreen
         {
             Debug.LogError("Card evolution error");
             EvolutionView.EvoAnim.CleanupAssets();
+            EnableInputAfterEvolution();
+            yield break;
         }
 
         MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Loading);
@@ -777,6 +779,7 @@ public class CollectionSceneController : MenuScreen
                 TrainingResultOverLay.gameObject.SetActive(true);
 
             }
+            newCard = null;
         });
 
         //play post evo animation
