@@ -12,7 +12,6 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 	public const int SWING1_EFFECT = 1;
 	public const int SWING2_EFFECT = 2;
 	public const int ZOOM_EFFECT = 3;
-	private float _cameraLegSpeed;
 	private float _cameraLegTargetSpeed;
 	private Vector3 _cameraLeg;
 	private Vector3 _targetCameraLeg;
@@ -105,8 +104,8 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 			return;
 		}
 		float deltaTime = Time.deltaTime;
-		// Uses the current speed, which only takes the target value through MoveInstantly.
-		float num = deltaTime * this._cameraLegSpeed;
+		// Uses the target speed set through CameraLegSpeed or TimeToGetCameraLeg.
+		float num = deltaTime * this._cameraLegTargetSpeed;
 		// The stored leg excludes effects, so shake and swing never accumulate into the base
 		// position.
 		Vector3 cameraLegVector = this._cameraLeg = Vector3.MoveTowards(this._cameraLeg, this._targetCameraLeg, num);
@@ -127,7 +126,6 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 	public void MoveInstantly()
 	{
 		this._cameraLeg = this._targetCameraLeg;
-		this._cameraLegSpeed = this._cameraLegTargetSpeed;
 	}
 	
 	private void ApplyCameraEffects(ref Vector3 cameraLegVector)
