@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI Graphic, the base of Image and Text: holds the colour and hands on the
 // object's CanvasRenderer and RectTransform, which adding a Graphic adds. Nothing is drawn: no
-// mesh is built, so SetVerticesDirty and SetNativeSize change nothing, and the cross-fades set
+// mesh is built, so SetVerticesDirty, SetNativeSize and OnPopulateMesh change nothing, and the cross-fades set
 // the canvas renderer's alpha or colour at once instead of over the given duration.
 using UnityEngine.EventSystems;
 
@@ -40,6 +40,18 @@ namespace UnityEngine.UI
 		}
 
 		public void SetVerticesDirty()
+		{
+		}
+
+		protected virtual void OnPopulateMesh(VertexHelper vh)
+		{
+		}
+	}
+
+	// The mesh a Graphic fills; nothing is drawn here, so it holds no vertices.
+	public class VertexHelper
+	{
+		public void Clear()
 		{
 		}
 	}
