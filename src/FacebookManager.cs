@@ -70,13 +70,12 @@ public class FacebookManager : Singleton<FacebookManager>
 
 	public void Login(Action callback, Action<string> errorCallback)
 	{
-		loginCallback = callback;
-		loginErrorCallback = errorCallback;
-
 		// A second Login while a login is still running, or before init completes, shows the error
 		// popup instead. Concurrent logins would overwrite the shared callbacks.
 		if (state == FacebookManagerState.INITIALIZED || state == FacebookManagerState.LOGGED_OUT)
 		{
+			loginCallback = callback;
+			loginErrorCallback = errorCallback;
 			state = FacebookManagerState.LOGGING_IN;
 
 			// If the SDK already holds a session, the permission dialog is skipped and the profile
@@ -217,6 +216,7 @@ public class FacebookManager : Singleton<FacebookManager>
 	{
 		if (result.Error != null)
 		{
+			state = FacebookManagerState.INITIALIZED;
 			if (loginErrorCallback != null)
 				loginErrorCallback("FACEBOOK_ERROR");
 			return;
@@ -378,7 +378,7 @@ public class FacebookManager : Singleton<FacebookManager>
 
 				if (!string.IsNullOrEmpty(facebookID))
 				{
-					string SaveStringKey = GetUserId() + "_" + facebookID + "_energysent";
+					string SaveStringKey = GetUserId() + "_" + facebookID + "_energySent";
 					string saveData = SaveLoadManager.Instance.GetString(SaveStringKey, string.Empty);
 
 					// MaxValue marks "no valid timestamp". A stored MaxValue therefore never makes
@@ -911,11 +911,6 @@ public class FacebookManager : Singleton<FacebookManager>
 	/// </summary>
 	public void InviteFriends(FacebookManager.FriendsInvited friendsCallback, Action errorCallback, Action noInviteCallback, string analyticsParam = "unknown")
 	{
-        Action callback = delegate()
-        {
-
-        };
-
 		List<object> filters = new List<object>();
 		filters.Add("app_non_users");
 
@@ -928,7 +923,7 @@ public class FacebookManager : Singleton<FacebookManager>
 			{
 				Singleton<BelviniaManager>.Instance.HandleError(new Exception(), delegate()
 					{
-						SendEnergyRequest(callback, errorCallback);
+						InviteFriends(friendsCallback, errorCallback, noInviteCallback, analyticsParam);
 					}, errorCallback, BelviniaManager.BelviniaErrorLevel.BlockingError, 0);
 			}
 			else if (!string.IsNullOrEmpty(result.Text))
