@@ -22,7 +22,7 @@ public class FlurryAndroidAdsProvider : AbstractAdsProvider
 		{
 			FlurryAnalytics.startSession(apiKey, false);
 		}
-        FlurryManager.spaceDidReceiveAdEvent +=    DismissedAd;
+        FlurryAndroidManager.onAdClosedEvent +=    DismissedAd;
         FlurryAds.enableAds(enableTestAds);
 
         // banner

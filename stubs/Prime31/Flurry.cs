@@ -1,7 +1,7 @@
 // Stand-in for Prime31's Flurry plugin for Android (FlurryAnalytics, FlurryAds and their event managers),
 // as FlurryAndroidAdsProvider calls it. There is no ad network or analytics service here: no ad is ever
 // available, so fetchAdsForSpace and checkIfAdIsAvailable answer adNotAvailableForSpaceEvent on the engine
-// loop (EngineLoop.Post), displayAd shows nothing and spaceDidReceiveAdEvent never fires. No session is sent.
+// loop (EngineLoop.Post), displayAd shows nothing and onAdClosedEvent never fires. No session is sent.
 using System;
 using UnityEngine;
 
@@ -20,15 +20,11 @@ namespace Prime31
 		}
 	}
 
-	public static class FlurryManager
-	{
-		public static event Action<string> spaceDidReceiveAdEvent;
-	}
-
 	public static class FlurryAndroidManager
 	{
 		public static event Action<string> adAvailableForSpaceEvent;
 		public static event Action<string> adNotAvailableForSpaceEvent;
+		public static event Action<string> onAdClosedEvent;
 
 		internal static void RaiseAdNotAvailable(string adSpace)
 		{
