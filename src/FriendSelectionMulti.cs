@@ -32,7 +32,7 @@ public class FriendSelectionMulti : FriendSelection {
 	{
 		base.Start();
 
-		if (GameDataManager.Instance.OpponentData.playerName != null)
+		if (GameDataManager.Instance != null && GameDataManager.Instance.OpponentData != null && GameDataManager.Instance.OpponentData.playerName != null)
 			OpponentName.text = string.Format(Localization.Get("PLAYER_TEAM_NAME"), GameDataManager.Instance.OpponentData.playerName.ToUpper());
 
 		// Needs at least four opponent cards; with fewer, no opponent cards are shown at all.
@@ -52,8 +52,11 @@ public class FriendSelectionMulti : FriendSelection {
                 CardData newCard = new CardData(GameDataManager.Instance.GetRandomCardDataForRarity(CardRarity.Rare) );
 				GameDataManager.Instance.OpponentData.AddCardToCollection(newCard);
 				newCard.indexInDeck = 4;
-                // Assigns by index, which assumes the Cards list already has a slot at index 4.
-                GameDataManager.Instance.OpponentData.Deck.Cards[4] = newCard;
+                // Fills the slot at index 4, adding it when the Cards list has only four entries.
+                if (GameDataManager.Instance.OpponentData.Deck.Cards.Count > 4)
+                    GameDataManager.Instance.OpponentData.Deck.Cards[4] = newCard;
+                else
+                    GameDataManager.Instance.OpponentData.Deck.Cards.Add(newCard);
 				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[4], OpponentCardPlaceholder5, false);
 			}
 		}
