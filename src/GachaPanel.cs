@@ -127,6 +127,11 @@ public class GachaPanel : MonoBehaviour
         if (remainingCount != actualNumberofCards)
         {
             initialized = false;
+            for (int i = cardsContainerTransform.childCount - 1; i >= 0; i--)
+            {
+                Destroy(cardsContainerTransform.GetChild(i).gameObject);
+            }
+            distributionInstantiationDone = false;
         }
 
         InitIfNecessary();
@@ -138,6 +143,11 @@ public class GachaPanel : MonoBehaviour
             GachaGridString = GenerateGridString(Singleton<GameDataManager>.Instance.PlayerData.GetRemainingTotalCountForGachaType(gachaType));
             distributionAnimationDone = false;
             ResetGachaDisplay();
+            if (gameObject.activeInHierarchy)
+            {
+                distributionInstantiationDone = true;
+                distributionAnimationDone = true;
+            }
         }
     }
 
@@ -714,8 +724,8 @@ public class GachaPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Callback for the server draw. A null card releases the clicked stack and hides the overlays,
-    /// but the top bar stays hidden.
+    /// Callback for the server draw. A null card releases the clicked stack, hides the overlays
+    /// and shows the top bar again.
     /// </summary>
     protected void CardDataForGachaGot(CardData cardData)
     {
@@ -752,6 +762,7 @@ public class GachaPanel : MonoBehaviour
         {
             Debug.LogError("Couldn't get card");
             gachaCardStackClicked = null;
+            MenuTopBar.ShowTopBar(true);
             if (null != MenuScreen_Gacha.instance.totalOverlay)
             {
                 MenuScreen_Gacha.instance.totalOverlay.gameObject.SetActive(false);
