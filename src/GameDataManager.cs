@@ -501,7 +501,11 @@ public class GameDataManager : Singleton<GameDataManager>{
                         } else {
                             Singleton<BelviniaManager>.Instance.UpdatePlayerRaceProgression(callback,errorCallback);
                         }
+                    } else {
+                        if (callback != null) { callback(); }
                     }
+                } else {
+                    if (callback != null) { callback(); }
                 }
             } else {//assume progression data is up-to-date
                 if (IsLastStageInRace() && PlayerData.StartUnlockDate == DateTime.MinValue && PlayerData.MaxRaceId < Races.Count - 1) { //was last stage of race and start date not started yet
@@ -519,7 +523,7 @@ public class GameDataManager : Singleton<GameDataManager>{
                 }
             }
         } else {
-            Singleton<BelviniaManager>.Instance.GetTime(delegate {StartUnlockingkNewRaceIfNeeded(callback, errorCallback, false); }, null);
+            Singleton<BelviniaManager>.Instance.GetTime(delegate {StartUnlockingkNewRaceIfNeeded(callback, errorCallback, checkNewRaceFromServer); }, null);
         }
     }
 
@@ -609,6 +613,8 @@ public class GameDataManager : Singleton<GameDataManager>{
                     if (errorCallback != null) { errorCallback(); }
                 });
             }           
+        } else {
+            if (callback != null) { callback(); }
         }
     }
 
@@ -764,6 +770,10 @@ public class GameDataManager : Singleton<GameDataManager>{
                 } else {
                     Debug.LogWarning("No card drawable left for that gacha type, need reset");
                 }
+                if (rewardCard == null) {
+                    Singleton<BelviniaManager>.Instance.AddItemsToMyInventory(items, delegate { cardDataGotCallback(null); }, delegate { cardDataGotCallback(null); });
+                    return;
+                }
 
                 //decrease drop counter
                 PlayerData.DecRemainingCountForGachaTypeAndRarity(gachaType, rewardCard.CardRarity);
@@ -794,6 +804,11 @@ public class GameDataManager : Singleton<GameDataManager>{
             PlayerData.UseGems(PlayerData.GetGachaCostInGems(gachaType));
             //draw normally
             rewardCard = selectGachaCardDrop(gachaType);
+            if (rewardCard == null) {
+                PlayerData.AddGems((uint)PlayerData.GetGachaCostInGems(gachaType));
+                cardDataGotCallback(null);
+                yield break;
+            }
             //decrease drop counter
             PlayerData.DecRemainingCountForGachaTypeAndRarity(gachaType,rewardCard.CardRarity);
             PlayerData.AddCardToCollection(rewardCard);
@@ -1045,7 +1060,7 @@ public class GameDataManager : Singleton<GameDataManager>{
                 Debug.Log("CheckParticipationReward participation count = " + Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"] + " participation needed = " + GameDataManager.Instance.CurrentTournament.Participations[i].ParticipationNumber);
 
                 if (Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION"] >= Singleton<GameDataManager>.Instance.CurrentTournament.Participations[i].ParticipationNumber) {
-                    if (!Singleton<BelviniaManager>.Instance.CurrentInventory.ContainsKey("C_PARTICIPATION_REWARDS") && i == 0 || Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION_REWARDS"] == i) {
+                    if (!Singleton<BelviniaManager>.Instance.CurrentInventory.ContainsKey("C_PARTICIPATION_REWARDS") ? i == 0 : Singleton<BelviniaManager>.Instance.CurrentInventory["C_PARTICIPATION_REWARDS"] == i) {
                         int rewardIndex = i;
                         Singleton<BelviniaManager>.Instance.ClaimParticipationReward(GameDataManager.Instance.CurrentTournament.Participations[rewardIndex], delegate {
                             if (TournamentParticipationRewardAwarded != null) {
