@@ -286,6 +286,16 @@ public class ImageDownloadable : MonoBehaviour
 		}
 	}
 
+	private void ReleaseDownloadedSprite()
+	{
+		if (DownloadedSprite != null && DownloadedSprite.name == "DownloadedSprite")
+		{
+			Destroy(DownloadedSprite.texture);
+			Destroy(DownloadedSprite);
+			DownloadedSprite = null;
+		}
+	}
+
 	protected IEnumerator LoadTextureFromFileAsync()
 	{
 		switch(Type)
@@ -308,15 +318,19 @@ public class ImageDownloadable : MonoBehaviour
 
 						// An 8x8 result is taken as a failed decode; a real 8x8 image would also
 						// be treated as a failure.
-						if (www.texture.width == 8 && www.texture.height == 8)
+						if (myImage.width == 8 && myImage.height == 8)
 						{
+							Destroy(myImage);
 							TargetImage.sprite = DefaultSprite;
 							Debug.LogError("Image loading failed cause invalid format");
 							state = State.Failed;
 						}
 						else
 						{
-							TargetImage.sprite = Sprite.Create(myImage, new Rect(0, 0, myImage.width, myImage.height), new Vector2(0.5f, 0.5f));
+							ReleaseDownloadedSprite();
+							DownloadedSprite = Sprite.Create(myImage, new Rect(0, 0, myImage.width, myImage.height), new Vector2(0.5f, 0.5f));
+							DownloadedSprite.name = "DownloadedSprite";
+							TargetImage.sprite = DownloadedSprite;
 							state = State.ImageLoaded;
 						}
 					}
@@ -368,12 +382,14 @@ public class ImageDownloadable : MonoBehaviour
 									File.Delete(dataPath);
 								}
 
+								Destroy(myImage);
 								TargetImage.sprite = DefaultSprite;
 								Debug.LogError("Image loading failed cause invalid format");
 								state = State.Failed;
 							}
 							else
 							{
+								ReleaseDownloadedSprite();
 								DownloadedSprite =  Sprite.Create(myImage, new Rect(0, 0, myImage.width, myImage.height), new Vector2(0.5f, 0.5f));
 								DownloadedSprite.name = "DownloadedSprite";
 								TargetImage.sprite = DownloadedSprite;								

@@ -85,8 +85,10 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		/// <summary>A sprite that keeps nothing of the texture: nothing is drawn.</summary>
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
+		/// <summary>A sprite that keeps only its texture: nothing is drawn.</summary>
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+
+		public Texture2D texture { get; private set; }
 	}
 
 	public class Material : Object
