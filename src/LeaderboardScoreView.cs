@@ -39,12 +39,14 @@ public class LeaderboardScoreView : MonoBehaviour
         }
 
         //Modifying Card
+        collectionCard.gameObject.SetActive(false);
         if (data.profile.properties != null)
             if (data.profile.properties.ContainsKey("LeaderCard"))
                 if (!string.IsNullOrEmpty((string)data.profile.properties["LeaderCard"]))
                 {
                     CardData cardData = new CardData();
                     cardData.LoadFromServerString((string)data.profile.properties["LeaderCard"]);
+                    collectionCard.gameObject.SetActive(true);
                     collectionCard.CardData = cardData;
                 }
 
