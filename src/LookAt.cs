@@ -16,6 +16,6 @@ public class LookAt : MonoBehaviour_CustomBase
 		// A zero direction is skipped: the target sits on this object, or with keepVectorUp lies
 		// straight along vectorUp.
 		if(normalLook != Vector3.zero)
-			_transform.localRotation = Quaternion.Slerp(_transform.localRotation, Quaternion.LookRotation (normalLook), Time.deltaTime * lerpCoef);
+			_transform.rotation = Quaternion.Slerp(_transform.rotation, Quaternion.LookRotation (normalLook), Time.deltaTime * lerpCoef);
 	}
 }
