@@ -26,7 +26,7 @@ public class MenuPopup : MonoBehaviour_CustomBase
 		{
 			Debug.LogWarning("Already animating");
 			CancelAnimations();
-			AnimationToDisplay();
+			yield return StartCoroutine(AnimationToDisplay());
 			yield return null;
 		}
 		animToDisplayDone = true;
@@ -57,7 +57,7 @@ public class MenuPopup : MonoBehaviour_CustomBase
 		{
 			Debug.LogWarning("Already animating");
 			CancelAnimations();
-			AnimationFromDisplay();
+			yield return StartCoroutine(AnimationFromDisplay());
 			yield return null;
 		}
 		animToDisplayDone = false;
