@@ -103,9 +103,11 @@ public class MenuPopup_Error : MenuPopup
 
             Action retryCallback = RetryCallbacks.Peek() == EmptyCallback ? null : RetryCallbacks.Peek();
             Action cancelCallback = CancelCallbacks.Peek() == EmptyCallback ? null : CancelCallbacks.Peek();
+            RetryCallbacks.Pop();
+            CancelCallbacks.Pop();
 
-            // SetError pushes onto the stacks again, so the error shown now sits on them twice.
-            SetError(ErrorMessages.Peek(), retryCallback, cancelCallback);
+            // SetError pushes onto the stacks again, so the error shown now is popped first.
+            SetError(ErrorMessages.Pop(), retryCallback, cancelCallback);
         }
     }
 
@@ -132,8 +134,11 @@ public class MenuPopup_Error : MenuPopup
 
             Action retryCallback = RetryCallbacks.Peek() == EmptyCallback ? null : RetryCallbacks.Peek();
             Action cancelCallback = CancelCallbacks.Peek() == EmptyCallback ? null : CancelCallbacks.Peek();
+            RetryCallbacks.Pop();
+            CancelCallbacks.Pop();
 
-            SetError(ErrorMessages.Peek(), retryCallback, cancelCallback);
+            // SetError pushes onto the stacks again, so the error shown now is popped first.
+            SetError(ErrorMessages.Pop(), retryCallback, cancelCallback);
         }
     }
 
