@@ -167,6 +167,9 @@ public class MenuPopup_Notification : MenuPopup {
 			// below.
 			case ImageToDisplayType.Card:
 				if(cardToDisplay != null && CardPrefab != null) {
+					for(int i = 1; i < CardPlaceHolder.childCount; i++) {
+						Destroy(CardPlaceHolder.GetChild(i).gameObject);
+					}
 					GameObject instance = GameObject.Instantiate(CardPrefab);
 					instance.transform.SetParent(CardPlaceHolder, false);
 					CardPlaceHolder.gameObject.SetActive(true);
