@@ -34,7 +34,7 @@ public class MenuPopup_TournamentReward : MenuPopup
 
 	/// <summary>
 	/// Fills the end-of-tournament popup; when the reward cannot be claimed yet, reward and
-	/// hasBeenRewarded stay as they were, so OkClicked acts on values kept from an earlier call.
+	/// hasBeenRewarded are cleared, so OkClicked only closes the popup.
 	/// </summary>
 	public void SetReward(TournamentStaticData.PrizeReward reward, bool hasBeenRewarded, bool rewardCanBeClaimed = true)
 	{
@@ -147,6 +147,8 @@ public class MenuPopup_TournamentReward : MenuPopup
 		}
 		else
 		{
+			this.reward = null;
+			this.hasBeenRewarded = false;
 			ResultText.text = string.Format(Localization.Get("TOURNAMENT_REWARD_LATER"), GameDataManager.Instance.OldTournament.Name);
 
 			ShareButton.SetActive(false);

@@ -636,4 +636,28 @@ public class MultiplayerJobsTests
 			prizeGiven();
 		}
 	}
+
+	/// <summary>
+	/// In the quarter of an hour after an end, the popup says the prize comes later (as CheckOldTournament
+	/// sets it); on a popup that had shown a prize before, its button then only closes it: nothing is
+	/// claimed and the ended tournament is kept.
+	/// </summary>
+	[Fact]
+	public void ThePrizeLaterPopupClaimsNothing()
+	{
+		using (GameHarness game = GameHarness.StartAtHub(DuringTheAutumnCup))
+		{
+			AddMultiplayerScreens(game);
+			BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+			MenuPopup_TournamentReward popup = AutumnCupEnded(game, 1, true);
+			Dictionary<string, uint> before = new Dictionary<string, uint>(belvinia.CurrentInventory);
+
+			popup.SetReward(null, false, false);
+			popup.OkClicked();
+			Assert.True(game.RunUntil(() => !popup.gameObject.activeSelf && !MenusPopupsManager.Instance.IsInTransition()));
+			game.Frames(50);
+			Assert.Equal(before, belvinia.CurrentInventory);
+			Assert.Equal("AUTUMN_CUP", (string)belvinia.CurrentProfile.properties["OldTournamentTag"]);
+		}
+	}
 }
