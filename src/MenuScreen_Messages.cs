@@ -236,6 +236,10 @@ public class MenuScreen_Messages : MenuScreen
                 },
                 () =>
                 {
+                    if (errorCallback != null)
+                    {
+                        errorCallback();
+                    }
                 });
 
         }
@@ -258,6 +262,10 @@ public class MenuScreen_Messages : MenuScreen
                 },
                 () =>
                 {
+                    if (errorCallback != null)
+                    {
+                        errorCallback();
+                    }
                 });
         }
         else if(messageData.BelviniaMessageDataType == BelviniaMessageData.BelviniaMessageType.OvertakeNotification)
