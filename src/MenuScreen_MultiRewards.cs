@@ -45,6 +45,7 @@ public class MenuScreen_MultiRewards : MenuScreen
                 Init();
             }, () => {
                 MenusPopupsManager.Instance.PopPopupWithType(PopupType.Loading);
+                currentTournament = Singleton<GameDataManager>.Instance.TournamentPlayed ?? Singleton<GameDataManager>.Instance.CurrentTournament;
             }, false);
         }
     }
@@ -71,6 +72,8 @@ public class MenuScreen_MultiRewards : MenuScreen
     {
         // Participation is laid out before rewards because InitRewards places the rewards panel
         // below ParticipationPanel's height.
+        while (currentTournament == null)
+            yield return null;
         InitParticipation();
         InitRewards(currentTournament.Prizes);
 
