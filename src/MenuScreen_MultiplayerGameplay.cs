@@ -99,7 +99,7 @@ public class MenuScreen_MultiplayerGameplay : MenuScreen_TrialGameplay {
     {
         AnalyticsEvent.Create("End_multi_stage")
             .SetParam("last_unlocked_level", Singleton<GameDataManager>.Instance.LastUnlockedLevelID)
-            .SetParam("honor points played for", Singleton<GameDataManager>.Instance.OpponentData.HonorPointsWorth.ToString())
+            .SetParam("honor points played for", Singleton<GameDataManager>.Instance.OpponentData != null ? Singleton<GameDataManager>.Instance.OpponentData.HonorPointsWorth.ToString() : string.Empty)
             .Send();
 
         MenusScreensManager.Instance.OpenScreenWithName(MenuScreenType.MultiplayerResult, false);
