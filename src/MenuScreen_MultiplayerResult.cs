@@ -171,9 +171,9 @@ public class MenuScreen_MultiplayerResult : MenuScreen
                 }
             }
         }
-        // Victory is three or more won cards, checked before the draw test, so three wins each
-        // counts as a victory, not a draw.
-        if (numberOfWin >= 3) // player has won
+        // Victory is three or more won cards, or more wins than the opponent, checked before the
+        // draw test, so three wins each counts as a victory, not a draw.
+        if (numberOfWin >= 3 || numberOfWin > numberOfOpponentWin) // player has won
         {
             AudioManager.Instance.PlaySound(AudioManager.SoundKey.Applause);
             ResultText.text = Localization.Get("VICTORY!");
@@ -331,7 +331,7 @@ public class MenuScreen_MultiplayerResult : MenuScreen
 
         // The submitted score is the cached leaderboard value plus the opponent's honor worth,
         // e.g. 120 + 15 = 135; local total honor points grow only after the submit succeeds.
-        if (numberOfWin >= 3)
+        if (numberOfWin >= 3 || numberOfWin > numberOfOpponentWin)
         {
             BelviniaManager.Instance.SubmitScore(GameDataManager.Instance.TournamentPlayed.LeaderboardTag, GameDataManager.Instance.MyScore.value.Value + GameDataManager.Instance.OpponentData.HonorPointsWorth, 
                 () =>

@@ -479,16 +479,17 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The result screen counts each side's card wins: three or more win, which gives the player the
-	/// opponent's honour points (also submitted as his score and saved in his profile) and two normal
-	/// gachas; otherwise equal wins draw (one gacha) and anything else loses, even with more wins than the
-	/// opponent. Neither gives honour points; a player still beyond the board's scores gets a score of 0.
+	/// The result screen counts each side's card wins: three or more, or more than the opponent's, win,
+	/// which gives the player the opponent's honour points (also submitted as his score and saved in his
+	/// profile) and two normal gachas; otherwise equal wins draw (one gacha) and fewer lose. Neither
+	/// gives honour points; a player still beyond the board's scores gets a score of 0.
 	/// </summary>
 	[Theory]
 	[InlineData("WWWLL", "LLLWW", "Victory!", 40, 2)]
+	[InlineData("WWDDL", "LLDDW", "Victory!", 40, 2)]
 	[InlineData("WWDLL", "LLDWW", "Draw!", 0, 1)]
-	[InlineData("WWDDL", "LLDDW", "Defeat!", 0, 0)]
-	public void OnlyThreeCardWinsWin(string mine, string theirs, string result, int honour, int gachas)
+	[InlineData("WDDLL", "LDDWW", "Defeat!", 0, 0)]
+	public void TheCardWinsDecideTheResult(string mine, string theirs, string result, int honour, int gachas)
 	{
 		using (GameHarness game = GameHarness.StartAtHub())
 		{
