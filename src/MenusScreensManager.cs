@@ -155,6 +155,7 @@ public class MenusScreensManager : MonoBehaviour
             if (loadingScreenLoader != null)
             {
                 Debug.LogWarning("loadingScreenLoader is not null on OpenScreenWithName");
+                yield break;
             }
 
             loadingScreenLoader = GetMenuScreenLoaderFromScreenName(screenName);
