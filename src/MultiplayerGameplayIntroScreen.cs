@@ -47,12 +47,16 @@ public class MultiplayerGameplayIntroScreen : GameplayIntroScreen {
 				OpponentCardRepresentation5 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [4], OpponentCardPlaceholder5, false);
 			} else {
 				// A missing fifth card is replaced by a random rare card that is added to the
-				// opponent's collection and deck. The deck write requires Cards to already have a
-				// fifth slot.
+				// opponent's collection and deck. The card fills the fifth slot, or is appended
+				// when the deck has only four.
 				CardData toAdd = new CardData (Singleton<GameDataManager> .Instance.GetRandomCardDataForRarity (CardRarity.Rare));
 				Singleton<GameDataManager>.Instance.OpponentData.AddCardToCollection (toAdd);
 				toAdd.indexInDeck = 4;
-				Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards [4] = toAdd;
+				if (Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards.Count >= 5) {
+					Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards [4] = toAdd;
+				} else {
+					Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards.Add (toAdd);
+				}
 				OpponentCardRepresentation5 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [4], OpponentCardPlaceholder5, false);
 			}
 		}
