@@ -36,7 +36,7 @@ public class NormalizedSplineDecorator : MonoBehaviour
 		{
 			Transform container = transform;
 			// Each copy is placed at distance i * step, and items are taken in array order.
-			for (int i = 0; i < normalizedPath.processedLength; i++)
+			for (int i = 0; i < normalizedPath.processedLength; )
 			{
 				for(int itemIndex = 0; itemIndex < items.Length; itemIndex++)
 				{
