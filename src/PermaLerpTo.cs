@@ -73,9 +73,9 @@ public class PermaLerpTo : MonoBehaviour_CustomBase {
 	protected void SetCurrentToTo() {
 		// Captures the current pose as the goal, so with setCurrentToToOnAwake the object holds
 		// still until the goal fields are changed.
-		lerpLocalPositionTo = _transform.localPosition;
-		lerpLocalEulerAnglesTo = _transform.localEulerAngles;
-		lerpLocalScaleTo = _transform.localScale;
+		lerpLocalPositionTo = target != null ? _transform.localPosition - target.localPosition : _transform.localPosition;
+		lerpLocalEulerAnglesTo = target != null ? (Quaternion.Inverse(target.localRotation) * _transform.localRotation).eulerAngles : _transform.localEulerAngles;
+		lerpLocalScaleTo = target != null ? new Vector3(_transform.localScale.x / target.localScale.x, _transform.localScale.y / target.localScale.y, _transform.localScale.z / target.localScale.z) : _transform.localScale;
 	}
 	
 	/// <summary>

@@ -31,7 +31,7 @@ namespace UnityEngine
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
 		}
 
-		internal static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
+		public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
 		internal static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
