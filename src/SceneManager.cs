@@ -66,7 +66,8 @@ public class SceneManager : Singleton<SceneManager> {
 
 	/// <summary>
 	/// Without bundles the callback runs at once and no popup is shown. Otherwise completion is
-	/// signalled from OnBundleInCache once every name in scenesToPreload has reported in.
+	/// signalled from OnBundleInCache once every name in scenesToPreload has reported in, or from
+	/// OnBundleError when no error callback was given.
 	/// </summary>
 	public void PreloadScenes(System.Action callback, System.Action errorCallback = null)
 	{
@@ -342,7 +343,8 @@ public class SceneManager : Singleton<SceneManager> {
 
 	/// <summary>
 	/// During preloading both popup buttons close the download popup and call the error callback;
-	/// outside it, a failed additive scene bundle is requested again from either button.
+	/// without an error callback the preloading ends as if done. Outside it, a failed additive scene
+	/// bundle is requested again from either button.
 	/// </summary>
 	private void OnBundleError(string bundleName)
 	{
@@ -364,6 +366,16 @@ public class SceneManager : Singleton<SceneManager> {
 					downloadPopUp = null;
 					errorPreloadingCallback();
 				});
+			}
+			else
+			{
+				preloadingScenes = false;
+				MenusPopupsManager.Instance.PopPopupWithType(PopupType.Downloading);
+				downloadPopUp = null;
+				if(preloadingCallback != null)
+				{
+					preloadingCallback();
+				}
 			}
 		}
 		else if(sceneToLoadAdditive != null && bundleName == sceneToLoadAdditive.ToLower())
