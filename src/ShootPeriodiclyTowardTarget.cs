@@ -24,9 +24,9 @@ public class ShootPeriodiclyTowardTarget : MonoBehaviour_CustomBase
 	{
 		if (nextShootTime < Time.time)
 		{
-			// Bullets spawn at the world origin, rotated to face from this object toward the
+			// Bullets spawn at this object's position, rotated to face from this object toward the
 			// target.
-			GameObjectPoolManager.manager.CreateNewInstanceOf (poolableBulletID, Vector3.zero, Quaternion.LookRotation(target.position - _transform.position).eulerAngles);
+			GameObjectPoolManager.manager.CreateNewInstanceOf (poolableBulletID, _transform.position, Quaternion.LookRotation(target.position - _transform.position).eulerAngles);
 			nextShootTime = Time.time + shootPeriod;
 		}
 	}
