@@ -72,16 +72,18 @@ public class TouchGestureRecognizer : MonoBehaviour {
 
 	// Handle finger movements
 	void UpdateTouch(Touch touch) {
-		// TouchInfo is a struct, so Update runs on a copy taken from the dictionary. The stored
-		// timePassed is never advanced, and swipeThresholdMaxTime is not applied anywhere here.
-		observedTouches[touch.fingerId].Update(Time.deltaTime);
+		// TouchInfo is a struct, so it is copied out of the dictionary, updated and stored back.
+		// A swipe must also end within swipeThresholdMaxTime.
+		TouchInfo info = observedTouches[touch.fingerId];
+		info.Update(Time.deltaTime);
+		observedTouches[touch.fingerId] = info;
 
 		float distance = Vector2.Distance(touch.position, observedTouches[touch.fingerId].position);
 
 		if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) {
 			// A swipe needs the finger to travel a share of the screen width. With 0.15 on a
 			// 1080-pixel screen, that is at least 162 pixels.
-			if (distance >= swipeThresholdScreenPercentage * Screen.width && OnSwipe != null) {
+			if (distance >= swipeThresholdScreenPercentage * Screen.width && info.timePassed <= swipeThresholdMaxTime && OnSwipe != null) {
 				Debug.Log("onSwipe " + touch.fingerId);
 				OnSwipe(touch.position - observedTouches[touch.fingerId].position);
 			}
