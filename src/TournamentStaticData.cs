@@ -113,10 +113,9 @@ public class TournamentStaticData
                 counter++;
             }
             tournament.TypeOfTournament = json.ToString("typeOfTournament");
-            // Fixed size of 3; a fourth participation reward throws IndexOutOfRangeException, and
-            // unused slots stay null.
-            tournament.Participations = new ParticipationReward[3];
+            // Sized to the participation reward array, so every slot is filled.
             JSON[] par = json.ToArray<JSON>("participationRewards");
+            tournament.Participations = new ParticipationReward[par.Length];
             counter = 0;
             foreach (JSON participations in par)
             {
