@@ -51,10 +51,11 @@ public class TournamentTopBar : MonoBehaviour
 	
 	public void SetTournamentTimesLeft(System.TimeSpan timeLeft)
 	{
-		// Once the tournament has changed the countdown freezes, because the flag is never reset
+		// Once the tournament has changed, one update is skipped and the flag is reset
 		// here.
 		if (tournamentChanged)
 		{
+			tournamentChanged = false;
 			return;
 		}
 
