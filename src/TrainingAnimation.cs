@@ -105,7 +105,7 @@ public class TrainingAnimation : MonoBehaviour
 			gao.transform.SetParent( this.cardsMaskPlaceHolder, false );
 			gao.transform.SetAsLastSibling();
 
-			gao.transform.position = this.cardStartingPositionAndAngle.transform.localPosition;
+			gao.transform.position = this.cardStartingPositionAndAngle.transform.position;
 			gao.transform.rotation = this.cardStartingPositionAndAngle.transform.rotation;
 
 			CollectionCard collectionCard = gao.GetComponent<CollectionCard>();
