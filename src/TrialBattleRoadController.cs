@@ -249,9 +249,9 @@ public class TrialBattleRoadController : MonoBehaviour
 			// from here on it is no longer a unit vector.
 			roadTransversalVector = roadTransversalVector * uniqueSplineRoadWidth;
 			// Worked numbers: with width 5, halfWidth is 2.5 and the transversal vector has length
-			// 5, so the right edge is placed 12.5 units from the centre, not 2.5;
+			// 5, so the right edge is placed 2.5 units from the centre;
 			// GetPositionForCoords then adds up to 5 more.
-			roadRightPosition = position - (roadTransversalVector * roadHalfWidth);
+			roadRightPosition = position - (roadTransversalVector.normalized * roadHalfWidth);
 			roadDirectionalVector = normalDirectionVector;
 		}
 		else
@@ -407,10 +407,13 @@ public class TrialBattleRoadController : MonoBehaviour
 			moveAndLookCam = moveAndLook;
 			moveAndLookCam.enabled = true;
 			moveAndLookCam.Init(SplinesSetId);
-			// This branch assumes CameraLeg and a MoveAndLookAtSpline exist; both are only checked
-			// in the LEG branch.
-			CameraLeg.GetComponent<PermaLerpTo>().enabled = false;
-			CameraLeg.GetComponent<LookAt>().enabled = false;
+			// This branch assumes a MoveAndLookAtSpline exists; without one the mode falls back
+			// to LEG above.
+			if( CameraLeg != null )
+			{
+				CameraLeg.GetComponent<PermaLerpTo>().enabled = false;
+				CameraLeg.GetComponent<LookAt>().enabled = false;
+			}
 			break;
 		}
 	}
