@@ -392,9 +392,8 @@ public class TrialBattleRoadCyclist:TrialBattleRoadEntity {
 		this.ctrl.CalculateDataForDistance (newCoords.x);
 		
 		float roadHalfWidth = this.ctrl.roadHalfWidth;
-		// The lateral speed is added a second time here, on top of totalSpeed, so sideways motion
-		// per frame counts speed.y twice.
-		newCoords.y = Mathf.Clamp (newCoords.y + this.speed.y * deltaTime, -roadHalfWidth, roadHalfWidth);
+		// The lateral position, already moved by totalSpeed, is kept within the road width.
+		newCoords.y = Mathf.Clamp (newCoords.y, -roadHalfWidth, roadHalfWidth);
 		// Hitting the road edge cancels only the velocity pointing outward. This stops the rider
 		// from pressing against the clamp each frame.
 		if (newCoords.y >= roadHalfWidth) {
