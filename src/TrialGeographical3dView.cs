@@ -92,6 +92,7 @@ public class TrialGeographical3dView : MonoBehaviour
     public void StartUpdate()
     {
         _updateOneself = true;
+        timeStart = Time.time;
         if (playerTrail != null)
         {
             playerTrail.autodestruct = true;
@@ -309,18 +310,18 @@ public class TrialGeographical3dView : MonoBehaviour
 
     public void Update()
     {
-        // Once animationDuration has passed since Start, Update returns early and the view stops
-        // moving, even when LoopAnimation is set.
-        if (Time.time - timeStart > animationDuration)
+        // Once animationDuration has passed since the start time, Update returns early and the view
+        // stops moving, unless LoopAnimation is set.
+        if (!LoopAnimation && Time.time - timeStart > animationDuration)
         {
             return;
         }
 
         if (_updateOneself)
         {
-            // Completion comes from absolute Time.time, not time since Start, so it may not begin
-            // at 0. With a 10 s duration, 23 s gives 0.3.
-            AdaptToCompletion((Time.time / animationDuration) % 1);
+            // Completion comes from time elapsed since the start time, so it begins at 0.
+            // With a 10 s duration, 23 s elapsed gives 0.3.
+            AdaptToCompletion(((Time.time - timeStart) / animationDuration) % 1);
         }
     }
 
