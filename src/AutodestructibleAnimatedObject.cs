@@ -65,7 +65,7 @@ public class AutodestructibleAnimatedObject : PoolableObject
 		// stop it
 		running = false;
 
-		// Duration is the longest span among enabled curves with at least two keys. The 0 argument
+		// Duration is the latest last key among enabled curves with at least two keys. The 0 argument
 		// keeps it at zero when none qualify, and then the object finishes on its first Update.
 		animationDuration = Mathf.Max(0,
 				GetCustomAnimationCurveDuration(localPositionAnimation.curveX),
@@ -101,12 +101,12 @@ public class AutodestructibleAnimatedObject : PoolableObject
 
 	public static float GetCustomAnimationCurveDuration(CustomAnimationCurve customAnimationCurve)
 	{
-		// Span runs from the first key to the last, so a curve with keys at 1 and 3 lasts 2, not
+		// The last key's time, since the cursor starts at 0, so a curve with keys at 1 and 3 lasts
 		// 3.
 		if (customAnimationCurve.useCurve && customAnimationCurve.animationCurve.keys.Length >= 2)
 		{
 			AnimationCurve __animationCurve = customAnimationCurve.animationCurve;
-			return (__animationCurve.keys[__animationCurve.keys.Length - 1].time - __animationCurve.keys[0].time);
+			return __animationCurve.keys[__animationCurve.keys.Length - 1].time;
 		}
 		else
 		{

@@ -28,8 +28,7 @@ public class SimpleAnimationWithCurves : MonoBehaviour_CustomBase {
 	
 	public void Init() {
 		// The longest enabled curve sets the duration; the leading 0 keeps Max defined when no
-		// curve is used. Durations are last key time minus first key time, so curves are assumed
-		// to start at 0.
+		// curve is used. Durations are the last key's time, since the cursor starts at 0.
 		animationDuration = Mathf.Max(new float[] {
 				0,
 				GetCustomAnimationCurveDuration(localPositionAnimation.curveX),
@@ -67,8 +66,7 @@ public class SimpleAnimationWithCurves : MonoBehaviour_CustomBase {
 		) {
 			AnimationCurve animationCurve = customAnimationCurve.animationCurve;
 			return
-				animationCurve.keys[animationCurve.keys.Length-1].time
-				- animationCurve.keys[0].time;
+				animationCurve.keys[animationCurve.keys.Length-1].time;
 		} else {
 			return 0.0f;
 		}
