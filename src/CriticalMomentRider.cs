@@ -45,11 +45,11 @@ public class CriticalMomentRider : TrialBattleRoadEntity
 			{
 				this.offsetFromParent = Vector2.MoveTowards(this.offsetFromParent, Vector2.zero, this.returnSpeed * dt);
 			}
-			Vector2 coords2 = this.gridParent.coords + this.offsetFromParent;
+			Vector2 followCoords = this.gridParent.coords + this.offsetFromParent;
 			// Forces x to grow by at least minimumMovementX per second, so the rider never moves
 			// backwards even when the offset shrinks.
-			coords2.x = Mathf.Max(this.previousX + this.minimumMovementX * dt, coords2.x);
-			this.coords = coords2;
+			followCoords.x = Mathf.Max(this.previousX + this.minimumMovementX * dt, followCoords.x);
+			this.coords = followCoords;
 			this.previousX = this.coords.x;
 		}
 		this._currentSprintBlend = Mathf.MoveTowards(this._currentSprintBlend, this._targetSprintBlend, Time.deltaTime * 0.5f);
@@ -109,8 +109,8 @@ public class CriticalMomentRider : TrialBattleRoadEntity
 			this._travelProgress = (this._targetTravelProgress = 0f);
 			if (this._gridParent)
 			{
-				Vector2 a = value.coords - this._gridParent.coords;
-				this.offsetFromParent -= a;
+				Vector2 parentShift = value.coords - this._gridParent.coords;
+				this.offsetFromParent -= parentShift;
 			}
 			this._gridParent = value;
 		}
@@ -147,10 +147,10 @@ public class CriticalMomentRider : TrialBattleRoadEntity
 	{
 		base.Init(controller, initialCoords);
 		this.allowPlacementWithRaycast = true;
-		GameObject gameObject = base.transform.Find("CHARACTER_01/Coureur_01").gameObject;
-		SkinnedMeshRenderer component = gameObject.GetComponent<SkinnedMeshRenderer>();
+		GameObject riderModel = base.transform.Find("CHARACTER_01/Coureur_01").gameObject;
+		SkinnedMeshRenderer riderRenderer = riderModel.GetComponent<SkinnedMeshRenderer>();
 		Material material = Resources.Load<Material>("Materials/Rider" + riderData.type.ToString());
-		component.material = material;
+		riderRenderer.material = material;
 	}
 	
 	
