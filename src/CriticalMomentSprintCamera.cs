@@ -105,10 +105,10 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 		}
 		float deltaTime = Time.deltaTime;
 		// Uses the target speed set through CameraLegSpeed or TimeToGetCameraLeg.
-		float num = deltaTime * this._cameraLegTargetSpeed;
+		float maxStep = deltaTime * this._cameraLegTargetSpeed;
 		// The stored leg excludes effects, so shake and swing never accumulate into the base
 		// position.
-		Vector3 cameraLegVector = this._cameraLeg = Vector3.MoveTowards(this._cameraLeg, this._targetCameraLeg, num);
+		Vector3 cameraLegVector = this._cameraLeg = Vector3.MoveTowards(this._cameraLeg, this._targetCameraLeg, maxStep);
 		this.ApplyCameraEffects(ref cameraLegVector);
 		base.transform.localPosition = new Vector3(-0.5f, this.CameraHeight, 0f) + cameraLegVector;
 		base.transform.localRotation = Quaternion.LookRotation(-cameraLegVector);
@@ -144,29 +144,29 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 		{
 			this._cameraEffects.Remove(key);
 		}
-		foreach (KeyValuePair<int, ICameraEffect> keyValuePair2 in this._cameraEffects)
+		foreach (KeyValuePair<int, ICameraEffect> keyValuePair in this._cameraEffects)
 		{
-			keyValuePair2.Value.ApplyEffect(ref cameraLegVector);
+			keyValuePair.Value.ApplyEffect(ref cameraLegVector);
 		}
 	}
 	
 	public void ApplyShake()
 	{
-		Shake value = new Shake
+		Shake shake = new Shake
 		{
 			shakeAmount = this.shakeForce
 		};
 		// A new shake restarts the 0.4 second lifetime instead of stacking.
-		this._cameraEffects[0] = value;
+		this._cameraEffects[SHAKE_EFFECT] = shake;
 	}
 	
 	public void ApplyZoomEffect(float time, float zoomPower)
 	{
 		Debug.Log("zoom power" + zoomPower.ToString());
 		ZoomOutIn zoomOutIn = null;
-		if (this._cameraEffects.ContainsKey(3))
+		if (this._cameraEffects.ContainsKey(ZOOM_EFFECT))
 		{
-			zoomOutIn = (this._cameraEffects[3] as ZoomOutIn);
+			zoomOutIn = this._cameraEffects[ZOOM_EFFECT] as ZoomOutIn;
 		}
 		else
 		{
@@ -175,7 +175,7 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 		// Reusing a running zoom extends its end point instead of restarting it.
 		zoomOutIn.maxTime = zoomOutIn.timer + time;
 		zoomOutIn.maxZoomOut = zoomPower;
-		this._cameraEffects[3] = zoomOutIn;
+		this._cameraEffects[ZOOM_EFFECT] = zoomOutIn;
 	}
 	
 	public void StopSinusoidalSwing(int key)
@@ -190,11 +190,11 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 	
 	public void ApplySinusoidalSwing(Vector3 maxSwing, int key)
 	{
-		RandomSinusoidalSwing value = new RandomSinusoidalSwing
+		RandomSinusoidalSwing swing = new RandomSinusoidalSwing
 		{
 			MaxSwing = maxSwing
 		};
-		this._cameraEffects[key] = value;
+		this._cameraEffects[key] = swing;
 	}
 	
 	private class Shake : ICameraEffect
@@ -272,8 +272,8 @@ public class CriticalMomentSprintCamera : MonoBehaviour
 			{
 				// timer runs 0..1, so the sine rises then falls: the camera pulls in by up to
 				// maxZoomOut at mid time and returns.
-				float num = Mathf.Sin(this.timer * 3.14159274f);
-				cameraLeg -= cameraLeg.normalized * Mathf.Lerp(0f, this.maxZoomOut, num);
+				float zoomCurve = Mathf.Sin(this.timer * Mathf.PI);
+				cameraLeg -= cameraLeg.normalized * Mathf.Lerp(0f, this.maxZoomOut, zoomCurve);
 				// Dividing by maxTime makes the whole zoom last maxTime seconds.
 				this.timer += Time.deltaTime / this.maxTime;
 			}
