@@ -218,26 +218,26 @@ public class MenuScreen_HubMain : MenuScreen
     private float GetUniversalScale()
     {
         float scale = 1.0f;
-        Canvas parentCanvas = ((MonoBehaviour)this).gameObject.GetComponentInParent<Canvas>();
-        Transform parentTransform = ((MonoBehaviour)this).transform;
+        Canvas parentCanvas = this.gameObject.GetComponentInParent<Canvas>();
+        Transform parentTransform = this.transform;
         // This runs only if GetComponentInParent found nothing. It walks up one parent at a time
         // and stops at the first Canvas or at the root.
-        while ((UnityEngine.Object)parentCanvas == (UnityEngine.Object)null && (UnityEngine.Object)parentTransform.parent != (UnityEngine.Object)null)
+        while (parentCanvas == null && parentTransform.parent != null)
         {
-            parentCanvas = (parentTransform as Transform).gameObject.GetComponent<Canvas>();
-            if ((UnityEngine.Object)parentCanvas == (UnityEngine.Object)null)
+            parentCanvas = parentTransform.gameObject.GetComponent<Canvas>();
+            if (parentCanvas == null)
             {
                 parentTransform = parentTransform.parent;
             }
         }
-        if ((UnityEngine.Object)parentCanvas != (UnityEngine.Object)null)
+        if (parentCanvas != null)
         {
-            RectTransform canvasRect = (parentCanvas as Component).gameObject.GetComponent<RectTransform>();
-            if ((UnityEngine.Object)canvasRect != (UnityEngine.Object)null)
+            RectTransform canvasRect = parentCanvas.gameObject.GetComponent<RectTransform>();
+            if (canvasRect != null)
             {
                 float scaleScreen_Height = canvasRect.rect.height;
-                RectTransform scrollViewRect = (scrollView as Component).gameObject.GetComponent<RectTransform>();
-                if ((UnityEngine.Object)scrollViewRect != (UnityEngine.Object)null)
+                RectTransform scrollViewRect = scrollView.gameObject.GetComponent<RectTransform>();
+                if (scrollViewRect != null)
                 {
                     // The vertical space taken by the scroll view's offsets. The rest of the
                     // canvas height is the room available for growth.
