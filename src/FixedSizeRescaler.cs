@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class FixedSizeRescaler : MonoBehaviour {
 	
-	private void CallItWhatYouWantThisIsToResize(){
+	private void ScaleFirstChildToFit(){
 		RectTransform itemToScale = this.transform.GetChild(0) as RectTransform;
 		if(itemToScale != null)
 		{
@@ -27,7 +27,7 @@ public class FixedSizeRescaler : MonoBehaviour {
 
     public void Rescale()
     {
-        CallItWhatYouWantThisIsToResize();
+        ScaleFirstChildToFit();
     }
     
 }
