@@ -78,15 +78,14 @@ namespace Belvinia.Services
         }
 
         /// <summary>
-        /// Despite its name, leaderboardID becomes the leaderboard's name. New boards are always
-        /// Simple, sorted descending, and do not accept worse scores.
+        /// New boards are always Simple, sorted descending, and do not accept worse scores.
         /// </summary>
-        public void Create(string leaderboardID, Action<Leaderboard> callback = null, Action<Exception> errorCallback = null)
+        public void Create(string leaderboardName, Action<Leaderboard> callback = null, Action<Exception> errorCallback = null)
         {
             if (!checkSession(errorCallback)) return;
 
             LeaderboardCreation newLeaderboard = new LeaderboardCreation();
-            newLeaderboard.name = leaderboardID;
+            newLeaderboard.name = leaderboardName;
             newLeaderboard.type = "Simple";
             newLeaderboard.application_id = SessionsService.CurrentSession.application_id;
             newLeaderboard.is_order_ascending = false;
