@@ -1576,7 +1576,6 @@ public class TrialController : MonoBehaviour
 			
 			float newLerpValue = Sinusoidal.easeInOut(Mathf.InverseLerp(0f, trialStepAnimationDuration, elapsedTime));
 			float newKmValue = Mathf.Lerp(kmAtStart, kmAtEnd, newLerpValue);
-            float kmJustDone = newKmValue - GetKmDone();	
 
 			SetKmDone(newKmValue);
 
@@ -2033,7 +2032,7 @@ public class TrialController : MonoBehaviour
         RenderTexture.active = null;
         Destroy(renderTexture);
 
-        FadeOutLayer.GetComponent<RawImage>().texture = texture2D as Texture;
+        FadeOutLayer.GetComponent<RawImage>().texture = texture2D;
         fadeImage.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 	}
 
