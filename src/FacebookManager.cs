@@ -437,7 +437,7 @@ public class FacebookManager : Singleton<FacebookManager>
 				// On failure the callback still fires, with null. Callers then store a null
 				// PictureURL.
 				if (callback != null)
-					callback(null as string);
+					callback(null);
 				return;
 			}
 
@@ -473,7 +473,7 @@ public class FacebookManager : Singleton<FacebookManager>
 	{
 		// Expects a reply shaped like {"data":{"url":...}}. A missing "data" key throws, while a
 		// missing "url" key returns null.
-		var picture  = (object)((Dictionary<string, object>)pictureObj)["data"];
+		var picture  = ((Dictionary<string, object>)pictureObj)["data"];
 		object urlH = null;
 		if (((Dictionary<string, object>) picture).TryGetValue ("url", out urlH))
 			return (string) urlH;
@@ -671,8 +671,8 @@ public class FacebookManager : Singleton<FacebookManager>
             Facebook.OGActionType.AskFor,
             "YOUR_ENERGY_OBJECT_ID",
             friendIds,
-            (string[])null,
-            new int?(),
+            null,
+            null,
             energyDataJson,
             Localization.Get("ENERGY_REQUEST"),
             delegate(FBResult result)
@@ -710,8 +710,8 @@ public class FacebookManager : Singleton<FacebookManager>
             Facebook.OGActionType.AskFor,
             "YOUR_HELP_OBJECT_ID",
             friendIds,
-            (string[])null,
-            new int?(),
+            null,
+            null,
             data,
             Localization.Get("FACEBOOK_HELP_ME_REQUEST"),
             delegate(FBResult result)
