@@ -607,7 +607,7 @@ namespace UnityEngine
 			co.done = true;
 			foreach (Coroutine waiter in coroutines.ToArray())
 			{
-				if (!waiter.done && waiter.waitingFor == (object)co)
+				if (!waiter.done && waiter.waitingFor == co)
 				{
 					waiter.waitingFor = null;
 					Step(waiter);
