@@ -151,7 +151,7 @@ public class BezierSplineNormalizedPath : MonoBehaviour
 		float error = accumulatedError / (float)Mathf.Max(1, nbLoops);
 		if(error >= dStepForProcessing)
 		{
-			Debug.Log("Cumulative Error : " + (float)accumulatedError);
+			Debug.Log("Cumulative Error : " + accumulatedError);
 			Debug.Log("Number of Iterations : " + nbLoops);
 			Debug.LogWarning("Error is higher than dStepForProcessing (" + dStepForProcessing + ") : " + error);
 		}

@@ -116,7 +116,7 @@ public class TrainingAnimation : MonoBehaviour
 			var tweenType = this.cardsTween.GetType();
 			// Reflection copies every public field from the template tween, so each card gets the
 			// same settings without sharing the template's state.
-			var copyTween = gao.AddComponent( tweenType ) as Component;
+			var copyTween = gao.AddComponent( tweenType );
 			System.Reflection.FieldInfo[] tweenFields = tweenType.GetFields();
 			
 			foreach ( System.Reflection.FieldInfo tweenField in tweenFields )

@@ -523,7 +523,7 @@ public class TrialBattleRoadController : MonoBehaviour
 				}
 			}
 			
-			((Renderer)LEntities[0].transform.FindChild( "Cube" ).gameObject.GetComponent<Renderer>()).material.color = Color.red;
+			LEntities[0].transform.FindChild( "Cube" ).gameObject.GetComponent<Renderer>().material.color = Color.red;
 		}
 		else
 		{	// NEW WAY TO GENERATE PELOTON
