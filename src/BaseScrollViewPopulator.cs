@@ -735,7 +735,7 @@ public abstract class BaseScrollViewPopulator : MonoBehaviour, IDragHandler, IEn
     	{
 		    CollectionCard cellScript = CellPool[i].gameObject.GetComponent<CollectionCard>();
 		    cellScript.SelectIcon.SetActive(false);
-		    if(cellScript.CardData.indexInDeck != -1)
+		    if(cellScript.CardData.indexInDeck != CardData.NOT_IN_DECK_INDEX)
 		    {
 		        cellScript.SelectIcon.SetActive(true);
 		        cellScript.RankInTeam.text = (cellScript.CardData.indexInDeck + 1).ToString();

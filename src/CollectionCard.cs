@@ -146,7 +146,7 @@ public class CollectionCard : BaseCollectionCard
 		{
 			SelectIcon.SetActive(false);
 
-			if(cardData.indexInDeck != -1)
+			if(cardData.indexInDeck != CardData.NOT_IN_DECK_INDEX)
 			{
 				SelectIcon.SetActive(true);
 				// indexInDeck is zero-based, -1 meaning not in deck; the rank shown starts at 1.
@@ -211,7 +211,7 @@ public class CollectionCard : BaseCollectionCard
 
 	public bool IsCardInDeck()
 	{
-		return cardData.indexInDeck != -1;
+		return cardData.indexInDeck != CardData.NOT_IN_DECK_INDEX;
 	}
 
 	protected override void SetSelected()

@@ -186,7 +186,7 @@ public class CollectionSceneController : MenuScreen
             for (int i = 0; i < CrtViewPopulator.dataList.Count; i++)
             {
                 CardData card = CrtViewPopulator.GetDataObjectAtIndex<CardData>(i);
-                if (card.indexInDeck == -1)
+                if (card.indexInDeck == CardData.NOT_IN_DECK_INDEX)
                 {
                     CrtViewPopulator.StartSnappingToIndex(i);
                     break;
@@ -604,7 +604,7 @@ public class CollectionSceneController : MenuScreen
     {
         // This guards the case where the button stayed enabled for a card in the deck: it only
         // disables the button and sells nothing.
-        if (currentCard.indexInDeck > -1)
+        if (currentCard.indexInDeck > CardData.NOT_IN_DECK_INDEX)
         {
             SellButton.interactable = false;
         }
@@ -722,7 +722,7 @@ public class CollectionSceneController : MenuScreen
 
             // An evolved card that takes over a deck slot must update both the deck data and the
             // matching deck slot view, or the slot keeps showing the old card.
-            if (newCard.indexInDeck > -1)
+            if (newCard.indexInDeck > CardData.NOT_IN_DECK_INDEX)
             {
                 Singleton<GameDataManager>.Instance.SetCardAtIndexInDeck(newCard, newCard.indexInDeck);
                 DeckView.DeckCardList[newCard.indexInDeck].CardData = newCard;
@@ -902,7 +902,7 @@ public class CollectionSceneController : MenuScreen
 
         TrainingView.CardDataToEvolve.AddExperience(xpGain);
 
-        if (TrainingView.CardDataToEvolve.indexInDeck > -1)
+        if (TrainingView.CardDataToEvolve.indexInDeck > CardData.NOT_IN_DECK_INDEX)
         {
             DeckView.DeckCardList[TrainingView.CardDataToEvolve.indexInDeck].CardData = TrainingView.CardDataToEvolve;
         }

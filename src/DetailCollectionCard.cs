@@ -84,7 +84,7 @@ public class DetailCollectionCard : CollectionCard
 		{
 			SelectIcon.SetActive (false);
 			// An index of -1 means the card is not in the deck, so the select icon stays hidden.
-			if (cardData.indexInDeck != -1) 
+			if (cardData.indexInDeck != CardData.NOT_IN_DECK_INDEX) 
 			{
 				SelectIcon.SetActive (true);
 			}

@@ -129,7 +129,7 @@ public class GameDataManager : Singleton<GameDataManager>{
                     c.minStatBaroudeur = c.StaticData.baseStatBaroudeur;
                     c.minStatClimber = c.StaticData.baseStatClimber;
                     c.minStatRouleur = c.StaticData.baseStatRouleur;
-                    c.indexInDeck = -1;
+                    c.indexInDeck = CardData.NOT_IN_DECK_INDEX;
                     playerCardCollection.Add(c);
 
                     int maxMultipleCardCount = 1;
@@ -143,7 +143,7 @@ public class GameDataManager : Singleton<GameDataManager>{
                         cSameValues.minStatClimber = c.StaticData.baseStatClimber;
                         cSameValues.minStatRouleur = c.StaticData.baseStatRouleur;
 
-                        cSameValues.indexInDeck = -1;
+                        cSameValues.indexInDeck = CardData.NOT_IN_DECK_INDEX;
                         playerCardCollection.Add(cSameValues);
                     }
                 }
@@ -157,7 +157,7 @@ public class GameDataManager : Singleton<GameDataManager>{
                     c.minStatBaroudeur = UnityEngine.Random.Range(0, 1000);
                     c.minStatClimber = UnityEngine.Random.Range(0, 1000);
                     c.minStatRouleur =UnityEngine.Random.Range(0, 1000);
-                    c.indexInDeck = -1;
+                    c.indexInDeck = CardData.NOT_IN_DECK_INDEX;
                     playerCardCollection.Add(c);
                 }
             }
@@ -659,7 +659,7 @@ public class GameDataManager : Singleton<GameDataManager>{
             }
         }
         else { //wasn't in deck
-            PlayerData.Deck.Cards[newIndexInDeck].indexInDeck = -1;
+            PlayerData.Deck.Cards[newIndexInDeck].indexInDeck = CardData.NOT_IN_DECK_INDEX;
             cardData.indexInDeck = newIndexInDeck;
             PlayerData.Deck.Cards[newIndexInDeck] = cardData;
         }

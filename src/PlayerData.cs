@@ -785,7 +785,7 @@ public class PlayerData
 
                 // The string counts as valid only when exactly four of its cards claim deck slots
                 // 0 to 3. Slot 4 is not counted.
-                if( cardData.indexInDeck > -1 && cardData.indexInDeck < 4 )
+                if( cardData.indexInDeck > CardData.NOT_IN_DECK_INDEX && cardData.indexInDeck < 4 )
                 {
                     count++;
                 }
@@ -839,7 +839,7 @@ public class PlayerData
                     CardCollection.Add( cardData );
                 }
 
-                if( cardData.indexInDeck > -1 )
+                if( cardData.indexInDeck > CardData.NOT_IN_DECK_INDEX )
                 {
                     Deck.SetCard( cardData, cardData.indexInDeck );
                     if( cardData.indexInDeck < 4 )
@@ -861,7 +861,7 @@ public class PlayerData
                 {
                     for( int i = 0; i < CardCollection.Count; i++ )
                     {
-                        if( CardCollection[ i ].indexInDeck == -1 )
+                        if( CardCollection[ i ].indexInDeck == CardData.NOT_IN_DECK_INDEX )
                         {
                             for( int j = 0; j < deckCardSerialNumbers.Length; j++ )
                             {
