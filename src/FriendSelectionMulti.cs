@@ -44,20 +44,20 @@ public class FriendSelectionMulti : FriendSelection {
 			OpponentCardRepresentation4 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[3], OpponentCardPlaceholder4, false);
 			// A fifth card that is missing or null is replaced by a random Rare card added to the
 			// opponent's collection.
-			if (GameDataManager.Instance.OpponentData.Deck.Cards.Count >= 5 && GameDataManager.Instance.OpponentData.Deck.Cards[4] != null)
+			if (GameDataManager.Instance.OpponentData.Deck.Cards.Count >= 5 && GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX] != null)
 			{
-				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[4], OpponentCardPlaceholder5, false);
+				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX], OpponentCardPlaceholder5, false);
 			}
 			else {
                 CardData newCard = new CardData(GameDataManager.Instance.GetRandomCardDataForRarity(CardRarity.Rare) );
 				GameDataManager.Instance.OpponentData.AddCardToCollection(newCard);
-				newCard.indexInDeck = 4;
+				newCard.indexInDeck = CardData.FRIEND_INDEX;
                 // Fills the slot at index 4, adding it when the Cards list has only four entries.
                 if (GameDataManager.Instance.OpponentData.Deck.Cards.Count > 4)
-                    GameDataManager.Instance.OpponentData.Deck.Cards[4] = newCard;
+                    GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX] = newCard;
                 else
                     GameDataManager.Instance.OpponentData.Deck.Cards.Add(newCard);
-				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[4], OpponentCardPlaceholder5, false);
+				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX], OpponentCardPlaceholder5, false);
 			}
 		}
 

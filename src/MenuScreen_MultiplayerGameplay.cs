@@ -72,8 +72,8 @@ public class MenuScreen_MultiplayerGameplay : MenuScreen_TrialGameplay {
     protected override void IntroPlayButtonPressedSpecific(CardRepresentationForBattle fcpfs)
     {
         //setting the leader card with the indexInDeck of 4 to be placed correctly.
-        fcpfs.cardDataForTrial.GetCardData().indexInDeck = 4;
-        Singleton<GameDataManager>.Instance.PlayerData.Deck.SetCard(fcpfs.cardDataForTrial.GetCardData(), 4);
+        fcpfs.cardDataForTrial.GetCardData().indexInDeck = CardData.FRIEND_INDEX;
+        Singleton<GameDataManager>.Instance.PlayerData.Deck.SetCard(fcpfs.cardDataForTrial.GetCardData(), CardData.FRIEND_INDEX);
     }
 
     protected override void OnTrialEnd()

@@ -759,10 +759,10 @@ public class PlayerData
         }
         // The extra deck slot 4 is serialized separately, because the loader keeps it out of
         // CardCollection. This requires Deck.Cards to have at least 5 entries.
-        if( Deck.Cards[ 4 ] != null && Deck.Cards[ 4 ].indexInDeck == 4 )
+        if( Deck.Cards[ CardData.FRIEND_INDEX ] != null && Deck.Cards[ CardData.FRIEND_INDEX ].indexInDeck == CardData.FRIEND_INDEX )
         {
             cardCollectionString.Append( ";" );
-            cardCollectionString.Append( Deck.Cards[ 4 ].ToServerString() );
+            cardCollectionString.Append( Deck.Cards[ CardData.FRIEND_INDEX ].ToServerString() );
         }
         return cardCollectionString.ToString();
     }
@@ -785,7 +785,7 @@ public class PlayerData
 
                 // The string counts as valid only when exactly four of its cards claim deck slots
                 // 0 to 3. Slot 4 is not counted.
-                if( cardData.indexInDeck > CardData.NOT_IN_DECK_INDEX && cardData.indexInDeck < 4 )
+                if( cardData.indexInDeck > CardData.NOT_IN_DECK_INDEX && cardData.indexInDeck < CardData.FRIEND_INDEX )
                 {
                     count++;
                 }
@@ -834,7 +834,7 @@ public class PlayerData
                 CardData cardData = new CardData();
                 cardData.LoadFromServerString( splitArray[ i ] );
 
-                if( cardData.indexInDeck != 4 )
+                if( cardData.indexInDeck != CardData.FRIEND_INDEX )
                 {
                     CardCollection.Add( cardData );
                 }
@@ -842,7 +842,7 @@ public class PlayerData
                 if( cardData.indexInDeck > CardData.NOT_IN_DECK_INDEX )
                 {
                     Deck.SetCard( cardData, cardData.indexInDeck );
-                    if( cardData.indexInDeck < 4 )
+                    if( cardData.indexInDeck < CardData.FRIEND_INDEX )
                     {
                         deckCardSerialNumbers[ cardData.indexInDeck ] = cardData.StaticData.serialNumber;
                         actualCount++;
