@@ -69,11 +69,11 @@ public class MenuScreen_MultiplayerGameplay : MenuScreen_TrialGameplay {
         }
     }
 
-    protected override void IntroPlayButtonPressedSpecific(CardRepresentationForBattle fcpfs)
+    protected override void IntroPlayButtonPressedSpecific(CardRepresentationForBattle crfb)
     {
         //setting the leader card with the indexInDeck of 4 to be placed correctly.
-        fcpfs.cardDataForTrial.GetCardData().indexInDeck = CardData.FRIEND_INDEX;
-        Singleton<GameDataManager>.Instance.PlayerData.Deck.SetCard(fcpfs.cardDataForTrial.GetCardData(), CardData.FRIEND_INDEX);
+        crfb.cardDataForTrial.GetCardData().indexInDeck = CardData.FRIEND_INDEX;
+        Singleton<GameDataManager>.Instance.PlayerData.Deck.SetCard(crfb.cardDataForTrial.GetCardData(), CardData.FRIEND_INDEX);
     }
 
     protected override void OnTrialEnd()
