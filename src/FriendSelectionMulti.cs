@@ -44,7 +44,7 @@ public class FriendSelectionMulti : FriendSelection {
 			OpponentCardRepresentation4 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[3], OpponentCardPlaceholder4, false);
 			// A fifth card that is missing or null is replaced by a random Rare card added to the
 			// opponent's collection.
-			if (GameDataManager.Instance.OpponentData.Deck.Cards.Count >= 5 && GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX] != null)
+			if (GameDataManager.Instance.OpponentData.Deck.Cards.Count >= Deck.DeckSize && GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX] != null)
 			{
 				OpponentCardRepresentation5 = PrepareOpponentCard(GameDataManager.Instance.OpponentData.Deck.Cards[CardData.FRIEND_INDEX], OpponentCardPlaceholder5, false);
 			}

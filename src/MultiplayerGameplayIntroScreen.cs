@@ -43,7 +43,7 @@ public class MultiplayerGameplayIntroScreen : GameplayIntroScreen {
 			OpponentCardRepresentation2 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [1], OpponentCardPlaceholder2, false);
 			OpponentCardRepresentation3 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [2], OpponentCardPlaceholder3, false);
 			OpponentCardRepresentation4 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [3], OpponentCardPlaceholder4, false);
-			if (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards.Count >= 5 && Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [CardData.FRIEND_INDEX] != null) {
+			if (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards.Count >= Deck.DeckSize && Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [CardData.FRIEND_INDEX] != null) {
 				OpponentCardRepresentation5 = PrepareOpponentCard (Singleton<GameDataManager> .Instance.OpponentData.Deck.Cards [CardData.FRIEND_INDEX], OpponentCardPlaceholder5, false);
 			} else {
 				// A missing fifth card is replaced by a random rare card that is added to the
@@ -52,7 +52,7 @@ public class MultiplayerGameplayIntroScreen : GameplayIntroScreen {
 				CardData toAdd = new CardData (Singleton<GameDataManager> .Instance.GetRandomCardDataForRarity (CardRarity.Rare));
 				Singleton<GameDataManager>.Instance.OpponentData.AddCardToCollection (toAdd);
 				toAdd.indexInDeck = CardData.FRIEND_INDEX;
-				if (Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards.Count >= 5) {
+				if (Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards.Count >= Deck.DeckSize) {
 					Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards [CardData.FRIEND_INDEX] = toAdd;
 				} else {
 					Singleton<GameDataManager>.Instance.OpponentData.Deck.Cards.Add (toAdd);
