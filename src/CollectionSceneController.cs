@@ -171,7 +171,7 @@ public class CollectionSceneController : MenuScreen
         // The catalog has to be activated briefly because FindChild does not search an inactive
         // object's children the way it is used here. SetMenuState turns both backgrounds back on
         // once the tutorial step has moved past 2.
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
         {
             ViewPopulatorCatalog.gameObject.SetActive(true);
             catalogScrollViewBackground = ViewPopulatorCatalog.transform.FindChild("Background with image for scroll event").gameObject;
@@ -227,7 +227,7 @@ public class CollectionSceneController : MenuScreen
 
             // During tutorial step 2 the snap target is picked later in
             // InternalAnimationToDisplay: the first card not in the deck.
-            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression != 2)
+            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression != (int)PlayerData.TutorialState.Team)
             {
                 CrtViewPopulator.StartSnappingToIndex(0);
             }
@@ -374,7 +374,7 @@ public class CollectionSceneController : MenuScreen
                 case MenuStateType.TRAINING_ZOOMED_OUT_VIEW:
                     // In tutorial step 2 only the first pick is accepted, and it advances the
                     // tutorial. Once a card is chosen, further clicks are ignored.
-                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
                     {
                         if (TrainingView.CardDataToSacrifice.Count == 0)
                         {
@@ -445,7 +445,7 @@ public class CollectionSceneController : MenuScreen
                     break;
 
                 case MenuStateType.TRAINING_ZOOMED_OUT_VIEW:
-                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
                     {
                         if (TrainingView.CardDataToSacrifice.Count == 0)
                         {
@@ -493,7 +493,7 @@ public class CollectionSceneController : MenuScreen
     {
         // Long presses are ignored during tutorial step 2, so the player cannot leave the scripted
         // flow.
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
         {
             return;
         }
@@ -535,7 +535,7 @@ public class CollectionSceneController : MenuScreen
                 break;
 
             case MenuStateType.COLLECTION_CHANGE_CARD_VIEW:
-                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
                 {
                     HelpManager.Instance.TutoClicked();
                 }
@@ -579,7 +579,7 @@ public class CollectionSceneController : MenuScreen
     public void ChangeCardButtonClicked()
     {
         Singleton<AudioManager>.Instance.PlaySound(AudioManager.SoundKey.Default, false);
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
         {
             HelpManager.Instance.TutoClicked();
         }
@@ -855,7 +855,7 @@ public class CollectionSceneController : MenuScreen
     {
         Singleton<AudioManager>.Instance.PlaySound(AudioManager.SoundKey.Default, false);
 
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
         {
             ViewPopulatorCatalog.gameObject.SetActive(true);
             ViewPopulatorCatalog.transform.FindChild("Background with image for scroll event").gameObject.SetActive(false);
@@ -1138,7 +1138,7 @@ public class CollectionSceneController : MenuScreen
         // The detail card goes back to the real card data, replacing the stepped copy.
         detailCard.CardData = currentCard;
 
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3 && HelpManager.Instance.IsInPause)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2 && HelpManager.Instance.IsInPause)
         {
             HelpManager.Instance.ResumeHelp();
         }
@@ -1181,7 +1181,7 @@ public class CollectionSceneController : MenuScreen
         switch (_menuStateType)
         {
             case MenuStateType.COLLECTION_NORMAL_VIEW:
-                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3)
+                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
                 {
                     HelpManager.Instance.TutoClicked();
                 }
@@ -1193,7 +1193,7 @@ public class CollectionSceneController : MenuScreen
                 break;
 
             case MenuStateType.COLLECTION_ZOOMED_VIEW:
-                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3)
+                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
                 {
                     HelpManager.Instance.TutoClicked();
                 }
@@ -1321,7 +1321,7 @@ public class CollectionSceneController : MenuScreen
         if ((normalScrollViewBackground != null && normalScrollViewBackground.activeSelf == false)
             || (catalogScrollViewBackground != null && catalogScrollViewBackground.activeSelf == false))
         {
-            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression != 2)
+            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression != (int)PlayerData.TutorialState.Team)
             {
                 normalScrollViewBackground.SetActive(true);
                 catalogScrollViewBackground.SetActive(true);
