@@ -139,7 +139,7 @@ public class GameplayTrialEndScreen : MenuScreen
     public void Start()
     {
         secondAnimStarted = false;
-        this.isTutorial = Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0;
+        this.isTutorial = Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1;
 
         if (TrialName != null)
             TrialName.text = Localization.Get(Singleton<GameDataManager>.Instance.SelectedStage.StageStaticData.StageName);
@@ -364,7 +364,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 FriendUsedName.text = Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend.playerName;
                 ShowAddFavoriteButtons();
             }
-            else if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression >= 6
+            else if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression >= (int)PlayerData.TutorialState.Done
               && Singleton<GameDataManager>.Instance.PlayerData.MaxRaceId >= 1
               && Singleton<GameDataManager>.Instance.Races[1].TimeLeftToUnlock() == TimeSpan.Zero)
             {
@@ -527,8 +527,8 @@ public class GameplayTrialEndScreen : MenuScreen
     {
         // At tutorial steps 1 and 4 the second subscreen is skipped and the screen closes straight
         // away.
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 1 ||
-          Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 4)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Gacha ||
+          Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
         {
             ContinueButtonClicked();
         }
@@ -876,7 +876,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 // already asked to close, this takes down the loading popup and finishes closing.
                 Action endCallback = delegate ()
                 {
-                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0)
+                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
                     {
                         // The first tutorial step moves on only after the sync ends, whether it
                         // worked or not. isTutorial was read in Start, so it does not change while
@@ -949,13 +949,13 @@ public class GameplayTrialEndScreen : MenuScreen
             Debug.LogWarning("CloseTrialCloseTrialCloseTrialCloseTrialCloseTrial");
             // Tutorial step 4 always goes back to the hub, so the ad and the gacha screen are
             // skipped.
-            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 4)
+            if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
             {
                 MenusScreensManager.Instance.OpenScreenWithName(MenuScreenType.HubMain, false);
             }
             else
             {
-                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression >= 6)
+                if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression >= (int)PlayerData.TutorialState.Done)
                 {
                     Singleton<AdsManager>.Instance.ShowInterstitial(AdsManager.AdPlacements.EndOfGame);
                 }
@@ -972,7 +972,7 @@ public class GameplayTrialEndScreen : MenuScreen
                     {
                         MenuScreen_Gacha.nextScreen = StageSelectionScreenName;
                     }
-                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 4)
+                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
                     {
                         MenuScreen_Gacha.nextScreen = MenuScreenType.HubMain;
                     }
@@ -981,7 +981,7 @@ public class GameplayTrialEndScreen : MenuScreen
                 }
                 else
                 {
-                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 4)
+                    if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
                     {
                         MenusScreensManager.Instance.OpenScreenWithName(MenuScreenType.HubMain, false);
                     }
