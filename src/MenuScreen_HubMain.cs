@@ -52,12 +52,12 @@ public class MenuScreen_HubMain : MenuScreen
     {
         // Tutorial steps 3 and 4 each swap in their own set of help highlights. Every other step
         // keeps the set inherited from MenuScreen.
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 4)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
         {
             ObjectToDisplayInHelp = ObjectToDisplayInHelp2;
 
         }
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 3)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
             ObjectToDisplayInHelp = ObjectToDisplayInHelp1andHalf;
         }
@@ -550,15 +550,15 @@ public class MenuScreen_HubMain : MenuScreen
     {
         // A click counts only when its own button is snapped to the centre. Tutorial steps 0 and 3
         // accept it from any position so the guided flow can't get stuck.
-        if (GetIndexSnappedOn() != (int)MainButtonIndex.ContinueRacing && GameDataManager.Instance.PlayerData.TutorialProgression != 3 && GameDataManager.Instance.PlayerData.TutorialProgression != 0)
+        if (GetIndexSnappedOn() != (int)MainButtonIndex.ContinueRacing && GameDataManager.Instance.PlayerData.TutorialProgression != (int)PlayerData.TutorialState.GamePlay_2 && GameDataManager.Instance.PlayerData.TutorialProgression != (int)PlayerData.TutorialState.GamePlay_1)
         {
             return;
         }
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 3)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
             HelpManager.Instance.TutoClicked();
         }
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 0)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
         {
             HelpManager.Instance.TutoClicked();
         }
@@ -768,7 +768,7 @@ public class MenuScreen_HubMain : MenuScreen
         GameDataManager.Instance.StartUnlockingkNewRaceIfNeeded(null, null, true);
         // Friends, daily reward and news are held back until tutorial step 5, so they don't cover
         // tutorial prompts.
-        if (GameDataManager.Instance.PlayerData.TutorialProgression >= 5)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression >= (int)PlayerData.TutorialState.Shop)
         {
             GameDataManager.Instance.GetAnonymousFriends();
             CheckDailyReward();
@@ -828,7 +828,7 @@ public class MenuScreen_HubMain : MenuScreen
 
         // Step 4 ends when the shop is opened. The step is advanced before TutoClicked so the help
         // manager sees the new step.
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 4)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.HubMain)
         {
             GameDataManager.Instance.PlayerData.TutorialProgression++;
             HelpManager.Instance.TutoClicked();
@@ -843,7 +843,7 @@ public class MenuScreen_HubMain : MenuScreen
         AudioManager.Instance.PlaySound(AudioManager.SoundKey.Default);
         // Steps 0 and 3 guide the player to racing. The tutorial is told about the click before
         // the solo screen opens.
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 0 || GameDataManager.Instance.PlayerData.TutorialProgression == 3)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 || GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
             HelpManager.Instance.TutoClicked();
         }
