@@ -873,7 +873,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 						// empty inventory is kept as is.
 						if (inventory.Values.Count == 0) {
 							Debug.Log("Empty inventory");
-							if(CurrentProfile != null && CurrentProfile.properties != null && Convert.ToInt32(CurrentProfile.properties.TutoProgress) < 3)
+							if(CurrentProfile != null && CurrentProfile.properties != null && Convert.ToInt32(CurrentProfile.properties.TutoProgress) < (int)PlayerData.TutorialState.GamePlay_2)
 							{
 								Inventory.ItemsCollection newInventory = new Inventory.ItemsCollection();
 								newInventory["C_ENERGY"] = 0;
@@ -2450,7 +2450,7 @@ public class BelviniaManager : Singleton<BelviniaManager> {
 
 	public void GetCard(GachaType gt, Action<string> callback, Action errorCallback) {
 		// At tutorial step 1 a random rare card is drawn locally, with no server call.
-		if(Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 1)
+		if(Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Gacha)
 		{
 			callback(Singleton<GameDataManager>.Instance.GetRandomCardDataForRarity(CardRarity.Rare).serialNumber.ToString());
 		}

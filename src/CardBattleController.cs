@@ -693,7 +693,7 @@ public class CardBattleController : MonoBehaviour {
 
 		// While tutorial progression is 0, the second card is always chosen, whatever the strategy
 		// gave. teamCards must hold at least two cards.
-		if (GameDataManager.Instance.PlayerData.TutorialProgression == 0)
+		if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
 		{
 			return teamCards [1]; // force second card
 		}
@@ -792,7 +792,7 @@ public class CardBattleController : MonoBehaviour {
         if(battleState == BattleState.WAITING_FOR_CARD_CHOICE) {
             selectedPlayerCard = crfb;
 
-            if (GameDataManager.Instance.PlayerData.TutorialProgression == 0)
+            if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
             {
             	HelpManager.Instance.TutoClicked ();
             	HelpManager.Instance.Pausehelp() ;
@@ -1142,8 +1142,8 @@ public class CardBattleController : MonoBehaviour {
 		battleState = BattleState.WAITING_FOR_CARD_CHOICE;
 		
 		if(GameDataManager.Instance.TournamentPlayed == null 
-	        && (GameDataManager.Instance.PlayerData.TutorialProgression == 0 
-		    || GameDataManager.Instance.PlayerData.TutorialProgression == 3))
+	        && (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 
+		    || GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2))
 		{
 		    if(TrialController.Instance.CurrentCardBattleConfigurationIndex == 0) {
 		       HelpManager.Instance.ResumeHelp();
@@ -1819,7 +1819,7 @@ public class CardBattleController : MonoBehaviour {
 		// while the FX runs 0.375s.
 		yield return new WaitForSeconds(GetDurationValue(winnerFxDuration));
 		
-		if(GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == 0) {
+		if(GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1) {
 		    if(TrialController.Instance.CurrentCardBattleConfigurationIndex == 0) {
 		        HelpManager.Instance.ResumeHelp();
 		    }

@@ -123,7 +123,7 @@ public class CriticalMomentSprintMinigame : CriticalMomentMinigameBase
         base.Initialize(desc, rc, cam, criticalMomentController);
         sprintEnemyIndex = desc.sprintEnemyIndex;
 
-        bWaitingForTutorial = forceTutorial || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0;
+        bWaitingForTutorial = forceTutorial || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1;
     }
 
     public override void MinigameUpdate()

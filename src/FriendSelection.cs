@@ -60,7 +60,7 @@ public class FriendSelection : MonoBehaviour
 	{
 		Singleton<GameDataManager>.Instance.PlayerData.SelectedFriend = friend;
 		if (Singleton<GameDataManager>.Instance.TournamentPlayed == null
-			&& (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3))
+			&& (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2))
 		{
 			HelpManager.Instance.TutoClicked();
 		}

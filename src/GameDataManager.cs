@@ -866,12 +866,12 @@ public class GameDataManager : Singleton<GameDataManager>{
     /// </summary>
     /// <returns></returns>
     public CardData GetCardDataForNpcFriendCard() {
-        if (PlayerData.TutorialProgression == 0 && TournamentPlayed == null) {
+        if (PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 && TournamentPlayed == null) {
             CardData r = new CardData(GetCardStaticDataFromSerialNumber(48));
             r.minStatSprinter = 100;
             r.indexInDeck = 0;
             return r;
-        } else if (PlayerData.TutorialProgression == 3 && TournamentPlayed == null) {
+        } else if (PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2 && TournamentPlayed == null) {
             CardData r = new CardData(GetCardStaticDataFromSerialNumber(77));
             r.indexInDeck = 0;
             return r;

@@ -163,11 +163,11 @@ public class MenuScreenLoader : MonoBehaviour {
         // Only the first help gets the highlight target, but every help is handed to HelpManager.
         helps[0].ToHighlight = screen.ObjectToDisplayInHelp;
         HelpManager.Instance.SetHelpToDisplay(helps);
-        if (screenName == MenuScreenType.SoloResult && Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0)
+        if (screenName == MenuScreenType.SoloResult && Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
         {
           HelpManager.Instance.Pausehelp();
         }
-        if (screenName == MenuScreenType.TrialGameplay && Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3)
+        if (screenName == MenuScreenType.TrialGameplay && Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
           HelpManager.Instance.Pausehelp();
         }

@@ -487,7 +487,7 @@ public class MenuScreen_Gacha : MenuScreen {
 	{
 		Singleton<AudioManager>.Instance.PlaySound(AudioManager.SoundKey.Default, false);
 		// At tutorial progression 2 this click counts as the tutorial action.
-		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 2)
+		if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
 		{
 			HelpManager.Instance.TutoClicked();
 		}

@@ -202,12 +202,12 @@ public class MenuScreen_TrialGameplay :MenuScreen
 		
 		// Help objects are added only outside tournaments, and which ones depends on tutorial
 		// progression 0 or 3.
-		if (GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == 0)
+		if (GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1)
 		{
 			ObjectToDisplayInHelp.AddRange(friendSelection.ObjectToDisplayInHelp);
 			ObjectToDisplayInHelp.AddRange(trialController.ObjectToDisplayInHelpGP1);
 		}
-        if (GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == 3)
+        if (GameDataManager.Instance.TournamentPlayed == null && GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
             ObjectToDisplayInHelp.AddRange(friendSelection.ObjectToDisplayInHelp2);
             ObjectToDisplayInHelp.AddRange(trialController.ObjectToDisplayInHelp);

@@ -65,7 +65,7 @@ public class RaceSelectionController : MonoBehaviour
         OnLeavingScreen();
         yield return null;
 
-        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3)
+        if (Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2)
         {
             HelpManager.Instance.TutoClicked();
         }

@@ -440,7 +440,7 @@ public class StageSelectionController : MenuScreen
 		Singleton<AudioManager>.Instance.PlaySound(AudioManager.SoundKey.Default, false);
 
 		// Tutorial
-		if(Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 0 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == 3){
+		if(Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_1 || Singleton<GameDataManager>.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.GamePlay_2){
 			HelpManager.Instance.TutoClicked();
 		}
 

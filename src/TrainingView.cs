@@ -194,7 +194,7 @@ public class TrainingView : MonoBehaviour {
     {
 
         //START tutorial
-        if (GameDataManager.Instance.PlayerData.TutorialProgression == 2)
+        if (GameDataManager.Instance.PlayerData.TutorialProgression == (int)PlayerData.TutorialState.Team)
         {
             CollectionSceneController.Instance.ViewPopulatorCatalog.gameObject.SetActive(true);
             CollectionSceneController.Instance.ViewPopulatorCatalog.transform.FindChild("Background with image for scroll event").gameObject.SetActive(true);
