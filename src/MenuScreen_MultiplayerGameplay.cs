@@ -43,13 +43,13 @@ public class MenuScreen_MultiplayerGameplay : MenuScreen_TrialGameplay {
             // The opponent deck is padded in place by one random common card, so the stored
             // opponent deck itself changes. Only one card is added, so decks with fewer than 4
             // cards stay short.
-            if (cardList.Count < 5)
+            if (cardList.Count < Deck.DeckSize)
             {
                 cardList.Add(new CardData(Singleton<GameDataManager>.Instance.GetRandomCardDataForRarity(CardRarity.Common)));
             }
-            else if (cardList.Count == 5 && cardList[4] == null)
+            else if (cardList.Count == Deck.DeckSize && cardList[CardData.FRIEND_INDEX] == null)
             {
-                cardList[4] = new CardData(Singleton<GameDataManager>.Instance.GetRandomCardDataForRarity(CardRarity.Common));
+                cardList[CardData.FRIEND_INDEX] = new CardData(Singleton<GameDataManager>.Instance.GetRandomCardDataForRarity(CardRarity.Common));
             }
 
             trialController.InitMultiplayer(cardList);
@@ -61,7 +61,7 @@ public class MenuScreen_MultiplayerGameplay : MenuScreen_TrialGameplay {
             // so padding it leaves the player's deck untouched.
             List<CardData> cardList = new List<CardData>(Singleton<GameDataManager>.Instance.PlayerData.Deck.Cards);
 
-            if (cardList.Count < 5)
+            if (cardList.Count < Deck.DeckSize)
             {
                 cardList.Add(new CardData(Singleton<GameDataManager>.Instance.GetRandomCardDataForRarity(CardRarity.Common)));
             }
