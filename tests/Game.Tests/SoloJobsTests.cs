@@ -526,9 +526,11 @@ public class SoloJobsTests
 			int firstMargin = trial.GetTotalScoreForBattles() - 10000 - 1200;
 
 			CardBattleController battle = CardChoice(game);
+			// Read while the battle's skills apply (a friend's passive skill may add to all the stats).
+			int climber = cards[2].GetSingleStatBattleValue(CardData.StatType.CLIMBER);
 			Assert.Null(PlayCard(game, battle, cards[2], ""));
 			CardData climbed = trial.foeCardsDataParent.GetComponentsInChildren<CardDataForTrial>().Select(c => c.GetCardData()).Single(c => c.CardBattleResult != CardBattleController.CardBattleResultType.NONE && c != sprinted);
-			int margin = cards[2].GetSingleStatBattleValue(CardData.StatType.CLIMBER) - climbed.GetTrueStat(CardData.StatType.CLIMBER);
+			int margin = climber - climbed.GetTrueStat(CardData.StatType.CLIMBER);
 			Assert.Equal(CardBattleController.CardBattleResultType.WIN, cards[2].cardDataForTrial.GetCardData().CardBattleResult);
 			Text points = TrialScenes.Field<RectTransform>(battle, "endTextBattlePointsTransform").Find("End Text - BattlePoints Score").GetComponent<Text>();
 			Assert.Equal((10000 + firstMargin + margin).ToString(), points.text);
