@@ -547,11 +547,12 @@ public class MultiplayerJobsTests
 	}
 
 	/// <summary>
-	/// The next participation reward not yet given, once its threshold (3, 10, 20 participations) is reached;
-	/// none below it or once all three are given.
+	/// The next participation reward not yet given, once its threshold (3, 10, 20 participations) is reached,
+	/// the first one too when later thresholds are passed; none below it or once all three are given.
 	/// </summary>
 	[Theory]
 	[InlineData(2, 0, null, 0)]
+	[InlineData(10, 0, "C_GACHA_NORMAL", 1)]
 	[InlineData(10, 1, "C_GACHA_SUPER", 1)]
 	[InlineData(25, 3, null, 0)]
 	public void AParticipationRewardNeedsItsThreshold(int participations, int given, string item, int amount)
