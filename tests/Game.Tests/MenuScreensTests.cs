@@ -95,4 +95,30 @@ public class MenuScreensTests
 		Assert.Equal(1, tutoScenesLoaded);
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<MenuHelp>());
 	}
+
+	/// <summary>
+	/// A second screen asked for while the transition still covers the first: the first one opens, and
+	/// the history holds the old screen once.
+	/// </summary>
+	[Fact]
+	public void AScreenAskedForWhileTheTransitionCoversTheOldOneIsIgnored()
+	{
+		EngineLoop.RegisterScene("Main", () =>
+		{
+			screens = BootScene.BuildMain(MenuScreenType.Shop);
+			BootScene.AddScreenLoader(screens, MenuScreenType.Shop, "Shop_Additive");
+			BootScene.AddScreenLoader(screens, MenuScreenType.Gacha, "Gacha_Additive");
+			BootScene.AddScreenLoader(screens, MenuScreenType.CollectionMain, "Collection_Additive");
+		});
+		Application.LoadLevel("Main");
+		Assert.True(Opened(MenuScreenType.Shop));
+
+		screens.OpenScreenWithName(MenuScreenType.Gacha);
+		EngineLoop.Frame();
+		screens.OpenScreenWithName(MenuScreenType.CollectionMain);
+		Assert.True(Opened(MenuScreenType.Gacha));
+		screens.OpenScreenWithName(MenuScreenType.Shop);
+		Assert.True(Opened(MenuScreenType.Shop));
+		Assert.Equal(MenuScreenType.None, screens.PreviousScreen);
+	}
 }
