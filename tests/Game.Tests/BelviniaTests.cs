@@ -42,7 +42,7 @@ public class BelviniaTests
 			Assert.Equal("T_SPRING", Belvinia.CurrentProfile.properties.TournamentTag);
 			Assert.Equal("T_WINTER", Belvinia.CurrentProfile.properties.OldTournamentTag);
 			// The other properties stay as they were.
-			Assert.Equal("Rider", Belvinia.CurrentProfile.name);
+			Assert.Equal(GameHarness.PlayerName, Belvinia.CurrentProfile.name);
 			Assert.Equal(before.properties.TutoProgress, Belvinia.CurrentProfile.properties.TutoProgress);
 		}
 	}
@@ -136,7 +136,7 @@ public class BelviniaTests
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.Login));
 			Assert.True(game.RunUntil(() => game.Screens.ActualScreen == MenuScreenType.HubMain && Belvinia.IsLoggedIn));
 			Assert.NotEqual(session.token, Belvinia.SessionsService.CurrentSession.token);
-			Assert.Equal("Rider", Belvinia.CurrentProfile.name);
+			Assert.Equal(GameHarness.PlayerName, Belvinia.CurrentProfile.name);
 		}
 	}
 
