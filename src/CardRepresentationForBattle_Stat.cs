@@ -111,9 +111,10 @@ public class CardRepresentationForBattle_Stat : MonoBehaviour
 	
 	public int GetBattleFinalValue()
 	{
-		// The sum is clamped at 0 before flooring, so a large negative bonus or offset shows 0
-		// rather than a negative stat. Skill bonuses are fractional, so 10 + 2.5 + 0 shows 12.
-		return Mathf.FloorToInt(Mathf.Max(0, baseValue + GetSkillBonus() + criticalMomentOffset));
+		// The base value is raised by the boost percentage. The sum is clamped at 0 before flooring,
+		// so a large negative bonus or offset shows 0 rather than a negative stat. Skill bonuses are
+		// fractional, so 10 + 2.5 + 0 shows 12, and 10 boosted by 5% is 10.5.
+		return Mathf.FloorToInt(Mathf.Max(0, baseValue * (1f + boostPercentage / 100f) + GetSkillBonus() + criticalMomentOffset));
 	}
 
 	/// <summary>
