@@ -83,13 +83,13 @@ public class CriticalMomentController : MonoBehaviour {
 	CriticalMomentMinigameBase CurrentMinigame {
 		set {
 			// Stops and hides the previous minigame before activating the next one. Assigning null
-			// only stops it; the stale reference is kept, and NextMinigame relies on that.
+			// only stops it, so that Update no longer runs it.
 			if (_currentMinigame) {
 				_currentMinigame.OnStop ();
 				_currentMinigame.gameObject.SetActive (false);
 			}
+			_currentMinigame = value;
 			if (value) {
-				_currentMinigame = value;
 				_currentMinigame.gameObject.SetActive (true);
 				_currentMinigame.OnStart ();
 			}
