@@ -79,15 +79,6 @@ public class MenuScreen_MultiMode : MenuScreen
         {
             BadgeImage.sprite = BadgesSprite[playerRank];
         }
-        //Get tournament image
-        if (TournamentImageDownloadable != null)
-        {
-            // currentTournament is only assigned in InitTournament, so this line needs the time to
-            // have been updated synchronously above.
-            string imageUrl = "http://static.tournaments.example/images/tournaments/" + currentTournament.ImageId + ".png";
-
-            TournamentImageDownloadable.SetDownload(imageUrl, currentTournament.ImageId);
-        }
     }
 
     private void InitTournament()
@@ -101,6 +92,14 @@ public class MenuScreen_MultiMode : MenuScreen
 
         // The intro text names the card given as the first prize.
         TournamentDescription.text = string.Format(Localization.Get("MULTI_INTRO"), Singleton<GameDataManager>.Instance.GetCardStaticDataFromSerialNumber(currentTournament.Prizes[0].CardId).CardName);
+
+        //Get tournament image
+        if (TournamentImageDownloadable != null)
+        {
+            string imageUrl = "http://static.tournaments.example/images/tournaments/" + currentTournament.ImageId + ".png";
+
+            TournamentImageDownloadable.SetDownload(imageUrl, currentTournament.ImageId);
+        }
     }
 
     protected override IEnumerator InternalAnimationToDisplay()
