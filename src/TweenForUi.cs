@@ -117,13 +117,13 @@ public class TweenForUi : MonoBehaviour {
 				else {
 					Debug.LogWarning("startTransform is null");
 				}
-				
-				if(useAlphaTween) {
-					if(selfGraphic != null){
-						selfGraphic.color = new Color(selfGraphic.color.r,selfGraphic.color.g,selfGraphic.color.b,startAlpha);
-					} else {
-						Debug.LogError("no graphic found !");
-					}
+			}
+			
+			if(useAlphaTween) {
+				if(selfGraphic != null){
+					selfGraphic.color = new Color(selfGraphic.color.r,selfGraphic.color.g,selfGraphic.color.b,startAlpha);
+				} else {
+					Debug.LogError("no graphic found !");
 				}
 			}
 		}

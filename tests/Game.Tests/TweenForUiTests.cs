@@ -50,6 +50,19 @@ public class TweenForUiTests
 	}
 
 	[Fact]
+	public void AFadeAloneStartsFromTheStartAlpha()
+	{
+		tween.useMoveTween = false;
+		tween.useScaleTween = false;
+		tween.Animate();
+		Assert.Equal(0f, tween.selfGraphic.color.a);
+
+		EngineLoop.RunFrames(80);
+		Assert.Equal(1f, tween.selfGraphic.color.a);
+		Assert.Equal(Vector2.zero, tween.selfRectTransform.anchoredPosition);
+	}
+
+	[Fact]
 	public void AnimateReversedEndsAtTheStartAndDeactivates()
 	{
 		tween.desactivateOnAnimateReversedEnd = true;
