@@ -87,9 +87,8 @@ namespace Belvinia {
 				KeyValuePair<string, object> secondItem = (KeyValuePair<string, object>)second;
 				if(firstItem.Key != secondItem.Key)
 					return false;
-				// A null Value in the first pair throws NullReferenceException here; that
-				// exception is not caught.
-				if(!firstItem.Value.Equals(secondItem.Value))
+				// Null values are equal only to null.
+				if(!object.Equals(firstItem.Value, secondItem.Value))
 					return false;
 				return true;
 			}
