@@ -272,7 +272,7 @@ public class MenuScreen_Messages : MenuScreen
         {
 	        // While a tournament is being played, a warning popup asks the player to confirm
 	        // leaving, because the energy already spent is lost. The challenge starts only from
-	        // the confirm action.
+	        // the confirm action; declining reports through the error callback.
 	        if (GameDataManager.Instance.TournamentPlayed != null)
 	        {
 				MenusPopupsManager.Instance.PushPopupOnStackWithName(PopupType.Notification);
@@ -282,7 +282,7 @@ public class MenuScreen_Messages : MenuScreen
 					Localization.Get("LOSE_SPENT_ENERGY"), () =>
 					{
 						PlayChallengeFriend(messageData, callback, errorCallback);
-					}, null, MenuPopup_Notification.ImageToDisplayType.None, true, string.Empty, string.Empty, false, null);
+					}, errorCallback, MenuPopup_Notification.ImageToDisplayType.None, true, string.Empty, string.Empty, false, null);
 			}
 			else
 			{

@@ -282,6 +282,18 @@ public class DailyJobsTests
 			BelviniaManager.Instance.GetMyMessages(list => unread = list);
 			Assert.True(game.RunUntil(() => unread != null));
 			Assert.Empty(unread);
+
+			// A friend's challenge read during a tournament: the player declines to leave it, and
+			// the reading ends with the challenge kept in the list.
+			BelviniaMessageData challenge = new BelviniaMessageData();
+			challenge.Sender = "Friend";
+			challenge.BelviniaMessageDataType = BelviniaMessageData.BelviniaMessageType.OvertakeNotification;
+			GameDataManager.Instance.LocalMessages.Add(challenge);
+			GameDataManager.Instance.TournamentPlayed = GameDataManager.Instance.TournamentsList[0];
+			MenuScreen_Messages.Instance.ReadAllMessages();
+			Assert.True(game.RunUntil(() => BootScene.ErrorShown));
+			BootScene.Notification.CancelClick();
+			Assert.True(game.RunUntil(() => MenusPopupsManager.Instance.CurrentMenuPopup() == null && Object.FindObjectsOfType<MessageView>().Any(v => v.MessageData == challenge)));
 		}
 	}
 
