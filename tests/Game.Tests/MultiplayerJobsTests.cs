@@ -63,7 +63,11 @@ public class MultiplayerJobsTests
 	/// <summary>Loaders for the multiplayer screens, each in its own additive scene holding the screen as its prefab does.</summary>
 	private static void AddMultiplayerScreens(GameHarness game)
 	{
-		Screen<MenuScreen_MultiMode>(game, MenuScreenType.MultiMode, s => { });
+		Screen<MenuScreen_MultiMode>(game, MenuScreenType.MultiMode, s =>
+		{
+			s.TournamentImageDownloadable = Ui<ImageDownloadable>("Tournament image", s.transform);
+			s.TournamentImageDownloadable.Type = ImageDownloadable.DownloadType.DownloadInMemoryCache; // no download
+		});
 		Screen<MenuScreen_MultiModeFirstTime>(game, MenuScreenType.MultiModeFirstTime, s => { });
 		Screen<MenuScreen_MultiplayerOpponentSelection>(game, MenuScreenType.MultiplayerOpponentSelection, s =>
 		{
@@ -231,6 +235,15 @@ public class MultiplayerJobsTests
 			// Seen again, the hub's button opens the lobby.
 			MultiplayerButton(game);
 			Assert.True(game.Shown(MenuScreenType.MultiMode));
+			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
+			Assert.Equal("open_cup", Current<MenuScreen_MultiMode>().TournamentImageDownloadable.ImageId);
+
+			// Opened while the server time is fetched again (the app was paused), the lobby shows the
+			// tournament and its image once the time has come.
+			game.OpenScreen(MenuScreenType.HubMain);
+			ServerTime.Invalidate();
+			game.OpenScreen(MenuScreenType.MultiMode);
+			Assert.True(game.RunUntil(() => Current<MenuScreen_MultiMode>().TournamentImageDownloadable.ImageId == "open_cup"));
 			Assert.Equal("Open Cup", Current<MenuScreen_MultiMode>().TournamentTopBar.tournamentName.text);
 		}
 	}
