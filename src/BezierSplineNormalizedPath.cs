@@ -147,6 +147,13 @@ public class BezierSplineNormalizedPath : MonoBehaviour
 		// Always closes with t = 1 so the final partial segment has an upper bound.
 		tStepThroughData.Add(1f);
 
+		// Stopped by iterationMax before the end, the rest of the curve falls in that last segment
+		// and the length is short.
+		if(t < 1)
+		{
+			Debug.LogWarning("iterationMax (" + iterationMax + ") reached at t = " + t + " : the spline is not fully processed");
+		}
+
 		// Max(1, ...) avoids dividing by zero when the loop never ran.
 		float error = accumulatedError / (float)Mathf.Max(1, nbLoops);
 		if(error >= dStepForProcessing)
